@@ -1,0 +1,238 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Rhino;
+using Rhino.Geometry;
+using BradeNor.Simulation;
+
+namespace BradeNor
+{
+    public class DowelButtJoint: Butt_Joint
+    {
+        double _diameter;
+        double _depth;
+        double _spacing;
+        int _number;
+        List<Brep> _dowels;
+        int _direction;
+
+        public DowelButtJoint(int edgeIndex, int config, double gap, double extension, bool joinCoplanarParts, double angleTolerance, double diameter, double depth, double spacing , int number , int direction) 
+            : base(edgeIndex, config, gap, extension, joinCoplanarParts, angleTolerance)
+        {
+            _diameter = diameter;
+            _spacing = spacing;
+            _depth = depth;
+            _number = number;
+            _direction = direction;
+        }
+
+        List<Brep> generateDowels(CrossSectionPath path)
+        {
+
+            List<Brep> geom = new List<Brep>();
+
+            // The dowel row is laid along the segment between the start and end planes, taken
+            // through the midpoint of the offset profile, so dowels sit centred in the panel
+            // thickness.
+            var midPath = 0.5 * (path.OffsetProfile.PointAtStart + path.OffsetProfile.PointAtEnd);
+            var pa = StartPlane.ClosestPoint(midPath);
+            var pb = EndPlane.ClosestPoint(midPath);
+            var line = new Line(pa, pb);
+
+            double radius = _diameter / 2;
+
+            // By default dowels run along the reversed cross-section axis; with direction 0 they
+            // are instead turned perpendicular to both the profile tangent and the joint
+            // direction.
+            var normmal = -path.Axis;
+
+            if (_direction == 0) // joint direction
+            {
+                normmal = Vector3d.CrossProduct(path.OffsetProfile.TangentAtStart, this.JointDirection);
+                // Keeps the dowel normal pointing away from the axis so the holes face the same
+                // way for every path.
+                if (normmal * path.Axis > 0)
+                {
+                    normmal.Reverse();
+                }
+                
+            }
+
+
+
+            var pln = new Plane(pa, normmal);
+
+            // A number of zero means the dowels are spaced by the spacing value; otherwise that
+            // fixed count is spread along the line. The diameter is passed so the dowels stay
+            // inside the line length.
+            var counts = _number == 0 ? Helpers.Repeat(line.Length, _spacing, _diameter) : Helpers.Repeat(line.Length, _number, _diameter);
+
+            foreach (var point in counts)
+            {
+                // Repeat returns distances along the line, so dividing by the length gives the
+                // normalized parameter PointAt expects.
+                var cir = new Circle(pln.CopyAndMove(line.PointAt(point / line.Length)), radius);
+                // The extrusion is twice the depth and is then shifted back by one depth, so each
+                // dowel reaches the same depth on both sides of the joint plane.
+                var brep = Extrusion.Create(cir.ToNurbsCurve(), _depth * 2, true).ToBrep();
+                brep.Translate(-_depth * normmal);
+                geom.Add(brep);
+            }
+
+
+            return geom;
+        }
+
+        internal override void GenerateBreps(ref Messenger messenger)
+        {
+            base.GenerateBreps(ref messenger);
+            var GenData = GetCrossSectionMap(JointEnd.Start);
+            if (GenData is NullJointMap)
+                return;
+
+            _dowels = new List<Brep>();
+
+            if (GenData is ButtJointMap)
+            {
+                var crossMap = (GenData as ButtJointMap).ButtJointDiagram;
+
+                foreach (var node in crossMap.NodeArray)
+                {
+                    var paths = crossMap.GetPathByNode(node);
+                    // Paths are sorted by their position in Config, so index 0 is the first part
+                    // in the stacking order.
+                    var queryList = paths.OrderBy(p => Array.IndexOf(GenData.Config, p.Key)).Cast<CrossSectionPath>().ToList(); // Get all cross sections for the current node
+                    if (JoinCoplanarParts)
+                    {
+                        // If the first part is coplanar with others, that whole coplanar group is
+                        // dropped together; otherwise only the first part is dropped. The first
+                        // part receives no dowels of its own but still gets holes from the dowels
+                        // of the other parts.
+                        if (queryList[0].IsCoplanar != -1)
+                            queryList.RemoveAll(p => p.IsCoplanar != -1);
+                        else
+                            queryList.RemoveAt(0);
+                    }
+                    else
+                        queryList.RemoveAt(0);
+
+
+                    var dowels = queryList.SelectMany((p) => generateDowels((CrossSectionPath)GenData.GetPathByKey(p.Key)));
+                    _dowels.AddRange(dowels);
+
+
+                    // Each dowel is subtracted as a void from every part at this node, so matching
+                    // holes are cut into all the panels that meet there.
+                    foreach (var pair in paths)
+                    {
+                        Parts[pair.Key].Voids.AddRange(dowels);
+                    }
+                }
+                return;
+            }
+
+            // For a map that is not a butt map, dowels are built only on the path of the second
+            // configured part and cut into every part.
+            _dowels = generateDowels((CrossSectionPath)GenData.GetPathByKey(GenData.Config[1]));
+            foreach (var part in Parts.Values)
+            {
+                part.Voids.AddRange(_dowels);
+            }
+
+        }
+
+        public override IFittingSpace GetFittingSpace(int movingPart, int fixPart)
+        {
+
+            IFittingSpace fittingSpace = new FittingSpace();
+            var cro = GetCrossSectionMap(JointEnd.Start);
+            var movingPlane = (CrossSectionPath)cro.GetPathByKey(movingPart);
+            var fixedPlane = (CrossSectionPath)cro.GetPathByKey(fixPart);
+
+            var a = movingPlane.Axis;
+            var b = fixedPlane.Axis;
+
+
+            // Coplanar parts can only slide along the moving part's axis.
+            if (movingPlane.IsCoplanarWith(fixedPlane)) // Handle connecting parts that are coplanar
+            {
+                return new Fitting1DSpace(a);
+            }
+
+            // The positions in Config give the stacking order, which decides whether the moving
+            // part sits below or above the fixed part.
+            int movingIsBelow = Array.IndexOf(cro.Config, movingPart);
+            int fixIsAbove = Array.IndexOf(cro.Config, fixPart);
+
+            if (movingIsBelow > fixIsAbove)
+            {
+                // With direction 0 the part slides along the fixed panel's face normal on the side
+                // the moving axis points to; otherwise it slides along its own axis, the way the
+                // dowels point.
+                if (a * fixedPlane.TopPlane.Normal > 0)
+                {
+                    if(_direction == 0)
+                        return new Fitting1DSpace(fixedPlane.TopPlane.Normal);
+                    else
+                        return new Fitting1DSpace(movingPlane.Axis);
+                }
+                else
+                {
+                    if (_direction == 0)
+                        return new Fitting1DSpace(fixedPlane.BottomPlane.Normal);
+                    else
+                        return new Fitting1DSpace(movingPlane.Axis);
+                }
+            }
+            else
+            {
+                if (a * fixedPlane.TopPlane.Normal > 0)
+                {
+                    if (_direction == 0)
+                    {
+
+                        // The face normal that points away from the fixed part's axis is chosen,
+                        // so the moving panel is inserted along the dowels.
+                        if ((movingPlane.TopPlane.Normal * fixedPlane.Axis) > 0)
+                            return new Fitting1DSpace(movingPlane.BottomPlane.Normal);
+                        else
+                            return new Fitting1DSpace(movingPlane.TopPlane.Normal);
+                    }
+                    else
+                        return new Fitting1DSpace(-fixedPlane.Axis);
+                }
+                else
+                {
+                    if (_direction == 0)
+                    {
+                        if ((movingPlane.TopPlane.Normal * fixedPlane.Axis) > 0)
+                            return new Fitting1DSpace(movingPlane.BottomPlane.Normal);
+                        else
+                            return new Fitting1DSpace(movingPlane.TopPlane.Normal);
+                    }
+                    else
+                        return new Fitting1DSpace(-fixedPlane.Axis);
+                }
+            }
+        }
+
+        public override GeometryBase[] GetGeoms()
+        {
+            // Before GenerateBreps has run, or when the map is a null map, this returns an empty
+            // array.
+            if (_dowels != null)
+            {
+                var dowels = this._dowels.ToArray();
+                return dowels;
+            }
+
+            return new GeometryBase[0];
+
+        }
+
+        public override Joint Create(int edgeIndex)
+        {
+            return new DowelButtJoint(edgeIndex, Config, Gap, Extension, JoinCoplanarParts, AngleTolerance, _diameter, _depth, _spacing, _number, _direction);
+        }
+    }
+}

@@ -1,0 +1,15 @@
+using Rhino.Geometry;
+using Rhino;
+using System.Collections.Concurrent;
+
+namespace BradeNor.Materials
+{
+    public enum MaterialCategory
+    {
+        /// <summary>
+        /// Wood is the zero member and so the default.
+        /// </summary>
+        Wood,
+        MDF
+    }
+}
