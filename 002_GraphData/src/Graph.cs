@@ -581,7 +581,7 @@ namespace GraphData
 
 		internal bool Check(GraphPath path)
 		{
-			return path.All(i => EdgesDic.ContainsKey(i));
+			return path.EdgeList.All(i => EdgesDic.ContainsKey(i));
 		}
 
 		public override bool Equals(object obj)
