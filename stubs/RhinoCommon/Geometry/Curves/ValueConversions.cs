@@ -1,0 +1,35 @@
+// Stand-in for the Rhino host's SDK (RhinoCommon): the curve conversions of value types.
+// Real: Polyline.ToPolylineCurve, Rectangle3d.ToNurbsCurve (a closed degree-1 curve through the corners, parameter
+// = length along it). Plain: Circle.ToNurbsCurve is a 360-point closed polyline (four spans, domain 0..2 pi).
+using System;
+using System.Linq;
+
+namespace Rhino.Geometry
+{
+    public partial class Polyline
+    {
+        public PolylineCurve ToPolylineCurve() => new PolylineCurve(this);
+    }
+
+    public partial struct Circle
+    {
+        public NurbsCurve ToNurbsCurve()
+        {
+            var c = this;
+            var t = Enumerable.Range(0, 361).Select(i => i * Math.PI / 180).ToList();
+            var pts = t.Select(a => c.Plane.PointAt(c.Radius * Math.Cos(a), c.Radius * Math.Sin(a))).ToList();
+            pts[360] = pts[0];
+            return new NurbsCurve(pts, t, t.Select((_, i) => i % 90 == 0));
+        }
+    }
+
+    public partial struct Rectangle3d
+    {
+        public NurbsCurve ToNurbsCurve()
+        {
+            var pl = ToPolyline();
+            double l = 0;
+            return new NurbsCurve(pl, pl.Select((p, i) => l += i > 0 ? p.DistanceTo(pl[i - 1]) : 0).ToList(), pl.Select(_ => true));
+        }
+    }
+}
