@@ -81,7 +81,7 @@ namespace BradeNor
             // count of zero would divide by zero below.
             if (profileCount == 0)
             {
-                throw (new EndoskeletonExceptions.InvalidParameter("Count", "Count must be greater than zero or Fixed Length must be true."));
+                throw (new EndoskeletonExceptions_InvalidParameter("Count", "Count must be greater than zero or Fixed Length must be true."));
             }
 
             // Scale factor that stretches profileCount units plus the last segment over the edge

@@ -1,4 +1,3 @@
-using BradeNor.Intersect;
 using Rhino;
 using Rhino.Display;
 using Rhino.Geometry;

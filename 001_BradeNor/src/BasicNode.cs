@@ -58,7 +58,7 @@ namespace BradeNor
                 {
                     // A minor pass or parts that no longer intersect use the face itself;
                     // otherwise the opposite face is offset by the gap and flipped.
-                    if (minor || !VertexSolver.Intersect(vs1, vs2, out var curves))
+                    if (minor || !VertexSolver.Intersect(vs1, vs2, out Curve[] curves))
                     {
                         plane = GetCutter(vs2, vs1, 0);
                     }
@@ -72,7 +72,7 @@ namespace BradeNor
             {
                 if (vs2.BottomPlane.DistanceTo(vs1.TopCorner) > AbsoluteTolerance && vs2.BottomPlane.DistanceTo(vs1.BottomCorner) > AbsoluteTolerance)
                 {
-                    if (minor || !VertexSolver.Intersect(vs1, vs2, out var curves))
+                    if (minor || !VertexSolver.Intersect(vs1, vs2, out Curve[] curves))
                     {
                         plane = GetCutter(vs2, vs1, 1);
                     }

@@ -6,7 +6,6 @@ using System.Reflection.Emit;
 using System.Runtime.ConstrainedExecution;
 using System.Security.Cryptography;
 using GraphData;
-using Rhino.Commands;
 using Rhino.Geometry;
 using Rhino.Geometry.Intersect;
 

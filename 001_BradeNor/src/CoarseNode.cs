@@ -22,7 +22,7 @@ namespace BradeNor
 
         private void CutbyOppositePart(VertexSolver vs1, VertexSolver vs2)
         {
-            if (!VertexSolver.Intersect(vs1, vs2, out var curves))
+            if (!VertexSolver.Intersect(vs1, vs2, out Curve[] curves))
             {
                 return;
             }

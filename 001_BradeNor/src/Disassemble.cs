@@ -6,7 +6,6 @@ using Rhino.Geometry;
 using Rhino.Display;
 using Rhino.Geometry.Intersect;
 using Rhino.DocObjects;
-using Rhino.DocObjects.Tables;
 using GraphData;
 
 namespace BradeNor

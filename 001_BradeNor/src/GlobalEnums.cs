@@ -1,5 +1,4 @@
 using System;
-using fendeza.Joinery;
 using Rhino.Geometry;
 
 /// <summary>
@@ -13,13 +12,6 @@ public enum WarningLevel
 
 namespace BradeNor
 {
-    public enum StitchLocation
-    {
-        OnLeftFace,
-        OnRightFace,
-        OnEdge
-    }
-
     public enum SegmentType
     {
         /// <summary>
@@ -28,6 +20,7 @@ namespace BradeNor
         Positive = 1,
         Negative = -1,
         Zero = 0,
+        Null = Zero,
     }
 
     public enum AngleType

@@ -45,8 +45,8 @@ namespace BradeNor
         {
             // Both profiles use the same length, count and fixed-length setting, so their segments
             // line up along the edge.
-            profile1 = CustomProfileJoint.GenerateProfile(_segments1, Length, FixedLength, ProfileCount, AbsoluteTolerance);
-            profile2 = CustomProfileJoint.GenerateProfile(_segments2, Length, FixedLength, ProfileCount, AbsoluteTolerance);
+            profile1 = CustomProfileJoint.GenerateProfile(_segments1, Length, FixedLength, ProfileCount, AbsoluteTolerance, null);
+            profile2 = CustomProfileJoint.GenerateProfile(_segments2, Length, FixedLength, ProfileCount, AbsoluteTolerance, null);
         }
         public override IFittingSpace GetFittingSpace(int movingpart, int fixedPart)
         {

@@ -1,7 +1,5 @@
 using System.Runtime.CompilerServices;
 using Rhino.Geometry;
-using fendeza.Joinery;
-using BradeNor.Utils;
 
 namespace BradeNor
 {

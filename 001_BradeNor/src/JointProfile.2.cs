@@ -1,7 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
-using fendeza.Joinery;
 using Rhino.Geometry;
 
 namespace BradeNor

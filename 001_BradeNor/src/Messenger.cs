@@ -11,7 +11,7 @@ namespace BradeNor
         public WarningLevel WarningLevel;
         public string Text;
 
-        public Message(string message, BradeNor.WarningLevel level)
+        public Message(string message, WarningLevel level)
         {
             Text = message;
             WarningLevel = level;
@@ -42,11 +42,11 @@ namespace BradeNor
             {
                 switch (msg.WarningLevel)
                 {
-                    case BradeNor.WarningLevel.Warning:
+                    case WarningLevel.Warning:
                         componenet.AddRuntimeMessage(GH_RuntimeMessageLevel.Warning, msg.Text);
                         break;
                     
-                    case BradeNor.WarningLevel.Error:
+                    case WarningLevel.Error:
                         componenet.AddRuntimeMessage(GH_RuntimeMessageLevel.Error, msg.Text);
                         break;
                 }

@@ -1,4 +1,3 @@
-using BradeNor.Utilities;
 using GraphData;
 using Rhino.Geometry;
 using Rhino.Geometry.Intersect;

@@ -35,7 +35,7 @@ namespace BradeNor
         /// </summary>
         private void CutByBisector(VertexSolver vs1, VertexSolver vs2)
         {
-            if (!VertexSolver.Intersect(vs1, vs2, out var curves))
+            if (!VertexSolver.Intersect(vs1, vs2, out Curve[] curves))
             {
                 return;
             }

@@ -2,7 +2,6 @@ using Rhino;
 using Rhino.Geometry;
 using Rhino.Geometry.Intersect;
 using Rhino.Display;
-using BradeNor.Intersect;
 
 namespace BradeNor
 {

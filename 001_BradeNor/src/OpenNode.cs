@@ -23,7 +23,7 @@ namespace BradeNor
         private List<Plane> _planes = new List<Plane>();
 
         public OpenNode(int vertIndex, double radius,double length,double vertexOffset )
-        : base(vertIndex, 0, offset: 0,cleanup: true, vertexOffset) // these are not used in open nodes
+        : base(vertIndex, 0, gap: 0,cleanup: true, vertexOffset) // these are not used in open nodes
         {
             //if radius of the opeing is zero then it will be calculated 
             //otherwise it has that specific dimension.

@@ -11,7 +11,7 @@ namespace BradeNor
 
         public override JointBase JointBase
         {
-            get { return JointBase.OrthogonalButt; }
+            get { return JointBase.Ortho; }
         }
 
         public bool _cleanUp { get; set; }

@@ -86,7 +86,7 @@ namespace BradeNor
                     var solver1 = pair.Item1;
                     var solver2 = pair.Item2;
 
-                    var test = VertexSolver.Intersect(solver1, solver2, out var pln);
+                    var test = VertexSolver.Intersect(solver1, solver2, out Curve[] pln);
                     if (test)
                     {
                         if (solver1.AngleType == AngleType.NonReflex)

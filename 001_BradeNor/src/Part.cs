@@ -466,7 +466,7 @@ namespace BradeNor
         {
             if (BoundaryEdges.GetEdgeByKey(edgeIndex) == null)
                 messages.Add($"The given edge {edgeIndex} does not exist in part {PartIndex}",WarningLevel.Error);
-
+            else Voids.AddRange(new AddGroove(width, depth, startOffset, endOffset, 0, 0, 0).ConstructGeometry(this, BoundaryEdges.GetEdgeByKey(edgeIndex).Value));
             return;
         }
 

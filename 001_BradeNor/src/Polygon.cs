@@ -146,7 +146,7 @@ namespace BradeNor
             {
                 // The mesh sets edge only when the node was removed from this path, so edge being
                 // non-null marks success and stops the search.
-                mesh.DeleteNodeFromPath(path, node, ref edge);
+                mesh.DeleteNodeFromPath(path, node, out edge);
                 if (edge != null)
                 {
 
@@ -193,7 +193,7 @@ namespace BradeNor
             int n1 = -1, n2 = -1;
             foreach (var path in Loops)
             {
-                path.GetAdjacentNodes(nodeIndex, ref n1, ref n2);
+                path.GetAdjacentNodes(nodeIndex, out n1, out n2);
                 // The search stops at the first loop that supplies both neighbours; a node without
                 // two neighbours in any loop throws.
                 if (n1 > -1 && n2 > -1) break;
@@ -207,7 +207,7 @@ namespace BradeNor
             int n1 = -1, n2 = -1;
             foreach (var path in Loops)
             {
-                path.GetEdgesByNode(nodeIndex, ref n1, ref n2);
+                path.GetEdgesByNode(nodeIndex, out n1, out n2);
                 if (n1 > -1 && n2 > -1) break;
             }
             if (n1 == -1 || n2 == -1)

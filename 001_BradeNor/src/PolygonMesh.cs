@@ -158,7 +158,7 @@ namespace BradeNor
                 // ignored.
                 while (nodeindices.Count > 0)
                 {
-                    GetLoops(GetNodeByKey(nodeindices[0]), ref loops);
+                    GetLoops(GetNodeByKey(nodeindices[0]), out loops);
 
                     if (loops.Count == 0)
                     { break; }

@@ -5,7 +5,6 @@ using Rhino.Geometry;
 using Rhino.Geometry.Intersect;
 using Rhino.Display;
 using System.ComponentModel.Design;
-using BradeNor.Intersect;
 
 namespace BradeNor
 {

@@ -1146,7 +1146,7 @@ namespace BradeNor
 
             // Segments lying on the closing line between the two joint ends are dropped, leaving
             // the open outline around the corner.
-            var tp2 = tp1.Where(c => insectinLine.DistanceTo(c.PointAtStart, allowReverse: true) > AbsoluteTolerance || insectinLine.DistanceTo(c.PointAtEnd, allowReverse: true) > AbsoluteTolerance).ToArray();
+            var tp2 = tp1.Where(c => insectinLine.DistanceTo(c.PointAtStart, limitToFiniteSegment: true) > AbsoluteTolerance || insectinLine.DistanceTo(c.PointAtEnd, limitToFiniteSegment: true) > AbsoluteTolerance).ToArray();
             var tp = tp2.Select(s => s.PointAtStart).Append(tp2[tp2.Length - 1].PointAtEnd);
 
 

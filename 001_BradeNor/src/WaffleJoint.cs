@@ -20,7 +20,7 @@ namespace BradeNor
         /// </summary>
         private Dictionary<int, int> parallelParts;
         public WaffleJoint(int edgeIndex, int config, double gap) :
-            base(edgeIndex, config, gap, 0, true, RhinoDoc.ActiveDoc.ModelAngleToleranceRadians)
+            base(edgeIndex, config, gap, 0, true, RhinoDoc.ActiveDoc.ModelAngleToleranceRadians, 0, 0, false)
         {
         }
 

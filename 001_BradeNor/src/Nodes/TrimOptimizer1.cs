@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using Rhino.Geometry;
 using Rhino.Collections;
-using BradeNor.FlexureSolver;
-using BradeNor.FlexureSolver.Nodes;
 
 namespace BradeNor.Nodes
 {

@@ -42,7 +42,7 @@ namespace BradeNor.Optimizations
             do
             {
 
-                var x = Subtract(currentVariables, Scale(g, scale));
+                var x = Helpers.Subtract(currentVariables, Scale(g, scale));
 
                 neg = f(x) - y;
                 scale /= 2;
@@ -87,7 +87,7 @@ namespace BradeNor.Optimizations
             Array.Copy(CurrentVariables, previousVariables, CurrentVariables.Length);
 
             // The summed step is halved again before it is applied.
-            currentVariables = Subtract(currentVariables, Scale(sumGradient, k));
+            currentVariables = Helpers.Subtract(currentVariables, Scale(sumGradient, k));
 
             currentValues = updateValues(currentVariables);
 
@@ -127,18 +127,6 @@ namespace BradeNor.Optimizations
 
             return results;
         }
-        private double[] Subtract(double[] a, double[] b)
-        {
-            double[] result = new double[a.Length];
-
-            for (int i = 0; i < a.Length; i++)
-            {
-                result[i] = a[i] - b[i];
-
-            }
-
-            return result;
-        }
         private double[] Add(double[] a, double[] b)
         {
             double[] result = new double[a.Length];
@@ -164,15 +152,7 @@ namespace BradeNor.Optimizations
         }
         private double Magnitude(double[] a)
         {
-
-            double result = 0;
-            for (int i = 0; i < a.Length; i++)
-            {
-                result += a[i] * a[i];
-
-            }
-
-            return Math.Sqrt(result);
+            return Math.Sqrt(Helpers.Quad(a));
         }
 
 
@@ -190,7 +170,7 @@ namespace BradeNor.Optimizations
                 NextIteration();
 
                 iteration++;
-            } while (iteration < MaxIteration && !Converged() && Magnitude(Subtract(currentVariables, previousVariables)) > 1e-5);
+            } while (iteration < MaxIteration && !Converged() && Magnitude(Helpers.Subtract(currentVariables, previousVariables)) > 1e-5);
 
         }
     }
