@@ -61,6 +61,12 @@ namespace BradeNor.Tests
                 Assert.Equal(4, m.PartCount(Edge(m, 0, 0, 0)));
                 Assert.Empty(m.CheckBadEdges());
             }
+            // T-junction: an upright half-width square standing on the flat one splits it in two;
+            // its foot is shared by three polygons and the halves keep the T node in their loops
+            var t = new PolygonMesh(new[] { Region(0, 0, 0, 100, 0, 0, 100, 100, 0, 0, 100, 0), Region(50, 0, 0, 50, 50, 0, 50, 50, 100, 50, 0, 100) }, 0.01, 0.01, new Messenger());
+            Assert.Equal((9, 11, 3), (t.NodeCount, t.EdgeCount, t.Polygons.Count));
+            Assert.Equal((3, 2), (t.PartCount(Edge(t, 50, 25, 0)), t.PartCount(Edge(t, 50, 75, 0))));
+            Assert.Equal(2, t.Polygons.Values.Count(q => q.ContainsVert(Node(t, 50, 50, 0)) && q.Loops[0].Count == 6));
         }
 
         [Fact]
