@@ -134,7 +134,7 @@ namespace Rhino.Geometry
             for (int j = 1; j < P.Count; j++)
             {
                 var last = pts[pts.Count - 1];
-                if (P[j].DistanceTo(last) <= distanceTolerance && j < P.Count - 1) continue;
+                if (P[j].DistanceTo(last) <= distanceTolerance) { if (j == P.Count - 1) pts[pts.Count - 1] = P[j]; continue; }
                 if (pts.Count > 1 && Vector3d.VectorAngle(last - pts[pts.Count - 2], P[j] - last) <= angleToleranceRadians) pts[pts.Count - 1] = P[j];
                 else pts.Add(P[j]);
             }
