@@ -409,7 +409,7 @@ namespace BradeNor
 
         public static bool is_convex(Point3d prev, Point3d curr, Point3d next)
         {
-            return (Orientation2d(prev, curr, next) == Orientation.NEGATIVE);
+            return (Orientation2d(prev, curr, next) == Orientation.POSITIVE);
         }
 
         public static Orientation Orientation2d(Point3d p, Point3d q, Point3d r)

@@ -1,0 +1,87 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using BradeNor.Simulation;
+using Rhino.Geometry;
+using Xunit;
+
+namespace BradeNor.Tests
+{
+    public class SimulationTests
+    {
+        // D1 + D2 with 18 mm Top shells, one joint per edge from the prototype and a NullNode per vertex.
+        static Disassemble Disassembled(Mesh mesh, Joint joint)
+        {
+            var pm = new PolygonMesh(mesh, 0.01, 0.01);
+            var shell = new Shell(0, 18, BasePlaneLocation.Top, null, Vector3d.ZAxis);
+            var msg = new Messenger();
+            var d = new Disassemble(pm, pm.Polygons.Keys.ToDictionary(k => k, shell.Create), pm.Edges.ToDictionary(e => e.Key, e => joint.Create(e.Key)),
+                pm.Nodes.ToDictionary(n => n.Key, n => (Node)new NullNode(n.Key, 0)), ref msg);
+            d.DisAssemble();
+            return d;
+        }
+
+        static readonly Joint Butt = new Butt_Joint(0, 0, 0, 0, true, 0.0175);
+
+        [Fact]
+        public void AssemblyOrderOfLAndOpenBox()
+        {
+            foreach (var (mesh, n) in new[] { (Models.L, 2), (Models.OpenBox, 5) })
+            {
+                var sim = new AssemblySimulator(Disassembled(mesh, Butt));
+                Assert.Equal(n, sim.GetNumberOfParts());
+                sim.Assemble(0, out var sequence);
+                var all = new List<Cluster>();
+                foreach (var c in sequence) c.GetSuccessors(all);
+                Assert.Equal(Enumerable.Range(0, n), all.Where(c => c.Key >= 0).Select(c => c.Key).OrderBy(k => k));
+                Assert.All(all, c => Assert.Equal(1, c.FittingDirection.Length, 6));
+            }
+        }
+
+        [Fact]
+        public void JointWithoutSimulation()
+        {
+            var d = Disassembled(Models.L, new OrthogonalButt_Joint(0, 0, 0, 0, true, 0.0175));
+            var e = Assert.Throws<EndoskeletonExceptions>(() => new AssemblySimulator(d));
+            Assert.StartsWith("Simulation of Orthogonl Butt Joint is not implemented!", e.Message);
+        }
+
+        static readonly Vector3d X = Vector3d.XAxis, Y = Vector3d.YAxis, Z = Vector3d.ZAxis;
+        static IFittingSpace H(Vector3d n) => new FittingHalfSpace3d(n);
+
+        [Fact]
+        public void FittingSpaceSums()
+        {
+            Assert.IsType<FittingHalfSpace3d>(new FittingSpace() + H(Z));
+            Assert.IsType<FittingHalfSpace3d>(H(Z) + H(Z));
+            var plane = Assert.IsType<FittingPlanarSpace>(H(Z) + H(-Z));
+            Assert.True(plane.Contains(X) && plane.Contains(-Y) && !plane.Contains(Z));
+            var corner = Assert.IsType<Fitting3dCornerSpace>(H(Z) + H(X));
+            Assert.True(corner.Contains(Y) && corner.Contains(new Vector3d(1, 0, 1)) && !corner.Contains(-X) && !corner.Contains(-Z));
+            Assert.Equal(0.5 * Math.Sqrt(2), corner.Direction.X, 9);
+            // A corner closed from below leaves the half plane z = 0, x >= 0.
+            var half = Assert.IsType<FittingHalf2dSpace>(corner + H(-Z));
+            Assert.True(half.Contains(X) && half.Contains(Y) && !half.Contains(-X) && !half.Contains(Z));
+            var line = Assert.IsType<Fitting1DBidirectionalSpace>(new FittingPlanarSpace(Plane.WorldXY) + new FittingPlanarSpace(new Plane(Point3d.Origin, X)));
+            Assert.True(line.Contains(Y) && line.Contains(-Y) && !line.Contains(X));
+            Assert.Equal(Y, Assert.IsType<Fitting1DSpace>(line + H(Y)).Direction);
+            Assert.Equal(X, Assert.IsType<Fitting1DSpace>(new Fitting1DSpace(X) + H(Y)).Direction);
+            Assert.IsType<FittingNullSpace>(new Fitting1DSpace(X) + H(-X));
+            Assert.IsType<FittingNullSpace>(new FittingNullSpace() + new FittingSpace());
+            Assert.IsType<FittingNullSpace>(H(X) + new FittingNullSpace());
+            var wedge = new Fitting2DCornerSpace(X, Y);
+            Assert.True(wedge.Contains(new Vector3d(1, 1, 0)) && !wedge.Contains(-X) && !wedge.Contains(Z));
+            Assert.Equal(X, Assert.IsType<Fitting1DSpace>(wedge + new Fitting2DCornerSpace(-Y, X)).Direction);
+        }
+
+        [Fact]
+        public void FittingSpaceArgumentChecks()
+        {
+            Assert.Equal("Vector must be unit length", Assert.Throws<Exception>(() => new Fitting1DSpace(2 * X)).Message);
+            Assert.Equal("Vector must be unit length", Assert.Throws<Exception>(() => new Fitting1DBidirectionalSpace(Vector3d.Zero)).Message);
+            Assert.Equal("Vectors are colinear!", Assert.Throws<Exception>(() => new Fitting2DCornerSpace(X, -X)).Message);
+            Assert.Equal("both vectors must be unit length", Assert.Throws<Exception>(() => new Fitting2DCornerSpace(X, 3 * Y)).Message);
+            Assert.Equal("Vectors are colinear!", Assert.Throws<Exception>(() => new Fitting3dCornerSpace(Z, -Z)).Message);
+        }
+    }
+}
