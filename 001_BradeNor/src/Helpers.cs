@@ -103,7 +103,8 @@ namespace BradeNor
         public static Polyline CopyAndMove(Polyline polyline, Point3d newStart) => new Polyline(polyline.Select(p => p + (newStart - polyline.First)));
 
         /// <summary>
-        /// A copy stretched along its chord and moved so that it runs from start to end.
+        /// A copy stretched along its chord and moved to start; the chord keeps its direction, so
+        /// it ends on end when end - start is parallel to it, as for the profile segments.
         /// </summary>
         public static Curve Fit(Curve curve, Point3d start, Point3d end) => new Poly_Curve(curve, 0).Fit(start, end)[0];
 

@@ -577,9 +577,8 @@ namespace BradeNor
 
                 Interval trimDomain = new Interval(intersections[0].ParameterA, a.Domain.Max);
 
-                // The check compares against _lastCurve's domain, not _firstCurve's, so the two
-                // agree only when both share one domain.
-                if (dist > _lastCurve.Domain.Max) { _firstCurve = _firstCurve.Extend(trimDomain); }
+                // A hit before the original domain means extending, one inside it means trimming.
+                if (dist < _firstCurve.Domain.Min) { _firstCurve = _firstCurve.Extend(trimDomain); }
                 else _firstCurve = _firstCurve.Trim(trimDomain);
 
                 this[0] = _firstCurve;
