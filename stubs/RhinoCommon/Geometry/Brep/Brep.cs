@@ -4,11 +4,12 @@
 // Real on planar faces: CreatePlanarBreps (nested loops become holes), CreateFromCornerPoints, straight lofts,
 // CreateEdgeSurface, JoinBreps (along shared edges, T-junctions split, orientation made consistent), JoinNakedEdges,
 // CapPlanarHoles, MergeCoplanarFaces, MergeAllEdges, Trim by a plane (keeps the part behind it, open, one brep per
-// connected piece; none when the plane does not cut), IsSolid, SolidOrientation, Flip, GetArea, edge curves.
+// connected piece; none when the plane does not cut), Trim by a planar-faced brep (each face clipped to the region
+// behind the cutter's section lines, extended past their ends; uncut faces kept when behind the nearest cutter
+// face; none when the cutter does not meet the brep), IsSolid, SolidOrientation, Flip, GetArea, edge curves.
 // Curved input is carried as the polylines of the curve stand-in; a non-planar patch becomes a fan of triangles.
 // Plain (solid modelling not rebuilt): CreateBooleanUnion returns the largest operand, CreateBooleanDifference the
-// first operand(s), CreateBooleanIntersection nothing; Trim by a brep trims by the plane of a planar cutter and
-// gives nothing otherwise; CreateFilletEdges returns the brep unchanged; CreatePipe is a square prism round the
+// first operand(s), CreateBooleanIntersection nothing; CreateFilletEdges returns the brep unchanged; CreatePipe is a square prism round the
 // rail's chord; CreateFromSweep translates the shape along the rail (no rotation).
 using System;
 using System.Collections.Generic;
@@ -114,13 +115,13 @@ namespace Rhino.Geometry
             var l = BG.Chain(curves.Select(c => c.P).ToList(), t, false);
             return l.Count == 1 && l[0][0].DistanceTo(l[0][^1]) <= t ? BG.Patch(BG.Clean(l[0], t), t) : null;
         }
-        // Straight only: curves with the same point count, point i joined to point i.
+        // Straight only: curves with the same point count, point i joined to point i; none when that fails.
         public static Brep[] CreateFromLoft(IEnumerable<Curve> curves, Point3d start, Point3d end, LoftType loftType, bool closed)
         {
             var c = curves.Select(x => x.P).ToList();
             if (closed) c.Add(c[0]);
             var b = BG.Loft(c, RhinoDoc.ActiveDoc.ModelAbsoluteTolerance);
-            return b == null ? null : new[] { b };
+            return b == null ? new Brep[0] : new[] { b };
         }
         public static Brep[] CreateFromSweep(Curve rail, Curve shape, bool closed, double tolerance)
         {
@@ -145,9 +146,7 @@ namespace Rhino.Geometry
         public static Brep[] CreateBooleanIntersection(Brep firstBrep, Brep secondBrep, double tolerance) => new Brep[0];
         public static Brep[] CreateFilletEdges(Brep brep, IEnumerable<int> edgeIndices, IEnumerable<double> startRadii, IEnumerable<double> endRadii,
             BlendType blendType, RailType railType, double tolerance) => new[] { brep.DuplicateBrep() };
-        public Brep[] Trim(Brep cutter, double intersectionTolerance) =>
-            cutter.F.Count > 0 && cutter.F[0].TryGetPlane(out Plane p, intersectionTolerance) && cutter.F.All(f => f.N * p.Normal > 0.999 &&
-            f.L.All(l => l.All(q => Math.Abs(p.DistanceTo(q)) <= intersectionTolerance))) ? Trim(p, intersectionTolerance) : new Brep[0];
+
 
         // ---- joining and editing
         public static Brep[] JoinBreps(IEnumerable<Brep> brepsToJoin, double tolerance)
@@ -250,7 +249,7 @@ namespace Rhino.Geometry
                 var fd = f.L.SelectMany(l => l).Select(cutter.DistanceTo).ToList();
                 if (fd.All(x => x <= tol)) r.F.Add(f.Dup());
                 if (fd.All(x => x <= tol) || fd.All(x => x >= -tol)) continue;
-                var pl = f.Pl; var sub = new PathsD(f.L.Select(l => BG.Path(pl, l)));
+                var pl = f.Pl; var sub = f.L.Select(l => BG.Path(pl, l));
                 double d0 = cutter.DistanceTo(pl.Origin), a = cutter.Normal * pl.XAxis, b = cutter.Normal * pl.YAxis;
                 double m = 2 * sub.Max(p => p.Max(q => Math.Max(Math.Abs(q.x), Math.Abs(q.y)))) + 1;
                 var sq = new PathD { new PointD(-m, -m), new PointD(m, -m), new PointD(m, m), new PointD(-m, m) };
@@ -261,11 +260,51 @@ namespace Rhino.Geometry
                     if (fp <= 0) h.Add(p);
                     if (fp * fq < 0) h.Add(new PointD(p.x + fp / (fp - fq) * (q.x - p.x), p.y + fp / (fp - fq) * (q.y - p.y)));
                 }
-                var c = new ClipperD(6) { PreserveCollinear = true }; var t = new PolyTreeD();
-                c.AddSubject(sub); c.AddClip(h); c.Execute(ClipType.Intersection, FillRule.EvenOdd, t);
-                r.F.AddRange(BG.Tree(t, pl, f.L.SelectMany(l => l).ToList(), tol));
+                r.F.AddRange(Clip(f, pl, h, tol));
             }
             return r.Parts(false);
+        }
+        static List<BrepFace> Clip(BrepFace f, Plane pl, PathD region, double tol)
+        {
+            var c = new ClipperD(6) { PreserveCollinear = true }; var t = new PolyTreeD();
+            c.AddSubject(new PathsD(f.L.Select(l => BG.Path(pl, l)))); c.AddClip(region); c.Execute(ClipType.Intersection, FillRule.NonZero, t);
+            return BG.Tree(t, pl, f.L.SelectMany(l => l).ToList(), tol);
+        }
+        public Brep[] Trim(Brep cutter, double intersectionTolerance)
+        {
+            double tol = intersectionTolerance; var r = new Brep { T = T }; bool cut = false;
+            foreach (var f in F)
+            {
+                var pl = f.Pl;
+                // the cutter's section lines in this face, turned to have the part behind the cutter on their left
+                var segs = cutter.F.SelectMany(c => Intersect.Intersection.Overlap(Intersect.Intersection.Section(f, c.Pl, tol), Intersect.Intersection.Section(c, pl, tol), tol)
+                    .Select(x => Vector3d.CrossProduct(pl.Normal, x.Direction) * c.N > 0 ? new List<Point3d> { x.To, x.From } : new List<Point3d> { x.From, x.To })).ToList();
+                if (segs.Count == 0)
+                {
+                    var a = f.L[0][0]; var p = a + 0.5 * (f.L[0][1] - a) + 10 * tol * BG.Unit(Vector3d.CrossProduct(pl.Normal, f.L[0][1] - a));
+                    var n = cutter.F.Select(c => (c, q: c.Closest(p))).OrderBy(x => x.q.DistanceTo(p)).FirstOrDefault();
+                    if (n.c == null || (p - n.q) * n.c.N <= tol) r.F.Add(f.Dup());
+                    continue;
+                }
+                cut = true;
+                double m = 10 * f.L[0].Max(q => q.DistanceTo(pl.Origin)) + 1;
+                var pieces = new List<BrepFace> { f };
+                foreach (var ch in BG.Chain(segs, tol, true))
+                {
+                    var p = BG.Path(pl, ch);
+                    if (ch[0].DistanceTo(ch[^1]) > tol)
+                    {
+                        PointD u(PointD a, PointD b) { double l = Math.Sqrt((b.x - a.x) * (b.x - a.x) + (b.y - a.y) * (b.y - a.y)); return new PointD((b.x - a.x) / l, (b.y - a.y) / l); }
+                        PointD d0 = u(p[0], p[1]), d1 = u(p[^2], p[^1]), l0 = new PointD(-d0.y, d0.x), l1 = new PointD(-d1.y, d1.x), lm = u(new PointD(0, 0), new PointD(l0.x + l1.x, l0.y + l1.y));
+                        p[0] = new PointD(p[0].x - m * d0.x, p[0].y - m * d0.y); p[^1] = new PointD(p[^1].x + m * d1.x, p[^1].y + m * d1.y);
+                        PointD e = p[^1], s = p[0];
+                        p.Add(new PointD(e.x + 4 * m * l1.x, e.y + 4 * m * l1.y)); p.Add(new PointD((e.x + s.x) / 2 + 4 * m * lm.x, (e.y + s.y) / 2 + 4 * m * lm.y)); p.Add(new PointD(s.x + 4 * m * l0.x, s.y + 4 * m * l0.y));
+                    }
+                    pieces = pieces.SelectMany(x => Clip(x, pl, p, tol)).ToList();
+                }
+                r.F.AddRange(pieces);
+            }
+            return cut ? r.Parts(false) : new Brep[0];
         }
     }
 
@@ -314,11 +353,14 @@ namespace Rhino.Geometry
                 {
                     go = false;
                     for (int j = 0; j < s.Count && !go; j++)
-                        if (!used[j] && (s[j][0].DistanceTo(c[^1]) <= tol || !dir && s[j][^1].DistanceTo(c[^1]) <= tol))
-                        {
-                            c.AddRange((s[j][0].DistanceTo(c[^1]) <= tol ? s[j] : Enumerable.Reverse(s[j])).Skip(1));
-                            used[j] = go = true;
-                        }
+                    {
+                        if (used[j]) continue;
+                        List<Point3d> a = s[j], b = Enumerable.Reverse(a).ToList();
+                        if (a[0].DistanceTo(c[^1]) <= tol || !dir && (a = b)[0].DistanceTo(c[^1]) <= tol) c.AddRange(a.Skip(1));
+                        else if ((a = s[j])[^1].DistanceTo(c[0]) <= tol || !dir && (a = b)[^1].DistanceTo(c[0]) <= tol) c.InsertRange(0, a.Take(a.Count - 1));
+                        else continue;
+                        used[j] = go = true;
+                    }
                 }
                 r.Add(c);
             }

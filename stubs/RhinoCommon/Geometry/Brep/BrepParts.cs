@@ -18,6 +18,13 @@ namespace Rhino.Geometry
         internal double Area => L.Sum(l => BG.Area(l) * N);
         // A copy, turned over when flip (loops reversed, each keeping its first point).
         internal BrepFace Dup(bool flip = false) => new BrepFace(L.Select(l => flip ? l.Take(1).Concat(l.Skip(1).Reverse()).ToArray() : (Point3d[])l.Clone()));
+        // Closest point of the face region (holes included) to p.
+        internal Point3d Closest(Point3d p)
+        {
+            var pl = Pl; var q = pl.ClosestPoint(p); var x = BG.Path(pl, new[] { q })[0];
+            if (L.Select((l, k) => Clipper2Lib.Clipper.PointInPolygon(x, BG.Path(pl, l), 6) != Clipper2Lib.PointInPolygonResult.IsOutside == (k == 0)).All(b => b)) return q;
+            return L.SelectMany(l => l.Select((a, k) => new Line(a, l[(k + 1) % l.Length]).ClosestPoint(p, true))).OrderBy(c => c.DistanceTo(p)).First();
+        }
         internal override IEnumerable<Point3d> BoxPoints => L.SelectMany(l => l);
         public override bool Transform(Transform xform) { L = L.Select(l => xform.TransformList(l)).ToList(); B?.Dirty(); return true; }
 
