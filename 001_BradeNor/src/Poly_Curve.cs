@@ -548,11 +548,10 @@ namespace BradeNor
 
                 var intersections = Intersection.CurvePlane(a, plane, AbsoluteTolerance);
                 if (intersections == null || intersections.Count == 0) { return false; }
-                // Only the first intersection is used; a plane crossing the segment more than once
-                // may cut at an earlier point.
-                double dist = intersections[0].ParameterA;
+                // The last intersection is the one nearest the end.
+                double dist = intersections[intersections.Count - 1].ParameterA;
 
-                var trimDomain = new Interval(a.Domain.Min, intersections[0].ParameterA);
+                var trimDomain = new Interval(a.Domain.Min, dist);
 
                 // A hit beyond the original domain means extending, one inside it means trimming.
                 if (dist > _lastCurve.Domain.Max) { _lastCurve = _lastCurve.Extend(trimDomain); }
