@@ -379,7 +379,8 @@ namespace Rhino.Geometry
                     ls[j].All(p => Math.Abs(pl.DistanceTo(p)) <= tol)).ToList();
                 foreach (var j in g) done[j] = true;
                 var ps = g.Select(j => Path(pl, ls[j])).ToList();
-                Func<int, int, bool> inside = (a, b) => a != b && Clipper.PointInPolygon(ps[a][0], ps[b], 6) == PointInPolygonResult.IsInside;
+                Func<int, int, bool> inside = (a, b) => a != b && ps[a].Select(p => Clipper.PointInPolygon(p, ps[b], 6)) is var k &&
+                    k.All(x => x != PointInPolygonResult.IsOutside) && k.Any(x => x == PointInPolygonResult.IsInside);
                 var depth = g.Select((_, a) => g.Where((_, b) => inside(a, b)).Count()).ToArray();
                 for (int a = 0; a < g.Count; a++)
                 {
