@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 
 using Rhino.Geometry;
-using Rhino.Display;
 using Rhino.Geometry.Intersect;
 using Rhino.DocObjects;
 using GraphData;

@@ -1,7 +1,6 @@
 using Rhino;
 using Rhino.Geometry;
 using Rhino.Geometry.Intersect;
-using Rhino.Display;
 
 namespace BradeNor
 {

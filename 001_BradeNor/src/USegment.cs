@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Rhino;
 using Rhino.Geometry;
 using Rhino.Geometry.Intersect;
-using Rhino.Display;
 using System.ComponentModel.Design;
 
 namespace BradeNor
