@@ -9,8 +9,8 @@
 // face; none when the cutter does not meet the brep), IsSolid, SolidOrientation, Flip, GetArea, edge curves.
 // Curved input is carried as the polylines of the curve stand-in; a non-planar patch becomes a fan of triangles.
 // Plain (solid modelling not rebuilt): CreateBooleanUnion returns the largest operand, CreateBooleanDifference the
-// first operand(s), CreateBooleanIntersection nothing; CreateFilletEdges returns the brep unchanged; CreatePipe is a square prism round the
-// rail's chord; CreateFromSweep translates the shape along the rail (no rotation).
+// first operand(s), CreateBooleanIntersection nothing; CreateFilletEdges returns the brep unchanged; CreatePipe is a
+// square prism round the rail's chord; CreateFromSweep translates the shape along the rail (no rotation).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -72,8 +72,7 @@ namespace Rhino.Geometry
         public BrepLoopList Loops { get { Topo(); return new BrepLoopList { L = _l }; } }
         public BrepSurfaceList Surfaces { get { Topo(); return new BrepSurfaceList { B = this }; } }
         public bool IsSolid { get { Topo(); return F.Count > 0 && E.All(e => e.U.Count == 2); } }
-        public BrepSolidOrientation SolidOrientation => (BrepSolidOrientation)(!IsSolid ? 0 : Volume() < 0 ? -1 : 1);
-        internal double Volume() => F.Sum(f => f.L.Sum(l => new Vector3d(f.L[0][0]) * BG.Area(l))) / 3;
+        public BrepSolidOrientation SolidOrientation => (BrepSolidOrientation)(!IsSolid ? 0 : GetVolume() < 0 ? -1 : 1);
         public override bool IsValid => F.Count > 0 && F.All(f => f.L.All(l => l.Length > 2) && f.Area > T * T);
         internal override IEnumerable<Point3d> BoxPoints => Pts;
         public override bool Transform(Transform xform)
@@ -139,7 +138,7 @@ namespace Rhino.Geometry
 
         // ---- plain solid modelling
         public static Brep[] CreateBooleanUnion(IEnumerable<Brep> breps, double tolerance) =>
-            breps.OrderByDescending(b => Math.Abs(b.Volume())).Take(1).Select(b => b.DuplicateBrep()).ToArray();
+            breps.OrderByDescending(b => Math.Abs(b.GetVolume())).Take(1).Select(b => b.DuplicateBrep()).ToArray();
         public static Brep[] CreateBooleanDifference(Brep firstBrep, Brep secondBrep, double tolerance) => new[] { firstBrep.DuplicateBrep() };
         public static Brep[] CreateBooleanDifference(IEnumerable<Brep> firstSet, IEnumerable<Brep> secondSet, double tolerance) =>
             firstSet.Select(b => b.DuplicateBrep()).ToArray();

@@ -46,10 +46,9 @@ namespace Rhino.Geometry
         {
             double t = RhinoDoc.ActiveDoc.ModelAbsoluteTolerance;
             var p = planarCurve.P; var d = height * BG.Unit(BG.Area(p));
-            var b = BG.Loft(new List<List<Point3d>> { p, p.Select(x => x + d).ToList() }, t);
-            if (b == null || !planarCurve.IsClosed) return null;
-            if (cap) b = b.CapPlanarHoles(t) ?? b;
-            if (b.Volume() < 0) b.Flip();
+            var b = planarCurve.IsClosed ? BG.Loft(new List<List<Point3d>> { p, p.Select(x => x + d).ToList() }, t) : null;
+            if (b == null) return null;
+            if (cap && (b = b.CapPlanarHoles(t) ?? b).GetVolume() < 0) b.Flip();
             return new Extrusion { S = b };
         }
     }
