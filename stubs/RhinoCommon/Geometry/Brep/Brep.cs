@@ -4,9 +4,10 @@
 // Real on planar faces: CreatePlanarBreps (nested loops become holes), CreateFromCornerPoints, straight lofts,
 // CreateEdgeSurface, JoinBreps (along shared edges, T-junctions split, orientation made consistent), JoinNakedEdges,
 // CapPlanarHoles, MergeCoplanarFaces, MergeAllEdges, Trim by a plane (keeps the part behind it, open, one brep per
-// connected piece; none when the plane does not cut), Trim by a planar-faced brep (each face clipped to the region
-// behind the cutter's section lines, extended past their ends; uncut faces kept when behind the nearest cutter
-// face; none when the cutter does not meet the brep), IsSolid, SolidOrientation, Flip, GetArea, edge curves.
+// connected piece; none when the plane does not cut), Trim by a planar-faced brep (each face met by the cutter is
+// clipped to the region behind the cutter's trace in its plane, open traces extended past their ends; other faces
+// kept when behind the nearest cutter face; none when the cutter does not meet the brep), IsSolid, SolidOrientation,
+// Flip, GetArea, edge curves.
 // Curved input is carried as the polylines of the curve stand-in; a non-planar patch becomes a fan of triangles.
 // Plain (solid modelling not rebuilt): CreateBooleanUnion returns the largest operand, CreateBooleanDifference the
 // first operand(s), CreateBooleanIntersection nothing; CreateFilletEdges returns the brep unchanged; CreatePipe is a
@@ -259,14 +260,14 @@ namespace Rhino.Geometry
                     if (fp <= 0) h.Add(p);
                     if (fp * fq < 0) h.Add(new PointD(p.x + fp / (fp - fq) * (q.x - p.x), p.y + fp / (fp - fq) * (q.y - p.y)));
                 }
-                r.F.AddRange(Clip(f, pl, h, tol));
+                r.F.AddRange(Clip(f, pl, new PathsD { h }, tol));
             }
             return r.Parts(false);
         }
-        static List<BrepFace> Clip(BrepFace f, Plane pl, PathD region, double tol)
+        static List<BrepFace> Clip(BrepFace f, Plane pl, PathsD region, double tol)
         {
             var c = new ClipperD(6) { PreserveCollinear = true }; var t = new PolyTreeD();
-            c.AddSubject(new PathsD(f.L.Select(l => BG.Path(pl, l)))); c.AddClip(region); c.Execute(ClipType.Intersection, FillRule.NonZero, t);
+            c.AddSubject(new PathsD(f.L.Select(l => BG.Path(pl, l)))); c.AddClip(region); c.Execute(ClipType.Intersection, FillRule.Positive, t);
             return BG.Tree(t, pl, f.L.SelectMany(l => l).ToList(), tol);
         }
         public Brep[] Trim(Brep cutter, double intersectionTolerance)
@@ -275,10 +276,7 @@ namespace Rhino.Geometry
             foreach (var f in F)
             {
                 var pl = f.Pl;
-                // the cutter's section lines in this face, turned to have the part behind the cutter on their left
-                var segs = cutter.F.SelectMany(c => Intersect.Intersection.Overlap(Intersect.Intersection.Section(f, c.Pl, tol), Intersect.Intersection.Section(c, pl, tol), tol)
-                    .Select(x => Vector3d.CrossProduct(pl.Normal, x.Direction) * c.N > 0 ? new List<Point3d> { x.To, x.From } : new List<Point3d> { x.From, x.To })).ToList();
-                if (segs.Count == 0)
+                if (!cutter.F.Any(c => Intersect.Intersection.Overlap(Intersect.Intersection.Section(f, c.Pl, tol), Intersect.Intersection.Section(c, pl, tol), tol).Any()))
                 {
                     var a = f.L[0][0]; var p = a + 0.5 * (f.L[0][1] - a) + 10 * tol * BG.Unit(Vector3d.CrossProduct(pl.Normal, f.L[0][1] - a));
                     var n = cutter.F.Select(c => (c, q: c.Closest(p))).OrderBy(x => x.q.DistanceTo(p)).FirstOrDefault();
@@ -286,22 +284,26 @@ namespace Rhino.Geometry
                     continue;
                 }
                 cut = true;
+                // the cutter's trace in this face's plane, turned to have the part behind the cutter on its left:
+                // closed chains bound that part, open ones are extended past their ends and closed round their left
+                var segs = cutter.F.SelectMany(c => Intersect.Intersection.Section(c, pl, tol)
+                    .Select(x => Vector3d.CrossProduct(pl.Normal, x.Direction) * c.N > 0 ? new List<Point3d> { x.To, x.From } : new List<Point3d> { x.From, x.To })).ToList();
                 double m = 10 * f.L[0].Max(q => q.DistanceTo(pl.Origin)) + 1;
-                var pieces = new List<BrepFace> { f };
+                var pieces = new List<BrepFace> { f }; var closed = new PathsD();
                 foreach (var ch in BG.Chain(segs, tol, true))
                 {
                     var p = BG.Path(pl, ch);
-                    if (ch[0].DistanceTo(ch[^1]) > tol)
-                    {
-                        PointD u(PointD a, PointD b) { double l = Math.Sqrt((b.x - a.x) * (b.x - a.x) + (b.y - a.y) * (b.y - a.y)); return new PointD((b.x - a.x) / l, (b.y - a.y) / l); }
-                        PointD d0 = u(p[0], p[1]), d1 = u(p[^2], p[^1]), l0 = new PointD(-d0.y, d0.x), l1 = new PointD(-d1.y, d1.x), lm = u(new PointD(0, 0), new PointD(l0.x + l1.x, l0.y + l1.y));
-                        p[0] = new PointD(p[0].x - m * d0.x, p[0].y - m * d0.y); p[^1] = new PointD(p[^1].x + m * d1.x, p[^1].y + m * d1.y);
-                        PointD e = p[^1], s = p[0];
-                        p.Add(new PointD(e.x + 4 * m * l1.x, e.y + 4 * m * l1.y)); p.Add(new PointD((e.x + s.x) / 2 + 4 * m * lm.x, (e.y + s.y) / 2 + 4 * m * lm.y)); p.Add(new PointD(s.x + 4 * m * l0.x, s.y + 4 * m * l0.y));
-                    }
-                    pieces = pieces.SelectMany(x => Clip(x, pl, p, tol)).ToList();
+                    if (ch[0].DistanceTo(ch[^1]) <= tol) { closed.Add(p); continue; }
+                    PointD u(PointD a, PointD b) { double l = Math.Sqrt((b.x - a.x) * (b.x - a.x) + (b.y - a.y) * (b.y - a.y)); return new PointD((b.x - a.x) / l, (b.y - a.y) / l); }
+                    PointD d0 = u(p[0], p[1]), d1 = u(p[^2], p[^1]), l0 = new PointD(-d0.y, d0.x), l1 = new PointD(-d1.y, d1.x), lm = u(new PointD(0, 0), new PointD(l0.x + l1.x, l0.y + l1.y));
+                    p[0] = new PointD(p[0].x - m * d0.x, p[0].y - m * d0.y); p[^1] = new PointD(p[^1].x + m * d1.x, p[^1].y + m * d1.y);
+                    PointD e = p[^1], s = p[0];
+                    p.Add(new PointD(e.x + 4 * m * l1.x, e.y + 4 * m * l1.y)); p.Add(new PointD((e.x + s.x) / 2 + 4 * m * lm.x, (e.y + s.y) / 2 + 4 * m * lm.y)); p.Add(new PointD(s.x + 4 * m * l0.x, s.y + 4 * m * l0.y));
+                    pieces = pieces.SelectMany(x => Clip(x, pl, new PathsD { p }, tol)).ToList();
                 }
-                r.F.AddRange(pieces);
+                // clockwise traces have the part behind them outside: a big square round them keeps that
+                if (closed.Sum(BG.Area2) < 0) closed.Add(new PathD { new PointD(-9 * m, -9 * m), new PointD(9 * m, -9 * m), new PointD(9 * m, 9 * m), new PointD(-9 * m, 9 * m) });
+                r.F.AddRange(closed.Count == 0 ? pieces : pieces.SelectMany(x => Clip(x, pl, closed, tol)));
             }
             return cut ? r.Parts(false) : new Brep[0];
         }
