@@ -44,5 +44,16 @@ namespace BradeNor.Tests
         public static Mesh T => Make(true, Sq, Up, new[] { 1, 0, 10, 11 });
         /// <summary>Four quads on the edge (0,0,0)-(100,0,0): the T plus a quad below.</summary>
         public static Mesh Plus => Make(true, Sq, Up, new[] { 1, 0, 10, 11 }, new[] { 0, 1, 13, 12 });
+        /// <summary>Square pyramid without base: four triangles meeting at the apex (0,0,60), vertex 0; base corners 100 out on the axes.</summary>
+        public static Mesh Pyramid
+        {
+            get
+            {
+                var m = new Mesh();
+                m.Vertices.AddVertices(new[] { new Point3d(0, 0, 60), P[1], new(0, 100, 0), new(-100, 0, 0), P[10] });
+                for (int i = 0; i < 4; i++) m.Faces.AddFace(new MeshFace(0, 1 + i, 1 + (i + 1) % 4));
+                return m;
+            }
+        }
     }
 }

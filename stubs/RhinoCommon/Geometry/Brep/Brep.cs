@@ -10,7 +10,7 @@
 // Flip, GetArea, edge curves.
 // Curved input is carried as the polylines of the curve stand-in; a non-planar patch becomes a fan of triangles.
 // Plain (solid modelling not rebuilt): CreateBooleanUnion returns the largest operand, CreateBooleanDifference the
-// first operand(s), CreateBooleanIntersection nothing; CreateFilletEdges returns the brep unchanged; CreatePipe is a
+// first operand(s), CreateBooleanIntersection only convex operands (Brep.BooleanIntersection.cs); CreateFilletEdges returns the brep unchanged; CreatePipe is a
 // square prism round the rail's chord; CreateFromSweep translates the shape along the rail (no rotation).
 using System;
 using System.Collections.Generic;
@@ -143,7 +143,6 @@ namespace Rhino.Geometry
         public static Brep[] CreateBooleanDifference(Brep firstBrep, Brep secondBrep, double tolerance) => new[] { firstBrep.DuplicateBrep() };
         public static Brep[] CreateBooleanDifference(IEnumerable<Brep> firstSet, IEnumerable<Brep> secondSet, double tolerance) =>
             firstSet.Select(b => b.DuplicateBrep()).ToArray();
-        public static Brep[] CreateBooleanIntersection(Brep firstBrep, Brep secondBrep, double tolerance) => new Brep[0];
         public static Brep[] CreateFilletEdges(Brep brep, IEnumerable<int> edgeIndices, IEnumerable<double> startRadii, IEnumerable<double> endRadii,
             BlendType blendType, RailType railType, double tolerance) => new[] { brep.DuplicateBrep() };
 

@@ -1,0 +1,140 @@
+using System.Linq;
+using BradeNor.Nodes;
+using Rhino.Geometry;
+using Xunit;
+
+namespace BradeNor.Tests
+{
+    /// <summary>
+    /// Node types at vertex 0 of the open-box corner (three quads, each pair sharing a Butt joint) and of the pyramid
+    /// apex (four triangles: the opposite parts 0 and 2 meet only at the vertex and clash under it); 18 mm shells with
+    /// the material under the faces, NullNode at every other vertex.
+    /// </summary>
+    public class NodeTests
+    {
+        static Disassemble Run(Mesh mesh, Node node, out Messenger m)
+        {
+            var pm = new PolygonMesh(mesh, 0.01, 0.01);
+            var shell = new Shell(0, 18, BasePlaneLocation.Top, null, Vector3d.ZAxis);
+            var joint = new Butt_Joint(0, 0, 0, 0, true, 0.0175);
+            m = new Messenger();
+            var d = new Disassemble(pm, pm.Polygons.Keys.ToDictionary(k => k, k => shell.Create(k)), pm.Edges.ToDictionary(e => e.Key, e => joint.Create(e.Key)),
+                pm.Nodes.ToDictionary(n => n.Key, n => n.Key == 0 ? node.Create(0) : new NullNode(n.Key, 0)), ref m);
+            d.DisAssemble();
+            return d;
+        }
+
+        static Brep Solid(Disassemble d, int p) { var m = new Messenger(); return d.Parts[p].GetBrep(0, 0, 0, ref m).Single(); }
+
+        static double Volume(Disassemble d, int p) => Solid(d, p).GetVolume();
+
+        // Volume shared by the solids of parts a and b.
+        static double Overlap(Disassemble d, int a, int b) => Brep.CreateBooleanIntersection(Solid(d, a), Solid(d, b), 0.01).Sum(x => x.GetVolume());
+
+        static readonly Disassemble Apex = Run(Models.Pyramid, new NullNode(0, 0), out _);
+
+        // The apex clash of parts 0 and 2 is gone, and no part solid overlaps another.
+        static void Resolved(Disassemble d)
+        {
+            for (int a = 0; a < 4; a++)
+                for (int b = a + 1; b < 4; b++)
+                    Assert.Equal(0, Overlap(d, a, b), 3);
+        }
+
+        [Fact]
+        public void NullNodeLeavesTheCornerToItsJointsAndTheApexClashing()
+        {
+            var corner = Run(Models.Corner, new NullNode(0, 0), out var m);
+            Assert.Equal(3, corner.Nodes[0].Solvers.Count);
+            Assert.Empty(corner.Nodes[0].GetIntersectingCorners(0));
+            Assert.Equal(0, Overlap(corner, 0, 1) + Overlap(corner, 0, 2) + Overlap(corner, 1, 2), 3);
+            Assert.Empty(m);
+            var pairs = Apex.Nodes[0].GetIntersectingCorners(0).Select(t => (t.Item1.PartIndex, t.Item2.PartIndex));
+            Assert.Equal(new[] { (0, 2), (1, 3) }, pairs);
+            Assert.InRange(Overlap(Apex, 0, 2), 1500, 1550);
+            Assert.Equal(0, Overlap(Apex, 1, 3), 3);
+            Assert.Empty(Apex.Nodes[0].GetBreps());
+        }
+
+        [Fact]
+        public void CoarseNodeCutsOneClashingPartByTheOthersFace()
+        {
+            var d = Run(Models.Pyramid, new CoarseNode(0, 0, 0, true, 0), out var m);
+            Resolved(d);
+            Assert.Equal(Volume(Apex, 0), Volume(d, 0), 3);
+            Assert.True(Volume(d, 2) < Volume(Apex, 2) - 1000);
+            Assert.Empty(m);
+        }
+
+        [Fact]
+        public void OrthogonalNodeSquareCutsBothClashingCorners()
+        {
+            var d = Run(Models.Pyramid, new OrthogonalNode(0, 0, 0, true, 1), out var m);
+            Resolved(d);
+            Assert.True(Volume(d, 0) < Volume(Apex, 0) - 1000);
+            Assert.True(Volume(d, 2) < Volume(Apex, 2) - 1000);
+        }
+
+        [Fact]
+        public void OpenNodeCutsTheCornersAtTheRadiusAndGivesTheGuide()
+        {
+            var baseline = Run(Models.Corner, new NullNode(0, 0), out _);
+            var d = Run(Models.Corner, new OpenNode(0, 20, 30, 0), out var m);
+            var guide = d.Nodes[0].GetBreps();
+            Assert.Single(guide);
+            for (int p = 0; p < 3; p++)
+                Assert.True(Volume(d, p) < Volume(baseline, p));
+            Assert.Empty(Run(Models.Corner, new OpenNode(0, 0, 30, 0), out _).Nodes[0].GetBreps());
+        }
+
+        // cutTop, ortho and symmetric pick TrimOptimizer1, 1Symmetric, 2, 2Symmetric, Ortho or OrthoSymmetric.
+        [Theory]
+        [InlineData(false, false, false, true)]
+        [InlineData(false, false, true, true)]
+        [InlineData(true, false, false, false)]
+        [InlineData(true, false, true, false)]
+        [InlineData(false, true, false, false)]
+        [InlineData(false, true, true, false)]
+        public void SingleTrimNodeOptimisesOnePlanePerPart(bool cutTop, bool ortho, bool symmetric, bool resolves)
+        {
+            var d = Run(Models.Pyramid, new SingleTrimNode(0, 0, 0, true, 0, 0.01, cutTop, ortho, symmetric), out var m);
+            Assert.DoesNotContain(m, x => x.Text == "Unable to resolve node 0");
+            if (resolves) Resolved(d);
+        }
+
+        // trimTop and ortho pick TrimOptimizer1, 2 or Ortho per clashing pair.
+        [Theory]
+        [InlineData(false, false, true)]
+        [InlineData(true, false, false)]
+        [InlineData(false, true, false)]
+        public void MultiTrimNodeOptimisesEachPair(bool trimTop, bool ortho, bool resolves)
+        {
+            var d = Run(Models.Pyramid, new MultiTrimNode(0, 0, 0, true, 0, 0.01, trimTop, ortho), out var m);
+            Assert.DoesNotContain(m, x => x.Text == "Unable to resolve node 0");
+            if (resolves) Resolved(d);
+            Assert.Empty(m);
+        }
+
+        [Fact]
+        public void BisectorOptmizerTurnsTheNormalBetweenTwoCorners()
+        {
+            VertexSolver a = Apex.Nodes[0].Solvers[0], b = Apex.Nodes[0].Solvers[2];
+            var plane = new BisectorOptmizer(a, b, new Plane(a.TopCorner, Vector3d.ZAxis)).GetPlane();
+            Assert.True(plane.Origin.EpsilonEquals((a.TopCorner + b.TopCorner) / 2, 1e-9));
+            var n = plane.Normal;
+            double c1 = System.Math.Cos(System.Math.Acos(a.Vector1 * a.Vector2) / 2) / 2, c2 = System.Math.Cos(System.Math.Acos(b.Vector1 * b.Vector2) / 2) / 2;
+            Assert.True(-(a.Vector1 * n) >= c1 - 1e-3 && -(a.Vector2 * n) >= c1 - 1e-3);
+            Assert.True(b.Vector1 * n >= c2 - 1e-3 && b.Vector2 * n >= c2 - 1e-3);
+        }
+
+        [Fact]
+        public void NegativeVertexOffsetIsClampedLikeZero()
+        {
+            Plane[] Planes(double offset) => Run(Models.Corner, new CoarseNode(0, 0, 0, true, offset), out _).Nodes[0].Solvers.Values
+                .SelectMany(s => new[] { s.IncomingPlane, s.OutgoingPlane }).ToArray();
+            var zero = Planes(0);
+            Assert.Equal(zero, Planes(-5));
+            Assert.NotEqual(zero, Planes(5));
+        }
+    }
+}
