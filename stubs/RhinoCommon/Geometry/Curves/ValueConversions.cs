@@ -1,6 +1,7 @@
 // Stand-in for the Rhino host's SDK (RhinoCommon): the curve conversions of value types.
 // Real: Polyline.ToPolylineCurve, Rectangle3d.ToNurbsCurve (a closed degree-1 curve through the corners, parameter
-// = length along it). Plain: Circle.ToNurbsCurve is a 360-point closed polyline (four spans, domain 0..2 pi).
+// = length along it; it winds counter-clockwise about the rectangle's plane whatever the signs of width and height, so
+// Extrusion.Create runs along the plane normal as GeometryUtility.Create_Box expects of AddGroove's negative depth). Plain: Circle.ToNurbsCurve is a 360-point closed polyline (four spans, domain 0..2 pi).
 using System;
 using System.Linq;
 
@@ -28,6 +29,7 @@ namespace Rhino.Geometry
         public NurbsCurve ToNurbsCurve()
         {
             var pl = ToPolyline();
+            if (_x.Length * _y.Length < 0) pl.Reverse();
             double l = 0;
             return new NurbsCurve(pl, pl.Select((p, i) => l += i > 0 ? p.DistanceTo(pl[i - 1]) : 0).ToList(), pl.Select(_ => true));
         }
