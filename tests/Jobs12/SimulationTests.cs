@@ -26,15 +26,15 @@ namespace BradeNor.Tests
         [Fact]
         public void AssemblyOrderOfLAndOpenBox()
         {
-            foreach (var (mesh, n) in new[] { (Models.L, 2), (Models.OpenBox, 5) })
+            // Parts in assembly order with the direction each one leaves by; the floor of the L and
+            // the bottom of the box, which the walls stand on, leave downward.
+            foreach (var (mesh, order) in new[] { (Models.L, new[] { (1, Z), (0, -Z) }),
+                (Models.OpenBox, new[] { (4, Z), (3, Y), (2, X), (1, -Y), (0, -Z) }) })
             {
                 var sim = new AssemblySimulator(Disassembled(mesh, Butt));
-                Assert.Equal(n, sim.GetNumberOfParts());
+                Assert.Equal(order.Length, sim.GetNumberOfParts());
                 sim.Assemble(0, out var sequence);
-                var all = new List<Cluster>();
-                foreach (var c in sequence) c.GetSuccessors(all);
-                Assert.Equal(Enumerable.Range(0, n), all.Where(c => c.Key >= 0).Select(c => c.Key).OrderBy(k => k));
-                Assert.All(all, c => Assert.Equal(1, c.FittingDirection.Length, 6));
+                Assert.Equal(order, sequence.Select(c => (c.Key, c.FittingDirection)));
             }
         }
 

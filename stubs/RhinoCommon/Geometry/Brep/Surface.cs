@@ -1,7 +1,8 @@
 // Stand-in for the Rhino host's SDK (RhinoCommon): surfaces, extrusions and area properties of planar regions.
 // A surface is carried as its planar pieces (a brep of planar faces, see Brep.cs); a brep face is its own piece.
-// Real: CreateExtrusion (a straight extrusion of the profile's polyline, one face per segment, normal = tangent x
-// direction), Extrusion.Create (along the closed curve's winding normal, capped solid oriented outward), ToBrep,
+// Real: CreateExtrusion (a straight extrusion of the profile's polyline, one face per segment, normal = direction x
+// tangent, so a joint face points away from its own part as the fitting-space callers need), Extrusion.Create
+// (along the closed curve's winding normal, capped solid oriented outward), ToBrep,
 // NormalAt (the normal of the first piece; u, v ignored), Domain (the first piece's extent along its plane axes),
 // TryGetPlane / IsPlanar (all pieces in one plane), AreaMassProperties (area centroid of planar polygons with holes).
 using System;
@@ -21,7 +22,7 @@ namespace Rhino.Geometry
 
         public static Surface CreateExtrusion(Curve profile, Vector3d direction)
         {
-            var b = BG.Loft(new List<List<Point3d>> { profile.P, profile.P.Select(p => p + direction).ToList() }, RhinoDoc.ActiveDoc.ModelAbsoluteTolerance);
+            var b = BG.Loft(new List<List<Point3d>> { profile.P.Select(p => p + direction).ToList(), profile.P }, RhinoDoc.ActiveDoc.ModelAbsoluteTolerance);
             return b == null ? null : new Surface { S = b };
         }
         public virtual Brep ToBrep() => S.DuplicateBrep();
