@@ -95,10 +95,12 @@ namespace BradeNor.Tests
             Assert.Equal(100 * 118 * 18 - 20 * 20 * 5, s.GetVolume(), 6);
             Assert.Equal(100 * 100 * 18, Solid(d.Parts[1], ref msg).GetVolume(), 6);
             Assert.Empty(msg);
-            // Reset empties that key again: the next solid is whole
+            // Reset empties that key again; a pocket without walls leaves a planar hole that GetBrep caps: whole, no warning
             d.Reset(g);
+            part.TopPockets[g].Add(pocket);
             d.DisAssemble();
             Assert.Equal(100 * 118 * 18, Solid(part, ref msg).GetVolume(), 6);
+            Assert.Empty(msg);
         }
 
         [Fact]
