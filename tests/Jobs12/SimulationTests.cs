@@ -62,6 +62,10 @@ namespace BradeNor.Tests
             // A corner closed from below leaves the half plane z = 0, x >= 0.
             var half = Assert.IsType<FittingHalf2dSpace>(corner + H(-Z));
             Assert.True(half.Contains(X) && half.Contains(Y) && !half.Contains(-X) && !half.Contains(Z));
+            // Cut again across its edge: the octant x, y, z >= 0 with three faces.
+            var octant = Assert.IsType<Fitting3dSpace>(corner + H(Y));
+            Assert.Equal(3, octant.Faces.Count);
+            Assert.True(octant.Contains(new Vector3d(1, 1, 1) / Math.Sqrt(3)) && octant.Contains(Y) && !octant.Contains(-Y) && !octant.Contains(-X));
             var line = Assert.IsType<Fitting1DBidirectionalSpace>(new FittingPlanarSpace(Plane.WorldXY) + new FittingPlanarSpace(new Plane(Point3d.Origin, X)));
             Assert.True(line.Contains(Y) && line.Contains(-Y) && !line.Contains(X));
             Assert.Equal(Y, Assert.IsType<Fitting1DSpace>(line + H(Y)).Direction);
