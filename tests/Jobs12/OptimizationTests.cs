@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using BradeNor.Optimizations;
 using Rhino.Geometry;
 using Xunit;
