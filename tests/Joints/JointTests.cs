@@ -1,0 +1,168 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Rhino.Geometry;
+using Xunit;
+
+namespace BradeNor.Tests
+{
+    /// <summary>Jobs J1-J9: each joint type through Disassemble and DisAssemble on the model it is made for.</summary>
+    public class JointTests
+    {
+        // Runs the pipeline with 18 thick Top shells, NullNodes and joint(partCount, edge line) per edge (Create(key) each).
+        static Disassemble Run(Mesh mesh, Func<int, Line, Joint> joint, out Messenger msg)
+        {
+            var pm = new PolygonMesh(mesh, 0.01, 0.01);
+            var shell = new Shell(0, 18, BasePlaneLocation.Top, null, Vector3d.ZAxis);
+            msg = new Messenger();
+            var d = new Disassemble(pm, pm.Polygons.Keys.ToDictionary(k => k, shell.Create),
+                pm.Edges.ToDictionary(e => e.Key, e => joint(pm.PartCount(e.Key), pm.EdgeLine(e.Key)).Create(e.Key)),
+                pm.Nodes.ToDictionary(n => n.Key, n => new NullNode(0, 0).Create(n.Key)), ref msg);
+            d.DisAssemble();
+            return d;
+        }
+        static Disassemble Run(Mesh mesh, Joint proto, out Messenger msg) => Run(mesh, (n, l) => proto, out msg);
+        static Joint Shared(Disassemble d) => d.Joints.Values.Single(j => j.PartCount > 1);
+        // The parts' single solids by part index; asserts every part closes and nothing reports an error.
+        static Brep[] Solids(Disassemble d, Messenger msg)
+        {
+            var r = d.GetParts().OrderBy(p => p.PartIndex).Select(p => p.GetBrep(0, 0, 0, ref msg).Single()).ToArray();
+            Assert.All(r, b => Assert.True(b.IsSolid));
+            Assert.DoesNotContain(msg, m => m.WarningLevel == WarningLevel.Error);
+            Assert.All(Shared(d).Breps.Values, b => Assert.NotEmpty(b));
+            return r;
+        }
+        // Solids of the L with this joint on the shared edge.
+        static Brep[] L(Joint proto, out Disassemble d) { d = Run(Models.L, proto, out var m); return Solids(d, m); }
+        static BoundingBox Box(Brep b) => b.GetBoundingBox(true);
+
+        [Fact]
+        public void J1_OpenJointAlignsTheFreeEnd()
+        {
+            // the L's free edge x=0 of the flat part gets a plane through it, leaning 45 degrees inward
+            var plane = new Plane(Point3d.Origin, new Vector3d(-1, 0, -1));
+            var d = Run(Models.L, (n, l) => n == 1 && l.From.X == 0 && l.To.X == 0 && l.From.Z == 0 && l.To.Z == 0
+                ? new Open_Joint(0, 0, plane, 0.0175) : new Butt_Joint(0, 0, 0, 0, true, 0.0175), out var m);
+            var flat = Solids(d, m)[0];
+            Assert.Equal(4, flat.Vertices.Count(v => Math.Abs(plane.DistanceTo(v.Location)) < 1e-6));
+            Assert.Equal(100 * 118 * 18 - 18 * 18 / 2.0 * 118, flat.GetVolume(), 6);
+            Assert.Empty(m);
+        }
+
+        [Fact]
+        public void J2_ButtFamily()
+        {
+            // config 0 runs the flat part past the corner, config 1 the upright one
+            var b0 = L(new Butt_Joint(0, 0, 0, 0, true, 0.0175), out _);
+            var b1 = L(new Butt_Joint(0, 1, 0, 0, true, 0.0175), out _);
+            Assert.Equal((-18, 0), (Box(b0[0]).Min.Y, Box(b0[1]).Min.Z));
+            Assert.Equal((0, -18), (Box(b1[0]).Min.Y, Box(b1[1]).Min.Z));
+            Assert.Equal(100 * 118 * 18, b0[0].GetVolume(), 6);
+            Assert.Equal(100 * 100 * 18, b0[1].GetVolume(), 6);
+
+            var o = L(new OrthogonalButt_Joint(0, 0, 0, 0, true, 0.0175), out var od);
+            Assert.Equal(100 * 118 * 18 + 100 * 100 * 18, o.Sum(b => b.GetVolume()), 6);
+
+            var dw = L(new DowelButtJoint(0, 0, 0, 0, true, 0.0175, 8, 30, 30, 3, 0), out var dd);
+            var dowels = Shared(dd).GetGeoms().Cast<Brep>().ToArray();
+            Assert.Equal(3, dowels.Length);
+            // each dowel crosses the joint face y=0 from one part into the other
+            Assert.All(dowels, b => Assert.True(b.IsSolid && Box(b).Min.Z == -30 && Box(b).Max.Z == 30 && Box(b).Min.Y > -18 && Box(b).Max.Y < 0));
+        }
+
+        [Fact]
+        public void J3_MitreFamily()
+        {
+            // the mitre cuts both parts at 45 degrees: mirror images in the plane y = z
+            foreach (var j in new Joint[] { new Mitered_Joint(0, 0, 0, true, 0.5), new SimplifiedMiterJoint(0, 0, true, false) })
+            {
+                var s = L(j, out _);
+                Assert.Equal(100 * 100 * 18 + 100 * 18 * 18 / 2.0, s[0].GetVolume(), 6);
+                Assert.Equal(s[0].GetVolume(), s[1].GetVolume(), 6);
+                Assert.Equal((Box(s[0]).Min.Y, Box(s[0]).Min.Z), (Box(s[1]).Min.Z, Box(s[1]).Min.Y));
+            }
+            // one rub block per corner of the joint; the L's corner below 180 degrees gets none
+            L(new ButtRubJoint(0, 0, 0, true, 10), out var rd);
+            Assert.Equal(2, Shared(rd).GetGeoms().Length);
+            Assert.Single(Shared(rd).GetGeoms().OfType<Brep>(), b => b.IsSolid);
+            L(new KeyedMiterJoint(0, 0, 0, true, 5, 10, 3, 10, 30, true), out var kd);
+            Assert.Equal(2, Shared(kd).GetGeoms().Cast<Brep>().Count(k => k.IsSolid));
+            L(new SpliendMiterJoint(0, 0, 0, true, 5, 3), out var sd);
+            Assert.True(((Brep)Shared(sd).GetGeoms().Single()).IsSolid);
+            L(new LockMiteredJoint(0, 0, 0, true, 0.5, 0.5), out _);
+            L(new MiteredLapJoint(0, 0, 0, true, 0.5), out _);
+        }
+
+        [Fact]
+        public void J4_LapFamily()
+        {
+            // the upright part reaches half way (depth 0.5 of 18) into the flat one
+            foreach (var j in new Joint[] { new LapJoint(0, 0, 0, 0, true, 0.5, 0.0175),
+                new BarefacedHousingJoint(0, 0, 0, 0, true, 0.0175, 0.5, 0.5), new TougueAndGrooveJoint(0, 0, 0, 0, true, 0.0175, 0.5, 0.5) })
+                Assert.Equal(-9, Box(L(j, out _)[1]).Min.Z, 6);
+            var h = L(new HalfLapJoint(0, 0, 0, true, 0.0175, 0.5, 0.5), out _);
+            // the half lap steps the upright part back (1 - width) x depth of the 18 thickness
+            Assert.Equal(100 * 100 * 18 - 9 * 9 * 100, h[1].GetVolume(), 6);
+        }
+
+        [Fact]
+        public void J5_FingerFamily()
+        {
+            // spacing 20 on the 100 long edge: 5 fingers, maps at 0, 1/5, ..., 1
+            foreach (var j in new Joint[] { new FingerJoint(0, 0, 0, 0, true, 0.0175, 0, 20, true),
+                new OrthogonalFingerJoint(0, 0, 0, 0, true, 0.0175, 0, 20, true), new BlindFingerJoint(0, 0, 0, 0, true, 0.0175, 20, 0.5, false) })
+            {
+                L(j, out var d);
+                Assert.Equal(new float[] { 0, 0.2f, 0.4f, 0.6f, 0.8f, 1 }, Shared(d).CrossSectionMaps.Keys.OrderBy(k => k).ToArray());
+            }
+        }
+
+        [Fact]
+        public void J6_WaffleOnFourQuads()
+        {
+            foreach (var j in new Joint[] { new WaffleJoint(0, 0, 0), new OrthogonalWaffleJoint(0, 0, 0) })
+            {
+                var d = Run(Models.Plus, j, out var m);
+                Assert.Equal((4, JointType.Multi, 3), (Shared(d).PartCount, Shared(d).JointType, Shared(d).CrossSectionMaps.Count));
+                // opposite (coplanar) quads merge: two solids remain
+                Assert.Equal(2, Solids(d, m).Length);
+            }
+        }
+
+        [Fact]
+        public void J9_ProfileSegmentsFromACurve()
+        {
+            var m = new Messenger();
+            var curve = new PolylineCurve(new[] { new Point3d(0, 0, 0), new Point3d(10, 0, 0), new Point3d(10, 5, 0), new Point3d(20, 5, 0), new Point3d(20, 0, 0), new Point3d(30, 0, 0) });
+            var s = JointProfileSegment.CreateProfileSegment(curve, 0.01, 0.5, ref m);
+            Assert.Equal(new[] { typeof(NullSegment), typeof(CustomHalfSegment), typeof(NullSegment) }, s.Select(x => x.GetType()));
+            Assert.Equal(new[] { SegmentType.Zero, SegmentType.Positive, SegmentType.Zero }, s.Select(x => x.SegmentType));
+            Assert.Empty(m);
+        }
+
+        [Fact]
+        public void JointsOnTheWrongEdge()
+        {
+            // lock and mitred lap need two parts: the T has three on its edge
+            foreach (var j in new Joint[] { new LockMiteredJoint(0, 0, 0, true, 0.5, 0.5), new MiteredLapJoint(0, 0, 0, true, 0.5) })
+                Assert.Contains("This type of joint cannot be used for non-manifold edges", Assert.Throws<EndoskeletonExceptions_InvalidJoint>(() => Run(Models.T, j, out _)).Message);
+            var u = new JointProfileSegment[] { new USegment(SegmentType.Positive, 1, 20, 0, 0, 0), new USegment(SegmentType.Negative, 1, 20, 0, 0, 0) };
+            Assert.Contains("joint is not sutiable for the edge", Assert.Throws<EndoskeletonExceptions_InvalidJoint>(() => Run(Models.T, new CustomProfileJoint(0, 0, 0, 0, true, u, true, 0, null), out _)).Message);
+
+            // a waffle on two parts falls back to a butt joint
+            var w = Run(Models.L, new WaffleJoint(0, 0, 0), out var m);
+            Assert.Contains(m, x => x.WarningLevel == WarningLevel.Warning && x.Text.StartsWith("Unable to create waffle joint at edge number " + Shared(w).EdgeIndex));
+            Assert.Single(Shared(w).CrossSectionMaps);
+
+            // a profile curve in the XZ plane
+            var c = new PolylineCurve(new[] { new Point3d(0, 0, 0), new Point3d(10, 0, 0), new Point3d(10, 0, 5), new Point3d(20, 0, 5), new Point3d(20, 0, 0) });
+            m = new Messenger();
+            Assert.Null(JointProfileSegment.CreateProfileSegment(c, 0.01, 0.5, ref m));
+            Assert.Equal("Input curve must be in XY plane.", m.Single().Text);
+
+            // fitting is not simulated for these
+            L(new OrthogonalButt_Joint(0, 0, 0, 0, true, 0.0175), out var od);
+            Assert.Contains("Simulation of Orthogonl Butt Joint is not implemented!", Assert.ThrowsAny<EndoskeletonExceptions>(() => Shared(od).GetFittingSpace(0, 1)).Message);
+        }
+    }
+}
