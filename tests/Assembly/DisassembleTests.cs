@@ -54,6 +54,7 @@ namespace BradeNor.Tests
             Assert.Equal(100 * 100 * 18, b.GetVolume(), 6);
             Box(a, 0, -18, -18, 100, 100, 0);
             Box(b, 0, -18, 0, 100, 0, 100);
+            Assert.Empty(Brep.CreateBooleanIntersection(a, b, 0.01));
             Assert.Empty(msg);
             Assert.Equal(d.Joints.Keys.Max() + 1, d.GetJoints().Length);
             Assert.All(d.Joints, j => Assert.Same(j.Value, d.GetJoints()[j.Key]));
