@@ -149,15 +149,23 @@ namespace BradeNor.Tests
             var u = new JointProfileSegment[] { new USegment(SegmentType.Positive, 1, 20, 0, 0, 0), new USegment(SegmentType.Negative, 1, 20, 0, 0, 0) };
             Assert.Contains("joint is not sutiable for the edge", Assert.Throws<EndoskeletonExceptions_InvalidJoint>(() => Run(Models.T, new CustomProfileJoint(0, 0, 0, 0, true, u, true, 0, null), out _)).Message);
 
+            // a custom profile or dovetail between coplanar panels reports an error and mitres them: the pair merges into one solid
+            foreach (var j in new Joint[] { new CustomProfileJoint(0, 0, 0, 0, true, u, true, 0, null), new ThroughDovetailJoint(0, 0, 0, 0, true, 0.0175, null) })
+            {
+                var c = Run(Models.Coplanar, j, out var cm);
+                Assert.Equal($"Shells are coplanar at edge {Shared(c).EdgeIndex}, Use Orthogonal Custom Profile joint instead.\r\nDefault miter joint is used.", cm.Single(x => x.WarningLevel == WarningLevel.Error).Text);
+                Assert.Equal(200 * 100 * 18, c.GetParts().Single().GetBrep(0, 0, 0, ref cm).Single().GetVolume(), 6);
+            }
+
             // a waffle on two parts falls back to a butt joint
             var w = Run(Models.L, new WaffleJoint(0, 0, 0), out var m);
             Assert.Contains(m, x => x.WarningLevel == WarningLevel.Warning && x.Text.StartsWith("Unable to create waffle joint at edge number " + Shared(w).EdgeIndex));
             Assert.Single(Shared(w).CrossSectionMaps);
 
             // a profile curve in the XZ plane
-            var c = new PolylineCurve(new[] { new Point3d(0, 0, 0), new Point3d(10, 0, 0), new Point3d(10, 0, 5), new Point3d(20, 0, 5), new Point3d(20, 0, 0) });
+            var xz = new PolylineCurve(new[] { new Point3d(0, 0, 0), new Point3d(10, 0, 0), new Point3d(10, 0, 5), new Point3d(20, 0, 5), new Point3d(20, 0, 0) });
             m = new Messenger();
-            Assert.Null(JointProfileSegment.CreateProfileSegment(c, 0.01, 0.5, ref m));
+            Assert.Null(JointProfileSegment.CreateProfileSegment(xz, 0.01, 0.5, ref m));
             Assert.Equal("Input curve must be in XY plane.", m.Single().Text);
 
             // fitting is not simulated for these
