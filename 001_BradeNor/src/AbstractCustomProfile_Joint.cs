@@ -660,10 +660,10 @@ namespace BradeNor
             JointProfiles = new Dictionary<int, IProfile>();
             JointProfiles.Add(left.PartIndex, p1);
             JointProfiles.Add(right.PartIndex, p2);
-            // Each profile is placed with its side transforms moved back by Extension along its
-            // own side plane's Y axis.
-            p2.TransformTo(Transform.Translation(-Extension * r.YAxis) * miteredSide2, Transform.Translation(-Extension * r.YAxis) * miteredSide2_short, Transform.Translation(-Extension * r.YAxis) * full_short2, originPlane2, s2, messenger);
-            p1.TransformTo(Transform.Translation(-Extension * l.YAxis) * miteredSide1, Transform.Translation(-Extension * l.YAxis) * miteredSide1_short, Transform.Translation(-Extension * l.YAxis) * full_short1, originPlane1, s1, messenger);
+            // Each profile's outline lies on the other part's side plane and its rails run along
+            // its own side plane's Y axis; all are moved back by Extension along that axis.
+            p2.TransformTo(Transform.Translation(-Extension * r.YAxis) * miteredSide1, Transform.Translation(-Extension * r.YAxis) * miteredSide2_short, Transform.Translation(-Extension * r.YAxis) * full_short2, originPlane2, s2, messenger);
+            p1.TransformTo(Transform.Translation(-Extension * l.YAxis) * miteredSide2, Transform.Translation(-Extension * l.YAxis) * miteredSide1_short, Transform.Translation(-Extension * l.YAxis) * full_short1, originPlane1, s1, messenger);
         }
 
         /// <summary>
