@@ -305,7 +305,8 @@ namespace BradeNor
                 Brep[] breps;
                 Curve[] curves;
 
-                if (Helpers.PlanarBrep(connector, cutterCurve, AbsoluteTolerance, out breps, out curves))
+                // Cutter first, so the side lines run on from the outline to the connector.
+                if (Helpers.PlanarBrep(cutterCurve, connector, AbsoluteTolerance, out breps, out curves))
                 {
                     extraGeoms.AddRange(breps);
                 }
