@@ -129,6 +129,67 @@ namespace BradeNor.Tests
             }
         }
 
+        // Faces of b lying in the plane where coordinate c is v: the tenon ends in the other part's outer face.
+        static int Ends(Brep b, Func<Point3d, double> c, double v) => b.Faces.Count(f =>
+        {
+            var x = f.DuplicateFace(false).GetBoundingBox(true);
+            return Math.Abs(c(x.Min) - v) < 1e-6 && Math.Abs(c(x.Max) - v) < 1e-6;
+        });
+        // Solids of the pair; together they fill the whole joint without overlap or hole.
+        static Brep[] Pair(Mesh mesh, Joint j, double volume, out Disassemble d)
+        {
+            d = Run(mesh, j, out var m);
+            var s = Solids(d, m);
+            Assert.Equal(volume, s.Sum(b => b.GetVolume()), 6);
+            return s;
+        }
+        static JointProfileSegment[] U(SegmentType a, SegmentType b) => new JointProfileSegment[] { new USegment(a, 1, 20, 0, 0, 0), new USegment(b, 1, 20, 0, 0, 0) };
+        const double LVolume = 2 * (100 * 100 * 18 + 100 * 18 * 18 / 2.0);
+
+        [Fact]
+        public void J7_CustomProfileFamily()
+        {
+            // a 20 tenon and socket, round(100 / 40) = 2 pairs from 10 to 90; the flat part runs through
+            // at the start, the upright one at the end: two tenon ends of each part in the other's outer face
+            var pn = U(SegmentType.Positive, SegmentType.Negative);
+            Disassemble d = null;
+            foreach (var j in new Joint[] { new CustomProfileJoint(0, 0, 0, 0, true, pn, true, 0, null),
+                new Hybrid_Joint(0, 0, 0, 0, true, 0.0175, pn, U(SegmentType.Negative, SegmentType.Positive), true, 0) })
+            {
+                var s = Pair(Models.L, j, LVolume, out d);
+                Assert.Equal((2, 2), (Ends(s[0], p => p.Y, -18), Ends(s[1], p => p.Z, -18)));
+                Assert.Equal(s[0].GetVolume(), s[1].GetVolume(), 6);
+            }
+            // the hybrid's geometry joins both profiles' solids
+            var h = Shared(d);
+            Assert.NotEmpty(h.GetGeoms());
+            Assert.Contains("Simulation of Hybrid Joint is not implemented!", Assert.ThrowsAny<EndoskeletonExceptions>(() => h.GetFittingSpace(0, 1)).Message);
+
+            // coplanar panels: the profile is extruded through the thickness, tenons reach 18 into the other panel
+            var o = Pair(Models.Coplanar, new OrthogonalCustomProfileJoint(0, 0, 0, 0, false, pn, true, 0, null), 2 * 100 * 100 * 18, out _);
+            Assert.Equal((118.0, 82.0, 2, 2), (Box(o[0]).Max.X, Box(o[1]).Min.X, Ends(o[0], p => p.X, 118), Ends(o[1], p => p.X, 82)));
+        }
+
+        [Fact]
+        public void J8_DovetailFamily()
+        {
+            // defaults on a 300 long L: (int)((300 - 2 x 18) / (1.5 x 18)) = 9 tails plus the closing one;
+            // the mitred form pads 1.5 x 18 at both ends and doubles the pitch for fitting: (int)(246 / 54) = 4
+            var l3 = Models.L;
+            l3.Transform(Transform.Scale(Plane.WorldXY, 3, 1, 1));
+            var t = Pair(l3, new ThroughDovetailJoint(0, 0, 0, 0, true, 0.0175, null), 3 * LVolume, out _);
+            Assert.Equal((10, 9), (Ends(t[0], p => p.Y, -18), Ends(t[1], p => p.Z, -18)));
+            var mt = Pair(l3, new MiteredThroughDovetailJoint(0, 0, 0, 0, true, 0.0175, null), 3 * LVolume, out _);
+            Assert.Equal((4, 4), (Ends(mt[0], p => p.Y, -18), Ends(mt[1], p => p.Z, -18)));
+
+            // explicit settings on the L: tails of 15 + 2 tan(0.141) spaced 15, 10 from the ends
+            var set = new DoveTailJointSetting(false, 0.141, 15, 15, 10, 0, true, false);
+            var e = Pair(Models.L, new ThroughDovetailJoint(0, 0, 0, 0, true, 0.0175, set), LVolume, out _);
+            Assert.Equal((3, 2), (Ends(e[0], p => p.Y, -18), Ends(e[1], p => p.Z, -18)));
+            var me = Pair(Models.L, new MiteredThroughDovetailJoint(0, 0, 0, 0, true, 0.0175, set), LVolume, out _);
+            Assert.Equal((3, 3), (Ends(me[0], p => p.Y, -18), Ends(me[1], p => p.Z, -18)));
+        }
+
         [Fact]
         public void J9_ProfileSegmentsFromACurve()
         {
