@@ -87,32 +87,35 @@ namespace BradeNor.Tests
             Assert.Empty(Run(Models.Corner, new OpenNode(0, 0, 30, 0), out _).Nodes[0].GetBreps());
         }
 
-        // cutTop, ortho and symmetric pick TrimOptimizer1, 1Symmetric, 2, 2Symmetric, Ortho or OrthoSymmetric.
+        // cutTop, ortho and symmetric pick TrimOptimizer1, 1Symmetric, 2, 2Symmetric, Ortho or OrthoSymmetric. The ortho
+        // optimum sits on the lower bounds (the smallest cut already clears the clash), which isValidPlane rejects, and the
+        // zero plane put in its place cuts nothing.
         [Theory]
         [InlineData(false, false, false, true)]
         [InlineData(false, false, true, true)]
-        [InlineData(true, false, false, false)]
-        [InlineData(true, false, true, false)]
+        [InlineData(true, false, false, true)]
+        [InlineData(true, false, true, true)]
         [InlineData(false, true, false, false)]
         [InlineData(false, true, true, false)]
         public void SingleTrimNodeOptimisesOnePlanePerPart(bool cutTop, bool ortho, bool symmetric, bool resolves)
         {
             var d = Run(Models.Pyramid, new SingleTrimNode(0, 0, 0, true, 0, 0.01, cutTop, ortho, symmetric), out var m);
-            Assert.DoesNotContain(m, x => x.Text == "Unable to resolve node 0");
+            Assert.Empty(m);
             if (resolves) Resolved(d);
+            else Assert.InRange(Overlap(d, 0, 2), 1500, 1550);
         }
 
         // trimTop and ortho pick TrimOptimizer1, 2 or Ortho per clashing pair.
         [Theory]
         [InlineData(false, false, true)]
-        [InlineData(true, false, false)]
+        [InlineData(true, false, true)]
         [InlineData(false, true, false)]
         public void MultiTrimNodeOptimisesEachPair(bool trimTop, bool ortho, bool resolves)
         {
             var d = Run(Models.Pyramid, new MultiTrimNode(0, 0, 0, true, 0, 0.01, trimTop, ortho), out var m);
-            Assert.DoesNotContain(m, x => x.Text == "Unable to resolve node 0");
-            if (resolves) Resolved(d);
             Assert.Empty(m);
+            if (resolves) Resolved(d);
+            else Assert.InRange(Overlap(d, 0, 2), 1500, 1550);
         }
 
         [Fact]

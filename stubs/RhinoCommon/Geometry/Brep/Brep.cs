@@ -3,11 +3,11 @@
 // and edges come from welding coincident loop points within the brep's tolerance; indices follow the face order.
 // Real on planar faces: CreatePlanarBreps (nested loops become holes), CreateFromCornerPoints, straight lofts,
 // CreateEdgeSurface, JoinBreps (along shared edges, T-junctions split, orientation made consistent), JoinNakedEdges,
-// CapPlanarHoles, MergeCoplanarFaces, MergeAllEdges, Trim by a plane (keeps the part behind it, open, one brep per
-// connected piece; none when the plane does not cut), Trim by a planar-faced brep (each face met by the cutter is
-// clipped to the region behind the cutter's trace in its plane, open traces extended past their ends; other faces
-// kept when behind the nearest cutter face; none when the cutter does not meet the brep), IsSolid, SolidOrientation,
-// Flip, GetArea, edge curves.
+// CapPlanarHoles, MergeCoplanarFaces, MergeAllEdges, Trim by a plane (keeps the part behind it, points within tolerance
+// of it lying on it; open, one brep per connected piece; none when the plane does not cut), Trim by a planar-faced
+// brep (each face met by the cutter is clipped to the region behind the cutter's trace in its plane, open traces
+// extended past their ends; other faces kept when behind the nearest cutter face; none when the cutter does not meet
+// the brep), IsSolid, SolidOrientation, Flip, GetArea, edge curves.
 // Curved input is carried as the polylines of the curve stand-in; a non-planar patch becomes a fan of triangles.
 // Plain (solid modelling not rebuilt): CreateBooleanUnion returns the largest operand, CreateBooleanDifference the
 // first operand(s), CreateBooleanIntersection only convex operands (Brep.BooleanIntersection.cs); CreateFilletEdges returns the brep unchanged; CreatePipe is a
@@ -240,6 +240,7 @@ namespace Rhino.Geometry
         public Brep[] Trim(Plane cutter, double intersectionTolerance)
         {
             double tol = intersectionTolerance;
+            double D(Point3d p) { var x = cutter.DistanceTo(p); return Math.Abs(x) <= tol ? 0 : x; }
             var d = Pts.Select(cutter.DistanceTo).ToList();
             if (!d.Any(x => x > tol) || !d.Any(x => x < -tol)) return new Brep[0];
             var r = new Brep { T = T };
@@ -248,18 +249,12 @@ namespace Rhino.Geometry
                 var fd = f.L.SelectMany(l => l).Select(cutter.DistanceTo).ToList();
                 if (fd.All(x => x <= tol)) r.F.Add(f.Dup());
                 if (fd.All(x => x <= tol) || fd.All(x => x >= -tol)) continue;
-                var pl = f.Pl; var sub = f.L.Select(l => BG.Path(pl, l));
-                double d0 = cutter.DistanceTo(pl.Origin), a = cutter.Normal * pl.XAxis, b = cutter.Normal * pl.YAxis;
-                double m = 2 * sub.Max(p => p.Max(q => Math.Max(Math.Abs(q.x), Math.Abs(q.y)))) + 1;
-                var sq = new PathD { new PointD(-m, -m), new PointD(m, -m), new PointD(m, m), new PointD(-m, m) };
-                var h = new PathD();
-                for (int i = 0; i < 4; i++)
-                {
-                    PointD p = sq[i], q = sq[(i + 1) % 4]; double fp = d0 + a * p.x + b * p.y, fq = d0 + a * q.x + b * q.y;
-                    if (fp <= 0) h.Add(p);
-                    if (fp * fq < 0) h.Add(new PointD(p.x + fp / (fp - fq) * (q.x - p.x), p.y + fp / (fp - fq) * (q.y - p.y)));
-                }
-                r.F.AddRange(Clip(f, pl, new PathsD { h }, tol));
+                // each loop cut edge by edge, with points within tol of the cutter on it, so cut faces meet whole ones there
+                var pl = f.Pl; var c = new ClipperD(6) { PreserveCollinear = true }; var t = new PolyTreeD();
+                c.AddSubject(new PathsD(f.L.Select(l => BG.Path(pl, l.SelectMany((p, k) => { var q = l[(k + 1) % l.Length]; double a = D(p), b = D(q);
+                    return (a <= 0 ? new[] { p } : new Point3d[0]).Concat(a * b < 0 ? new[] { p + a / (a - b) * (q - p) } : new Point3d[0]); })))));
+                c.Execute(ClipType.Union, FillRule.Positive, t);
+                r.F.AddRange(BG.Tree(t, pl, f.L.SelectMany(l => l).ToList(), tol));
             }
             return r.Parts(false);
         }
