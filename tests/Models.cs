@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 using Rhino.Geometry;
 
@@ -54,6 +55,17 @@ namespace BradeNor.Tests
                 for (int i = 0; i < 4; i++) m.Faces.AddFace(new MeshFace(0, 1 + i, 1 + (i + 1) % 4));
                 return m;
             }
+        }
+
+        /// <summary>
+        /// new Disassemble with 18 mm Top shells unless given; one Shell, Joint and Node per key, each
+        /// made from the prototype for that key with Create(key).
+        /// </summary>
+        public static Disassemble Build(PolygonMesh pm, Func<int, Joint> joint, Func<int, Node> node, ref Messenger msg, Shell shell = null)
+        {
+            shell ??= new Shell(0, 18, BasePlaneLocation.Top, null, Vector3d.ZAxis);
+            return new Disassemble(pm, pm.Polygons.Keys.ToDictionary(k => k, shell.Create), pm.Edges.ToDictionary(e => e.Key, e => joint(e.Key).Create(e.Key)),
+                pm.Nodes.ToDictionary(n => n.Key, n => node(n.Key).Create(n.Key)), ref msg);
         }
     }
 }

@@ -1,6 +1,6 @@
 // Replacement for Accord.Math (outside code, not served): only the members the project calls.
 // Real: a short augmented-Lagrangian loop (multiplier and penalty updates) over the bounded BFGS
-// minimiser; Converged when every constraint holds within its tolerance.
+// minimiser; Converged when the minimiser converged and every constraint holds within its tolerance.
 using System;
 using System.Collections.Generic;
 using System.Linq;

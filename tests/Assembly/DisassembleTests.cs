@@ -12,12 +12,7 @@ namespace BradeNor.Tests
         internal static Joint Butt(bool joinCoplanar = true) => new Butt_Joint(0, 0, 0, 0, joinCoplanar, 0.0175);
         internal static Disassemble Build(Mesh mesh, Joint joint, Node node, ref Messenger msg) => Build(new PolygonMesh(mesh, 0.01, 0.01), e => joint, node, ref msg);
         // 18 mm Top shells unless given; one Shell, Joint and Node per key, each made from its prototype with Create(key)
-        internal static Disassemble Build(PolygonMesh pm, Func<int, Joint> joint, Node node, ref Messenger msg, Shell shell = null)
-        {
-            shell ??= new Shell(0, 18, BasePlaneLocation.Top, null, Vector3d.ZAxis);
-            return new Disassemble(pm, pm.Polygons.Keys.ToDictionary(k => k, shell.Create), pm.Edges.ToDictionary(e => e.Key, e => joint(e.Key).Create(e.Key)),
-                pm.Nodes.ToDictionary(n => n.Key, n => node.Create(n.Key)), ref msg);
-        }
+        internal static Disassemble Build(PolygonMesh pm, Func<int, Joint> joint, Node node, ref Messenger msg, Shell shell = null) => Models.Build(pm, joint, n => node, ref msg, shell);
         internal static Disassemble L(ref Messenger msg) { var d = Build(Models.L, Butt(), new CoarseNode(0, 0, 0, true, 0), ref msg); d.DisAssemble(); return d; }
         internal static Brep Solid(Part p, ref Messenger msg) => Assert.Single(p.GetBrep(0, 0, 0, ref msg));
         static void Box(Brep b, double x0, double y0, double z0, double x1, double y1, double z1)

@@ -11,11 +11,8 @@ namespace BradeNor.Tests
         // D1 + D2 with 18 mm Top shells, one joint per edge from the prototype and a NullNode per vertex.
         static Disassemble Disassembled(Mesh mesh, Joint joint)
         {
-            var pm = new PolygonMesh(mesh, 0.01, 0.01);
-            var shell = new Shell(0, 18, BasePlaneLocation.Top, null, Vector3d.ZAxis);
             var msg = new Messenger();
-            var d = new Disassemble(pm, pm.Polygons.Keys.ToDictionary(k => k, shell.Create), pm.Edges.ToDictionary(e => e.Key, e => joint.Create(e.Key)),
-                pm.Nodes.ToDictionary(n => n.Key, n => (Node)new NullNode(n.Key, 0)), ref msg);
+            var d = Models.Build(new PolygonMesh(mesh, 0.01, 0.01), e => joint, n => new NullNode(n, 0), ref msg);
             d.DisAssemble();
             return d;
         }

@@ -13,11 +13,8 @@ namespace BradeNor.Tests
         static Disassemble Run(Mesh mesh, Func<int, Line, Joint> joint, out Messenger msg)
         {
             var pm = new PolygonMesh(mesh, 0.01, 0.01);
-            var shell = new Shell(0, 18, BasePlaneLocation.Top, null, Vector3d.ZAxis);
             msg = new Messenger();
-            var d = new Disassemble(pm, pm.Polygons.Keys.ToDictionary(k => k, shell.Create),
-                pm.Edges.ToDictionary(e => e.Key, e => joint(pm.PartCount(e.Key), pm.EdgeLine(e.Key)).Create(e.Key)),
-                pm.Nodes.ToDictionary(n => n.Key, n => new NullNode(0, 0).Create(n.Key)), ref msg);
+            var d = Models.Build(pm, e => joint(pm.PartCount(e), pm.EdgeLine(e)), n => new NullNode(0, 0), ref msg);
             d.DisAssemble();
             return d;
         }

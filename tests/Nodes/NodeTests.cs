@@ -14,12 +14,9 @@ namespace BradeNor.Tests
     {
         static Disassemble Run(Mesh mesh, Node node, out Messenger m)
         {
-            var pm = new PolygonMesh(mesh, 0.01, 0.01);
-            var shell = new Shell(0, 18, BasePlaneLocation.Top, null, Vector3d.ZAxis);
             var joint = new Butt_Joint(0, 0, 0, 0, true, 0.0175);
             m = new Messenger();
-            var d = new Disassemble(pm, pm.Polygons.Keys.ToDictionary(k => k, k => shell.Create(k)), pm.Edges.ToDictionary(e => e.Key, e => joint.Create(e.Key)),
-                pm.Nodes.ToDictionary(n => n.Key, n => n.Key == 0 ? node.Create(0) : new NullNode(n.Key, 0)), ref m);
+            var d = Models.Build(new PolygonMesh(mesh, 0.01, 0.01), e => joint, n => n == 0 ? node : new NullNode(n, 0), ref m);
             d.DisAssemble();
             return d;
         }
