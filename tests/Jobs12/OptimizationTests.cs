@@ -44,9 +44,8 @@ namespace BradeNor.Tests
             o = Warped();
             int steps = 0;
             o.Progress += (s, e) => steps++;
-            // Without stiffness: with it the fixed vertex keeps a force it cannot follow, so the
-            // largest step never drops to the tolerance.
-            Assert.True(o.ForceBasedSolver(1e-4, 1000, 1, 0, 0.5, 0));
+            // With stiffness the fixed vertex keeps a force it cannot follow; only real moves count.
+            Assert.True(o.ForceBasedSolver(1e-4, 1000, 1, 0.1, 0.5, 0));
             Assert.InRange(Warp(o.M), 0, 100);
             Assert.InRange(steps, 1, 999);
             KeepsConstraints(o.M);

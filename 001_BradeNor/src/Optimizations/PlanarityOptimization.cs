@@ -184,10 +184,12 @@ namespace BradeNor.Optimizations
                 for (var j = 0; j < vCount; j++)
                 {
                     var delta = (forcePlanarity[j] + forceStiffness[j] + forceEdge[j]) * coolingFactor;
-                    if (delta.Length > maxDelta) maxDelta = delta.Length;
                     // Each constrain projects the step onto its own line or plane, so the real
-                    // move can be shorter than the reported delta.
-                    _polyMesh.Constrains[_polyMesh.PolyToMesh[j]].Translate(delta);
+                    // move, which is what is measured, can be shorter than delta.
+                    var c = _polyMesh.Constrains[_polyMesh.PolyToMesh[j]];
+                    var p = c.MeshPoint;
+                    c.Translate(delta);
+                    maxDelta = System.Math.Max(maxDelta, p.DistanceTo(c.MeshPoint));
                 }
                 i++;
 
