@@ -651,8 +651,8 @@ namespace BradeNor
             Transform miteredSide2_short = (Transform.ChangeBasis(r, Plane.WorldXY) * Transform.Scale(Plane.WorldXY, 1, lp + Extension, 1));
 
             Plane jointPlane = new Plane(l.Origin, JointDirection, vec);
-            var originPlane1 = new Plane(ordigin - s1 * l.YAxis, vec, Vector3d.CrossProduct(vec, l.YAxis));
-            var originPlane2 = new Plane(ordigin - s2 * r.YAxis, vec, Vector3d.CrossProduct(vec, r.YAxis));
+            var originPlane1 = new Plane(ordigin + s1 * l.YAxis, vec, Vector3d.CrossProduct(vec, l.YAxis));
+            var originPlane2 = new Plane(ordigin + s2 * r.YAxis, vec, Vector3d.CrossProduct(vec, r.YAxis));
 
             Transform full_short1 = (Transform.ChangeBasis(jointPlane.CopyAndMove(s1 * l.YAxis), Plane.WorldXY) * Transform.Scale(Plane.WorldXY, 1, vec.Length, 1));
             Transform full_short2 = (Transform.ChangeBasis(jointPlane.CopyAndMove(s2 * r.YAxis), Plane.WorldXY) * Transform.Scale(Plane.WorldXY, 1, vec.Length, 1));

@@ -585,6 +585,9 @@ namespace BradeNor
             List<Brep> breps = new List<Brep>();
             breps.AddRange(LeftFace);
             breps.AddRange(RightFace);
+            // The front face lies on the part's face between the rails; the cutter crosses it
+            // when the rails start beyond the cutter (extension or gap).
+            if (FrontFace != null) breps.AddRange(FrontFace);
             // A full-height positive segment whose middle has at most one piece has no back face,
             // matching IsFullHeight.
             if (!(SegmentType == SegmentType.Positive
