@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Rhino.Geometry;
+using Rhino.Geometry.Intersect;
 using Xunit;
 
 namespace BradeNor.Tests
@@ -9,16 +10,16 @@ namespace BradeNor.Tests
     /// <summary>Jobs J1-J9: each joint type through Disassemble and DisAssemble on the model it is made for.</summary>
     public class JointTests
     {
-        // Runs the pipeline with 18 thick Top shells, NullNodes and joint(partCount, edge line) per edge (Create(key) each).
-        static Disassemble Run(Mesh mesh, Func<int, Line, Joint> joint, out Messenger msg)
+        // Runs the pipeline with 18 thick Top shells, NullNodes (vertex offset given) and joint(partCount, edge line) per edge (Create(key) each).
+        static Disassemble Run(Mesh mesh, Func<int, Line, Joint> joint, out Messenger msg, double offset = 0)
         {
             var pm = new PolygonMesh(mesh, 0.01, 0.01);
             msg = new Messenger();
-            var d = Models.Build(pm, e => joint(pm.PartCount(e), pm.EdgeLine(e)), n => new NullNode(0, 0), ref msg);
+            var d = Models.Build(pm, e => joint(pm.PartCount(e), pm.EdgeLine(e)), n => new NullNode(0, offset), ref msg);
             d.DisAssemble();
             return d;
         }
-        static Disassemble Run(Mesh mesh, Joint proto, out Messenger msg) => Run(mesh, (n, l) => proto, out msg);
+        static Disassemble Run(Mesh mesh, Joint proto, out Messenger msg, double offset = 0) => Run(mesh, (n, l) => proto, out msg, offset);
         static Joint Shared(Disassemble d) => d.Joints.Values.Single(j => j.PartCount > 1);
         // The parts' single solids by part index; asserts every part closes and nothing reports an error.
         static Brep[] Solids(Disassemble d, Messenger msg)
@@ -140,6 +141,15 @@ namespace BradeNor.Tests
             Assert.Equal(volume, s.Sum(b => b.GetVolume()), 6);
             return s;
         }
+        // Solids of the pair with a gap: closed, and they neither cross nor touch (no intersection curves).
+        static Brep[] Apart(Mesh mesh, Joint j)
+        {
+            var d = Run(mesh, j, out var m);
+            var s = Solids(d, m);
+            Intersection.BrepBrep(s[0], s[1], 0.01, out var c, out _);
+            Assert.Empty(c);
+            return s;
+        }
         static JointProfileSegment[] U(SegmentType a, SegmentType b) => new JointProfileSegment[] { new USegment(a, 1, 20, 0, 0, 0), new USegment(b, 1, 20, 0, 0, 0) };
         const double LVolume = 2 * (100 * 100 * 18 + 100 * 18 * 18 / 2.0);
 
@@ -165,6 +175,12 @@ namespace BradeNor.Tests
             // coplanar panels: the profile is extruded through the thickness, tenons reach 18 into the other panel
             var o = Pair(Models.Coplanar, new OrthogonalCustomProfileJoint(0, 0, 0, 0, false, pn, true, 0, null), 2 * 100 * 100 * 18, out _);
             Assert.Equal((118.0, 82.0, 2, 2), (Box(o[0]).Max.X, Box(o[1]).Min.X, Ends(o[0], p => p.X, 118), Ends(o[1], p => p.X, 82)));
+
+            // gap 1, extension 2 on the L: the tenons stand 2 out of the other part, and each socket floor lies 0.5
+            // behind the inner face of the part whose tenon enters it
+            var g = Apart(Models.L, new CustomProfileJoint(0, 0, 1, 2, true, pn, true, 0, null));
+            Assert.Equal((2, 2, 2, 2), (Ends(g[0], p => p.Y, -20), Ends(g[1], p => p.Z, -20), Ends(g[0], p => p.Y, 0.5), Ends(g[1], p => p.Z, 0.5)));
+            Assert.Equal(g[0].GetVolume(), g[1].GetVolume(), 6);
         }
 
         [Fact]
@@ -185,6 +201,12 @@ namespace BradeNor.Tests
             Assert.Equal((3, 2), (Ends(e[0], p => p.Y, -18), Ends(e[1], p => p.Z, -18)));
             var me = Pair(Models.L, new MiteredThroughDovetailJoint(0, 0, 0, 0, true, 0.0175, set), LVolume, out _);
             Assert.Equal((3, 3), (Ends(me[0], p => p.Y, -18), Ends(me[1], p => p.Z, -18)));
+
+            // gap 1 on the 300 long L: the same tails, each in a socket whose floor lies 0.5 behind the other part's inner face
+            var gt = Apart(l3, new ThroughDovetailJoint(0, 0, 1, 0, true, 0.0175, null));
+            Assert.Equal((10, 9, 9, 10), (Ends(gt[0], p => p.Y, -18), Ends(gt[1], p => p.Z, -18), Ends(gt[0], p => p.Y, 0.5), Ends(gt[1], p => p.Z, 0.5)));
+            var gm = Apart(l3, new MiteredThroughDovetailJoint(0, 0, 1, 0, true, 0.0175, null));
+            Assert.Equal((4, 4, 4, 4), (Ends(gm[0], p => p.Y, -18), Ends(gm[1], p => p.Z, -18), Ends(gm[0], p => p.Y, 0.5), Ends(gm[1], p => p.Z, 0.5)));
         }
 
         [Fact]
@@ -219,6 +241,13 @@ namespace BradeNor.Tests
             var w = Run(Models.L, new WaffleJoint(0, 0, 0), out var m);
             Assert.Contains(m, x => x.WarningLevel == WarningLevel.Warning && x.Text.StartsWith("Unable to create waffle joint at edge number " + Shared(w).EdgeIndex));
             Assert.Single(Shared(w).CrossSectionMaps);
+
+            // spacing 20 on the T's 100 long edge with vertex offsets 25: the start offset drops the first finger, the
+            // three-part cycle restarts at the fourth, and only two fit before the end offset, so the joint warns and
+            // stays a plain butt (the flat pair runs through)
+            var f = Run(Models.T, new FingerJoint(0, 0, 0, 0, true, 0.0175, 0, 20, true), out m, 25);
+            Assert.Contains(m, x => x.WarningLevel == WarningLevel.Warning && x.Text == "The spacing of finger joint is too large at joint " + Shared(f).EdgeIndex);
+            Assert.Equal(new[] { 200 * 100 * 18.0, 100 * 100 * 18.0 }, f.GetParts().OrderBy(p => p.PartIndex).Select(p => Math.Round(p.GetBrep(0, 0, 0, ref m).Single().GetVolume(), 6)));
 
             // a profile curve in the XZ plane
             var xz = new PolylineCurve(new[] { new Point3d(0, 0, 0), new Point3d(10, 0, 0), new Point3d(10, 0, 5), new Point3d(20, 0, 5), new Point3d(20, 0, 0) });
