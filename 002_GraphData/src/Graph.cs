@@ -852,10 +852,9 @@ namespace GraphData
 
 				if (!edge.IsNode1(node) && !edge.IsNode2(node))
 					return false;
-				// This check tests node, not prev, against Node2, so the link to the previous node
-				// is checked only through Node1.
-				if (!edge.IsNode1(prev) && !edge.IsNode2(node))
+				if (!edge.IsNode1(prev) && !edge.IsNode2(prev))
 					return false;
+				prev = node;
 			}
 			return true;
 		}
