@@ -231,7 +231,7 @@ namespace GraphData
                         ProcessFailed?.Invoke(this, new EventArgs());
                         // Rolls back every step added after the current one, clearing their
                         // visited marks. The current step itself is also removed and unmarked, so
-                        // the walk resumes from the step before it.
+                        // the walk resumes from the step before it, or ends when it was the start.
                         int failsafeNode = _currentStep.Value.Key;
                         int visitedNode;
                         do
@@ -242,6 +242,8 @@ namespace GraphData
 
                         } while (!(failsafeNode == visitedNode));
                         _currentStep = Steps.Last;
+                        if (_currentStep == null)
+                            break;
                     }
 
                 }

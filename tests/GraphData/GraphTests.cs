@@ -44,6 +44,18 @@ namespace BradeNor.Tests
         }
 
         [Fact]
+        public void ExplorerEndsWhenRollbackRemovesStart()
+        {
+            var explorer = new GraphExplorer<string, int>(Pentagon(out var n));
+            int failed = 0;
+            explorer.ProcessFailed += (s, e) => failed++;
+            explorer.Begin(n[0]);
+            explorer.Explore(node => node.Key != n[3].Key);
+            Assert.Equal(3, failed);
+            Assert.Empty(explorer.Explored);
+        }
+
+        [Fact]
         public void BuildAndEditGraph()
         {
             var g = Square(out var n);
