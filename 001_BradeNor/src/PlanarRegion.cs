@@ -500,9 +500,9 @@ public class PlanarRegion
 
         if (region1.Intersect(region2, ref direction, out var lines))
         {
-            // The note is added when AreRegionsFeasible returns true. GetIntersetions indexes
-            // vectors[0], so it throws if neither plane cuts the other surface.
-            if (AreRegionsFeasible(GetIntersetions(region1, region2, direction, intersectionTolerance)))
+            // GetIntersetions indexes vectors[0], so it throws if neither plane cuts the other
+            // surface.
+            if (!AreRegionsFeasible(GetIntersetions(region1, region2, direction, intersectionTolerance)))
                 message += string.Format("Note : you may not be able to put together the Region {0} and {1}.\r\n", region1.Id, region2.Id);
             
             foreach (var line in lines)

@@ -15,7 +15,7 @@ namespace BradeNor.Tests
             PlanarRegion.CreateSlits(r1, r2, 10, Vector3d.XAxis, 0, 0.01, ref msg);
             r1.CutWithSlits(ref msg);
             r2.CutWithSlits(ref msg);
-            Assert.DoesNotContain("Unable", msg);
+            Assert.Empty(msg); // no failure and, for this ordinary crossing, no assembly note
             // one 10 x 50 notch each, from opposite ends, meeting at the centre
             foreach (var (r, open) in new[] { (r1, 1), (r2, -1) })
             {
