@@ -61,7 +61,6 @@ namespace BradeNor
             _ = _mesh.TopologyVertices.SortEdges(_vertIndex);
             int[] connectedVertices = _mesh.TopologyVertices.ConnectedTopologyVertices(_vertIndex);
             int count = connectedVertices.Length;
-            var normal = (Rhino.Geometry.Vector3d)_mesh.Normals[_vertIndex];
             var vertPoint = (Rhino.Geometry.Point3d)_mesh.Vertices[_vertIndex];
             double sum = 0;
             for (int i = 0; i < count; i++)
@@ -72,9 +71,8 @@ namespace BradeNor
 
                 var v1 = (Rhino.Geometry.Point3d)_mesh.Vertices[connectedVertices[i]] - vertPoint;
                 var v2 = (Rhino.Geometry.Point3d)_mesh.Vertices[connectedVertices[j]] - vertPoint;
-                double ang = Rhino.Geometry.Vector3d.VectorAngle(v1, v2, normal);
+                double ang = Rhino.Geometry.Vector3d.VectorAngle(v1, v2);
 
-                // Signed angles about the normal can be negative, so the absolute value is summed.
                 sum += Math.Abs(ang);
             }
 

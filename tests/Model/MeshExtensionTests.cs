@@ -51,8 +51,8 @@ namespace BradeNor.Tests
             Assert.False(m.IsBoundaryVertex(o));
             Assert.True(m.IsBoundaryVertex(Vert(m, 0, 0, 100)));
             Assert.False(m.IsEdgeFlat(ex, 0.01));
-            // three right angles seen along the corner's normal: 3 x 120 degrees
-            Assert.Equal(2 * Math.PI, m.GetVertexAngle(o), 6);
+            // three right angles: 3 x 90 degrees
+            Assert.Equal(1.5 * Math.PI, m.GetVertexAngle(o), 6);
             Assert.Equal(new[] { ex, ey, ez }.OrderBy(i => i), m.GetPetalEdges(o).OrderBy(i => i));
             // faces: 0 bottom, 1 front, 2 right, 3 back, 4 left
             Assert.Equal(new[] { 0, 1, 4 }, m.GetPetalFaces(o).OrderBy(i => i));
