@@ -187,8 +187,8 @@ namespace BradeNor
             // gives 3 planes at 0, 12.5 and 25, so the real spacing never exceeds the maximum.
             var segmentCount = 1 + (int)Math.Floor(effectiveHeight / _maxSpacing);
             if (segmentCount == 0) return null;
-            // With a height below maxSpacing the count is 1, and this divides by zero.
-            var averageHeightOfSegments = effectiveHeight / (segmentCount - 1);
+            // With a height below maxSpacing the count is 1: one plane, at the start offset.
+            var averageHeightOfSegments = effectiveHeight / Math.Max(segmentCount - 1, 1);
 
             // generate the height at which planes are generated as an array of double values
             double[] layerHeights = new double[segmentCount];

@@ -22,6 +22,14 @@ namespace BradeNor.Tests
         }
 
         [Fact]
+        public void OnePlaneBelowTheSpacing()
+        {
+            // 100 high less the offset 10, under the spacing 120: one plane at the start offset
+            var one = new Slicer(new PolygonMesh(Models.L, 0.01, 0.01), Plane.WorldXY, 120, 0, 0, 1).GenerateSlicers(10, 0, new Messenger());
+            Assert.Equal(10, Assert.Single(one).Origin.Z, 9);
+        }
+
+        [Fact]
         public void OffsetsAndFailedOptimisation()
         {
             var msg = new Messenger();
