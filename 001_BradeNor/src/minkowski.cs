@@ -271,13 +271,13 @@ namespace BradeNor
                                                                Pedg_dirs[cur_state_p],
                                                                Qedg_dirs[prev_state],
                                                                Qedg_dirs[next_state_p])
-                                                    || (Pedg_dirs[cur_state_p] == Qedg_dirs[next_state_p])
+                                                    || (someHelpers.Compare_angle_with_x_axis_2(Pedg_dirs[cur_state_p], Qedg_dirs[next_state_p]) == ComparisonResult.EQUAL)
                                                             ))
                             || (!(partition != 0) && (someHelpers.Counterclockwise_in_between_2(
                                                                 Qedg_dirs[next_state_p],
                                                                 Pedg_dirs[prev_state],
                                                                 Pedg_dirs[cur_state_p])
-                                                        || (Qedg_dirs[next_state_p] == Pedg_dirs[prev_state])
+                                                        || (someHelpers.Compare_angle_with_x_axis_2(Qedg_dirs[next_state_p], Pedg_dirs[prev_state]) == ComparisonResult.EQUAL)
                                                         )))
                         {
                             state_queue.Enqueue(new Tuple<int, int>(state_p, state_q));

@@ -30,6 +30,21 @@ namespace BradeNor.Tests
             Assert.Empty(segments);
         }
 
+        static Polyline Outline(params double[] c) => new Polyline(Enumerable.Range(0, c.Length / 2 + 1).Select(i => new Point3d(c[2 * i % c.Length], c[(2 * i + 1) % c.Length], 0)));
+
+        [Fact]
+        public void ReducedConvolutionOfLAndSquare()
+        {
+            // L 4 x 4, arms 2 wide, plus the unit square: the L 5 x 5 with arms 3 wide (boundary 20)
+            minkowski.build_reduced_convolution(Outline(0, 0, 4, 0, 4, 2, 2, 2, 2, 4, 0, 4), Square, out var segments);
+            Func<Point3d, bool> inSum = p => Math.Min(p.X, p.Y) > -1e-9 && Math.Max(p.X, p.Y) < 5 + 1e-9 && Math.Min(p.X, p.Y) < 3 + 1e-9;
+            Assert.All(segments, s => Assert.True(inSum(s.From) && inSum(s.To) && inSum(0.5 * (s.From + s.To)), s.ToString()));
+            var sum = Outline(0, 0, 5, 0, 5, 3, 3, 3, 3, 5, 0, 5);
+            foreach (var e in sum.GetSegments())
+                for (double t = 0.05; t < 1; t += 0.1)
+                    Assert.Contains(segments, s => s.DistanceTo(e.PointAt(t), true) < 1e-9);
+        }
+
         [Fact]
         public void VectorTests()
         {
