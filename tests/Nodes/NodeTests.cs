@@ -12,11 +12,11 @@ namespace BradeNor.Tests
     /// </summary>
     public class NodeTests
     {
-        static Disassemble Run(Mesh mesh, Node node, out Messenger m)
+        static Disassemble Run(Mesh mesh, Node node, out Messenger m, Shell shell = null)
         {
             var joint = new Butt_Joint(0, 0, 0, 0, true, 0.0175);
             m = new Messenger();
-            var d = Models.Build(new PolygonMesh(mesh, 0.01, 0.01), e => joint, n => n == 0 ? node : new NullNode(n, 0), ref m);
+            var d = Models.Build(new PolygonMesh(mesh, 0.01, 0.01), e => joint, n => n == 0 ? node : new NullNode(n, 0), ref m, shell);
             d.DisAssemble();
             return d;
         }
@@ -125,6 +125,16 @@ namespace BradeNor.Tests
             double c1 = System.Math.Cos(System.Math.Acos(a.Vector1 * a.Vector2) / 2) / 2, c2 = System.Math.Cos(System.Math.Acos(b.Vector1 * b.Vector2) / 2) / 2;
             Assert.True(-(a.Vector1 * n) >= c1 - 1e-3 && -(a.Vector2 * n) >= c1 - 1e-3);
             Assert.True(b.Vector1 * n >= c2 - 1e-3 && b.Vector2 * n >= c2 - 1e-3);
+        }
+
+        // With the material outside the corner (Bottom shells) the plane sits on the plates' outer corner.
+        [Fact]
+        public void NodePlaneGoesThroughTheCornerFarthestAlongTheVertexNormal()
+        {
+            var n = Run(Models.Corner, new NullNode(0, 0), out _, new Shell(0, 18, BasePlaneLocation.Bottom, null, Vector3d.ZAxis)).Nodes[0];
+            var plane = n.GetNodePlane();
+            Assert.True(plane.Origin.EpsilonEquals(new Point3d(-18, -18, -18), 1e-6));
+            Assert.Equal(1, plane.Normal * n.VertexNormal, 9);
         }
 
         [Fact]
