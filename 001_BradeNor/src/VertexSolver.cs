@@ -1090,7 +1090,7 @@ namespace BradeNor
         {
             Brep b = Form;
 
-            return null;
+            return b?.Faces;
         }
 
         public void SetJointPlane(Joint joint1, Joint joint2)

@@ -89,11 +89,11 @@ namespace BradeNor.Tests
             Assert.Equal(0, cut1.PointAtStart.Z, 6);
             Assert.Equal(0, cut1.PointAtEnd.Z, 6);
 
-            // coarse nodes make no extra breps; VertexSolver.GetNewFaces returns null, so no node surfaces
+            // coarse nodes make no extra breps; a node's surfaces are the two side faces of the corner piece
             foreach (var n in d.Nodes.Values)
             {
                 Assert.Empty(n.GetBreps());
-                Assert.Null(n.GetSurfaces(n.Solvers.Keys.First(), ref text));
+                Assert.Equal(2, n.GetSurfaces(n.Solvers.Keys.First(), ref text).Count);
             }
             Assert.Empty(msg);
         }

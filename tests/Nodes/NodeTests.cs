@@ -137,6 +137,16 @@ namespace BradeNor.Tests
             Assert.Equal(1, plane.Normal * n.VertexNormal, 9);
         }
 
+        // Build takes the caps off each corner piece and leaves its two side faces, 1 (1% of the 100 edge) by 18.
+        [Fact]
+        public void NodeSurfacesAreTheFacesOfEachCornerPiece()
+        {
+            var n = Run(Models.Corner, new NullNode(0, 0), out _).Nodes[0];
+            string text = "";
+            Assert.All(n.Solvers.Keys, k => Assert.Equal(new[] { 18.0, 18.0 }, n.GetSurfaces(k, ref text).Select(s => System.Math.Round(s.ToBrep().GetArea(0.01, 0.01), 6))));
+            Assert.Equal("", text);
+        }
+
         [Fact]
         public void NegativeVertexOffsetIsClampedLikeZero()
         {
