@@ -101,9 +101,8 @@ namespace BradeNor
                 _radius = FindOpeningSize(messages); //this is not error prone
             }
 
-             // With three panels and no interference, the found radius stays 0 and no trim is
-             // applied.
-             if(Solvers.Count == 3 && _radius == 0)
+             // With no interference, the found radius stays 0 and no trim is applied.
+             if(_radius == 0)
                 return;
 
             //cut all the non-reflex angles

@@ -84,6 +84,15 @@ namespace BradeNor.Tests
             Assert.Empty(Run(Models.Corner, new OpenNode(0, 0, 30, 0), out _).Nodes[0].GetBreps());
         }
 
+        // FindOpeningSize finds 0 at the four-panel apex: no cut through the vertex, every part closes as with NullNode.
+        [Fact]
+        public void OpenNodeWithNoOpeningFoundLeavesTheApexUncut()
+        {
+            var d = Run(Models.Pyramid, new OpenNode(0, 0, 20, 0), out _);
+            for (int p = 0; p < 4; p++)
+                Assert.Equal(Volume(Apex, p), Volume(d, p), 3);
+        }
+
         // cutTop, ortho and symmetric pick TrimOptimizer1, 1Symmetric, 2, 2Symmetric, Ortho or OrthoSymmetric. The ortho
         // optimum sits on the lower bounds (the smallest cut already clears the clash), which isValidPlane rejects, and the
         // zero plane put in its place cuts nothing.
