@@ -44,8 +44,8 @@ namespace BradeNor
             //the net, it should not be drawn.
             if (Normal.Equals(Vector3d.Zero))
                 return new Brep[0];
-            // A zero radius means no opening was required or none could be found.
-            if (_radius == 0)
+            // No cut plane means no opening was made: none was required or none could be found.
+            if (_planes.Count == 0)
                 return new Brep[0];
             if (_length < AbsoluteTolerance)
                 return new Brep[0];

@@ -84,6 +84,13 @@ namespace BradeNor.Tests
             Assert.Empty(Run(Models.Corner, new OpenNode(0, 0, 30, 0), out _).Nodes[0].GetBreps());
         }
 
+        // Two convex panels need no opening, so Resolve cuts nothing and there is no guide either.
+        [Fact]
+        public void OpenNodeGivesNoGuideWhereItMadeNoOpening()
+        {
+            Assert.Empty(Run(Models.L, new OpenNode(0, 15, 30, 0), out _).Nodes[0].GetBreps());
+        }
+
         // FindOpeningSize finds 0 at the four-panel apex: no cut through the vertex, every part closes as with NullNode.
         [Fact]
         public void OpenNodeWithNoOpeningFoundLeavesTheApexUncut()
