@@ -44,8 +44,8 @@ namespace BradeNor
             //the net, it should not be drawn.
             if (Normal.Equals(Vector3d.Zero))
                 return new Brep[0];
-            // A zero radius means no opening was required or none could be found.
-            if (_radius == 0)
+            // No cut plane means no opening was made: none was required or none could be found.
+            if (_planes.Count == 0)
                 return new Brep[0];
             if (_length < AbsoluteTolerance)
                 return new Brep[0];
@@ -101,9 +101,8 @@ namespace BradeNor
                 _radius = FindOpeningSize(messages); //this is not error prone
             }
 
-             // With three panels and no interference, the found radius stays 0 and no trim is
-             // applied.
-             if(Solvers.Count == 3 && _radius == 0)
+             // With no interference, the found radius stays 0 and no trim is applied.
+             if(_radius == 0)
                 return;
 
             //cut all the non-reflex angles

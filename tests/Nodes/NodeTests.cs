@@ -12,11 +12,11 @@ namespace BradeNor.Tests
     /// </summary>
     public class NodeTests
     {
-        static Disassemble Run(Mesh mesh, Node node, out Messenger m)
+        static Disassemble Run(Mesh mesh, Node node, out Messenger m, Shell shell = null)
         {
             var joint = new Butt_Joint(0, 0, 0, 0, true, 0.0175);
             m = new Messenger();
-            var d = Models.Build(new PolygonMesh(mesh, 0.01, 0.01), e => joint, n => n == 0 ? node : new NullNode(n, 0), ref m);
+            var d = Models.Build(new PolygonMesh(mesh, 0.01, 0.01), e => joint, n => n == 0 ? node : new NullNode(n, 0), ref m, shell);
             d.DisAssemble();
             return d;
         }
@@ -84,6 +84,22 @@ namespace BradeNor.Tests
             Assert.Empty(Run(Models.Corner, new OpenNode(0, 0, 30, 0), out _).Nodes[0].GetBreps());
         }
 
+        // Two convex panels need no opening, so Resolve cuts nothing and there is no guide either.
+        [Fact]
+        public void OpenNodeGivesNoGuideWhereItMadeNoOpening()
+        {
+            Assert.Empty(Run(Models.L, new OpenNode(0, 15, 30, 0), out _).Nodes[0].GetBreps());
+        }
+
+        // FindOpeningSize finds 0 at the four-panel apex: no cut through the vertex, every part closes as with NullNode.
+        [Fact]
+        public void OpenNodeWithNoOpeningFoundLeavesTheApexUncut()
+        {
+            var d = Run(Models.Pyramid, new OpenNode(0, 0, 20, 0), out _);
+            for (int p = 0; p < 4; p++)
+                Assert.Equal(Volume(Apex, p), Volume(d, p), 3);
+        }
+
         // cutTop, ortho and symmetric pick TrimOptimizer1, 1Symmetric, 2, 2Symmetric, Ortho or OrthoSymmetric. The ortho
         // optimum sits on the lower bounds (the smallest cut already clears the clash), which isValidPlane rejects, and the
         // zero plane put in its place cuts nothing.
@@ -125,6 +141,26 @@ namespace BradeNor.Tests
             double c1 = System.Math.Cos(System.Math.Acos(a.Vector1 * a.Vector2) / 2) / 2, c2 = System.Math.Cos(System.Math.Acos(b.Vector1 * b.Vector2) / 2) / 2;
             Assert.True(-(a.Vector1 * n) >= c1 - 1e-3 && -(a.Vector2 * n) >= c1 - 1e-3);
             Assert.True(b.Vector1 * n >= c2 - 1e-3 && b.Vector2 * n >= c2 - 1e-3);
+        }
+
+        // With the material outside the corner (Bottom shells) the plane sits on the plates' outer corner.
+        [Fact]
+        public void NodePlaneGoesThroughTheCornerFarthestAlongTheVertexNormal()
+        {
+            var n = Run(Models.Corner, new NullNode(0, 0), out _, new Shell(0, 18, BasePlaneLocation.Bottom, null, Vector3d.ZAxis)).Nodes[0];
+            var plane = n.GetNodePlane();
+            Assert.True(plane.Origin.EpsilonEquals(new Point3d(-18, -18, -18), 1e-6));
+            Assert.Equal(1, plane.Normal * n.VertexNormal, 9);
+        }
+
+        // Build takes the caps off each corner piece and leaves its two side faces, 1 (1% of the 100 edge) by 18.
+        [Fact]
+        public void NodeSurfacesAreTheFacesOfEachCornerPiece()
+        {
+            var n = Run(Models.Corner, new NullNode(0, 0), out _).Nodes[0];
+            string text = "";
+            Assert.All(n.Solvers.Keys, k => Assert.Equal(new[] { 18.0, 18.0 }, n.GetSurfaces(k, ref text).Select(s => System.Math.Round(s.ToBrep().GetArea(0.01, 0.01), 6))));
+            Assert.Equal("", text);
         }
 
         [Fact]
