@@ -59,9 +59,9 @@ namespace BradeNor
                 return new Brep[0];
             }
             Brep key = extrusions[0];
-            // Places the profile's first vertex at KeyPoint, then shifts back along the offset to
-            // centre the key on the slot.
-            key.Translate(KeyPoint - KeyProfile[0] - offset*_thickness/2 );
+            // The profile already sits at KeyPoint (Populate moves it with the V); shifts back half
+            // the offset to centre the key on the slot.
+            key.Translate(-offset/2);
 
             Brep[] allKeys = new Brep[KeyPoints.Count];
             for (int i = 0; i < allKeys.Length; i++)
@@ -184,7 +184,9 @@ namespace BradeNor
             
             // Direction is pointing towards joining curve
             // we want the start of half v sthape
-            HalfVshape.Transform(Transform.Translation(start.ClosestPoint(HalfVshape.First) - HalfVshape.First));
+            var toStart = Transform.Translation(start.ClosestPoint(HalfVshape.First) - HalfVshape.First);
+            HalfVshape.Transform(toStart);
+            KeyProfile.Transform(toStart);
 
             var startPoint = HalfVshape.First;
             KeyPoint = HalfVshape.First;

@@ -83,8 +83,11 @@ namespace BradeNor.Tests
             L(new ButtRubJoint(0, 0, 0, true, 10), out var rd);
             Assert.Equal(2, Shared(rd).GetGeoms().Length);
             Assert.Single(Shared(rd).GetGeoms().OfType<Brep>(), b => b.IsSolid);
-            L(new KeyedMiterJoint(0, 0, 0, true, 5, 10, 3, 10, 30, true), out var kd);
-            Assert.Equal(2, Shared(kd).GetGeoms().Cast<Brep>().Count(k => k.IsSolid));
+            var ks = L(new KeyedMiterJoint(0, 0, 0, true, 5, 10, 3, 10, 30, true), out var kd);
+            var keys = Shared(kd).GetGeoms().Cast<Brep>().ToArray();
+            Assert.Equal(2, keys.Count(k => k.IsSolid));
+            // each key fills its slot: between the slot's walls in both parts, as deep as the slot (depth 5)
+            Assert.All(keys, k => Assert.True(ks.All(p => Ends(p, q => q.X, Box(k).Min.X) == 1 && Ends(p, q => q.X, Box(k).Max.X) == 1) && Box(k).Min.Z == -5));
             L(new SpliendMiterJoint(0, 0, 0, true, 5, 3), out var sd);
             Assert.True(((Brep)Shared(sd).GetGeoms().Single()).IsSolid);
             L(new LockMiteredJoint(0, 0, 0, true, 0.5, 0.5), out _);
