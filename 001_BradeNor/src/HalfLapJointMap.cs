@@ -17,13 +17,13 @@ namespace BradeNor
         }
 
         /// <summary>
-        /// The step is built in a local frame: u points from the neighbour's axial plane towards p1
-        /// and v runs along the neighbour's axis.
+        /// The step is built in a local frame: u points from p1 across the neighbour's axial plane
+        /// (into the neighbour, as the lap joints step) and v runs along the neighbour's axis.
         /// </summary>
         internal override void GetMaleSection(Point3d p1, Point3d p2, CrossSectionPath male, CrossSectionPath female)
         {
             var pl = female.AxialPlane;
-            var nM = (pl.DistanceTo(p1) > 0) ? (pl.Normal) : (-pl.Normal);
+            var nM = (pl.DistanceTo(p1) > 0) ? (-pl.Normal) : (pl.Normal);
 
 
             var u = nM;

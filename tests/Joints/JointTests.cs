@@ -101,9 +101,17 @@ namespace BradeNor.Tests
             foreach (var j in new Joint[] { new LapJoint(0, 0, 0, 0, true, 0.5, 0.0175),
                 new BarefacedHousingJoint(0, 0, 0, 0, true, 0.0175, 0.5, 0.5), new TougueAndGrooveJoint(0, 0, 0, 0, true, 0.0175, 0.5, 0.5) })
                 Assert.Equal(-9, Box(L(j, out _)[1]).Min.Z, 6);
-            var h = L(new HalfLapJoint(0, 0, 0, true, 0.0175, 0.5, 0.5), out _);
-            // the half lap steps the upright part back (1 - width) x depth of the 18 thickness
-            Assert.Equal(100 * 100 * 18 - 9 * 9 * 100, h[1].GetVolume(), 6);
+            // the half lap's upright part reaches 0.5 x 18 deep into the flat one at its outer face; the two fill the
+            // L's material (two panels and the corner, 18 x 18 tan(45 or 30 degrees) x 100) at 90 and at 120 degrees (float mesh)
+            foreach (var a in new[] { Math.PI / 2, 2 * Math.PI / 3 })
+            {
+                var m = new Mesh();
+                m.Vertices.AddVertices(new[] { new Point3d(0, 0, 0), new(100, 0, 0), new(100, 100, 0), new(0, 100, 0), new(0, 100 * Math.Cos(a), 100 * Math.Sin(a)), new(100, 100 * Math.Cos(a), 100 * Math.Sin(a)) });
+                m.Faces.AddFace(new MeshFace(0, 1, 2, 3));
+                m.Faces.AddFace(new MeshFace(1, 0, 4, 5));
+                var d = Run(m, new HalfLapJoint(0, 0, 0, true, 0.0175, 0.5, 0.25), out var msg);
+                Assert.Equal(2 * 100 * 100 * 18 + 18 * 18 * 100 * Math.Tan((Math.PI - a) / 2), Solids(d, msg).Sum(b => b.GetVolume()), 0.01);
+            }
         }
 
         [Fact]

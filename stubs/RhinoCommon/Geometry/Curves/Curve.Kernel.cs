@@ -4,8 +4,9 @@
 // Offset (planar, sharp mitred corners: every vertex moves to where the offset lines of its two spans meet; a
 // positive distance in Offset(plane, ...) goes to the side of tangent x plane normal), CreateBooleanDifference
 // (planar, handed on to Clipper2; closed PolylineCurves, holes as separate curves, each starting at the vertex
-// nearest curveA's start), Simplify (merges collinear spans of straight curves) and CreateFilletCornersCurve (arcs
-// in the corners of straight curves). Plain: an offset never splits into pieces or removes loops it makes,
+// nearest curveA's start; vertices within the tolerance of their neighbours' line, spikes too, are dropped),
+// Simplify (merges collinear spans of straight curves) and CreateFilletCornersCurve (arcs in the corners of straight
+// curves). Plain: an offset never splits into pieces or removes loops it makes,
 // curves with arcs are not simplified or filleted (null / unchanged copy).
 using System;
 using System.Collections.Generic;
@@ -117,7 +118,7 @@ namespace Rhino.Geometry
             int dp = Math.Max(0, Math.Min(8, (int)Math.Ceiling(-Math.Log10(tolerance)) + 2));
             var toW = Geometry.Transform.ChangeBasis(pl, Plane.WorldXY);
             var s = toL.TransformList(new[] { curveA.PointAtStart })[0];
-            return Clipper.Difference(new PathsD { a }, clip, FillRule.NonZero, dp).Where(p => p.Count > 2).Select(p =>
+            return Clipper.SimplifyPaths(Clipper.Difference(new PathsD { a }, clip, FillRule.NonZero, dp), tolerance).Where(p => p.Count > 2).Select(p =>
             {
                 if ((Area(p) > 0) != ccw) p.Reverse();
                 int k = Enumerable.Range(0, p.Count).OrderBy(i => Math.Pow(p[i].x - s.X, 2) + Math.Pow(p[i].y - s.Y, 2)).First();
