@@ -209,9 +209,10 @@ namespace BradeNor
                 var boxFinger = CreateFinger(path, move, ortherBoxFingerDirection, coming_edge);
                 var op = StartPoint + move;
                 // Fingers are only kept when they lie between the start and end planes, so fingers
-                // cut off at the ends are dropped.
+                // cut off at the ends are dropped; a finger starting on the end plane stays as the
+                // last (of no length), so the step to the end's layer is built.
                 if (StartPlane.DistanceTo(op + vector / 2) > 0
-                    && EndPlane.DistanceTo(op - 3 * vector / 2) > 0)
+                    && EndPlane.DistanceTo(op - 3 * vector / 2) > -AbsoluteTolerance)
                 {
                     if (!fingers.Any())
                     {
@@ -247,10 +248,10 @@ namespace BradeNor
 
             if (remainNumber != 0)
             {
-                // Fingers are trimmed from the end only while at least one full cycle stays after
-                // the first finger; otherwise the joint falls back to a plain butt joint with a
-                // warning.
-                if (lastIndex + (remainNumber - Frequency) > firstIndex)
+                // Fingers are trimmed from the end only while a last finger stays after the first
+                // one (the two are built apart); otherwise the joint falls back to a plain butt
+                // joint with a warning.
+                if (lastIndex + (remainNumber - Frequency) > firstIndex + 1)
                 {
                     int addNumber = Frequency - remainNumber;
                     fingers.RemoveRange(fingers.Count - 1 - addNumber, addNumber);

@@ -127,6 +127,18 @@ namespace BradeNor.Tests
         }
 
         [Fact]
+        public void J5_FingersWithVertexOffsets()
+        {
+            // offsets 25 on the L: count 4 puts the end plane on a finger's start, so the flat part runs through up to 75
+            // and the upright one after; spacing 20 leaves one finger, so the joint warns and falls back to a butt
+            var c = Run(Models.L, new FingerJoint(0, 0, 0, 0, false, 0.0175, 4, 0, false), out var m, 25);
+            Assert.Equal(new[] { 180000 + 18 * 18 * 75.0, 180000 + 18 * 18 * 25.0 }, Solids(c, m).Select(b => Math.Round(b.GetVolume(), 6)));
+            var s = Run(Models.L, new FingerJoint(0, 0, 0, 0, false, 0.0175, 0, 20, false), out m, 25);
+            Assert.Equal(new[] { 100 * 118 * 18.0, 180000 }, Solids(s, m).Select(b => Math.Round(b.GetVolume(), 6)));
+            Assert.Contains(m, x => x.Text == "The spacing of finger joint is too large at joint " + Shared(s).EdgeIndex);
+        }
+
+        [Fact]
         public void J6_WaffleOnFourQuads()
         {
             foreach (var j in new Joint[] { new WaffleJoint(0, 0, 0), new OrthogonalWaffleJoint(0, 0, 0) })
