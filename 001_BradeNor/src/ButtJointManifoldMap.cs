@@ -80,9 +80,9 @@ namespace BradeNor
 
         public static void FindExtends(double t1, double t2, double angle, out double push, out double pull) 
         {
-            // Below a right angle both offsets divide by twice the sine, e.g. thicknesses 1 and 1
+            // Up to a right angle both offsets divide by twice the sine, e.g. thicknesses 1 and 1
             // at 60 degrees give push about 0.29 and pull about 0.87.
-            if (angle < Math.PI / 2)
+            if (angle <= Math.PI / 2)
             {
                 double cos = Math.Cos(angle);
                 double sin = Math.Sin(angle);

@@ -26,6 +26,9 @@ namespace BradeNor
         {
             if (IsOpen())
                 return GetOpenJointBreps(startSolver, endSolver, PlanarityTolerance, out top, out bottom);
+            // Coplanar parts that are joined into one get the flat geometry, as in the base joint.
+            if (IsFlat && JoinCoplanarParts)
+                return base.GetGeometry(startSolver, endSolver, out top, out bottom, ref messenger);
 
             var index = startSolver.PartIndex;
             // The profile is stored per part in GenerateCrossSection; the start solver's part

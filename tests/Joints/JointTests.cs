@@ -207,6 +207,19 @@ namespace BradeNor.Tests
         }
 
         [Fact]
+        public void J7_OrthogonalCustomProfileOnTheL()
+        {
+            // the L's panels are orthogonal: each tenon reaches the other part's outer face and no further, so the two
+            // halves fill the L; coplanar panels joined into one get the flat joint, one closed part
+            var pn = U(SegmentType.Positive, SegmentType.Negative);
+            var s = Pair(Models.L, new OrthogonalCustomProfileJoint(0, 0, 0, 0, true, pn, true, 0, null), LVolume, out _);
+            Assert.Equal(LVolume / 2, s[0].GetVolume(), 6);
+            var d = Run(Models.Coplanar, new OrthogonalCustomProfileJoint(0, 0, 0, 0, true, pn, true, 0, null), out var m);
+            var one = d.GetParts().Single().GetBrep(0, 0, 0, ref m).Single();
+            Assert.Equal((true, 200 * 100 * 18.0), (one.IsSolid, Math.Round(one.GetVolume(), 6)));
+        }
+
+        [Fact]
         public void J8_DovetailFamily()
         {
             // defaults on a 300 long L: (int)((300 - 2 x 18) / (1.5 x 18)) = 9 tails plus the closing one;
