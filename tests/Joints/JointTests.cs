@@ -83,8 +83,11 @@ namespace BradeNor.Tests
             L(new ButtRubJoint(0, 0, 0, true, 10), out var rd);
             Assert.Equal(2, Shared(rd).GetGeoms().Length);
             Assert.Single(Shared(rd).GetGeoms().OfType<Brep>(), b => b.IsSolid);
-            L(new KeyedMiterJoint(0, 0, 0, true, 5, 10, 3, 10, 30, true), out var kd);
-            Assert.Equal(2, Shared(kd).GetGeoms().Cast<Brep>().Count(k => k.IsSolid));
+            var ks = L(new KeyedMiterJoint(0, 0, 0, true, 5, 10, 3, 10, 30, true), out var kd);
+            var keys = Shared(kd).GetGeoms().Cast<Brep>().ToArray();
+            Assert.Equal(2, keys.Count(k => k.IsSolid));
+            // each key fills its slot: between the slot's walls in both parts, as deep as the slot (depth 5)
+            Assert.All(keys, k => Assert.True(ks.All(p => Ends(p, q => q.X, Box(k).Min.X) == 1 && Ends(p, q => q.X, Box(k).Max.X) == 1) && Box(k).Min.Z == -5));
             L(new SpliendMiterJoint(0, 0, 0, true, 5, 3), out var sd);
             Assert.True(((Brep)Shared(sd).GetGeoms().Single()).IsSolid);
             L(new LockMiteredJoint(0, 0, 0, true, 0.5, 0.5), out _);
@@ -98,9 +101,17 @@ namespace BradeNor.Tests
             foreach (var j in new Joint[] { new LapJoint(0, 0, 0, 0, true, 0.5, 0.0175),
                 new BarefacedHousingJoint(0, 0, 0, 0, true, 0.0175, 0.5, 0.5), new TougueAndGrooveJoint(0, 0, 0, 0, true, 0.0175, 0.5, 0.5) })
                 Assert.Equal(-9, Box(L(j, out _)[1]).Min.Z, 6);
-            var h = L(new HalfLapJoint(0, 0, 0, true, 0.0175, 0.5, 0.5), out _);
-            // the half lap steps the upright part back (1 - width) x depth of the 18 thickness
-            Assert.Equal(100 * 100 * 18 - 9 * 9 * 100, h[1].GetVolume(), 6);
+            // the half lap's upright part reaches 0.5 x 18 deep into the flat one at its outer face; the two fill the
+            // L's material (two panels and the corner, 18 x 18 tan(45 or 30 degrees) x 100) at 90 and at 120 degrees (float mesh)
+            foreach (var a in new[] { Math.PI / 2, 2 * Math.PI / 3 })
+            {
+                var m = new Mesh();
+                m.Vertices.AddVertices(new[] { new Point3d(0, 0, 0), new(100, 0, 0), new(100, 100, 0), new(0, 100, 0), new(0, 100 * Math.Cos(a), 100 * Math.Sin(a)), new(100, 100 * Math.Cos(a), 100 * Math.Sin(a)) });
+                m.Faces.AddFace(new MeshFace(0, 1, 2, 3));
+                m.Faces.AddFace(new MeshFace(1, 0, 4, 5));
+                var d = Run(m, new HalfLapJoint(0, 0, 0, true, 0.0175, 0.5, 0.25), out var msg);
+                Assert.Equal(2 * 100 * 100 * 18 + 18 * 18 * 100 * Math.Tan((Math.PI - a) / 2), Solids(d, msg).Sum(b => b.GetVolume()), 0.01);
+            }
         }
 
         [Fact]
@@ -113,6 +124,18 @@ namespace BradeNor.Tests
                 L(j, out var d);
                 Assert.Equal(new float[] { 0, 0.2f, 0.4f, 0.6f, 0.8f, 1 }, Shared(d).CrossSectionMaps.Keys.OrderBy(k => k).ToArray());
             }
+        }
+
+        [Fact]
+        public void J5_FingersWithVertexOffsets()
+        {
+            // offsets 25 on the L: count 4 puts the end plane on a finger's start, so the flat part runs through up to 75
+            // and the upright one after; spacing 20 leaves one finger, so the joint warns and falls back to a butt
+            var c = Run(Models.L, new FingerJoint(0, 0, 0, 0, false, 0.0175, 4, 0, false), out var m, 25);
+            Assert.Equal(new[] { 180000 + 18 * 18 * 75.0, 180000 + 18 * 18 * 25.0 }, Solids(c, m).Select(b => Math.Round(b.GetVolume(), 6)));
+            var s = Run(Models.L, new FingerJoint(0, 0, 0, 0, false, 0.0175, 0, 20, false), out m, 25);
+            Assert.Equal(new[] { 100 * 118 * 18.0, 180000 }, Solids(s, m).Select(b => Math.Round(b.GetVolume(), 6)));
+            Assert.Contains(m, x => x.Text == "The spacing of finger joint is too large at joint " + Shared(s).EdgeIndex);
         }
 
         [Fact]
@@ -181,6 +204,19 @@ namespace BradeNor.Tests
             var g = Apart(Models.L, new CustomProfileJoint(0, 0, 1, 2, true, pn, true, 0, null));
             Assert.Equal((2, 2, 2, 2), (Ends(g[0], p => p.Y, -20), Ends(g[1], p => p.Z, -20), Ends(g[0], p => p.Y, 0.5), Ends(g[1], p => p.Z, 0.5)));
             Assert.Equal(g[0].GetVolume(), g[1].GetVolume(), 6);
+        }
+
+        [Fact]
+        public void J7_OrthogonalCustomProfileOnTheL()
+        {
+            // the L's panels are orthogonal: each tenon reaches the other part's outer face and no further, so the two
+            // halves fill the L; coplanar panels joined into one get the flat joint, one closed part
+            var pn = U(SegmentType.Positive, SegmentType.Negative);
+            var s = Pair(Models.L, new OrthogonalCustomProfileJoint(0, 0, 0, 0, true, pn, true, 0, null), LVolume, out _);
+            Assert.Equal(LVolume / 2, s[0].GetVolume(), 6);
+            var d = Run(Models.Coplanar, new OrthogonalCustomProfileJoint(0, 0, 0, 0, true, pn, true, 0, null), out var m);
+            var one = d.GetParts().Single().GetBrep(0, 0, 0, ref m).Single();
+            Assert.Equal((true, 200 * 100 * 18.0), (one.IsSolid, Math.Round(one.GetVolume(), 6)));
         }
 
         [Fact]
