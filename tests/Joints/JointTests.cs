@@ -210,6 +210,15 @@ namespace BradeNor.Tests
         }
 
         [Fact]
+        public void J8_DovetailFittingSpace()
+        {
+            // the upright part 1 slides up out of the flat part 0, not down or into it
+            L(new ThroughDovetailJoint(0, 0, 0, 0, true, 0.0175, null), out var d);
+            var f = Shared(d).GetFittingSpace(1, 0);
+            Assert.True(f.Contains(Vector3d.ZAxis) && !f.Contains(-Vector3d.ZAxis) && !f.Contains(Vector3d.YAxis));
+        }
+
+        [Fact]
         public void J9_ProfileSegmentsFromACurve()
         {
             var m = new Messenger();
