@@ -184,6 +184,15 @@ namespace BradeNor.Tests
         }
 
         [Fact]
+        public void J7_GappedCustomProfileFittingSpace()
+        {
+            // gap 1: the upright part 1 slides up out of the flat part 0, not along the edge across the tenons
+            L(new CustomProfileJoint(0, 0, 1, 0, true, U(SegmentType.Positive, SegmentType.Negative), true, 0, null), out var d);
+            var f = Shared(d).GetFittingSpace(1, 0);
+            Assert.True(f.Contains(Vector3d.ZAxis) && !f.Contains(Vector3d.XAxis));
+        }
+
+        [Fact]
         public void J8_DovetailFamily()
         {
             // defaults on a 300 long L: (int)((300 - 2 x 18) / (1.5 x 18)) = 9 tails plus the closing one;
