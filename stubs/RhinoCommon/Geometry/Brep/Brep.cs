@@ -173,7 +173,8 @@ namespace Rhino.Geometry
                 }), T).ToArray()).ToList();
             Dirty();
         }
-        // One brep per edge-connected piece; orient: faces turned to run their shared edges oppositely.
+        // One brep per edge-connected piece; orient: faces turned to run their shared edges oppositely. An edge that a
+        // face runs both ways (a slit in its loop) tells nothing of its turn, so it links no faces.
         internal Brep[] Parts(bool orient)
         {
             Topo();
@@ -188,7 +189,7 @@ namespace Rhino.Geometry
                     foreach (var e in F[i].E.Select(x => E[x]))
                     {
                         var u = e.U.First(x => x.f == i);
-                        foreach (var w in e.U.Where(x => !seen[x.f]))
+                        foreach (var w in e.U.Where(x => !seen[x.f] && e.U.Count(y => y.f == x.f || y.f == i) == 2))
                         { seen[w.f] = true; flip[w.f] = orient && w.fwd ^ !(u.fwd ^ flip[i]); q.Enqueue(w.f); }
                     }
                 }
