@@ -500,15 +500,17 @@ namespace BradeNor
             var t2 = bPoly.ToCurve();
             top = t1;
             bottom = t2;
-            // Parts that meet the joint at its End get reversed outlines and flipped faces so that
-            // direction matches the edge.
+            // Parts that meet the joint at its End get reversed outlines so that direction matches
+            // the edge. The added faces point into the part unless it meets the joint at its End,
+            // so the others get them flipped.
             if (jointEnds[p1] == JointEnd.End)
             {
                 top.Reverse();
                 bottom.Reverse();
+            }
+            else
                 foreach (var s in extraGeom)
                     s.Flip();
-            }
 
             extraGeom.Add(mitered_brep);
             return extraGeom;

@@ -186,10 +186,10 @@ namespace BradeNor.Tests
         [Fact]
         public void J7_GappedCustomProfileFittingSpace()
         {
-            // gap 1: the upright part 1 slides up out of the flat part 0, not along the edge across the tenons
+            // gap 1: the upright part 1 slides up or away from the flat part 0, not along the edge across the tenons
             L(new CustomProfileJoint(0, 0, 1, 0, true, U(SegmentType.Positive, SegmentType.Negative), true, 0, null), out var d);
             var f = Shared(d).GetFittingSpace(1, 0);
-            Assert.True(f.Contains(Vector3d.ZAxis) && !f.Contains(Vector3d.XAxis));
+            Assert.True(f.Contains(Vector3d.ZAxis) && f.Contains(-Vector3d.YAxis) && !f.Contains(Vector3d.XAxis));
         }
 
         [Fact]
@@ -221,10 +221,11 @@ namespace BradeNor.Tests
         [Fact]
         public void J8_DovetailFittingSpace()
         {
-            // the upright part 1 slides up out of the flat part 0, not down or into it
+            // the upright part 1 slides up out of the flat part 0, not down or into it; part 0 the reverse way
             L(new ThroughDovetailJoint(0, 0, 0, 0, true, 0.0175, null), out var d);
             var f = Shared(d).GetFittingSpace(1, 0);
             Assert.True(f.Contains(Vector3d.ZAxis) && !f.Contains(-Vector3d.ZAxis) && !f.Contains(Vector3d.YAxis));
+            Assert.True(Shared(d).GetFittingSpace(0, 1).Contains(-Vector3d.ZAxis));
         }
 
         [Fact]
