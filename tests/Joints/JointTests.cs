@@ -220,6 +220,15 @@ namespace BradeNor.Tests
         }
 
         [Fact]
+        public void J7_GappedCustomProfileFittingSpace()
+        {
+            // gap 1: the upright part 1 slides up or away from the flat part 0, not along the edge across the tenons
+            L(new CustomProfileJoint(0, 0, 1, 0, true, U(SegmentType.Positive, SegmentType.Negative), true, 0, null), out var d);
+            var f = Shared(d).GetFittingSpace(1, 0);
+            Assert.True(f.Contains(Vector3d.ZAxis) && f.Contains(-Vector3d.YAxis) && !f.Contains(Vector3d.XAxis));
+        }
+
+        [Fact]
         public void J8_DovetailFamily()
         {
             // defaults on a 300 long L: (int)((300 - 2 x 18) / (1.5 x 18)) = 9 tails plus the closing one;
@@ -243,6 +252,16 @@ namespace BradeNor.Tests
             Assert.Equal((10, 9, 9, 10), (Ends(gt[0], p => p.Y, -18), Ends(gt[1], p => p.Z, -18), Ends(gt[0], p => p.Y, 0.5), Ends(gt[1], p => p.Z, 0.5)));
             var gm = Apart(l3, new MiteredThroughDovetailJoint(0, 0, 1, 0, true, 0.0175, null));
             Assert.Equal((4, 4, 4, 4), (Ends(gm[0], p => p.Y, -18), Ends(gm[1], p => p.Z, -18), Ends(gm[0], p => p.Y, 0.5), Ends(gm[1], p => p.Z, 0.5)));
+        }
+
+        [Fact]
+        public void J8_DovetailFittingSpace()
+        {
+            // the upright part 1 slides up out of the flat part 0, not down or into it; part 0 the reverse way
+            L(new ThroughDovetailJoint(0, 0, 0, 0, true, 0.0175, null), out var d);
+            var f = Shared(d).GetFittingSpace(1, 0);
+            Assert.True(f.Contains(Vector3d.ZAxis) && !f.Contains(-Vector3d.ZAxis) && !f.Contains(Vector3d.YAxis));
+            Assert.True(Shared(d).GetFittingSpace(0, 1).Contains(-Vector3d.ZAxis));
         }
 
         [Fact]
