@@ -57,6 +57,20 @@ namespace BradeNor.Tests
             }
         }
 
+        /// <summary>Triangles from the apex, vertex 0, to each base point and the next, wrapping round like Pyramid.</summary>
+        public static Mesh Fan(Point3d apex, params Point3d[] b)
+        {
+            var m = new Mesh();
+            m.Vertices.AddVertices(new[] { apex }.Concat(b));
+            for (int i = 0; i < b.Length; i++) m.Faces.AddFace(new MeshFace(0, 1 + i, 1 + (i + 1) % b.Length));
+            return m;
+        }
+
+        /// <summary>Apex (0,0,45) over the rhombus (120,0,0), (0,80,0), (-120,0,0), (0,-80,0): parts 0 and 2 clash.</summary>
+        public static Mesh Pyr4 => Fan(new(0, 0, 45), new(120, 0, 0), new(0, 80, 0), new(-120, 0, 0), new(0, -80, 0));
+        /// <summary>Apex (0,0,50) over a regular pentagon of radius 90 in z=0, first corner on +x.</summary>
+        public static Mesh Pyr5 => Fan(new(0, 0, 50), Enumerable.Range(0, 5).Select(i => new Point3d(90 * Math.Cos(0.4 * Math.PI * i), 90 * Math.Sin(0.4 * Math.PI * i), 0)).ToArray());
+
         /// <summary>
         /// new Disassemble with 18 mm Top shells unless given; one Shell, Joint and Node per key, each
         /// made from the prototype for that key with Create(key).

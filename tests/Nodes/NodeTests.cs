@@ -12,11 +12,12 @@ namespace BradeNor.Tests
     /// </summary>
     public class NodeTests
     {
-        static Disassemble Run(Mesh mesh, Node node, out Messenger m)
+        static Disassemble Run(Mesh mesh, Node node, out Messenger m, double thickness = 18)
         {
             var joint = new Butt_Joint(0, 0, 0, 0, true, 0.0175);
             m = new Messenger();
-            var d = Models.Build(new PolygonMesh(mesh, 0.01, 0.01), e => joint, n => n == 0 ? node : new NullNode(n, 0), ref m);
+            var d = Models.Build(new PolygonMesh(mesh, 0.01, 0.01), e => joint, n => n == 0 ? node : new NullNode(n, 0), ref m,
+                new Shell(0, thickness, BasePlaneLocation.Top, null, Vector3d.ZAxis));
             d.DisAssemble();
             return d;
         }
@@ -30,12 +31,15 @@ namespace BradeNor.Tests
 
         static readonly Disassemble Apex = Run(Models.Pyramid, new NullNode(0, 0), out _);
 
-        // The apex clash of parts 0 and 2 is gone, and no part solid overlaps another.
+        // The apex clash is gone: no part solid overlaps another, and every solid is closed.
         static void Resolved(Disassemble d)
         {
-            for (int a = 0; a < 4; a++)
-                for (int b = a + 1; b < 4; b++)
+            for (int a = 0; a < d.Parts.Count; a++)
+            {
+                Assert.True(Solid(d, a).IsSolid);
+                for (int b = a + 1; b < d.Parts.Count; b++)
                     Assert.Equal(0, Overlap(d, a, b), 3);
+            }
         }
 
         [Fact]
@@ -113,6 +117,16 @@ namespace BradeNor.Tests
             Assert.Empty(m);
             if (resolves) Resolved(d);
             else Assert.InRange(Overlap(d, 0, 2), 1500, 1550);
+        }
+
+        // On pyr4 the single shared factor's optimum sits where the clearance jumps: the minimiser stops at its iteration
+        // limit on a feasible point that no longer moves, which is taken as converged.
+        [Fact]
+        public void SymmetricTrimTakesTheFeasiblePointTheMinimiserStopsOn()
+        {
+            var d = Run(Models.Pyr4, new SingleTrimNode(0, 0, 0, true, 0, 0.01, false, false, true), out var m, 10);
+            Assert.Empty(m);
+            Resolved(d);
         }
 
         [Fact]
