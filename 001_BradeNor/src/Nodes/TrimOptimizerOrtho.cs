@@ -20,7 +20,7 @@ namespace BradeNor.Nodes
 
         internal override Plane GetPlane(double[] x, VertexSolver vs, int i)
         {
-            Point3d t1 = vs.TopCorner + vs.Vector1 * x[i], t2 = vs.TopCorner + vs.Vector2 * x[i + 1];
+            Point3d t1 = vs.BottomCorner + vs.Vector1 * x[i], t2 = vs.BottomCorner + vs.Vector2 * x[i + 1];
             return new Plane(t1, Vector3d.CrossProduct(t2 - t1, vs.Normal));
         }
 

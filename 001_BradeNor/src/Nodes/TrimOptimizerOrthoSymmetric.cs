@@ -5,7 +5,7 @@ using Rhino.Geometry;
 namespace BradeNor.Nodes
 {
     /// <summary>
-    /// One shared factor sets both points from the top corner, and the plane contains the normal,
+    /// One shared factor sets both points from the bottom corner, and the plane contains the normal,
     /// so the cut stays square to the panel.
     /// </summary>
     public class TrimOptimizerOrthoSymmetric : TrimOptimizer1
@@ -21,7 +21,7 @@ namespace BradeNor.Nodes
 
         internal override Plane GetPlane(double[] x, VertexSolver vs, int i)
         {
-            Point3d t1 = vs.TopCorner + vs.Vector1 * x[0], t2 = vs.TopCorner + vs.Vector2 * x[0];
+            Point3d t1 = vs.BottomCorner + vs.Vector1 * x[0], t2 = vs.BottomCorner + vs.Vector2 * x[0];
             return new Plane(t1, Vector3d.CrossProduct(t2 - t1, vs.Normal));
         }
 
