@@ -939,8 +939,9 @@ namespace BradeNor
 
 
             // the face we are about to remove
-            var firstOrDefault = _brep.Faces.FirstOrDefault(f => Helpers.PointOnLoop(f, pT1, AbsoluteTolerance) && Helpers.PointOnLoop(f, pT2, AbsoluteTolerance));
-            // The top cap is the face whose loop passes through both start-plane top points. Its
+            var firstOrDefault = _brep.Faces.FirstOrDefault(f => Helpers.PointOnLoop(f, pT1, AbsoluteTolerance) && Helpers.PointOnLoop(f, pT2, AbsoluteTolerance) && !Helpers.PointOnLoop(f, pB1, AbsoluteTolerance));
+            // The top cap is the face whose loop passes through both start-plane top points, but not
+            // a bottom one (the end face between the start planes passes through all four). Its
             // outline is cut back to the end plane and kept, and then the face is removed.
             if (firstOrDefault != null)
             {
@@ -968,8 +969,8 @@ namespace BradeNor
 
 
             // The bottom cap is searched again after the top face has been removed, because face
-            // indices shift.
-            var orDefault = _brep.Faces.FirstOrDefault(f => Helpers.PointOnLoop(f, pB1, AbsoluteTolerance) && Helpers.PointOnLoop(f, pB2, AbsoluteTolerance));
+            // indices shift; the end face passes through the top points too.
+            var orDefault = _brep.Faces.FirstOrDefault(f => Helpers.PointOnLoop(f, pB1, AbsoluteTolerance) && Helpers.PointOnLoop(f, pB2, AbsoluteTolerance) && !Helpers.PointOnLoop(f, pT1, AbsoluteTolerance));
             if (orDefault != null)
             {
                 Curve bottom = orDefault.DuplicateFace(false).Loops.FirstOrDefault().To3dCurve();

@@ -128,6 +128,16 @@ namespace BradeNor.Tests
             Resolved(d);
         }
 
+        // After the trims at pyr5's apex, the end face closing part 0's form (through all four start-plane points) comes
+        // before its top cap; Build must not take it for the cap ("Unable to resolve the vertex 0 at part 0").
+        [Fact]
+        public void MultiTrimNodeOrthoLeavesTheFormsWhole()
+        {
+            var d = Run(Models.Pyr5, new MultiTrimNode(0, 0, 0, true, 0, 0.01, false, true), out var m, 10);
+            Assert.Empty(m);
+            Resolved(d);
+        }
+
         [Fact]
         public void BisectorOptmizerTurnsTheNormalBetweenTwoCorners()
         {
