@@ -86,7 +86,9 @@ namespace BradeNor
                     var solver1 = pair.Item1;
                     var solver2 = pair.Item2;
 
-                    var test = VertexSolver.Intersect(solver1, solver2, out Curve[] pln);
+                    // Intersect finds no clash where what is left of the first form lies wholly inside the second
+                    // one's sides, so both orders are asked.
+                    var test = VertexSolver.Intersect(solver1, solver2, out Curve[] pln) || VertexSolver.Intersect(solver2, solver1, out pln);
                     if (test)
                     {
                         if (solver1.AngleType == AngleType.NonReflex)
@@ -96,7 +98,7 @@ namespace BradeNor
                             trimmed[solver1.PartIndex] = Helpers.OffsetPlane(trimmed[solver1.PartIndex], -_step);
                             solver1.Trim(trimmed[solver1.PartIndex]);
 
-                            if (!VertexSolver.Intersect(solver1, solver2, out pln))
+                            if (!VertexSolver.Intersect(solver1, solver2, out pln) && !VertexSolver.Intersect(solver2, solver1, out pln))
                             {
                                 notCleans.RemoveAt(t);
                                 continue;

@@ -76,6 +76,15 @@ namespace BradeNor.Tests
             Assert.True(Volume(d, 2) < Volume(Apex, 2) - 1000);
         }
 
+        // On pyr5 the rest of part 0's form comes to lie wholly inside part 3's sides, where Intersect(0, 3) sees no clash.
+        [Fact]
+        public void OrthogonalNodeStepsUntilNeitherFormMeetsTheOther()
+        {
+            var d = Run(Models.Pyr5, new OrthogonalNode(0, 0, 0, true, 1), out var m, 10);
+            Assert.Empty(m);
+            Resolved(d);
+        }
+
         [Fact]
         public void OpenNodeCutsTheCornersAtTheRadiusAndGivesTheGuide()
         {
