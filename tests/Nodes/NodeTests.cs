@@ -100,31 +100,29 @@ namespace BradeNor.Tests
         // cutTop, ortho and symmetric pick TrimOptimizer1, 1Symmetric, 2, 2Symmetric, Ortho or OrthoSymmetric; the ortho
         // planes are set from the bottom corner, as their areas are measured.
         [Theory]
-        [InlineData(false, false, false, true)]
-        [InlineData(false, false, true, true)]
-        [InlineData(true, false, false, true)]
-        [InlineData(true, false, true, true)]
-        [InlineData(false, true, false, true)]
-        [InlineData(false, true, true, true, Skip = "OrthoSymmetric leaves 209 mm3 of parts 0 and 2: no constraint holds the top corner of part 2")]
-        public void SingleTrimNodeOptimisesOnePlanePerPart(bool cutTop, bool ortho, bool symmetric, bool resolves)
+        [InlineData(false, false, false)]
+        [InlineData(false, false, true)]
+        [InlineData(true, false, false)]
+        [InlineData(true, false, true)]
+        [InlineData(false, true, false)]
+        [InlineData(false, true, true)]
+        public void SingleTrimNodeOptimisesOnePlanePerPart(bool cutTop, bool ortho, bool symmetric)
         {
             var d = Run(Models.Pyramid, new SingleTrimNode(0, 0, 0, true, 0, 0.01, cutTop, ortho, symmetric), out var m);
             Assert.Empty(m);
-            if (resolves) Resolved(d);
-            else Assert.InRange(Overlap(d, 0, 2), 1500, 1550);
+            Resolved(d);
         }
 
         // trimTop and ortho pick TrimOptimizer1, 2 or Ortho per clashing pair.
         [Theory]
-        [InlineData(false, false, true)]
-        [InlineData(true, false, true)]
-        [InlineData(false, true, true)]
-        public void MultiTrimNodeOptimisesEachPair(bool trimTop, bool ortho, bool resolves)
+        [InlineData(false, false)]
+        [InlineData(true, false)]
+        [InlineData(false, true)]
+        public void MultiTrimNodeOptimisesEachPair(bool trimTop, bool ortho)
         {
             var d = Run(Models.Pyramid, new MultiTrimNode(0, 0, 0, true, 0, 0.01, trimTop, ortho), out var m);
             Assert.Empty(m);
-            if (resolves) Resolved(d);
-            else Assert.InRange(Overlap(d, 0, 2), 1500, 1550);
+            Resolved(d);
         }
 
         // On pyr4 the single shared factor's optimum sits where the clearance jumps: the minimiser stops at its iteration

@@ -60,6 +60,9 @@ namespace BradeNor.Nodes
 
 
             _constrains = new List<NonlinearConstraint>();
+            // The other optimizers' planes pass through or next to the top corner and cannot clear it; the ortho ones, set
+            // from the bottom corner, can, and a neighbour's top corner lying inside the form must be held like any point.
+            var hinged = !(this is TrimOptimizerOrtho || this is TrimOptimizerOrthoSymmetric);
             foreach (var i in intersections)
             {
                 var ivCut = i.Item1;
@@ -67,14 +70,14 @@ namespace BradeNor.Nodes
 
                 foreach (var intersection in i.Item3)
                 {
-                    // Intersection pieces that are too short, or that touch either top corner,
-                    // produce no constraint.
+                    // Intersection pieces that are too short, or that touch either top corner of
+                    // hinged planes, produce no constraint.
                     if (intersection.GetLength() < modelTolerance) continue;
 
-                    if (intersection.PointAtStart.EpsilonEquals(ivOwner.TopCorner, 2 * _modelTolerance)) continue;
-                    if (intersection.PointAtEnd.EpsilonEquals(ivOwner.TopCorner, 2 * _modelTolerance)) continue;
-                    if (intersection.PointAtStart.EpsilonEquals(ivCut.TopCorner, 2 * _modelTolerance)) continue;
-                    if (intersection.PointAtEnd.EpsilonEquals(ivCut.TopCorner, 2 * _modelTolerance)) continue;
+                    if (hinged && intersection.PointAtStart.EpsilonEquals(ivOwner.TopCorner, 2 * _modelTolerance)) continue;
+                    if (hinged && intersection.PointAtEnd.EpsilonEquals(ivOwner.TopCorner, 2 * _modelTolerance)) continue;
+                    if (hinged && intersection.PointAtStart.EpsilonEquals(ivCut.TopCorner, 2 * _modelTolerance)) continue;
+                    if (hinged && intersection.PointAtEnd.EpsilonEquals(ivCut.TopCorner, 2 * _modelTolerance)) continue;
 
                     // The largest base-corner distance becomes the starting value for every
                     // variable.
