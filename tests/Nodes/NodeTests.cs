@@ -21,6 +21,8 @@ namespace BradeNor.Tests
             return d;
         }
 
+        static readonly Shell Ten = new Shell(0, 10, BasePlaneLocation.Top, null, Vector3d.ZAxis);
+
         static Brep Solid(Disassemble d, int p) { var m = new Messenger(); return d.Parts[p].GetBrep(0, 0, 0, ref m).Single(); }
 
         static double Volume(Disassemble d, int p) => Solid(d, p).GetVolume();
@@ -30,12 +32,15 @@ namespace BradeNor.Tests
 
         static readonly Disassemble Apex = Run(Models.Pyramid, new NullNode(0, 0), out _);
 
-        // The apex clash of parts 0 and 2 is gone, and no part solid overlaps another.
+        // The apex clash is gone: no part solid overlaps another, and every solid is closed.
         static void Resolved(Disassemble d)
         {
-            for (int a = 0; a < 4; a++)
-                for (int b = a + 1; b < 4; b++)
+            for (int a = 0; a < d.Parts.Count; a++)
+            {
+                Assert.True(Solid(d, a).IsSolid);
+                for (int b = a + 1; b < d.Parts.Count; b++)
                     Assert.Equal(0, Overlap(d, a, b), 3);
+            }
         }
 
         [Fact]
@@ -72,6 +77,15 @@ namespace BradeNor.Tests
             Assert.True(Volume(d, 2) < Volume(Apex, 2) - 1000);
         }
 
+        // On pyr5 the rest of part 0's form comes to lie wholly inside part 3's sides, where Intersect(0, 3) sees no clash.
+        [Fact]
+        public void OrthogonalNodeStepsUntilNeitherFormMeetsTheOther()
+        {
+            var d = Run(Models.Pyr5, new OrthogonalNode(0, 0, 0, true, 1), out var m, Ten);
+            Assert.Empty(m);
+            Resolved(d);
+        }
+
         [Fact]
         public void OpenNodeCutsTheCornersAtTheRadiusAndGivesTheGuide()
         {
@@ -100,35 +114,52 @@ namespace BradeNor.Tests
                 Assert.Equal(Volume(Apex, p), Volume(d, p), 3);
         }
 
-        // cutTop, ortho and symmetric pick TrimOptimizer1, 1Symmetric, 2, 2Symmetric, Ortho or OrthoSymmetric. The ortho
-        // optimum sits on the lower bounds (the smallest cut already clears the clash), which isValidPlane rejects, and the
-        // zero plane put in its place cuts nothing.
+        // cutTop, ortho and symmetric pick TrimOptimizer1, 1Symmetric, 2, 2Symmetric, Ortho or OrthoSymmetric; the ortho
+        // planes are set from the bottom corner, as their areas are measured.
         [Theory]
-        [InlineData(false, false, false, true)]
-        [InlineData(false, false, true, true)]
-        [InlineData(true, false, false, true)]
-        [InlineData(true, false, true, true)]
-        [InlineData(false, true, false, false)]
-        [InlineData(false, true, true, false)]
-        public void SingleTrimNodeOptimisesOnePlanePerPart(bool cutTop, bool ortho, bool symmetric, bool resolves)
+        [InlineData(false, false, false)]
+        [InlineData(false, false, true)]
+        [InlineData(true, false, false)]
+        [InlineData(true, false, true)]
+        [InlineData(false, true, false)]
+        [InlineData(false, true, true)]
+        public void SingleTrimNodeOptimisesOnePlanePerPart(bool cutTop, bool ortho, bool symmetric)
         {
             var d = Run(Models.Pyramid, new SingleTrimNode(0, 0, 0, true, 0, 0.01, cutTop, ortho, symmetric), out var m);
             Assert.Empty(m);
-            if (resolves) Resolved(d);
-            else Assert.InRange(Overlap(d, 0, 2), 1500, 1550);
+            Resolved(d);
         }
 
         // trimTop and ortho pick TrimOptimizer1, 2 or Ortho per clashing pair.
         [Theory]
-        [InlineData(false, false, true)]
-        [InlineData(true, false, true)]
-        [InlineData(false, true, false)]
-        public void MultiTrimNodeOptimisesEachPair(bool trimTop, bool ortho, bool resolves)
+        [InlineData(false, false)]
+        [InlineData(true, false)]
+        [InlineData(false, true)]
+        public void MultiTrimNodeOptimisesEachPair(bool trimTop, bool ortho)
         {
             var d = Run(Models.Pyramid, new MultiTrimNode(0, 0, 0, true, 0, 0.01, trimTop, ortho), out var m);
             Assert.Empty(m);
-            if (resolves) Resolved(d);
-            else Assert.InRange(Overlap(d, 0, 2), 1500, 1550);
+            Resolved(d);
+        }
+
+        // On pyr4 the single shared factor's optimum sits where the clearance jumps: the minimiser stops at its iteration
+        // limit on a feasible point that no longer moves, which is taken as converged.
+        [Fact]
+        public void SymmetricTrimTakesTheFeasiblePointTheMinimiserStopsOn()
+        {
+            var d = Run(Models.Pyr4, new SingleTrimNode(0, 0, 0, true, 0, 0.01, false, false, true), out var m, Ten);
+            Assert.Empty(m);
+            Resolved(d);
+        }
+
+        // After the trims at pyr5's apex, the end face closing part 0's form (through all four start-plane points) comes
+        // before its top cap; Build must not take it for the cap ("Unable to resolve the vertex 0 at part 0").
+        [Fact]
+        public void MultiTrimNodeOrthoLeavesTheFormsWhole()
+        {
+            var d = Run(Models.Pyr5, new MultiTrimNode(0, 0, 0, true, 0, 0.01, false, true), out var m, Ten);
+            Assert.Empty(m);
+            Resolved(d);
         }
 
         [Fact]
