@@ -265,6 +265,21 @@ namespace BradeNor.Tests
         }
 
         [Fact]
+        public void J8_ProfileJointsOnALTurnedInPlan()
+        {
+            // turned 30 degrees about z (float vertices), the dovetails (on the 300 long L) and the profile joints (150 long) still close and fill the L
+            var pn = U(SegmentType.Positive, SegmentType.Negative);
+            foreach (var (x, j) in new (double, Joint)[] { (3, new ThroughDovetailJoint(0, 0, 0, 0, true, 0.0175, null)), (3, new MiteredThroughDovetailJoint(0, 0, 0, 0, true, 0.0175, null)),
+                (1.5, new Hybrid_Joint(0, 0, 0, 0, true, 0.0175, pn, U(SegmentType.Negative, SegmentType.Positive), true, 0)), (1.5, new CustomProfileJoint(0, 0, 0, 0, true, pn, true, 0, null)) })
+            {
+                var m = Models.L;
+                m.Transform(Transform.Rotation(Math.PI / 6, Vector3d.ZAxis, Point3d.Origin) * Transform.Scale(Plane.WorldXY, x, 1, 1));
+                var d = Run(m, j, out var msg);
+                Assert.Equal(x * LVolume, Solids(d, msg).Sum(b => b.GetVolume()), 0.1);
+            }
+        }
+
+        [Fact]
         public void J9_ProfileSegmentsFromACurve()
         {
             var m = new Messenger();

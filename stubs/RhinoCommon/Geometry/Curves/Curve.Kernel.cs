@@ -4,7 +4,8 @@
 // Offset (planar, sharp mitred corners: every vertex moves to where the offset lines of its two spans meet; a
 // positive distance in Offset(plane, ...) goes to the side of tangent x plane normal), CreateBooleanDifference
 // (planar, handed on to Clipper2; closed PolylineCurves, holes as separate curves, each starting at the vertex
-// nearest curveA's start; vertices within the tolerance of their neighbours' line, spikes too, are dropped),
+// nearest curveA's start; vertices within the tolerance of their neighbours' line, spikes too, are dropped, and so
+// are pieces thinner than the tolerance (area at most the tolerance times half the perimeter)),
 // Simplify (merges collinear spans of straight curves) and CreateFilletCornersCurve (arcs in the corners of straight
 // curves). Plain: an offset never splits into pieces or removes loops it makes,
 // curves with arcs are not simplified or filleted (null / unchanged copy).
@@ -106,6 +107,7 @@ namespace Rhino.Geometry
             if (!curveA.IsClosed || !curveA.TryGetPlane(out Plane pl, tolerance)) return new Curve[0];
             var toL = Geometry.Transform.ChangeBasis(Plane.WorldXY, pl);
             double Area(PathD p) => Enumerable.Range(0, p.Count).Sum(i => p[i].x * p[(i + 1) % p.Count].y - p[(i + 1) % p.Count].x * p[i].y);
+            double Length(PathD p) => Enumerable.Range(0, p.Count).Sum(i => Math.Sqrt(Math.Pow(p[(i + 1) % p.Count].x - p[i].x, 2) + Math.Pow(p[(i + 1) % p.Count].y - p[i].y, 2)));
             PathD Path(Curve c)
             {
                 var p = new PathD(toL.TransformList(c.P.Take(c.P.Count - 1)).Select(v => new PointD(v.X, v.Y)));
@@ -118,7 +120,7 @@ namespace Rhino.Geometry
             int dp = Math.Max(0, Math.Min(8, (int)Math.Ceiling(-Math.Log10(tolerance)) + 2));
             var toW = Geometry.Transform.ChangeBasis(pl, Plane.WorldXY);
             var s = toL.TransformList(new[] { curveA.PointAtStart })[0];
-            return Clipper.SimplifyPaths(Clipper.Difference(new PathsD { a }, clip, FillRule.NonZero, dp), tolerance).Where(p => p.Count > 2).Select(p =>
+            return Clipper.SimplifyPaths(Clipper.Difference(new PathsD { a }, clip, FillRule.NonZero, dp), tolerance).Where(p => p.Count > 2 && Math.Abs(Area(p)) > tolerance * Length(p)).Select(p =>
             {
                 if ((Area(p) > 0) != ccw) p.Reverse();
                 int k = Enumerable.Range(0, p.Count).OrderBy(i => Math.Pow(p[i].x - s.X, 2) + Math.Pow(p[i].y - s.Y, 2)).First();
