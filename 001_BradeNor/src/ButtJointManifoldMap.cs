@@ -91,9 +91,11 @@ namespace BradeNor
             }
             else 
             {
+                // Beyond it both run from their right-angle values to t1 at parallel and are equal for equal
+                // thicknesses, so each part's tenons (push past the origin) gain what its sockets (pull behind it) lose.
                 double cos = Math.Cos(Math.PI - angle);
                 double sin = Math.Sin(Math.PI - angle);
-                push = t1;
+                push = t1 * cos + t2 * sin / 2;
                 pull = t1 * (cos + sin / 2);
             }
         }

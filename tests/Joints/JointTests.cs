@@ -214,6 +214,17 @@ namespace BradeNor.Tests
             var pn = U(SegmentType.Positive, SegmentType.Negative);
             var s = Pair(Models.L, new OrthogonalCustomProfileJoint(0, 0, 0, 0, true, pn, true, 0, null), LVolume, out _);
             Assert.Equal(LVolume / 2, s[0].GetVolume(), 6);
+            // the upright's points made with cos/sin (90 degrees within the last bit, leaning out) and at 120 degrees:
+            // each half is half the L's material (two panels and the corner, 18 x 18 tan(45 or 30 degrees) x 100)
+            foreach (var a in new[] { Math.PI / 2, 2 * Math.PI / 3 })
+            {
+                var l = new Mesh();
+                l.Vertices.AddVertices(new[] { new Point3d(0, 0, 0), new(100, 0, 0), new(100, 100, 0), new(0, 100, 0), new(0, -100 * Math.Cos(Math.PI - a), 100 * Math.Sin(a)), new(100, -100 * Math.Cos(Math.PI - a), 100 * Math.Sin(a)) });
+                l.Faces.AddFace(new MeshFace(0, 1, 2, 3));
+                l.Faces.AddFace(new MeshFace(1, 0, 4, 5));
+                var h = Solids(Run(l, new OrthogonalCustomProfileJoint(0, 0, 0, 0, true, pn, true, 0, null), out var hm), hm);
+                Assert.All(h, b => Assert.Equal(100 * 100 * 18 + 9 * 18 * 100 * Math.Tan((Math.PI - a) / 2), b.GetVolume(), 0.01));
+            }
             var d = Run(Models.Coplanar, new OrthogonalCustomProfileJoint(0, 0, 0, 0, true, pn, true, 0, null), out var m);
             var one = d.GetParts().Single().GetBrep(0, 0, 0, ref m).Single();
             Assert.Equal((true, 200 * 100 * 18.0), (one.IsSolid, Math.Round(one.GetVolume(), 6)));
