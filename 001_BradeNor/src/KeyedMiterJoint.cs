@@ -275,6 +275,8 @@ namespace BradeNor
             Vector3d bisector;
 
             var halfB = new Polyline(BasicVShape(map, out bisector));
+            // With a gap the V follows the part's mitre face, moved off the mitre line with its offset profile.
+            halfB.Transform(Transform.Translation(path.OffsetProfile.PointAtStart - path.ValidProfile.PointAtStart));
 
 
             if (map.PathArray[0].Key == path.Key)

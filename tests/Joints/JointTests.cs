@@ -88,6 +88,9 @@ namespace BradeNor.Tests
             Assert.Equal(2, keys.Count(k => k.IsSolid));
             // each key fills its slot: between the slot's walls in both parts, as deep as the slot (depth 5)
             Assert.All(keys, k => Assert.True(ks.All(p => Ends(p, q => q.X, Box(k).Min.X) == 1 && Ends(p, q => q.X, Box(k).Max.X) == 1) && Box(k).Min.Z == -5));
+            // gap 1: the mitre faces stand apart, each part keeps its slots and loses material
+            var kg = Apart(Models.L, new KeyedMiterJoint(0, 0, 1, true, 5, 10, 3, 10, 30, true));
+            Assert.True(kg.Sum(b => b.GetVolume()) < ks.Sum(b => b.GetVolume()));
             L(new SpliendMiterJoint(0, 0, 0, true, 5, 3), out var sd);
             Assert.True(((Brep)Shared(sd).GetGeoms().Single()).IsSolid);
             L(new LockMiteredJoint(0, 0, 0, true, 0.5, 0.5), out _);
