@@ -129,10 +129,10 @@ namespace BradeNor
 
             var angle = Vector3d.VectorAngle(axisA, axisB);
 
-            ButtJointManifoldMap.FindExtends(partA.Thickness, partB.Thickness, angle, out double minA, out double minB);
+            ButtJointManifoldMap.FindExtends(partB.Thickness, partA.Thickness, angle, out double minA, out double minB);
 
             // With equal thicknesses the first extents are reused; different thicknesses get the
-            // extents computed a second time.
+            // extents computed a second time, with the thicknesses in the other order.
             double miminA = minA;
             double miminB = minB;
             if (partA.Thickness != partB.Thickness)
