@@ -73,12 +73,12 @@ namespace BradeNor.Tests
 
         /// <summary>
         /// new Disassemble with 18 mm Top shells unless given; one Shell, Joint and Node per key, each
-        /// made from the prototype for that key with Create(key).
+        /// made from the prototype for that key with Create(key), or the shell given per key.
         /// </summary>
-        public static Disassemble Build(PolygonMesh pm, Func<int, Joint> joint, Func<int, Node> node, ref Messenger msg, Shell shell = null)
+        public static Disassemble Build(PolygonMesh pm, Func<int, Joint> joint, Func<int, Node> node, ref Messenger msg, Shell shell = null, Func<int, Shell> shells = null)
         {
             shell ??= new Shell(0, 18, BasePlaneLocation.Top, null, Vector3d.ZAxis);
-            return new Disassemble(pm, pm.Polygons.Keys.ToDictionary(k => k, shell.Create), pm.Edges.ToDictionary(e => e.Key, e => joint(e.Key).Create(e.Key)),
+            return new Disassemble(pm, pm.Polygons.Keys.ToDictionary(k => k, shells ?? shell.Create), pm.Edges.ToDictionary(e => e.Key, e => joint(e.Key).Create(e.Key)),
                 pm.Nodes.ToDictionary(n => n.Key, n => node(n.Key).Create(n.Key)), ref msg);
         }
     }
