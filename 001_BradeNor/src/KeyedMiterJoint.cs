@@ -215,9 +215,9 @@ namespace BradeNor
             var step = (length - numSlots * _thickness) / (numSlots + 1) + _thickness / 2;
             dir.Unitize();
             // The extrusion is built along the unit direction, so dir must be unitized before this
-            // line and after its length was read for the slot count. When isOpen is true the first
-            // segment of the open V is skipped.
-            var frontBrepPrime = Brep.JoinBreps(Enumerable.Range(isOpen? 1 : 0, openV.SegmentCount).Select(g => Surface.CreateExtrusion(new LineCurve(openV.SegmentAt(g)), dir * _thickness).ToBrep()).ToList(), AbsoluteTolerance);
+            // line and after its length was read for the slot count. When isOpen is true the last
+            // segment of the open V, on the panel's far face, is skipped.
+            var frontBrepPrime = Brep.JoinBreps(Enumerable.Range(0, openV.SegmentCount - (isOpen ? 1 : 0)).Select(g => Surface.CreateExtrusion(new LineCurve(openV.SegmentAt(g)), dir * _thickness).ToBrep()).ToList(), AbsoluteTolerance);
             Brep front = (frontBrepPrime != null && frontBrepPrime.Length == 1) ? frontBrepPrime[0] : null;
             // Centres the front faces on the slot point, so each later step of `step` keeps them
             // aligned with KeyPoints.

@@ -91,6 +91,8 @@ namespace BradeNor.Tests
             // gap 1: the mitre faces stand apart, each part keeps its slots and loses material
             var kg = Apart(Models.L, new KeyedMiterJoint(0, 0, 1, true, 5, 10, 3, 10, 30, true));
             Assert.True(kg.Sum(b => b.GetVolume()) < ks.Sum(b => b.GetVolume()));
+            // keys as deep as the panels cut through: two slots of 10 x 18 x 3 out of each part
+            Assert.All(L(new KeyedMiterJoint(0, 0, 0, true, 18, 10, 3, 10, 30, true), out _), b => Assert.Equal(100 * 100 * 18 + 100 * 18 * 18 / 2.0 - 2 * 10 * 18 * 3, b.GetVolume(), 6));
             // 18 and 12 thick: the keys run in the mitre, depth 5 across the 12 panel and 7.5 across the 18 one
             var ku = Run(Models.L, (n, l) => new KeyedMiterJoint(0, 0, 0, true, 5, 10, 3, 10, 30, true), out var um, 0, k => new Shell(k, k == 0 ? 18 : 12, BasePlaneLocation.Top, null, Vector3d.ZAxis));
             Assert.Equal(100 * (100 * 12 + 100 * 18 + 12 * 18.0) - 2 * 10 * (5 + 7.5) * 3, Solids(ku, um).Sum(b => b.GetVolume()), 6);
