@@ -91,10 +91,12 @@ namespace BradeNor
             var output = _baseProfile.ToPoly_Curve();
             if (_firstSegment != null)
             {
-                output.Add(_firstSegment.BaseCurve);
+                // The first segment ends where the base profile starts, so it goes in front.
+                output.Add(_firstSegment.BaseCurve, out _);
             }
 
-            var baseCurve = output.ToCurve();
+            // The copies repeat the base profile alone, without the first segment.
+            var baseCurve = _baseProfile.ToPoly_Curve().ToCurve();
             // Step per copy is the base length along the unit profile axis, so copies abut end to
             // end without gaps or overlap.
             _unitDirection = _baseProfile.ProfileAxis.Direction/_baseProfile.ProfileAxis.Direction.Length;

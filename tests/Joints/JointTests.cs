@@ -290,6 +290,20 @@ namespace BradeNor.Tests
         }
 
         [Fact]
+        public void J8_ArrayProfileWithAFirstSegment()
+        {
+            // laid out as the mitred dovetail does: a 40 long profile over 100 less 10 at each end (two copies from 10),
+            // a 10 long null segment pushed in front; the outline runs once from 0 to 90
+            var p = new JointProfile(1.0, 0.01);
+            p.Append(new USegment(SegmentType.Positive, 1, 20, 0, 0, 0));
+            p.Append(new USegment(SegmentType.Negative, 1, 20, 0, 0, 0));
+            var a = ArrayJointProfile.Create(p, 100, 10, 10, 0.01);
+            a.Push(new NullSegment(10));
+            var c = a.ToPoly_Curve();
+            Assert.Equal((new Point3d(0, 0, 0), new Point3d(90, 0, 0), 90.0), (c.PointAtStart, c.PointAtEnd, c.Sum(s => s.GetLength())));
+        }
+
+        [Fact]
         public void J8_ProfileJointsOnALTurnedInPlan()
         {
             // turned 30 degrees about z (float vertices), the dovetails (on the 300 long L) and the profile joints (150 long) still close and fill the L
