@@ -55,12 +55,11 @@ namespace BradeNor
                     return ArrayJointProfile.Create(baseProfile, length, startOffset, endOffset, absoluteTolerance);
                 }
 
-                // Whole units of base profile plus the optional last segment that fit inside both
-                // start offsets, capped at profileCount. Example: length 100, startOffset 5, base
-                // 20, no last segment gives floor(90/20) = 4.
-                count = Math.Min((int)Math.Floor((length - startOffset * 2) / (baseProfile.Length + (last == null ? 0 : last.Length))), profileCount);
-                // Adds the last segment's length once only, not per unit, even though the fit
-                // above divides by base plus last.
+                // Whole units of base profile that fit inside both start offsets beside the
+                // optional last segment, capped at profileCount. Example: length 100, startOffset 5,
+                // base 20, no last segment gives floor(90/20) = 4.
+                count = Math.Min((int)Math.Floor((length - startOffset * 2 - (last == null ? 0 : last.Length)) / baseProfile.Length), profileCount);
+                // The last segment is placed once, after the units.
                 fittedCount = baseProfile.Length * count + (last == null ? 0 : last.Length);
 
                 // Half of the unused length goes before the array, which centres the fitted units

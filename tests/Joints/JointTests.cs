@@ -245,6 +245,17 @@ namespace BradeNor.Tests
         }
 
         [Fact]
+        public void J7_FixedCountWithALastSegment()
+        {
+            // count 2 of the 40 long tenon and socket and a 20 tenon after them fill the 100 long L: three tenons of the
+            // flat part (60 x 18 x 18 of the corner) and two of the upright one (40 x 18 x 18)
+            var last = new USegment(SegmentType.Positive, 1, 20, 0, 0, 0);
+            var s = Pair(Models.L, new CustomProfileJoint(0, 0, 0, 0, true, U(SegmentType.Positive, SegmentType.Negative), true, 2, last), LVolume, out _);
+            Assert.Equal((3, 2, 100 * 100 * 18 + 60 * 18 * 18.0, 100 * 100 * 18 + 40 * 18 * 18.0),
+                (Ends(s[0], p => p.Y, -18), Ends(s[1], p => p.Z, -18), Math.Round(s[0].GetVolume(), 6), Math.Round(s[1].GetVolume(), 6)));
+        }
+
+        [Fact]
         public void J7_GappedCustomProfileFittingSpace()
         {
             // gap 1: the upright part 1 slides up or away from the flat part 0, not along the edge across the tenons
