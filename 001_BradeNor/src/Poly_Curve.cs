@@ -317,9 +317,9 @@ namespace BradeNor
                 }
                 Add(c);
                 _lastCurve = c;
-                // Set to c even when a bridging line was added first, so FirstCurve and
-                // PointAtStart then point at c and not at the bridging line.
-                _firstCurve = c;
+                // A bridging line added first is the first curve, so PointAtStart is the stored
+                // point.
+                _firstCurve = l ?? c;
                 return true;
             }
 

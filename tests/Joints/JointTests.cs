@@ -341,6 +341,18 @@ namespace BradeNor.Tests
         }
 
         [Fact]
+        public void OutlineBegunAtACornerPoint()
+        {
+            // as the custom profile joints begin their outlines: a corner point, then a face edge from 10 to 20; a line
+            // bridges from the corner, and the joined outline runs from the corner to 20
+            var p = new Poly_Curve(0.01);
+            p.Add(new Point3d(0, 0, 0));
+            p.Append(new LineCurve(new Point3d(10, 0, 0), new Point3d(20, 0, 0)), out _);
+            var c = p.ToCurve();
+            Assert.Equal((new Point3d(0, 0, 0), new Point3d(0, 0, 0), new Point3d(20, 0, 0)), (p.PointAtStart, c.PointAtStart, c.PointAtEnd));
+        }
+
+        [Fact]
         public void JointsOnTheWrongEdge()
         {
             // lock and mitred lap need two parts: the T has three on its edge
