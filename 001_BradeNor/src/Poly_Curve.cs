@@ -641,11 +641,10 @@ namespace BradeNor
 
             if (dist < AbsoluteTolerance) { return; }
 
-            // ExtendLineCurve may lengthen the line itself; the result is always written at the
-            // last index, even when the start end is extended.
+            // The lengthened line is written at the end it extends.
             if (c is LineCurve && Helpers.ExtendLineCurve(c as LineCurve, ce, point, AbsoluteTolerance, out var l))
             {
-                if (l != null) SetCurve(Count - 1, l);
+                if (l != null) SetCurve(ce == CurveEnd.End ? Count - 1 : 0, l);
                 return;
             }
             else if (c is PolylineCurve)

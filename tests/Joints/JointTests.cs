@@ -353,6 +353,17 @@ namespace BradeNor.Tests
         }
 
         [Fact]
+        public void OutlineExtendedAtItsStart()
+        {
+            // the outline 0-10 along x then 10 up y, extended to (-5, 0, 0) nearer its start: the first line runs from -5
+            var p = new Poly_Curve(0.01);
+            p.Add(new LineCurve(new Point3d(0, 0, 0), new Point3d(10, 0, 0)));
+            p.Add(new LineCurve(new Point3d(10, 0, 0), new Point3d(10, 10, 0)));
+            p.Extend(new Point3d(-5, 0, 0));
+            Assert.Equal((2, new Point3d(-5, 0, 0), new Point3d(10, 0, 0), new Point3d(10, 10, 0)), (p.Count, p.PointAtStart, p[1].PointAtStart, p.PointAtEnd));
+        }
+
+        [Fact]
         public void JointsOnTheWrongEdge()
         {
             // lock and mitred lap need two parts: the T has three on its edge
