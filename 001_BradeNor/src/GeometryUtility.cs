@@ -332,7 +332,7 @@ namespace BradeNor
                 ),
                 depth,
                 true
-            ).ToBrep();
+            )?.ToBrep();
 
             if (tBrep == null)
             {

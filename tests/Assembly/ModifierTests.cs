@@ -41,6 +41,13 @@ namespace BradeNor.Tests
         }
 
         [Fact]
+        public void ProfileSolidOfNoDepth()
+        {
+            // a T of depth 0 makes no extrusion: null
+            Assert.Null(GeometryUtility.Create_T(30, 50, 4, 6, 0, Plane.WorldXY));
+        }
+
+        [Fact]
         public void Grooves()
         {
             var msg = new Messenger();
