@@ -15,10 +15,8 @@ namespace BradeNor
         {
             get
             {
-                // Origin is the minimum corner of the bounding box. This is correct only when the
-                // rectangle axes match the world axes, which holds in the 2D frame before the
-                // transform back.
-                return new Plane(Rectangle.BoundingBox.Min, Rectangle.Plane.XAxis, Rectangle.Plane.YAxis);
+                // Origin is the rectangle's first corner, from which its sides run along the axes.
+                return new Plane(Rectangle.Corner(0), Rectangle.Plane.XAxis, Rectangle.Plane.YAxis);
             }
         }
         public double Length

@@ -25,6 +25,17 @@ namespace BradeNor.Tests
         }
 
         [Fact]
+        public void BoundingRectanglePlaneOfRotatedRectangle()
+        {
+            // the plane sits on a corner of the turned rectangle: its corners lie 0 to 100 along one axis, 0 to 20 along the other
+            var pl = new BoundingRec(Rect().ToPolylineCurve(), 10, 0.01).Plane;
+            var x = Rect().Select(p => Math.Round((p - pl.Origin) * pl.XAxis, 6)).Distinct().OrderBy(v => v);
+            var y = Rect().Select(p => Math.Round((p - pl.Origin) * pl.YAxis, 6)).Distinct().OrderBy(v => v);
+            Assert.Equal(new[] { 0.0, 100 }, x);
+            Assert.Equal(new[] { 0.0, 20 }, y);
+        }
+
+        [Fact]
         public void FitShapeToSheet()
         {
             Assert.True(new FitShapeToRectange2(Rect(), new Rectangle3d(Plane.WorldXY, 110, 30)).GetRectangle(out var rec));

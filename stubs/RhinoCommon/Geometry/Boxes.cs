@@ -90,6 +90,7 @@ namespace Rhino.Geometry
         public bool IsValid => _plane.IsValid && _x.IsValid && _y.IsValid;
         public BoundingBox BoundingBox => new BoundingBox(Corners(), Geometry.Transform.Translation(0, 0, 0));
         Point3d[] Corners() => new[] { _plane.PointAt(_x.T0, _y.T0), _plane.PointAt(_x.T1, _y.T0), _plane.PointAt(_x.T1, _y.T1), _plane.PointAt(_x.T0, _y.T1) };
+        public Point3d Corner(int index) => Corners()[index];
         // The plane follows the transform; two opposite corners are mapped and projected back onto it.
         public bool Transform(Transform xform)
         {
