@@ -360,7 +360,7 @@ namespace BradeNor
             if (c == null || c.Length != 1)
                 throw new EndoskeletonExceptions_InvalidParameter("FullSegment.Offset()", "Gap", "Try to reduce the amount of gap.");
             Curve curve = c[0];
-            if (curve.SpanCount != curve.SpanCount)
+            if (curve.SpanCount != BaseCurve.SpanCount)
                 throw new EndoskeletonExceptions_InvalidParameter("FullSegment.Offset()", "Gap", "Try to reduce the amount of gap.");
 
             curve = Helpers.TrimAndExtendCurve(curve, lowerLimit, CurveEnd.Start, AbsoluteTolerance);
