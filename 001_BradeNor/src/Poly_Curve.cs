@@ -320,7 +320,7 @@ namespace BradeNor
                 // A bridging line added first is the first curve, so PointAtStart is the stored
                 // point.
                 _firstCurve = l ?? c;
-                return true;
+                return l == null;
             }
 
             //if close add without adding a line
