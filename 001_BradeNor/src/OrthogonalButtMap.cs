@@ -105,7 +105,7 @@ namespace BradeNor
         public CrossSectionPath GetIntersectingPath(CrossSectionPath path)
         {
             if (buttMap.GetIntersectingPath(path) != null)
-                return (CrossSectionPath)GetPathByKey(path.Key);
+                return (CrossSectionPath)GetPathByKey(buttMap.GetIntersectingPath(path).Key);
             else
                 return null;
         }

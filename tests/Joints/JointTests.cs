@@ -68,6 +68,15 @@ namespace BradeNor.Tests
             Assert.All(dowels, b => Assert.True(b.IsSolid && Box(b).Min.Z == -30 && Box(b).Max.Z == 30 && Box(b).Min.Y > -18 && Box(b).Max.Y < 0));
         }
 
+        // on the L the orthogonal butt map's path of part 0 meets part 1's path, and part 1's meets part 0's
+        [Fact]
+        public void J2_OrthogonalButtMapGivesTheOtherPartsPath()
+        {
+            L(new OrthogonalButt_Joint(0, 0, 0, 0, true, 0.0175), out var d);
+            var map = Shared(d).CrossSectionMaps[0];
+            Assert.Equal(new[] { 1, 0 }, new[] { 0, 1 }.Select(k => ((IButtJointMap)map).GetIntersectingPath((CrossSectionPath)map.GetPathByKey(k)).Key));
+        }
+
         [Fact]
         public void J3_MitreFamily()
         {
