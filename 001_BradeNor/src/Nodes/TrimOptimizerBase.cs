@@ -277,15 +277,14 @@ namespace BradeNor.Nodes
                 for (var i = 0; i < _vertices.Count; i++)
                 {
                     var vs = _vertices[i];
-                    // The inner solver's solution, not alm.Solution, is used to build the planes.
-                    var pl = GetPlane(lbfgs.Solution, vs, i * numComponents);
+                    var pl = GetPlane(optimum, vs, i * numComponents);
                     // Each plane is offset by half the gap, so two facing cuts leave the full gap
                     // between them.
                     pl = pl.OffsetPlane(-gap/2);
 
 
                     if (vs.CanTrim(pl))
-                        if (isValidPlane(lbfgs.Solution, i * numComponents))
+                        if (isValidPlane(optimum, i * numComponents))
                             vs.Trim(pl);
                         else
                             vs.Trim(getZeroPlane(vs).OffsetPlane(-gap/2));
