@@ -105,12 +105,10 @@ namespace BradeNor
                 //In this case I take the mean of all distinct nodes and make it a node.
                 GraphNode<Point3d>[] distinctNodes = PathArray.SelectMany(p => GetNodesByPath(p))
                     .GroupBy(n => n.Key).Select(g => g.FirstOrDefault()).ToArray();
-                // Only distinct nodes are summed, but the sum is divided by NumPaths, so this is
-                // their mean only when the two counts match.
                 Point3d total = distinctNodes.Select(n => n.Value)
                     .Aggregate((p1, p2) => p1 + p2);
                 //add the node to corresponding position in pathCollection.
-                GraphNode<Point3d> center = AddNode(total / (double)NumPaths);
+                GraphNode<Point3d> center = AddNode(total / (double)distinctNodes.Length);
                 foreach (GraphNode<Point3d> each in distinctNodes)
                     AddEdge(true, center, each);
             }

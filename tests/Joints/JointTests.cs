@@ -111,6 +111,15 @@ namespace BradeNor.Tests
             L(new MiteredLapJoint(0, 0, 0, true, 0.5), out _);
         }
 
+        // the T with a 12 thick part 0 and config 0 (no edge chosen): the mitre's centre is the mean of the four profile ends
+        // (0,0), (-18,0), (0,-18), (0,-12) in (y,z), i.e. (-4.5,-7.5); each part gains or loses its triangle or quad to it
+        [Fact]
+        public void J3_MitreCentreOnTheTIsTheMeanOfItsNodes()
+        {
+            var d = Run(Models.T, (n, l) => new Mitered_Joint(0, 0, 0, true, 0.5), out var m, 0, k => new Shell(k, k == 0 ? 12 : 18, BasePlaneLocation.Top, null, Vector3d.ZAxis));
+            Assert.Equal(new[] { 100 * (100 * 12 + 12 * 4.5 / 2), 100 * (100 * 18 + 18 * 7.5 / 2), 100 * (100 * 18 - (18 * 7.5 + 18 * 4.5) / 2) }, Solids(d, m).Select(b => Math.Round(b.GetVolume(), 3)));
+        }
+
         [Fact]
         public void J4_LapFamily()
         {
