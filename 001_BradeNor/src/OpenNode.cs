@@ -204,10 +204,10 @@ namespace BradeNor
                     }
                     else
                     {
-                        maxDistance(s1.Vector1, s1.Vector1 / s1.Vector1.Length, s2.Vector1, s2.Bisector / s2.Bisector.Length, sils, ref safe);
-                        maxDistance(s1.Vector1, s1.Vector1 / s1.Vector1.Length, s2.Bisector / s2.Bisector.Length, s2.Vector2, sils, ref safe);
-                        maxDistance(s1.Vector1 / s1.Vector1.Length, s1.Vector2, s2.Vector1, s2.Bisector / s2.Bisector.Length, sils, ref safe);
-                        maxDistance(s1.Vector1 / s1.Vector1.Length, s1.Vector2, s2.Bisector / s2.Bisector.Length, s2.Vector2, sils, ref safe);
+                        maxDistance(s1.Vector1, s1.Bisector / s1.Bisector.Length, s2.Vector1, s2.Bisector / s2.Bisector.Length, sils, ref safe);
+                        maxDistance(s1.Vector1, s1.Bisector / s1.Bisector.Length, s2.Bisector / s2.Bisector.Length, s2.Vector2, sils, ref safe);
+                        maxDistance(s1.Bisector / s1.Bisector.Length, s1.Vector2, s2.Vector1, s2.Bisector / s2.Bisector.Length, sils, ref safe);
+                        maxDistance(s1.Bisector / s1.Bisector.Length, s1.Vector2, s2.Bisector / s2.Bisector.Length, s2.Vector2, sils, ref safe);
                     }
                 }
             }
