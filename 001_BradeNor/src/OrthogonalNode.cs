@@ -109,8 +109,8 @@ namespace BradeNor
                         {
                             trimmed[solver2.PartIndex] = Helpers.OffsetPlane(trimmed[solver2.PartIndex], -_step);
                             solver2.Trim(trimmed[solver2.PartIndex]);
-                            t++;
                         }
+                        t++;
                     }
                     else
                     {

@@ -86,6 +86,22 @@ namespace BradeNor.Tests
             Resolved(d);
         }
 
+        // Vertex 0 is the reflex corner of a floor filling three quadrants round it (part 3, listed last) and the apex of three
+        // triangles dipping 30 into the fourth: the floor is the second corner of each pair, and pair (0, 3) is stepped until
+        // part 0 clears the floor, while pair (1, 3) is resolved in the same pass.
+        [Fact]
+        public void OrthogonalNodeStepsPairsWhoseSecondCornerIsReflex()
+        {
+            var m = new Mesh();
+            m.Vertices.AddVertices(new[] { new Point3d(0, 0, 0), new(100, 0, 0), new(100, -100, 0), new(-100, -100, 0), new(-100, 100, 0), new(0, 100, 0), new(100, 40, -30), new(40, 100, -30) });
+            foreach (var f in new[] { new[] { 6, 0, 1 }, new[] { 6, 7, 0 }, new[] { 7, 5, 0 }, new[] { 2, 1, 0 }, new[] { 3, 2, 0 }, new[] { 4, 3, 0 }, new[] { 5, 4, 0 } })
+                m.Faces.AddFace(new MeshFace(f[0], f[1], f[2]));
+            m.Ngons.AddNgon(MeshNgon.Create(new[] { 5, 4, 3, 2, 1, 0 }, new[] { 3, 4, 5, 6 }));
+            var n = Run(m, new OrthogonalNode(0, 0, 0, true, 1), out _).Nodes[0];
+            Assert.Equal(AngleType.Reflex, n.Solvers[3].AngleType);
+            Assert.False(VertexSolver.Intersect(n.Solvers[0], n.Solvers[3], out Curve[] c) || VertexSolver.Intersect(n.Solvers[3], n.Solvers[0], out c));
+        }
+
         [Fact]
         public void OpenNodeCutsTheCornersAtTheRadiusAndGivesTheGuide()
         {
