@@ -145,7 +145,7 @@ namespace BradeNor
                         var node2To = nodes[1];
 
                         // do not create complety overlaping edges
-                        if (!edge1.Connects(node2From) && line1.DistanceTo(node2From.Value, true) < AbsoluteAngleTolernace)
+                        if (!edge1.Connects(node2From) && line1.DistanceTo(node2From.Value, true) < AbsoluteModelTolerance)
                         {
                             this.AddEdgeIfUnique(true, node2From, edge1BondedNodes[0], out var h);
                             this.AddEdgeIfUnique(true, node2From, edge1BondedNodes[1], out var h2);
@@ -157,7 +157,7 @@ namespace BradeNor
                         }
 
                         // check end
-                        if (!edge1.Connects(node2To) && line1.DistanceTo(node2To.Value, true) < AbsoluteAngleTolernace)
+                        if (!edge1.Connects(node2To) && line1.DistanceTo(node2To.Value, true) < AbsoluteModelTolerance)
                         {
                             this.AddEdgeIfUnique(true, node2To, edge1BondedNodes[0], out var h);
                             this.AddEdgeIfUnique(true, node2To, edge1BondedNodes[1], out var h2);
