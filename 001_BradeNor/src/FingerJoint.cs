@@ -98,7 +98,9 @@ namespace BradeNor
             bool firstConfig = true;
             int coplanarIndex = -2;
 
-            for (int k = 0; k < parts.Length; k++)
+            // One layer per part at most, and no more layers than fingers, so with more parts than
+            // fingers the keys stay below the closing 1.
+            for (int k = 0; k < parts.Length && CrossSectionMaps.Count < fingerCount; k++)
             {
                 // Rotates the part order by k so that each layer puts a different part first, e.g.
                 // with 3 parts, Config 0 and k 1, the order is indices 1, 2, 0.

@@ -165,6 +165,16 @@ namespace BradeNor.Tests
         }
 
         [Fact]
+        public void J5_MorePartsThanFingers()
+        {
+            // two fingers on the T's three parts: one layer per finger, the flat pair leads the first 50 and the
+            // upright the last 50 (it threw on a second layer at key 1)
+            var d = Run(Models.T, new FingerJoint(0, 0, 0, 0, true, 0.0175, 2, 0, false), out var m);
+            Assert.Equal(new float[] { 0, 0.5f, 1 }, Shared(d).CrossSectionMaps.Keys.OrderBy(k => k).ToArray());
+            Assert.Equal(new[] { 200 * 100 * 18 - 18 * 18 * 50.0, 100 * 100 * 18 + 18 * 18 * 50.0 }, Solids(d, m).Select(b => Math.Round(b.GetVolume(), 6)));
+        }
+
+        [Fact]
         public void J6_WaffleOnFourQuads()
         {
             foreach (var j in new Joint[] { new WaffleJoint(0, 0, 0), new OrthogonalWaffleJoint(0, 0, 0) })
