@@ -48,9 +48,9 @@ namespace BradeNor
                     Math.Abs(Angle - Math.PI) > Rhino.RhinoDoc.ActiveDoc.ModelAngleToleranceRadians ? 
                     Math.Abs(1.0 / Math.Sin(Angle)) : 1.0;
                 if (Setting.OptimizeForFitting) factor *= 2.0;
-                // Number of tails = usable length / (1.5·avg thickness·factor), truncated. E.g.
-                // 300 / (1.5·20·1) gives 10.
-                int count = (int)(distribtionLength / (1.5 * avgThickness * factor));
+                // Number of tails = usable length / (1.5·avg thickness·factor), truncated but at
+                // least one. E.g. 300 / (1.5·20·1) gives 10.
+                int count = Math.Max(1, (int)(distribtionLength / (1.5 * avgThickness * factor)));
                 var profileOptimum = ArrayJointProfile.Create(
                     BaseJointProfile, edgeLength, count, startOffset, endOffset, AbsoluteTolerance);
                 // Null segments fill the start and end offsets so the profile spans the full edge.

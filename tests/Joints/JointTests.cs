@@ -319,6 +319,15 @@ namespace BradeNor.Tests
         }
 
         [Fact]
+        public void J8_MitredDovetailShorterThanAPitch()
+        {
+            // defaults on the 100 long L: 100 - 2 x 1.5 x 18 = 46 is under one doubled pitch of 54, so one tail
+            // fills it (no tail threw NullReferenceException)
+            var s = Pair(Models.L, new MiteredThroughDovetailJoint(0, 0, 0, 0, true, 0.0175, null), LVolume, out _);
+            Assert.Equal((1, 1), (Ends(s[0], p => p.Y, -18), Ends(s[1], p => p.Z, -18)));
+        }
+
+        [Fact]
         public void J8_DovetailFittingSpace()
         {
             // the upright part 1 slides up out of the flat part 0, not down or into it; part 0 the reverse way
