@@ -16,9 +16,10 @@ namespace BradeNor
     {
         /// <summary>
         /// Maps the first path key of each parallel pair to its later partner, so both parts take
-        /// consecutive places in a configuration.
+        /// consecutive places in a configuration. It stays empty when the joint falls back to a
+        /// single plain map.
         /// </summary>
-        private Dictionary<int, int> parallelParts;
+        private Dictionary<int, int> parallelParts = new Dictionary<int, int>();
         public WaffleJoint(int edgeIndex, int config, double gap) :
             base(edgeIndex, config, gap, 0, true, RhinoDoc.ActiveDoc.ModelAngleToleranceRadians, 0, 0, false)
         {

@@ -186,6 +186,16 @@ namespace BradeNor.Tests
             }
         }
 
+        [Fact]
+        public void J6_WaffleOnTwoPartsFittingSpace()
+        {
+            // the L's waffle falls back to a butt: part 1, after part 0 in the order, slides out along the edge
+            // (+x) and part 0 the other way (threw NullReferenceException)
+            var w = Shared(Run(Models.L, new WaffleJoint(0, 0, 0), out _));
+            Assert.True(w.GetFittingSpace(1, 0).Contains(Vector3d.XAxis) && !w.GetFittingSpace(1, 0).Contains(-Vector3d.XAxis));
+            Assert.True(w.GetFittingSpace(0, 1).Contains(-Vector3d.XAxis) && !w.GetFittingSpace(0, 1).Contains(Vector3d.XAxis));
+        }
+
         // Faces of b lying in the plane where coordinate c is v: the tenon ends in the other part's outer face.
         static int Ends(Brep b, Func<Point3d, double> c, double v) => b.Faces.Count(f =>
         {
