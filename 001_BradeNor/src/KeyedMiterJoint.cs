@@ -209,10 +209,9 @@ namespace BradeNor
             int numSlots = (int)((length - _spacing) / (_spacing + _thickness));
             if (numSlots < 1) numSlots = 1;
 
-            // Spreads the leftover length over numSlots+1 equal gaps and adds half a thickness so
-            // each step lands on a slot centre; for example 100 length, 6 slots of 5 gives 70/7 +
-            // 2.5 = 12.5.
-            var step = (length - numSlots * _thickness) / (numSlots + 1) + _thickness / 2;
+            // Spreads the leftover length over numSlots+1 equal gaps; slot centres lie one gap and
+            // one thickness apart, for example 100 length, 6 slots of 5 gives 70/7 + 5 = 15.
+            var step = (length - numSlots * _thickness) / (numSlots + 1) + _thickness;
             dir.Unitize();
             // The extrusion is built along the unit direction, so dir must be unitized before this
             // line and after its length was read for the slot count. When isOpen is true the last
@@ -220,10 +219,13 @@ namespace BradeNor
             var frontBrepPrime = Brep.JoinBreps(Enumerable.Range(0, openV.SegmentCount - (isOpen ? 1 : 0)).Select(g => Surface.CreateExtrusion(new LineCurve(openV.SegmentAt(g)), dir * _thickness).ToBrep()).ToList(), AbsoluteTolerance);
             Brep front = (frontBrepPrime != null && frontBrepPrime.Length == 1) ? frontBrepPrime[0] : null;
             // Centres the front faces on the slot point, so each later step of `step` keeps them
-            // aligned with KeyPoints.
-            front?.Translate(-dir * _thickness / 2);
+            // aligned with KeyPoints; the slot point, the front faces and the side start half a
+            // thickness back, so the first step ends one gap and half a thickness in.
+            front?.Translate(-dir * _thickness);
             topPolyLine.Add(startPoint);
             facePolyLine.Add(startPoint);
+            startPoint -= dir * _thickness / 2;
+            side?.Translate(-dir * _thickness / 2);
             var depth = HalfVshape.First.DistanceTo(HalfVshape.Last);
 
             for (int i = 0; i < numSlots; i++)

@@ -121,6 +121,15 @@ namespace BradeNor.Tests
         }
 
         [Fact]
+        public void J3_KeyedMitreSlotsEvenlySpaced()
+        {
+            // spacing 10 on the L: 6 slots of 3 between the solver planes a hundredth of the edge in from each end,
+            // 7 equal gaps of (98 - 6 x 3) / 7 (each slot moved on by a gap and half a slot, leaving 18.9 at the end)
+            L(new KeyedMiterJoint(0, 0, 0, true, 5, 10, 3, 10, 10, true), out var d);
+            Assert.Equal(Enumerable.Range(0, 6).Select(i => Math.Round(1 + (i + 1) * 80 / 7.0 + 3 * i, 6)), Shared(d).GetGeoms().Select(k => Math.Round(Box((Brep)k).Min.X, 6)));
+        }
+
+        [Fact]
         public void J4_LapFamily()
         {
             // the upright part reaches half way (depth 0.5 of 18) into the flat one
