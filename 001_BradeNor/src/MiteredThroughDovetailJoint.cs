@@ -60,8 +60,8 @@ namespace BradeNor
             }
 
             var profile = ArrayJointProfile.Create(BaseJointProfile, edgeLength, startOffset, endOffset, AbsoluteTolerance);
-            profile.Append(new NullSegment(startOffset));
-            profile.Push(new NullSegment(endOffset));
+            profile.Append(new NullSegment(endOffset));
+            profile.Push(new NullSegment(startOffset));
             return profile;
         }
 
