@@ -80,7 +80,7 @@ namespace BradeNor
                 }
                 // Only the first partner is kept, so a third parallel path with the same axis
                 // never enters the configuration.
-                if (!parallelParts.ContainsKey(pathKeys[matchIndex])) parallelParts.Add(pathKeys[matchIndex], pathKeys[i]);
+                if (!parallelParts.ContainsKey(uniqueParts[matchIndex])) parallelParts.Add(uniqueParts[matchIndex], pathKeys[i]);
             }
             int uniqueCount = uniqueParts.Count();
             bool first = true;
