@@ -250,9 +250,9 @@ namespace BradeNor
 
         public VertexSolver GetSolver(Part part, JointEnd jointEnd)
         {
-            // The jointEnd argument is ignored; the end is taken from this part's recorded
-            // orientation.
-            return part.VertexSolvers[jointEnds[part.PartIndex] == JointEnd.Start ? VertexIndices[0] : VertexIndices[1]];
+            // The end is read in this part's recorded orientation, as GetStartIndexInPart and
+            // GetEndIndexInPart do.
+            return part.VertexSolvers[jointEnds[part.PartIndex] == jointEnd ? VertexIndices[0] : VertexIndices[1]];
         }
 
         /// <summary>

@@ -48,6 +48,17 @@ namespace BradeNor.Tests
         }
 
         [Fact]
+        public void J2_SolverAtEachEndOfThePart()
+        {
+            // on the L's shared edge the flat part runs from (0,0,0) to (100,0,0) and the upright one the other way
+            // (the end asked for was ignored: both ends gave the part's start)
+            var d = Run(Models.L, new Butt_Joint(0, 0, 0, 0, true, 0.0175), out _);
+            var p = d.GetParts().OrderBy(x => x.PartIndex).ToArray();
+            Assert.Equal(new[] { new Point3d(0, 0, 0), new(100, 0, 0), new(100, 0, 0), new(0, 0, 0) },
+                p.SelectMany(x => new[] { JointEnd.Start, JointEnd.End }.Select(e => Shared(d).GetSolver(x, e).Vertex)));
+        }
+
+        [Fact]
         public void J2_ButtFamily()
         {
             // config 0 runs the flat part past the corner, config 1 the upright one
