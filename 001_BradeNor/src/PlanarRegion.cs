@@ -430,27 +430,28 @@ public class PlanarRegion
         var right = new Line(origin + pl.XAxis * width / 2, intersectionLine.Direction);
 
         var events = Loops.SelectMany(loop =>
-            Intersection.CurveLine(loop, left, AbsoluteTolerance, AbsoluteTolerance));
+            Intersection.CurveLine(loop, left, AbsoluteTolerance, AbsoluteTolerance))
+            .Where(i => left.ClosestParameter(i.PointB2) > AbsoluteTolerance);
 
         if (events.Any())
         {
             // Takes the nearest boundary hit that lies more than the tolerance along the line from
-            // its start. First throws if no hit qualifies. With no hits at all, it falls back to
-            // the intersection segment's end.
+            // its start. With no such hit, it falls back to the intersection segment's end.
             topLeft = events.OrderBy(i => i.ParameterB)
-                .First(i => left.ClosestParameter(i.PointB2) > AbsoluteTolerance)
+                .First()
                 .PointB2;
         }
         else
             topLeft = intersectionLine.To;
 
         events = Loops.SelectMany(loop =>
-            Intersection.CurveLine(loop, right, AbsoluteTolerance, AbsoluteTolerance));
+            Intersection.CurveLine(loop, right, AbsoluteTolerance, AbsoluteTolerance))
+            .Where(i => right.ClosestParameter(i.PointB2) > AbsoluteTolerance);
 
         if (events.Any())
         {
             topRight = events.OrderBy(i => i.ParameterB)
-                .First(i => right.ClosestParameter(i.PointB2) > AbsoluteTolerance)
+                .First()
                 .PointB2;
         }
         else

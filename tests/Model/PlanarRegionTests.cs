@@ -26,5 +26,22 @@ namespace BradeNor.Tests
                 Assert.Equal(PointContainment.Outside, r.Loops[0].Contains(new Point3d(open * 49.5, 4.9 * (1 + open) / 2, 4.9 * (1 - open) / 2), r.Plane, 0.01));
             }
         }
+
+        [Fact]
+        public void SlitPastATongueNarrowerThanTheSlit()
+        {
+            // the flat region is x -50..0 with a tongue 6 wide to x=50 along the crossing; both sides of the
+            // 10 wide slit meet its boundary only at x=0 and behind, so the slit runs to the crossing's end
+            var r1 = PolygonMeshTests.Region(-50, -50, 0, 0, -50, 0, 0, -3, 0, 50, -3, 0, 50, 3, 0, 0, 3, 0, 0, 50, 0, -50, 50, 0);
+            var r2 = PolygonMeshTests.Region(PolygonMeshTests.Upright);
+            string msg = "";
+            PlanarRegion.CreateSlits(r1, r2, 10, Vector3d.XAxis, 0, 0.01, ref msg);
+            r1.CutWithSlits(ref msg);
+            r2.CutWithSlits(ref msg);
+            Assert.Empty(msg);
+            // the tongue is cut off (5300 - 300); the upright square gets its 10 x 50 notch
+            Assert.Equal(5000, r1.Surface.GetArea(1e-6, 1e-6), 3);
+            Assert.Equal(9500, r2.Surface.GetArea(1e-6, 1e-6), 3);
+        }
     }
 }
