@@ -95,9 +95,15 @@ public class PlanarRegion
     {
         this.PlanarityTolerance = planarityTolerance;
         this.AbsoluteTolerance = absoluteTolerance;
+
+        var breps = Brep.CreatePlanarBreps(loops, planarityTolerance);
+
+        // On failure, Surface stays null, which IsValid reports.
+        if (breps is null) return;
+
         // Only the first Brep is kept. The plane normal is sampled at parameter (0,0) of the first
         // face.
-        this.Surface = Brep.CreatePlanarBreps(loops, planarityTolerance)[0];
+        this.Surface = breps[0];
         this.Loops = loops;
         this.Plane = new Plane(AreaMassProperties.Compute(this.Surface).Centroid, this.Surface.Faces[0].NormalAt(0, 0));
         this.Id = 0;

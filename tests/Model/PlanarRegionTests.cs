@@ -1,3 +1,4 @@
+using System.Collections.Specialized;
 using Rhino.Geometry;
 using Xunit;
 
@@ -42,6 +43,15 @@ namespace BradeNor.Tests
             // the tongue is cut off (5300 - 300); the upright square gets its 10 x 50 notch
             Assert.Equal(5000, r1.Surface.GetArea(1e-6, 1e-6), 3);
             Assert.Equal(9500, r2.Surface.GetArea(1e-6, 1e-6), 3);
+        }
+
+        [Fact]
+        public void OpenLoopGivesNoSurface()
+        {
+            // an open polyline bounds no planar surface: the region is left without one, not half built
+            var r = new PlanarRegion(new Curve[] { new PolylineCurve(new[] { new Point3d(0, 0, 0), new Point3d(10, 0, 0), new Point3d(10, 10, 0) }) },
+                new NameValueCollection(), 0.01, 0.01);
+            Assert.False(r.IsValid(0.01));
         }
     }
 }
