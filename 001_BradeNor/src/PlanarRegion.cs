@@ -224,16 +224,11 @@ public class PlanarRegion
             else
             {
                 region.Add(line);
-                if (i < vectors.Length - 2)
-                    line = vectors[i + 1];
-                else
-                    region.Add(v);
-                // Together with the loop increment, this advances the index by three, skipping the
-                // segment just taken as the new run start.
-                i += 2;
+                line = v;
             }
 
         }
+        region.Add(line);
 
         return region;
     }

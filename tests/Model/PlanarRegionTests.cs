@@ -46,6 +46,19 @@ namespace BradeNor.Tests
         }
 
         [Fact]
+        public void NoteForCrossingsWithANarrowGap()
+        {
+            // the flat comb meets y=0 at x 0-40, 50-60, 70-80 and 90-100, the upright one meets z=0 at x 0-40
+            // and 45-100: together the crossing runs 0-40 and 45-100, a gap of 5 under half of either run
+            var r1 = PolygonMeshTests.Region(0, -50, 0, 40, -50, 0, 40, 10, 0, 50, 10, 0, 50, -50, 0, 60, -50, 0, 60, 10, 0, 70, 10, 0,
+                70, -50, 0, 80, -50, 0, 80, 10, 0, 90, 10, 0, 90, -50, 0, 100, -50, 0, 100, 50, 0, 0, 50, 0);
+            var r2 = PolygonMeshTests.Region(0, 0, -50, 40, 0, -50, 40, 0, 10, 45, 0, 10, 45, 0, -50, 100, 0, -50, 100, 0, 50, 0, 0, 50);
+            string msg = "";
+            PlanarRegion.CreateSlits(r1, r2, 2, Vector3d.XAxis, 0, 0.01, ref msg);
+            Assert.Equal("Note : you may not be able to put together the Region 0 and 0.\r\n", msg);
+        }
+
+        [Fact]
         public void OpenLoopGivesNoSurface()
         {
             // an open polyline bounds no planar surface: the region is left without one, not half built
