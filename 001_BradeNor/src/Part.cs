@@ -949,7 +949,7 @@ namespace BradeNor
 
             var breps = GetBrep(0, 0, 0, ref messages);
             topPlane = TopPlane;
-            if (breps.Count() != 1)
+            if (breps == null || breps.Count() != 1)
             {
                 convesEdges = null;
                 faces = null;

@@ -59,6 +59,17 @@ namespace BradeNor.Tests
         }
 
         [Fact]
+        public void ConvexEdgesBeforeDisAssemble()
+        {
+            // no geometry yet: GetBrep's error, then the warning and null outputs
+            var msg = new Messenger();
+            var d = DisassembleTests.Build(Models.L, DisassembleTests.Butt(), new NullNode(0, 0), ref msg);
+            d.Parts[0].ExtractConvexEdges(new List<Brep>(), out List<Line> convex, out Brep[] faces, out Plane top, out Brep solid, msg);
+            Assert.Equal((null, null, null), (convex, faces, solid));
+            Assert.Equal(new[] { "No geometry was created for shell 0", "\r\nUnable to extract the convex edges." }, msg.Select(m => m.Text));
+        }
+
+        [Fact]
         public void JointAndNodeOutputs()
         {
             var msg = new Messenger();
