@@ -760,7 +760,7 @@ namespace BradeNor
             if (edgeIndexToFillet.Count > 0)
             {
                 var filletedBreps = Brep.CreateFilletEdges(singleBrep, edgeIndexToFillet, radii, radii,
-                    BlendType.Chamfer, RailType.RollingBall, AbsoluteTolerance);
+                    BlendType.Fillet, RailType.RollingBall, AbsoluteTolerance);
 
                 if (filletedBreps != null && filletedBreps.Length == 1)
                 {

@@ -23,7 +23,7 @@ namespace BradeNor.Tests
             var msg = new Messenger();
             var d = DisassembleTests.L(ref msg);
             var part = d.Parts[0];
-            // fillets (BlendType.Chamfer) and negative-radius chamfers: one closed solid, no warnings;
+            // fillets (BlendType.Fillet) and negative-radius chamfers: one closed solid, no warnings;
             // the Rhino stand-in's fillet and boolean are plain, so the volume is not what changes
             foreach (var r in new[] { 5.0, -2.0 })
                 Assert.True(Assert.Single(part.GetBrep(r, 0, 0, ref msg)).IsSolid);
