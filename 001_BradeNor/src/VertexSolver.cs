@@ -1413,9 +1413,9 @@ namespace BradeNor
                 return false;
 
 
-            // vs1 ends up as the node with a form, and a reflex vs1 is swapped away when possible.
-            // A swap can still leave vs1 without a form if both are reflex.
-            if (vs1.Form == null || vs1.AngleType == AngleType.Reflex)
+            // vs1 ends up as the node with a form, and a reflex vs1 is swapped away when vs2 has
+            // a form too.
+            if (vs1.Form == null || (vs1.AngleType == AngleType.Reflex && vs2.Form != null))
                 Helpers.Swap(ref vs1, ref vs2);
 
             Brep b = vs1.Form;

@@ -69,6 +69,23 @@ namespace BradeNor.Tests
         }
 
         [Fact]
+        public void CoarseNodeTakesAReflexCornerAgainstAStraightOne()
+        {
+            // an L in z=0 with its reflex corner at (50,50,0); there the upright part in the plane x=y has a straight
+            // vertex between its edges down and up, whose solver has no form: the L's corner is the one tested
+            var m = new Messenger();
+            var pm = new PolygonMesh(new[] { PolygonMeshTests.Region(0, 0, 0, 100, 0, 0, 100, 50, 0, 50, 50, 0, 50, 100, 0, 0, 100, 0),
+                PolygonMeshTests.Region(50, 50, -100, 50, 50, 0, 50, 50, 100, 100, 100, 100, 100, 100, -100) }, 0.01, 0.01, m);
+            var d = Models.Build(pm, e => new Butt_Joint(0, 0, 0, 0, true, 0.0175), n => new CoarseNode(n, 0, 0, true, 0), ref m);
+            d.DisAssemble();
+            VertexSolver reflex = d.Parts[0].VertexSolvers[3], straight = d.Parts[1].VertexSolvers[3];
+            Assert.Equal((AngleType.Reflex, AngleType.Straight), (reflex.AngleType, straight.AngleType));
+            Assert.False(VertexSolver.Intersect(reflex, straight, out Curve[] _));
+            Assert.False(VertexSolver.Intersect(straight, reflex, out Curve[] _));
+            Assert.Empty(m);
+        }
+
+        [Fact]
         public void OrthogonalNodeSquareCutsBothClashingCorners()
         {
             var d = Run(Models.Pyramid, new OrthogonalNode(0, 0, 0, true, 1), out var m);
