@@ -428,8 +428,7 @@ namespace BradeNor
                 {
                     messenger.Add($"Unable to create geometry in part {PartIndex} at vertex {VertexIndex}.\r\n You may need to adjust the model tolerance.", WarningLevel.Error);
                     
-                    cutters.Clear();
-                    cutters.AddRange(joined);
+                    cutters = new List<Brep>(joined);
 
                 }
 
