@@ -593,7 +593,7 @@ namespace BradeNor
             }
             else
             {
-                return joined[0];
+                return null;
             }
 
         }
