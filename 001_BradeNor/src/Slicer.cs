@@ -186,7 +186,7 @@ namespace BradeNor
             // One more plane than whole maxSpacing steps; for a height of 25 and spacing 10 this
             // gives 3 planes at 0, 12.5 and 25, so the real spacing never exceeds the maximum.
             var segmentCount = 1 + (int)Math.Floor(effectiveHeight / _maxSpacing);
-            if (segmentCount == 0) return null;
+            if (effectiveHeight < 0) return null;
             // With a height below maxSpacing the count is 1: one plane, at the start offset.
             var averageHeightOfSegments = effectiveHeight / Math.Max(segmentCount - 1, 1);
 

@@ -33,8 +33,9 @@ namespace BradeNor.Tests
         public void OffsetsAndFailedOptimisation()
         {
             var msg = new Messenger();
-            // Offsets 60 + 60 overshoot the height 100 by less than 30.
+            // Offsets 60 + 60 overshoot the height 100 by less than 30, 100 + 100 by more.
             Assert.Null(L(0, 0).GenerateSlicers(60, 60, msg));
+            Assert.Null(L(0, 0).GenerateSlicers(100, 100, msg));
             // Three gaps of at least 40 cannot fit between 5 and 95.
             var planes = L(40, 5).GenerateSlicers(0, 0, msg);
             Assert.Equal(new[] { 0, 33.333, 66.667, 100 }, planes.Select(p => System.Math.Round(p.Origin.Z, 3)));
