@@ -183,11 +183,12 @@ namespace BradeNor
             //Change dimensions if any given
             var effectiveHeight = PPSbox.Z.Length - startOffset - endOffset;
 
-            // One more plane than whole maxSpacing steps; for a height of 25 and spacing 10 this
-            // gives 3 planes at 0, 12.5 and 25, so the real spacing never exceeds the maximum.
-            var segmentCount = 1 + (int)Math.Floor(effectiveHeight / _maxSpacing);
+            // One more plane than maxSpacing steps, rounded up; for a height of 25 and spacing 10
+            // this gives 4 planes at 0, 8.33, 16.67 and 25, so the real spacing never exceeds the
+            // maximum.
+            var segmentCount = 1 + (int)Math.Ceiling(effectiveHeight / _maxSpacing);
             if (effectiveHeight < 0) return null;
-            // With a height below maxSpacing the count is 1: one plane, at the start offset.
+            // With a zero height the count is 1: one plane, at the start offset.
             var averageHeightOfSegments = effectiveHeight / Math.Max(segmentCount - 1, 1);
 
             // generate the height at which planes are generated as an array of double values
