@@ -62,8 +62,8 @@ namespace BradeNor.Optimizations
             if (edgeLength > 0)
             {
                 obj = v => planarity * _polyMesh.Planarity3(v, angleForce)
-                          + stiffness * (Helpers.Quad(Helpers.Subtract(_initialState, v)) +
-                                         edgeLength * _polyMesh.EdgeLength(v));
+                          + stiffness * (Helpers.Quad(Helpers.Subtract(_initialState, v)))
+                          + edgeLength * _polyMesh.EdgeLength(v);
             }
             else
             {
