@@ -607,13 +607,12 @@ namespace BradeNor
             {
                 bridgeBreps.Add(singleBrep);
                 var allBreps = Brep.JoinBreps(bridgeBreps, AbsoluteTolerance);
+                bridgeBreps.Clear();
                 if (allBreps != null && allBreps.Length == 1)
                 {
-                    singleBrep = allBreps[0];
-
                     // A bridged brep is accepted here only if capping makes it a solid. Otherwise
-                    // the loft route below is tried.
-                    var capped = singleBrep.CapPlanarHoles(PlanarityTolerance);
+                    // the loft route below is tried on the unbridged brep, whose edges it indexes.
+                    var capped = allBreps[0].CapPlanarHoles(PlanarityTolerance);
                     if (capped != null && capped.IsSolid)//we know that return it as a solid
                     {
                         result = capped;
