@@ -551,10 +551,10 @@ namespace GraphData
 			{
 				List<GraphPath> loops;
 				copy.GetLoops(copy.NodesDic.Values.First(), out loops);
-				// If the remaining first node has no loop, the search stops here even if other
-				// parts of the copy still contain loops.
+				// A first node that reaches no loop lies in a loop-free part; it is deleted so the
+				// next round starts from another node.
 				if (loops.Count == 0)
-					return paths;
+					copy.DeleteNode(copy.NodesDic.Values.First());
 				paths.AddRange(loops);
 				foreach(var path in loops)
 				{
