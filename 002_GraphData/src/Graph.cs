@@ -439,9 +439,8 @@ namespace GraphData
 			var nodes = GetIsolatedNodes();
 			foreach (var node in nodes)
 			{
-				// The nodes are removed directly without DeleteNode, so the first and last node
-				// markers are not updated.
-				NodesDic.Remove(node.Id);
+				// DeleteNode also moves the first and last node markers off a removed node.
+				DeleteNode(node);
 			}
 		}
 		#endregion
