@@ -371,7 +371,7 @@ namespace GraphData
 				if (NodesDic.Count == 0)
 					LastNodeKeyAdded = -1;
 				else
-					LastNodeKeyAdded = NodesDic.Keys.LastOrDefault();
+					LastNodeKeyAdded = NodesDic.Keys.Max();
 			}
 
 			if (_firstNodeKeyAdded == node.Id)
