@@ -421,7 +421,7 @@ namespace GraphData
 				if (EdgesDic.Count == 0)
 					_lastEdgeKeyAdded = -1;
 				else
-					_lastEdgeKeyAdded = EdgesDic.Keys.LastOrDefault();
+					_lastEdgeKeyAdded = EdgesDic.Keys.Max();
 			}
 
 			if (_firstEdgeKeyAdded == edge.Id)
