@@ -322,7 +322,7 @@ namespace GraphData
         {
             // For a closed path, the shared start and end node is removed from both ends, together
             // with both end edges.
-            if (base[0] == Last)
+            if (IsClosed())
             {
                 RemoveAt(0);
                 RemoveAt(Count - 1);
@@ -339,7 +339,7 @@ namespace GraphData
         }
         public void RemoveFirst()
         {
-            if (base[0] == Last)
+            if (IsClosed())
             {
                 RemoveAt(0);
                 RemoveAt(Count - 1);

@@ -44,6 +44,20 @@ namespace BradeNor.Tests
         }
 
         [Fact]
+        public void PathEndsRemovedDownToEmpty()
+        {
+            var g = Pentagon(out var n);
+            g.CreatePath(out var p, n[0], n[1]);
+            p.RemoveLast();
+            p.RemoveLast();
+            Assert.Empty(p);
+            g.CreatePath(out p, n[0], n[1]);
+            p.RemoveFirst();
+            p.RemoveFirst();
+            Assert.Empty(p);
+        }
+
+        [Fact]
         public void ExplorerEndsWhenRollbackRemovesStart()
         {
             var explorer = new GraphExplorer<string, int>(Pentagon(out var n));
