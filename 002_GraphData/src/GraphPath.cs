@@ -231,9 +231,14 @@ namespace GraphData
                 {
                     found2 = true;
                     path2.Add(nodeKey);
-                    path2.EdgeList.Add(edge.Id);
+                    // The edge closes path2 on a closed path; on an open path it ends path1 here.
                     if (closed)
+                    {
+                        path2.EdgeList.Add(edge.Id);
                         path2.Add(base[firstIndex]);
+                    }
+                    else
+                        path1.Add(nodeKey);
                 }
                 if (!found1)
                 {
