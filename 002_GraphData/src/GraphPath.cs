@@ -264,7 +264,16 @@ namespace GraphData
             }
 
             if (!closed)
+            {
+                // An edge that ends at the last node is not met in the loop, which stops before
+                // that node.
+                if (!found2)
+                {
+                    path1.Add(this.Last);
+                    path2.Add(this.Last);
+                }
                 path3.Add(this.Last);
+            }
             else
                 path1.Add(path1[0]);
             return true;

@@ -58,6 +58,11 @@ namespace BradeNor.Tests
             Assert.Equal(new[] { 1 }, g.GetEdgesByPath(p2).Select(e => e.Key));
             Assert.Equal(new[] { 2, 3 }, p3);
             Assert.Equal(new[] { 2 }, g.GetEdgesByPath(p3).Select(e => e.Key));
+            // the last edge
+            Assert.True(p.SplitByEdge(g.GetEdgeByKey(2), out p1, out p2, out p3));
+            Assert.Equal(new[] { 0, 1, 2, 3 }, p1);
+            Assert.Equal(new[] { 2, 3 }, p2);
+            Assert.Equal(new[] { 3 }, p3);
         }
 
         [Fact]
