@@ -422,9 +422,9 @@ namespace GraphData
         {
             if (Count < 4)
                 return false;
-            // The first node may repeat, because it reappears as the last node when the path is
-            // closed.
-            return this.GroupBy(x => x).Any(g => g.Count() > 1 && g.Key != First);
+            // The first node may repeat once, because it reappears as the last node when the path
+            // is closed.
+            return this.GroupBy(x => x).Any(g => g.Count() > (g.Key == First && IsClosed() ? 2 : 1));
         }
         /// <summary>
         /// Determines wether this path uses one edge more than once.
