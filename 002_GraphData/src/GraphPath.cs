@@ -488,7 +488,7 @@ namespace GraphData
                 int direction = nextIndex - startIndex;
                 int index = nextIndex + direction;
 
-                for (int i = 2; i < Count - 1; i++)
+                for (int i = 2; i < Count; i++)
                 {
                     if (index > Count - 1)
                         index = 1;

@@ -44,6 +44,16 @@ namespace BradeNor.Tests
         }
 
         [Fact]
+        public void OpenPathsDifferingInTheLastNodeDoNotCoincide()
+        {
+            var g = Pentagon(out var n);
+            g.CreatePath(out var p, n[0], n[2], n[1]);
+            g.CreatePath(out var q, n[0], n[2], n[3]);
+            Assert.False(p.IsCoincide(q));
+            Assert.True(q.IsCoincide(q.CreateReversed()));
+        }
+
+        [Fact]
         public void OpenPathBackThroughItsFirstNodeIsIntersecting()
         {
             var g = Pentagon(out var n);
