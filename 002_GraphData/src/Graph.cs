@@ -201,10 +201,10 @@ namespace GraphData
 				GraphNode<T1> node1 = new GraphNode<T1>(node);
 				if (NodesDic.ContainsKey(node.Id))
 					return -1;
-				// This records the inserted key as last even when it is lower than the current
-				// last key. With sequential keys, a later -1 insert can then produce a key that is
-				// already in use.
-				LastNodeKeyAdded = node1.Id;
+				// As in AddNodeAt, the last key only moves upward, so a later -1 insert takes a free
+				// key.
+				if (LastNodeKeyAdded < node1.Id)
+					LastNodeKeyAdded = node1.Id;
 				if (_firstNodeKeyAdded == -1)
 					_firstNodeKeyAdded = node.Id;
 				NodesDic.Add(node.Id, node1);
