@@ -1250,7 +1250,7 @@ namespace GraphData
 				}
 				// An end node of an open path loses one edge. An inner node loses two, which are
 				// replaced by one bridging edge that is reused if it exists.
-				if (index < path.Count - 1 && path.Count>2)
+				if (index < path.Count - 1)
 					path.EdgeList.RemoveAt(preIndex);
 				if (index > 0 && index < path.Count - 1)
 				{
