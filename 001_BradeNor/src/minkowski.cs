@@ -76,7 +76,7 @@ namespace BradeNor
                 if (p1.Y > p2.Y ||
                     Math.Abs(p1.Y - p2.Y) < 0.0001)
                 {
-                    if (p1.X > p2.X)
+                    if (p1.X > p2.X || p1.Y - p2.Y >= 0.0001)
                     {
                         p1 = p2;
                         p1min_id = c1.Current;

@@ -30,6 +30,16 @@ namespace BradeNor.Tests
             Assert.Empty(segments);
         }
 
+        [Fact]
+        public void ConvexSumStartsAtTheLowestVertices()
+        {
+            // The triangle's lowest vertex (2, 0) lies right of its first one (0, 1).
+            var triangle = Outline(0, 1, 2, 0, 3, 2);
+            var sum = new[] { new Point3d(2, 0, 0), new Point3d(3, 0, 0), new Point3d(4, 2, 0), new Point3d(4, 3, 0), new Point3d(3, 3, 0), new Point3d(0, 2, 0), new Point3d(0, 1, 0) };
+            minkowski.compute_sum_of_convex(triangle, Square, out var sum1);
+            Assert.Equal(sum, sum1);
+        }
+
         static Polyline Outline(params double[] c) => new Polyline(Enumerable.Range(0, c.Length / 2 + 1).Select(i => new Point3d(c[2 * i % c.Length], c[(2 * i + 1) % c.Length], 0)));
 
         [Fact]
