@@ -97,7 +97,7 @@ namespace BradeNor
                 if (p2.Y > q2.Y ||
                     Math.Abs(p2.Y - q2.Y) < 0.0001)
                 {
-                    if (p2.X > q2.X)
+                    if (p2.X > q2.X || p2.Y - q2.Y >= 0.0001)
                     {
                         p2 = q2;
                         p2min_id = c2.Current;

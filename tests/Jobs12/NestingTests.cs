@@ -38,6 +38,8 @@ namespace BradeNor.Tests
             var sum = new[] { new Point3d(2, 0, 0), new Point3d(3, 0, 0), new Point3d(4, 2, 0), new Point3d(4, 3, 0), new Point3d(3, 3, 0), new Point3d(0, 2, 0), new Point3d(0, 1, 0) };
             minkowski.compute_sum_of_convex(triangle, Square, out var sum1);
             Assert.Equal(sum, sum1);
+            minkowski.compute_sum_of_convex(Square, triangle, out var sum2);
+            Assert.Equal(sum, sum2);
         }
 
         static Polyline Outline(params double[] c) => new Polyline(Enumerable.Range(0, c.Length / 2 + 1).Select(i => new Point3d(c[2 * i % c.Length], c[(2 * i + 1) % c.Length], 0)));
