@@ -39,10 +39,10 @@ namespace BradeNor
                 dir.Rotate(-Math.PI / 2, Vector3d.ZAxis);
 
                 extremePoints(b, dir, out Point3d bmin, out Point3d bmax);
-                // Each edge of a is offset by the extent of b across that edge's normal, and both
-                // end points are added, so adjacent edges leave separate points.
-                Point3d pointA = a[i] + (bmax - bmin);
-                Point3d pointB = a[iNext] + (bmax - bmin);
+                // Each edge of a is offset by the point of b farthest along that edge's normal, and
+                // both end points are added, so adjacent edges leave separate points.
+                Point3d pointA = a[i] + (bmax - Point3d.Origin);
+                Point3d pointB = a[iNext] + (bmax - Point3d.Origin);
 
                 result.Add(pointA);
                 result.Add(pointB);

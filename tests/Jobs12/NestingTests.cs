@@ -26,6 +26,7 @@ namespace BradeNor.Tests
             Assert.All(segments, s => Assert.True(OnBigSquare(s.From) && OnBigSquare(s.To) && OnBigSquare(0.5 * (s.From + s.To)), s.ToString()));
             // The rough sum: two points per edge of a, not closed.
             Assert.Equal(8, minkowski.minkowskiSum(Square, Square).Count);
+            Assert.All(minkowski.minkowskiSum(Square, Square), p => Assert.True(OnBigSquare(p), p.ToString()));
             minkowski.build_reduced_convolution(new Polyline(new[] { Point3d.Origin }), Square, out segments);
             Assert.Empty(segments);
         }
