@@ -71,6 +71,9 @@ namespace BradeNor.Tests
             Assert.True(new Vector2d(1, 1).IsInBetween(x, y));
             Assert.False(x.IsInBetween(x, y));
             Assert.Equal(new Point2d(3, 5), new Point2d(1, 2).Translate(new Point2d(1, 1).MakeVactor(new Point2d(3, 4))));
+            Vector2d r = new Vector2d(1, 2);
+            r.Reverse();
+            Assert.Equal(new Vector2d(-1, -2), r);
             AnchoredVector a = new AnchoredVector(Anchor.Start, x), b = new AnchoredVector(Anchor.Start, down);
             Assert.Equal(new[] { x }, AnchoredVector.GetTransitions(a, b).Select(v => v.Vector));
             Assert.Equal(new[] { x }, AnchoredVector.GetTransitions(b, a).Select(v => v.Vector));

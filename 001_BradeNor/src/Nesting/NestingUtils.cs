@@ -78,7 +78,7 @@ namespace BradeNor.Nesting
             return result;
         }
 
-        public static void Reverse(this Vector2d v)
+        public static void Reverse(this ref Vector2d v)
         {
             v.X = -v.X;
             v.Y = -v.Y;
