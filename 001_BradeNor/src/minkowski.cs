@@ -431,9 +431,9 @@ namespace BradeNor
             double ady2 = Math.Abs(dy2);
             if (adx1 < adx2) adx1 = adx2;
             if (ady1 < ady2) ady1 = ady2;
-            if (adx1 > ady1) swap(adx1, ady1);
-            // When the largest coordinate difference is below 1e-146 the points are treated as
-            // coincident.
+            if (adx1 > ady1) swap(ref adx1, ref ady1);
+            // When the smaller of the x and y spreads is below 1e-146 the points are treated as
+            // collinear.
             if (adx1 < 1e-146) return Orientation.ZERO;
             if (ady1 < 1e+153)
             {
@@ -452,7 +452,7 @@ namespace BradeNor
             return a00 * a11 - a10 * a01;
         }
 
-        static void swap<T>(T a, T b)
+        static void swap<T>(ref T a, ref T b)
         {
             T t = a;
             a = b;
