@@ -556,14 +556,13 @@ namespace BradeNor
                 //remove ngons and add the merged one.
                 if (isNgon1)
                 {
-                    // Removing n1Index first can shift later indexes, so n2Index may no longer
-                    // point at ngon2 when it is removed.
                     _mesh.Ngons.RemoveAt(n1Index);
                 }
 
                 if (isNgon2)
                 {
-                    _mesh.Ngons.RemoveAt(n2Index);
+                    // Removing n1Index first shifts the later indexes down by one.
+                    _mesh.Ngons.RemoveAt(isNgon1 && n1Index < n2Index ? n2Index - 1 : n2Index);
                 }
 
                 // When the merge returns null, both old ngons are already removed and nothing is

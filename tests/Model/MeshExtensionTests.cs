@@ -12,6 +12,15 @@ namespace BradeNor.Tests
         static int Vert(Mesh m, double x, double y, double z) => Enumerable.Range(0, m.TopologyVertices.Count).Single(i => At(m.TopologyVertices[i], x, y, z));
         static int Edge(Mesh m, double x, double y, double z) => Enumerable.Range(0, m.TopologyEdges.Count).Single(i => { var l = m.TopologyEdges.EdgeLine(i); return At((l.From + l.To) / 2, x, y, z); });
         static void Same(Vector3d a, Vector3d b) => Assert.True((a - b).Length < 1e-6, $"{a} != {b}");
+        // n welded 100 x 100 quads in z=0 in a row along x from x0
+        static Mesh Strip(int x0, int n)
+        {
+            var m = new Mesh();
+            m.Vertices.AddVertices(Enumerable.Range(0, n + 1).SelectMany(i => new[] { new Point3d(x0 + 100 * i, 0, 0), new Point3d(x0 + 100 * i, 100, 0) }));
+            for (int i = 0; i < n; i++) m.Faces.AddFace(new MeshFace(2 * i, 2 * i + 2, 2 * i + 3, 2 * i + 1));
+            return m;
+        }
+        static double Perimeter(Mesh m, int face) => m.NgonBoundary(m.Ngons[m.Ngons.NgonIndexFromFaceIndex(face)]).GetSegments().Sum(s => s.Length);
 
         [Fact]
         public void CleanUpCoplanarPair()
@@ -39,6 +48,19 @@ namespace BradeNor.Tests
             Assert.Equal(Math.PI, w.GetVertexAngle(ngon, (uint)Vert(w, 100, 0, 0)), 6);
             Assert.Equal(2, w.ExtractNgon(ngon).Faces.Count);
             Assert.Equal(20000, w.GetPlanarSurface(ngon, 0.01).Sum(b => b.GetArea(1e-6, 1e-6)), 6);
+        }
+
+        [Fact]
+        public void MergeFacesOfTwoNgons()
+        {
+            // quads 0+1 and 2+3 become ngons 0 and 1, then the middle edge joins them into one 400 x 100 ngon
+            var m = Strip(0, 4);
+            m.MergeFaces(Edge(m, 100, 50, 0), 0.01, null);
+            m.MergeFaces(Edge(m, 300, 50, 0), 0.01, null);
+            m.MergeFaces(Edge(m, 200, 50, 0), 0.01, null);
+            Assert.All(Enumerable.Range(0, 4), f => Assert.Equal(0, m.Ngons.NgonIndexFromFaceIndex(f)));
+            Assert.Equal(10, m.Ngons[0].BoundaryVertexCount);
+            Assert.Equal(1000, Perimeter(m, 0), 6);
         }
 
         [Fact]
