@@ -513,7 +513,7 @@ namespace BradeNor
                 }
                 else
                 {
-                    ngon1 = Rhino.Geometry.MeshNgon.Create(_mesh.TopologyVertices.IndicesFromFace(faceIndexes[0]), new List<int> { faceIndexes[0] });
+                    ngon1 = Rhino.Geometry.MeshNgon.Create(f1.IsQuad ? new List<int> { f1.A, f1.B, f1.C, f1.D } : new List<int> { f1.A, f1.B, f1.C }, new List<int> { faceIndexes[0] });
                 }
 
                 var n2Index = _mesh.Ngons.NgonIndexFromFaceIndex(faceIndexes[1]);
@@ -525,7 +525,7 @@ namespace BradeNor
                 }
                 else
                 {
-                    ngon2 = Rhino.Geometry.MeshNgon.Create(_mesh.TopologyVertices.IndicesFromFace(faceIndexes[1]), new List<int> { faceIndexes[1] });
+                    ngon2 = Rhino.Geometry.MeshNgon.Create(f2.IsQuad ? new List<int> { f2.A, f2.B, f2.C, f2.D } : new List<int> { f2.A, f2.B, f2.C }, new List<int> { faceIndexes[1] });
                 }
 
                 // Both faces already belong to the same ngon, so there is nothing to merge.

@@ -64,6 +64,17 @@ namespace BradeNor.Tests
         }
 
         [Fact]
+        public void MergeFacesOnAppendedStrips()
+        {
+            // two 2-quad strips appended: x=200 is doubled, so mesh and topology vertex numbers differ from there on
+            var m = Strip(0, 2);
+            m.Append(Strip(200, 2));
+            m.MergeFaces(Edge(m, 100, 50, 0), 0.01, null);
+            m.MergeFaces(Edge(m, 300, 50, 0), 0.01, null);
+            Assert.Equal(new[] { 600.0, 600, 600, 600 }, Enumerable.Range(0, 4).Select(f => Math.Round(Perimeter(m, f), 6)));
+        }
+
+        [Fact]
         public void QueriesOnOpenBox()
         {
             var m = Models.OpenBox;
