@@ -553,6 +553,14 @@ namespace BradeNor
                     }
                 }
 
+                // When the merge returns null, the old ngons stay as they are.
+                var newNgon = _mesh.MergeNgons(ngon1, ngon2);
+
+                if (newNgon == null)
+                {
+                    return;
+                }
+
                 //remove ngons and add the merged one.
                 if (isNgon1)
                 {
@@ -564,10 +572,6 @@ namespace BradeNor
                     // Removing n1Index first shifts the later indexes down by one.
                     _mesh.Ngons.RemoveAt(isNgon1 && n1Index < n2Index ? n2Index - 1 : n2Index);
                 }
-
-                // When the merge returns null, both old ngons are already removed and nothing is
-                // added back.
-                var newNgon = _mesh.MergeNgons(ngon1, ngon2);
 
                 if (newNgon != null)
                 {
