@@ -61,7 +61,7 @@ namespace BradeNor
             _ = _mesh.TopologyVertices.SortEdges(_vertIndex);
             int[] connectedVertices = _mesh.TopologyVertices.ConnectedTopologyVertices(_vertIndex);
             int count = connectedVertices.Length;
-            var vertPoint = (Rhino.Geometry.Point3d)_mesh.Vertices[_vertIndex];
+            var vertPoint = (Rhino.Geometry.Point3d)_mesh.TopologyVertices[_vertIndex];
             double sum = 0;
             for (int i = 0; i < count; i++)
             {
@@ -69,8 +69,8 @@ namespace BradeNor
                 // vertex this adds the angle across the open gap as well.
                 int j = i < (count - 1) ? i + 1 : 0;
 
-                var v1 = (Rhino.Geometry.Point3d)_mesh.Vertices[connectedVertices[i]] - vertPoint;
-                var v2 = (Rhino.Geometry.Point3d)_mesh.Vertices[connectedVertices[j]] - vertPoint;
+                var v1 = (Rhino.Geometry.Point3d)_mesh.TopologyVertices[connectedVertices[i]] - vertPoint;
+                var v2 = (Rhino.Geometry.Point3d)_mesh.TopologyVertices[connectedVertices[j]] - vertPoint;
                 double ang = Rhino.Geometry.Vector3d.VectorAngle(v1, v2);
 
                 sum += Math.Abs(ang);

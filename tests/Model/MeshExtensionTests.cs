@@ -99,6 +99,9 @@ namespace BradeNor.Tests
             Assert.False(m.IsEdgeFlat(ex, 0.01));
             // three right angles: 3 x 90 degrees
             Assert.Equal(1.5 * Math.PI, m.GetVertexAngle(o), 6);
+            // the same corner with every face on its own vertices
+            var u = Models.Make(false, new[] { 0, 3, 2, 1 }, new[] { 0, 1, 5, 4 }, new[] { 3, 0, 4, 7 });
+            Assert.Equal(1.5 * Math.PI, u.GetVertexAngle(Vert(u, 0, 0, 0)), 6);
             Assert.Equal(new[] { ex, ey, ez }.OrderBy(i => i), m.GetPetalEdges(o).OrderBy(i => i));
             // faces: 0 bottom, 1 front, 2 right, 3 back, 4 left
             Assert.Equal(new[] { 0, 1, 4 }, m.GetPetalFaces(o).OrderBy(i => i));
