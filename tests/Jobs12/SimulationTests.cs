@@ -75,6 +75,19 @@ namespace BradeNor.Tests
         }
 
         [Fact]
+        public void CutsOfARegionLeaveItUnchanged()
+        {
+            // x >= y and then y >= x cut from one octant: the second cut still sees the whole octant,
+            // faces z=0 from (1,1,0)/sqrt2 to Y, x=0 from Y to Z and x=y from Z to (1,1,0)/sqrt2
+            var octant = H(Z) + H(X) + H(Y);
+            var d = new Vector3d(1, -1, 0) / Math.Sqrt(2);
+            Assert.IsType<Fitting3dSpace>(octant + H(d));
+            Assert.True((octant.Direction - new Vector3d(1, 1, 1) / Math.Sqrt(3)).Length < 1e-9);
+            var mirror = Assert.IsType<Fitting3dSpace>(octant + H(-d));
+            Assert.True((mirror.Direction - new Vector3d(Math.Sqrt(2), 2 + Math.Sqrt(2), 2) / Math.Sqrt(12 + 4 * Math.Sqrt(2))).Length < 1e-9);
+        }
+
+        [Fact]
         public void FittingSpaceArgumentChecks()
         {
             Assert.Equal("Vector must be unit length", Assert.Throws<Exception>(() => new Fitting1DSpace(2 * X)).Message);

@@ -11,8 +11,8 @@ namespace BradeNor.Simulation
     public class Fitting3dSpace : IFittingSpace
     {
         /// <summary>
-        /// Border faces of the region. The list is shared with clones made by CreateInstance, and
-        /// Intersect writes into these faces' edge vectors.
+        /// Border faces of the region. The list is shared with clones made by CreateInstance;
+        /// Intersect works on copies of the faces, so it changes none of them.
         /// </summary>
         public List<Fitting2DCornerSpace> Faces;
 
@@ -128,7 +128,7 @@ namespace BradeNor.Simulation
 
         /// <summary>
         /// Cuts this region with the half space on the positive side of a unit normal. The faces
-        /// that cross the cut plane have their edge vectors rewritten in place.
+        /// that cross the cut plane have their edge vectors rewritten in copies of the faces.
         /// </summary>
         internal IFittingSpace Intersect(Vector3d normal)
         {
@@ -139,8 +139,9 @@ namespace BradeNor.Simulation
                 throw new Exception("Vector must be unique length");
             }
             List<Fitting1DSpace> _vectors = new List<Fitting1DSpace>();
+            List<Fitting2DCornerSpace> faces = Faces.Select(f => new Fitting2DCornerSpace(f)).ToList();
 
-            foreach (Fitting2DCornerSpace face in Faces)
+            foreach (Fitting2DCornerSpace face in faces)
             {
                 var space = face.Intersect(normal);
                 
@@ -198,7 +199,7 @@ namespace BradeNor.Simulation
 
                             List<Fitting2DCornerSpace> newFaces = new List<Fitting2DCornerSpace>();
 
-                            foreach (var item in Faces)
+                            foreach (var item in faces)
                             {
                                 if (IsOnSameSide(item.Vector1, normal) && IsOnSameSide(item.Vector2, normal))
                                 {
@@ -214,7 +215,7 @@ namespace BradeNor.Simulation
                             }
                             else if (newFaces.Count == Faces.Count) // Case the new Vectors are on the same side
                             {
-                                Fitting3dSpace space1 = (Fitting3dSpace)CreateInstance();
+                                Fitting3dSpace space1 = new Fitting3dSpace(faces);
 
                                 // Every face is kept, so the cut plane only touches the region.
                                 // OverlapFace records the face lying in that plane, or is null if
