@@ -88,6 +88,15 @@ namespace BradeNor.Tests
         }
 
         [Fact]
+        public void OctantPlusCornerOnItsFloor()
+        {
+            // z <= 0 leaves the floor wedge X..Y, and y >= x cuts it to (1,1,0)/sqrt2..Y
+            var floor = Assert.IsType<Fitting2DCornerSpace>(H(Z) + H(X) + H(Y) + new Fitting3dCornerSpace(-Z, new Vector3d(-1, 1, 0) / Math.Sqrt(2)));
+            Assert.True((floor.Direction - new Vector3d(Math.Sqrt(2) - 1, 1, 0) / Math.Sqrt(4 - 2 * Math.Sqrt(2))).Length < 1e-9);
+            Assert.True(floor.Contains(Y) && !floor.Contains(X));
+        }
+
+        [Fact]
         public void FittingSpaceArgumentChecks()
         {
             Assert.Equal("Vector must be unit length", Assert.Throws<Exception>(() => new Fitting1DSpace(2 * X)).Message);

@@ -103,7 +103,7 @@ namespace BradeNor.Simulation
                 }
                 else
                 {
-                    return s;
+                    return s.Add(new FittingHalfSpace3d(cornerSpace.Normal2));
                 }
             }
             else if (space is FittingHalfSpace3d)
