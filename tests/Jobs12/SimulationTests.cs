@@ -97,6 +97,14 @@ namespace BradeNor.Tests
         }
 
         [Fact]
+        public void OctantPlusRegionBelowIt()
+        {
+            // x + y <= 0 leaves the octant only Z, which z <= 0 of the other region rules out
+            var below = Assert.IsType<Fitting3dSpace>(H(new Vector3d(-1, -1, 0) / Math.Sqrt(2)) + H(-Z) + H(X));
+            Assert.IsType<FittingNullSpace>(H(Z) + H(X) + H(Y) + below);
+        }
+
+        [Fact]
         public void FittingSpaceArgumentChecks()
         {
             Assert.Equal("Vector must be unit length", Assert.Throws<Exception>(() => new Fitting1DSpace(2 * X)).Message);

@@ -62,7 +62,8 @@ namespace BradeNor.Simulation
                 Fitting3dSpace space1 = (Fitting3dSpace)space;
 
                 // Starts from this space's face list and cuts it by one face normal of the other
-                // space at a time. It stops early once the result drops below a 3D region.
+                // space at a time. It stops early once the result drops below a 3D region; a
+                // line left then is tested against the whole other space.
                 Fitting3dSpace cloneOfSpace = new Fitting3dSpace(Faces);
 
                 foreach (Fitting2DCornerSpace face in space1.Faces)
@@ -81,7 +82,7 @@ namespace BradeNor.Simulation
                     }
                     else if (s is Fitting1DSpace fitting1D)
                     {
-                        return fitting1D;
+                        return fitting1D.Add(space1);
                     }
                     else
                     {
