@@ -75,6 +75,15 @@ namespace BradeNor.Tests
         }
 
         [Fact]
+        public void WedgeWithOneEdgeInACorner()
+        {
+            // the wedge from (1,-1,0)/sqrt2 round to Y meets y, z >= 0 in X..Y, bisected by (1,1,0)/sqrt2
+            var wedge = new Fitting2DCornerSpace(new Vector3d(1, -1, 0) / Math.Sqrt(2), Y);
+            var part = Assert.IsType<Fitting2DCornerSpace>(wedge + new Fitting3dCornerSpace(Y, Z));
+            Assert.True((part.Direction - new Vector3d(1, 1, 0) / Math.Sqrt(2)).Length < 1e-9);
+        }
+
+        [Fact]
         public void CutsOfARegionLeaveItUnchanged()
         {
             // x >= y and then y >= x cut from one octant: the second cut still sees the whole octant,

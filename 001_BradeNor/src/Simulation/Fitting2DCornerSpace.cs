@@ -217,11 +217,11 @@ namespace BradeNor.Simulation
                         {
                             if (Contains(_3dCornerSpace.Edge))
                             {
-                                return Build(_3dCornerSpace.Edge, Vector1, Normal);
+                                return Build(_3dCornerSpace.Edge, Vector2, Normal);
                             }
                             else
                             {
-                                return Build(-_3dCornerSpace.Edge, Vector1, Normal);
+                                return Build(-_3dCornerSpace.Edge, Vector2, Normal);
                             }
                         }
                     }
@@ -229,11 +229,11 @@ namespace BradeNor.Simulation
                     {
                         if (Contains(_3dCornerSpace.Edge))
                         {
-                            return Build(_3dCornerSpace.Edge, Vector2, Normal);
+                            return Build(_3dCornerSpace.Edge, Vector1, Normal);
                         }
                         else
                         {
-                            return Build(-_3dCornerSpace.Edge, Vector2, Normal);
+                            return Build(-_3dCornerSpace.Edge, Vector1, Normal);
                         }
                     }
                 }
