@@ -97,6 +97,15 @@ namespace BradeNor.Tests
         }
 
         [Fact]
+        public void OctantCutNearItsZEdge()
+        {
+            // 2x + 2y >= z keeps the faces on X and Y and cuts Z off with a fourth face
+            var cut = Assert.IsType<Fitting3dSpace>(H(Z) + H(X) + H(Y) + H(new Vector3d(2, 2, -1) / 3));
+            Assert.Equal(4, cut.Faces.Count);
+            Assert.True(cut.Contains(X) && cut.Contains(Y) && !cut.Contains(Z));
+        }
+
+        [Fact]
         public void OctantPlusCornerOnItsFloor()
         {
             // z <= 0 leaves the floor wedge X..Y, and y >= x cuts it to (1,1,0)/sqrt2..Y

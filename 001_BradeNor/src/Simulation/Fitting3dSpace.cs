@@ -214,13 +214,12 @@ namespace BradeNor.Simulation
                             {
                                 return newFaces[0];
                             }
-                            else if (newFaces.Count == Faces.Count) // Case the new Vectors are on the same side
+                            else if (newFaces.Count == Faces.Count && newFaces.Any(_f => _f.Normal.IsParallelTo(normal, Tolerance) == 1)) // Case the new Vectors are on the same side
                             {
                                 Fitting3dSpace space1 = new Fitting3dSpace(faces);
 
-                                // Every face is kept, so the cut plane only touches the region.
-                                // OverlapFace records the face lying in that plane, or is null if
-                                // none does.
+                                // Every face is kept and one lies in the cut plane, so the plane
+                                // only touches the region. OverlapFace records that face.
                                 space1.OverlapFace = newFaces.Find(_f => _f.Normal.IsParallelTo(normal, Tolerance) == 1);
 
                                 return space1;
