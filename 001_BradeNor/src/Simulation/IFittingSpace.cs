@@ -17,7 +17,7 @@ namespace BradeNor.Simulation
         /// Converts the angle tolerance into a dot-product slack, so near-perpendicular vectors
         /// still count as on the same side.
         /// </summary>
-        public static double DotTolerance = 1d - Math.Cos(Tolerance);
+        public static double DotTolerance = Math.Sin(Tolerance);
 
         public abstract IFittingSpace Add(IFittingSpace space);
         public IFittingSpace Add(Vector3d normal)
