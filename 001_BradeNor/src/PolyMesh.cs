@@ -216,8 +216,8 @@ namespace BradeNor
                 var vertices = _mesh.TopologyEdges.GetTopologyVertices(i);
                 var edgeLength = _mesh.TopologyEdges.EdgeLine(i).Length;
 
-                var p0 = GetVertexLocation(v, vertices.I);
-                var p1 = GetVertexLocation(v, vertices.J);
+                var p0 = GetVertexLocation(v, _mesh.TopologyVertices.MeshVertexIndices(vertices.I)[0]);
+                var p1 = GetVertexLocation(v, _mesh.TopologyVertices.MeshVertexIndices(vertices.J)[0]);
 
                 double currentLength = p0.DistanceTo(p1);
                 double angleDistance = (currentLength - edgeLength) / edgeLength;

@@ -52,6 +52,14 @@ namespace BradeNor.Tests
         }
 
         [Fact]
+        public void EdgeLengthOfAnUnweldedMesh()
+        {
+            // at the start every edge has its rest length; the second quad's own vertices number the mesh unlike its topology
+            var pm = new PolyMesh(Models.CoplanarUnwelded, new List<Constrain>());
+            Assert.Equal(0, pm.EdgeLength(pm.FillVector()));
+        }
+
+        [Fact]
         public void SolversStopAtTheIterationLimit()
         {
             Assert.False(Warped().GradientBaseSolver(1e-12, 1, 1, 0.001, 1, 1, out var msg));
