@@ -161,7 +161,7 @@ public class PlanarRegion
         // Non-planar faces are skipped. Each region gets its own duplicated face, and all regions
         // share the same id and userData.
         return brep.Faces.Where(face => face.IsPlanar(planarityTolerance)).Select(face => (face, br: face.DuplicateFace(false)))
-                    .Select(a => (a, p: new Plane(AreaMassProperties.Compute(a.br.Surfaces[0]).Centroid, a.face.NormalAt(0, 0))))
+                    .Select(a => (a, p: new Plane(AreaMassProperties.Compute(a.br).Centroid, a.face.NormalAt(0, 0))))
 
                     .Select(a => new PlanarRegion(a.a.br, a.a.face.Loops.Select(l => l.To3dCurve()).ToArray(),
                     a.p, userData, prefix, id, planarityTolerance, absoluteTolerance));

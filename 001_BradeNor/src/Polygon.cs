@@ -47,7 +47,7 @@ namespace BradeNor
             }
 
             Face = breps[0];
-            var c = AreaMassProperties.Compute(Face.Surfaces[0]);
+            var c = AreaMassProperties.Compute(Face);
             if (c != null)
             {
                 // The base plane sits at the area centroid with the normal of the face at
