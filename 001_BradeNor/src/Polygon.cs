@@ -118,11 +118,11 @@ namespace BradeNor
             var b1 = Brep.CreatePlanarBreps(crv1, planarityTolerance)[0]; ;
             // Each part keeps the parent's normal so both halves face the same way as the
             // original.
-            var pl1 = new Plane(AreaMassProperties.Compute(b1.Surfaces[0]).Centroid, this.BasePlane.Normal);
+            var pl1 = new Plane(AreaMassProperties.Compute(b1).Centroid, this.BasePlane.Normal);
 
             var crv2 = new PolylineCurve(mesh.GetNodesByPath(path2).Select(n => n.Value));
             var b2 = Brep.CreatePlanarBreps(crv2, planarityTolerance)[0];
-            var pl2 = new Plane(AreaMassProperties.Compute(b2.Surfaces[0]).Centroid, this.BasePlane.Normal);
+            var pl2 = new Plane(AreaMassProperties.Compute(b2).Centroid, this.BasePlane.Normal);
 
             // An inner loop goes to the part whose new outline contains its first node, tested in
             // this polygon's base plane; a loop inside neither part is dropped.
