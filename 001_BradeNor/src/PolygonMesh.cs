@@ -798,9 +798,9 @@ namespace BradeNor
 
                 bool containsInside(Curve c)
                 {
-                    // A midpoint outside (or on) any border curve rejects the candidate. That
-                    // includes points inside a hole loop.
-                    if (c.Contains((lc.PointAtStart + lc.PointAtEnd) / 2, plane, ProximityTolerance) != PointContainment.Inside)
+                    // A midpoint outside (or on) the outer border, the first curve, rejects the
+                    // candidate, and so does one inside (or on) a hole loop.
+                    if (c.Contains((lc.PointAtStart + lc.PointAtEnd) / 2, plane, ProximityTolerance) != (c == curves[0] ? PointContainment.Inside : PointContainment.Outside))
                     { return true; }
 
                     CurveIntersections rrs = Intersection.CurveCurve(c, lc, ProximityTolerance, ProximityTolerance);

@@ -96,6 +96,18 @@ namespace BradeNor.Tests
             Assert.Equal(Math.Sqrt(2) * 100, split.EdgeLine(d).Length, 6);
             Assert.All(split.Polygons.Values, q => Assert.Equal(5, q.Loops[0].Count));
         }
+
+        [Fact]
+        public void SplitAtAngleWithAHole()
+        {
+            // the same L with a 30 x 30 hole in its arm along x: the same diagonal, and the hole goes with that arm
+            var src = new PolygonMesh(new[] { new PlanarRegion(new[] { Loop(new double[] { 0, 0, 0, 200, 0, 0, 200, 100, 0, 100, 100, 0, 100, 200, 0, 0, 200, 0 }),
+                Loop(new double[] { 150, 20, 0, 180, 20, 0, 180, 50, 0, 150, 50, 0 }) }, new NameValueCollection(), 0.01, 0.01) }, 0.01, 0.01, new Messenger());
+            var split = new PolygonMesh(src, Math.PI, out List<int> diagonals);
+            Assert.Equal(Math.Sqrt(2) * 100, split.EdgeLine(Assert.Single(diagonals)).Length, 6);
+            Assert.Equal(2, split.Polygons.Values.Single(q => q.ContainsVert(Node(split, 200, 0, 0))).Loops.Count);
+            Assert.Single(split.Polygons.Values.Single(q => q.ContainsVert(Node(split, 0, 200, 0))).Loops);
+        }
             [Fact]
         public void InputBordersAreNeverMerged()
         {
