@@ -123,10 +123,12 @@ namespace BradeNor
                 Brep[] boundrybreps = Brep.CreatePlanarBreps(polyline.ToPolylineCurve(), PlanarityTolerance);
 
                 // Zero or several breps means the loop is not planar within tolerance; the ngon is
-                // counted and dropped, so the mesh can have holes there.
+                // counted and dropped, so the mesh can have holes there. Its edges stay in the graph
+                // with no polygon, hidden.
                 if (boundrybreps == null || boundrybreps.Length != 1)
                 {
                     NonPlanar++;
+                    hasInVisibleEdge = true;
                     Curve c = polyline.ToPolylineCurve();
                     continue;
 
@@ -174,8 +176,8 @@ namespace BradeNor
                 AddPolygon(new Polygon(boundrybreps[0], plane, Helpers.Concat(outerPath, innerPaths).ToList(), new NameValueCollection()));
             }
 
-            // Topology vertices used only by skipped non-planar ngons would otherwise stay as
-            // unconnected nodes.
+            // Topology vertices used by no ngon would otherwise stay as unconnected nodes; those of
+            // skipped non-planar ngons stay with their hidden edges.
             DeleteIsolatedNodes();
         }
 

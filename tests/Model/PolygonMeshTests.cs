@@ -128,6 +128,9 @@ namespace BradeNor.Tests
             var pm = new PolygonMesh(m, 0.01, 0.01);
             Assert.Equal(1, pm.NonPlanar);
             Same(Vector3d.ZAxis, Assert.Single(pm.Polygons.Values).BasePlane.Normal);
+            // the dropped quad's three edges of its own stay in the graph, hidden
+            Assert.Equal(3, pm.GetHiddenEdges().Cast<bool>().Count(h => h));
+            Assert.True(pm.IsEdgeVisible(Edge(pm, 100, 50, 0)) && !pm.IsEdgeVisible(Edge(pm, 200, 50, 15)));
         }
 
         [Fact]
