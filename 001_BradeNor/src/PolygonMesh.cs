@@ -536,8 +536,8 @@ namespace BradeNor
             }
 
             // Diagonals that were merged back stay in the graph but belong to no polygon, so they
-            // are reported as hidden.
-            hasInVisibleEdge = edgeTodelete.Count > 0;
+            // are reported as hidden, like the hidden edges copied from the source.
+            hasInVisibleEdge = polygonMesh.hasInVisibleEdge || edgeTodelete.Count > 0;
 
             foreach (int edgeIndex in edgeTodelete)
             {
