@@ -272,8 +272,8 @@ namespace BradeNor
                     }
 
 
-                    // degenerate loop, or loop with less than four edges
-                    if (borderPath.Count < 4) { break; }
+                    // degenerate loop, or loop with less than four edges: only this loop is skipped
+                    if (borderPath.Count < 4) { continue; }
 
                     // ensure orintation of border
                     if (reversed) { borderPath.Reverse(); }
