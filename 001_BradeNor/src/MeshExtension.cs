@@ -573,11 +573,8 @@ namespace BradeNor
                     _mesh.Ngons.RemoveAt(isNgon1 && n1Index < n2Index ? n2Index - 1 : n2Index);
                 }
 
-                if (newNgon != null)
-                {
-                    var index = _mesh.Ngons.AddNgon(newNgon);
-                    _mesh.Ngons.IsValid(index, log);
-                }
+                var index = _mesh.Ngons.AddNgon(newNgon);
+                _mesh.Ngons.IsValid(index, log);
             }
         }
 
