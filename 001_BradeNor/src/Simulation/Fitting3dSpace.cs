@@ -208,19 +208,21 @@ namespace BradeNor.Simulation
                                 }
                             }
 
+                            var overlapFace = newFaces.Find(_f => _f.Normal.IsParallelTo(normal, Tolerance) == 1);
+
                             // Only one face lies fully on the kept side, so the result collapses
                             // to that 2D corner.
                             if (newFaces.Count == 1)
                             {
                                 return newFaces[0];
                             }
-                            else if (newFaces.Count == Faces.Count && newFaces.Any(_f => _f.Normal.IsParallelTo(normal, Tolerance) == 1)) // Case the new Vectors are on the same side
+                            else if (newFaces.Count == Faces.Count && overlapFace != null) // Case the new Vectors are on the same side
                             {
                                 Fitting3dSpace space1 = new Fitting3dSpace(faces);
 
                                 // Every face is kept and one lies in the cut plane, so the plane
                                 // only touches the region. OverlapFace records that face.
-                                space1.OverlapFace = newFaces.Find(_f => _f.Normal.IsParallelTo(normal, Tolerance) == 1);
+                                space1.OverlapFace = overlapFace;
 
                                 return space1;
                             }
