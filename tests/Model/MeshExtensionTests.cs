@@ -72,16 +72,7 @@ namespace BradeNor.Tests
             m.MergeFaces(Edge(m, 100, 50, 0), 0.01, null);
             m.MergeFaces(Edge(m, 300, 50, 0), 0.01, null);
             Assert.Equal(new[] { 600.0, 600, 600, 600 }, Enumerable.Range(0, 4).Select(f => Math.Round(Perimeter(m, f), 6)));
-        }
-
-        [Fact]
-        public void MergeFacesAcrossAnUnweldedSeamKeepsTheNgons()
-        {
-            // the ngons left and right of the doubled x=200 share no mesh vertex, so they cannot merge
-            var m = Strip(0, 2);
-            m.Append(Strip(200, 2));
-            m.MergeFaces(Edge(m, 100, 50, 0), 0.01, null);
-            m.MergeFaces(Edge(m, 300, 50, 0), 0.01, null);
+            // the ngons left and right of the doubled x=200 share no mesh vertex, so they cannot merge and stay
             m.MergeFaces(Edge(m, 200, 50, 0), 0.01, null);
             Assert.Equal(new[] { 0, 0, 1, 1 }, Enumerable.Range(0, 4).Select(m.Ngons.NgonIndexFromFaceIndex));
             Assert.Equal(600, Perimeter(m, 2), 6);
