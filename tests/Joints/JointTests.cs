@@ -7,7 +7,7 @@ using Xunit;
 
 namespace BradeNor.Tests
 {
-    /// <summary>Jobs J1-J9: each joint type through Disassemble and DisAssemble on the model it is made for.</summary>
+    /// <summary>Each joint type through Disassemble and DisAssemble on the model it is made for.</summary>
     public class JointTests
     {
         // Runs the pipeline with 18 thick Top shells unless given per key, NullNodes (vertex offset given) and joint(partCount, edge line) per edge (Create(key) each).
@@ -35,7 +35,7 @@ namespace BradeNor.Tests
         static BoundingBox Box(Brep b) => b.GetBoundingBox(true);
 
         [Fact]
-        public void J1_OpenJointAlignsTheFreeEnd()
+        public void OpenJointAlignsTheFreeEnd()
         {
             // the L's free edge x=0 of the flat part gets a plane through it, leaning 45 degrees inward
             var plane = new Plane(Point3d.Origin, new Vector3d(-1, 0, -1));
@@ -48,7 +48,7 @@ namespace BradeNor.Tests
         }
 
         [Fact]
-        public void J2_SolverAtEachEndOfThePart()
+        public void SolverAtEachEndOfThePart()
         {
             // on the L's shared edge the flat part runs from (0,0,0) to (100,0,0) and the upright one the other way
             // (the end asked for was ignored: both ends gave the part's start)
@@ -59,7 +59,7 @@ namespace BradeNor.Tests
         }
 
         [Fact]
-        public void J2_ButtFamily()
+        public void ButtFamily()
         {
             // config 0 runs the flat part past the corner, config 1 the upright one
             var b0 = L(new Butt_Joint(0, 0, 0, 0, true, 0.0175), out _);
@@ -81,7 +81,7 @@ namespace BradeNor.Tests
 
         // on the L the orthogonal butt map's path of part 0 meets part 1's path, and part 1's meets part 0's
         [Fact]
-        public void J2_OrthogonalButtMapGivesTheOtherPartsPath()
+        public void OrthogonalButtMapGivesTheOtherPartsPath()
         {
             L(new OrthogonalButt_Joint(0, 0, 0, 0, true, 0.0175), out var d);
             var map = Shared(d).CrossSectionMaps[0];
@@ -89,7 +89,7 @@ namespace BradeNor.Tests
         }
 
         [Fact]
-        public void J3_MitreFamily()
+        public void MitreFamily()
         {
             // the mitre cuts both parts at 45 degrees: mirror images in the plane y = z
             foreach (var j in new Joint[] { new Mitered_Joint(0, 0, 0, true, 0.5), new SimplifiedMiterJoint(0, 0, true, false) })
@@ -125,14 +125,14 @@ namespace BradeNor.Tests
         // the T with a 12 thick part 0 and config 0 (no edge chosen): the mitre's centre is the mean of the four profile ends
         // (0,0), (-18,0), (0,-18), (0,-12) in (y,z), i.e. (-4.5,-7.5); each part gains or loses its triangle or quad to it
         [Fact]
-        public void J3_MitreCentreOnTheTIsTheMeanOfItsNodes()
+        public void MitreCentreOnTheTIsTheMeanOfItsNodes()
         {
             var d = Run(Models.T, (n, l) => new Mitered_Joint(0, 0, 0, true, 0.5), out var m, 0, k => new Shell(k, k == 0 ? 12 : 18, BasePlaneLocation.Top, null, Vector3d.ZAxis));
             Assert.Equal(new[] { 100 * (100 * 12 + 12 * 4.5 / 2), 100 * (100 * 18 + 18 * 7.5 / 2), 100 * (100 * 18 - (18 * 7.5 + 18 * 4.5) / 2) }, Solids(d, m).Select(b => Math.Round(b.GetVolume(), 3)));
         }
 
         [Fact]
-        public void J3_KeyedMitreSlotsEvenlySpaced()
+        public void KeyedMitreSlotsEvenlySpaced()
         {
             // spacing 10 on the L: 6 slots of 3 between the solver planes a hundredth of the edge in from each end,
             // 7 equal gaps of (98 - 6 x 3) / 7 (each slot moved on by a gap and half a slot, leaving 18.9 at the end)
@@ -141,7 +141,7 @@ namespace BradeNor.Tests
         }
 
         [Fact]
-        public void J4_LapFamily()
+        public void LapFamily()
         {
             // the upright part reaches half way (depth 0.5 of 18) into the flat one
             foreach (var j in new Joint[] { new LapJoint(0, 0, 0, 0, true, 0.5, 0.0175),
@@ -161,7 +161,7 @@ namespace BradeNor.Tests
         }
 
         [Fact]
-        public void J5_FingerFamily()
+        public void FingerFamily()
         {
             // spacing 20 on the 100 long edge: 5 fingers, maps at 0, 1/5, ..., 1
             foreach (var j in new Joint[] { new FingerJoint(0, 0, 0, 0, true, 0.0175, 0, 20, true),
@@ -173,7 +173,7 @@ namespace BradeNor.Tests
         }
 
         [Fact]
-        public void J5_FingersWithVertexOffsets()
+        public void FingersWithVertexOffsets()
         {
             // offsets 25 on the L: count 4 puts the end plane on a finger's start, so the flat part runs through up to 75
             // and the upright one after; spacing 20 leaves one finger, so the joint warns and falls back to a butt
@@ -185,7 +185,7 @@ namespace BradeNor.Tests
         }
 
         [Fact]
-        public void J5_MorePartsThanFingers()
+        public void MorePartsThanFingers()
         {
             // two fingers on the T's three parts: one layer per finger, the flat pair leads the first 50 and the
             // upright the last 50 (it threw on a second layer at key 1)
@@ -195,7 +195,7 @@ namespace BradeNor.Tests
         }
 
         [Fact]
-        public void J6_WaffleOnFourQuads()
+        public void WaffleOnFourQuads()
         {
             foreach (var j in new Joint[] { new WaffleJoint(0, 0, 0), new OrthogonalWaffleJoint(0, 0, 0) })
             {
@@ -207,7 +207,7 @@ namespace BradeNor.Tests
         }
 
         [Fact]
-        public void J6_WaffleOnTwoPartsFittingSpace()
+        public void WaffleOnTwoPartsFittingSpace()
         {
             // the L's waffle falls back to a butt: part 1, after part 0 in the order, slides out along the edge
             // (+x) and part 0 the other way (threw NullReferenceException)
@@ -243,7 +243,7 @@ namespace BradeNor.Tests
         const double LVolume = 2 * (100 * 100 * 18 + 100 * 18 * 18 / 2.0);
 
         [Fact]
-        public void J7_CustomProfileFamily()
+        public void CustomProfileFamily()
         {
             // a 20 tenon and socket, round(100 / 40) = 2 pairs from 10 to 90; the flat part runs through
             // at the start, the upright one at the end: two tenon ends of each part in the other's outer face
@@ -273,7 +273,7 @@ namespace BradeNor.Tests
         }
 
         [Fact]
-        public void J7_OrthogonalCustomProfileOnTheL()
+        public void OrthogonalCustomProfileOnTheL()
         {
             // the L's panels are orthogonal: each tenon reaches the other part's outer face and no further, so the two
             // halves fill the L; coplanar panels joined into one get the flat joint, one closed part
@@ -303,7 +303,7 @@ namespace BradeNor.Tests
         }
 
         [Fact]
-        public void J7_FixedCountWithALastSegment()
+        public void FixedCountWithALastSegment()
         {
             // count 2 of the 40 long tenon and socket and a 20 tenon after them fill the 100 long L: three tenons of the
             // flat part (60 x 18 x 18 of the corner) and two of the upright one (40 x 18 x 18)
@@ -314,7 +314,7 @@ namespace BradeNor.Tests
         }
 
         [Fact]
-        public void J7_GappedCustomProfileFittingSpace()
+        public void GappedCustomProfileFittingSpace()
         {
             // gap 1: the upright part 1 slides up or away from the flat part 0, not along the edge across the tenons
             L(new CustomProfileJoint(0, 0, 1, 0, true, U(SegmentType.Positive, SegmentType.Negative), true, 0, null), out var d);
@@ -323,7 +323,7 @@ namespace BradeNor.Tests
         }
 
         [Fact]
-        public void J8_DovetailFamily()
+        public void DovetailFamily()
         {
             // defaults on a 300 long L: (int)((300 - 2 x 18) / (1.5 x 18)) = 9 tails plus the closing one;
             // the mitred form pads 1.5 x 18 at both ends and doubles the pitch for fitting: (int)(246 / 54) = 4
@@ -349,7 +349,7 @@ namespace BradeNor.Tests
         }
 
         [Fact]
-        public void J8_MitredDovetailShorterThanAPitch()
+        public void MitredDovetailShorterThanAPitch()
         {
             // defaults on the 100 long L: 100 - 2 x 1.5 x 18 = 46 is under one doubled pitch of 54, so one tail
             // fills it (no tail threw NullReferenceException)
@@ -358,7 +358,7 @@ namespace BradeNor.Tests
         }
 
         [Fact]
-        public void J8_DovetailFittingSpace()
+        public void DovetailFittingSpace()
         {
             // the upright part 1 slides up out of the flat part 0, not down or into it; part 0 the reverse way
             L(new ThroughDovetailJoint(0, 0, 0, 0, true, 0.0175, null), out var d);
@@ -368,7 +368,7 @@ namespace BradeNor.Tests
         }
 
         [Fact]
-        public void J8_ArrayProfileWithAFirstSegment()
+        public void ArrayProfileWithAFirstSegment()
         {
             // laid out as the mitred dovetail does: a 40 long profile over 100 less 10 at each end (two copies from 10),
             // a 10 long null segment pushed in front; the outline runs once from 0 to 90
@@ -382,7 +382,7 @@ namespace BradeNor.Tests
         }
 
         [Fact]
-        public void J8_ProfileJointsOnALTurnedInPlan()
+        public void ProfileJointsOnALTurnedInPlan()
         {
             // turned 30 degrees about z (float vertices), the dovetails (on the 300 long L) and the profile joints (150 long) still close and fill the L
             var pn = U(SegmentType.Positive, SegmentType.Negative);
@@ -397,7 +397,7 @@ namespace BradeNor.Tests
         }
 
         [Fact]
-        public void J9_ProfileSegmentsFromACurve()
+        public void ProfileSegmentsFromACurve()
         {
             var m = new Messenger();
             var curve = new PolylineCurve(new[] { new Point3d(0, 0, 0), new Point3d(10, 0, 0), new Point3d(10, 5, 0), new Point3d(20, 5, 0), new Point3d(20, 0, 0), new Point3d(30, 0, 0) });

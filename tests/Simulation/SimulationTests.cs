@@ -8,7 +8,7 @@ namespace BradeNor.Tests
 {
     public class SimulationTests
     {
-        // D1 + D2 with 18 mm Top shells, one joint per edge from the prototype and a NullNode per vertex.
+        // New Disassemble and DisAssemble with 18 mm Top shells, one joint per edge from the prototype and a NullNode per vertex.
         static Disassemble Disassembled(Mesh mesh, Joint joint)
         {
             var msg = new Messenger();
