@@ -787,7 +787,6 @@ namespace GraphData
 			// that the search ends.
 			List<GraphPath> expandedPaths = inputPaths.SelectMany(ExtendPath).ToList();
 			inputPaths.Clear();
-			int n1 = expandedPaths.Count;
 			foreach (var path in expandedPaths)
 			{
 				if (path.IncludeNodes(nodesToConnect))
@@ -861,7 +860,6 @@ namespace GraphData
 		public bool TryMakeValidPath(GraphPath path)
 		{
 			int ec = path.EdgeList.Count;
-			int nodeCount = path.Count;
 			var edges = GetEdgesByPath(path);
 			if (ec == 1)
 			{
@@ -883,7 +881,6 @@ namespace GraphData
 						GroupBy(n => n).
 						Select(g => g.FirstOrDefault()).
 						ToList();
-				GraphPath valid = new GraphPath();
 				GraphPath temp = new GraphPath(path);
 				temp.Clear();
 				temp.AddRange(nodeList);
@@ -956,7 +953,6 @@ namespace GraphData
 			int count = path.Count;
 			for (int i = 0; i < count - 1; i++)
 			{
-				int nextIndex = i + 1;
 				int startIndex = path[i];
 				int endIndex = path[i + 1];
 				if (!NodesDic.ContainsKey(startIndex) || !NodesDic.ContainsKey(endIndex))
