@@ -198,16 +198,16 @@ namespace GraphData
 			}
 			else
 			{
-				GraphNode<T1> node1 = new GraphNode<T1>(node);
+				GraphNode<T1> nodeCopy = new GraphNode<T1>(node);
 				if (NodesDic.ContainsKey(node.Id))
 					return -1;
 				// As in AddNodeAt, the last key only moves upward, so a later -1 insert takes a free
 				// key.
-				if (LastNodeKeyAdded < node1.Id)
-					LastNodeKeyAdded = node1.Id;
+				if (LastNodeKeyAdded < nodeCopy.Id)
+					LastNodeKeyAdded = nodeCopy.Id;
 				if (_firstNodeKeyAdded == -1)
 					_firstNodeKeyAdded = node.Id;
-				NodesDic.Add(node.Id, node1);
+				NodesDic.Add(node.Id, nodeCopy);
 				return node.Id;
 			}
 		}
@@ -390,17 +390,17 @@ namespace GraphData
 				DeleteNode(NodesDic[index]);
 		}
 
-		protected void DeleteNodes(List<int> nodeIndex)
+		protected void DeleteNodes(List<int> nodeKeys)
 		{
 			// The edge ids are gathered per node and grouped so that an edge joining two deleted
 			// nodes is deleted once. Edges go before nodes because DeleteEdge looks up both end
 			// nodes.
-			var edges = nodeIndex.SelectMany(i => EdgesDic.Where(e => e.Value.Node1 == i || e.Value.Node2 == i)).GroupBy(k => k.Key).Select(i => i.Key);
+			var edges = nodeKeys.SelectMany(i => EdgesDic.Where(e => e.Value.Node1 == i || e.Value.Node2 == i)).GroupBy(k => k.Key).Select(i => i.Key);
 			foreach (var i in edges)
 			{
 				DeleteEdge(EdgesDic[i]);
 			}
-			foreach (var i in nodeIndex.Where(i => NodesDic.ContainsKey(i)))
+			foreach (var i in nodeKeys.Where(i => NodesDic.ContainsKey(i)))
 			{
 				NodesDic.Remove(i);
 			}
@@ -528,13 +528,13 @@ namespace GraphData
 		// <!-- Extracting loops from graph -->
 		private void findAllConnectedNodes(GraphNode<T1> node, System.Collections.BitArray connectedNodesKeys)
 		{
-			var neigboringNodes = GetNeighbourNodes(node);
-			foreach (var neigNode in neigboringNodes)
+			var neighbourNodes = GetNeighbourNodes(node);
+			foreach (var neighbourNode in neighbourNodes)
 			{
-				if (!connectedNodesKeys[neigNode.Key])
+				if (!connectedNodesKeys[neighbourNode.Key])
 				{
-					connectedNodesKeys[neigNode.Key] = true;
-					findAllConnectedNodes(neigNode, connectedNodesKeys);
+					connectedNodesKeys[neighbourNode.Key] = true;
+					findAllConnectedNodes(neighbourNode, connectedNodesKeys);
 				}
 			}
 		}
@@ -706,10 +706,10 @@ namespace GraphData
 					IEnumerable<GraphEdge<T2>> edges = GetEdgesByNode(current);
 					foreach (GraphEdge<T2> e in edges)
 					{
-						GraphNode<T1> n2 = GetOppositeNode(e, current);
-						if (copy.Contains(n2))
+						GraphNode<T1> neighbour = GetOppositeNode(e, current);
+						if (copy.Contains(neighbour))
 						{
-							branchSearch.Push(n2);
+							branchSearch.Push(neighbour);
 						}
 					}
 
@@ -816,14 +816,13 @@ namespace GraphData
 			{
 				// The edge just walked is excluded so the path does not step straight back along
 				// it.
-				List<GraphPath> result = arr.Where(e => e.Id != path.LastEdge).
+				return arr.Where(e => e.Id != path.LastEdge).
 					Select(e => {
-						var rc = new GraphPath(path);
-						rc.Add(e);
-						return rc;
+						var extended = new GraphPath(path);
+						extended.Add(e);
+						return extended;
 					}
 					).ToList();
-				return result;
 			}
 			return new List<GraphPath>();
 		}
@@ -859,20 +858,20 @@ namespace GraphData
 
 		public bool TryMakeValidPath(GraphPath path)
 		{
-			int ec = path.EdgeList.Count;
+			int edgeCount = path.EdgeList.Count;
 			var edges = GetEdgesByPath(path);
-			if (ec == 1)
+			if (edgeCount == 1)
 			{
 				GraphNode<T1>[] nodes = GetNodesByEdge(edges.First());
-				List<int> list = path.EdgeList;
+				List<int> edgeList = path.EdgeList;
 				path.Clear();
 				// For a single edge, the node list is rebuilt as that edge's two end nodes in
 				// Node1, Node2 order, and the edge list is kept.
 				path.AddRange(nodes.Select(n => n.Id));
-				path.EdgeList = list;
+				path.EdgeList = edgeList;
 				return true;
 			}
-			else if (ec > 0)
+			else if (edgeCount > 0)
 			{
 				// extract unique nodes from edges in path
 				var nodeList = edges.
@@ -881,16 +880,16 @@ namespace GraphData
 						GroupBy(n => n).
 						Select(g => g.FirstOrDefault()).
 						ToList();
-				GraphPath temp = new GraphPath(path);
-				temp.Clear();
-				temp.AddRange(nodeList);
-				var successfull = BuildShortestPath(temp);
+				GraphPath rebuiltPath = new GraphPath(path);
+				rebuiltPath.Clear();
+				rebuiltPath.AddRange(nodeList);
+				var successful = BuildShortestPath(rebuiltPath);
 
-				if (successfull)
+				if (successful)
 				{
 					path.Clear();
-					path.AddRange(temp);
-					path.EdgeList = temp.EdgeList;
+					path.AddRange(rebuiltPath);
+					path.EdgeList = rebuiltPath.EdgeList;
 					return true;
 				}
 				return false;
@@ -1173,8 +1172,7 @@ namespace GraphData
 				graph.AddNode(GetNodeByKey(edge.Node2));
 				graph.AddEdge(edge);
 			}
-			var resultPath = graph.ExtractShortLoops();
-			return resultPath;
+			return graph.ExtractShortLoops();
 		}
 
 		public void DeleteNodeFromPath(GraphPath path, GraphNode<T1> node, out GraphEdge<T2> edge)
