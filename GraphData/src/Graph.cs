@@ -89,7 +89,7 @@ namespace GraphData
 			return node.Edges.Where(edgeId=>EdgesDic.ContainsKey(edgeId)).Select(edgeId => EdgesDic[edgeId]);
 		}
 
-		private IEnumerable<GraphEdge<T2>> GetEdgesByNodes2(IEnumerable<GraphNode<T1>> nodes)
+		private IEnumerable<GraphEdge<T2>> GetEdgesWithinNodes(IEnumerable<GraphNode<T1>> nodes)
 		{
 			// Edges are reported only on their second sighting, so an edge is returned only when
 			// both of its nodes are in the input. The bit array grows when an edge key is beyond
@@ -124,7 +124,7 @@ namespace GraphData
 				return nodes.SelectMany(n => GetEdgesByNode(n)).Distinct();
 			else
 			{
-				return GetEdgesByNodes2(nodes);
+				return GetEdgesWithinNodes(nodes);
 			}
 		}
 
@@ -479,7 +479,7 @@ namespace GraphData
 			return EdgesDic.Values.Where(e => edge.ConnectAtNode2(e));
 		}
 
-		public IEnumerable<GraphEdge<T2>> GetIncominEdges(GraphEdge<T2> edge)
+		public IEnumerable<GraphEdge<T2>> GetIncomingEdges(GraphEdge<T2> edge)
 		{
 			return EdgesDic.Values.Where(e => edge.ConnectAtNode1(e));
 		}
