@@ -37,13 +37,13 @@ namespace GraphData
         /// Hidden so callers go through Add(GraphEdge) or Add(GraphNode), which keep the nodes and
         /// edges in step.
         /// </summary>
-        protected new void Add(int edgeIndex)
+        protected new void Add(int nodeKey)
         {
-            base.Add(edgeIndex);
+            base.Add(nodeKey);
         }
-        protected new void AddRange(IEnumerable<int> ints)
+        protected new void AddRange(IEnumerable<int> nodeKeys)
         {
-            base.AddRange(ints);
+            base.AddRange(nodeKeys);
         }
         /// <summary>
         /// The last edge in the path.
@@ -79,9 +79,9 @@ namespace GraphData
         public GraphPath CreateReversed()
         {
             // Uses the copy constructor, so the new path has its own node and edge lists.
-            GraphPath reveresed = new GraphPath(this);
-            reveresed.Reverse();
-            return reveresed;
+            GraphPath reversed = new GraphPath(this);
+            reversed.Reverse();
+            return reversed;
         }
         public new void Clear()
         {
@@ -175,10 +175,10 @@ namespace GraphData
             }
 
         }
-        public void SplitByNode(int nodeIndex, out GraphPath path1, out GraphPath path2)
+        public void SplitByNode(int nodeKey, out GraphPath path1, out GraphPath path2)
         {
-            // If nodeIndex is not on the path, nodeIx is -1 and the GetRange calls throw.
-            int nodeIx = this.FindIndex(i => i == nodeIndex);
+            // If nodeKey is not on the path, nodeIx is -1 and the GetRange calls throw.
+            int nodeIx = this.FindIndex(i => i == nodeKey);
             // The split node ends path1 and also starts path2.
             path1 = new GraphPath(GetRange(0, nodeIx + 1));
             path1.EdgeList = this.EdgeList.GetRange(0, nodeIx);
@@ -576,7 +576,7 @@ namespace GraphData
                 }
             }
         }
-        public void Turncate(int nodeKey)
+        public void Truncate(int nodeKey)
         {
             int index = this.IndexOf(nodeKey);
             if (index == -1)
