@@ -101,8 +101,8 @@ namespace GraphData
                 {
                     // Copied to an array because entries are removed from the same list inside the
                     // loop.
-                    int[] failsafeBank = visitedNodes[top].ToArray();
-                    foreach (int other in failsafeBank)
+                    int[] triedNodes = visitedNodes[top].ToArray();
+                    foreach (int other in triedNodes)
                         if (!explored.Contains(other))
                             visitedNodes[top].Remove(other);
                 }
@@ -219,11 +219,11 @@ namespace GraphData
                     _currentStep.Value.NextNodes.Remove(key);
                     // Neighbours are collected before func runs and before the node is marked
                     // visited, so they reflect Visited as it stood at that moment.
-                    List<int> nexts = NextNodes(node);
+                    List<int> unvisitedNeighbours = NextNodes(node);
                     if (func(node))
                     {
                         Visited[key] = true;
-                        Steps.AddLast(new ExplorerInfo(key, nexts));
+                        Steps.AddLast(new ExplorerInfo(key, unvisitedNeighbours));
                         _currentStep = Steps.Last;
                     }
                     else
@@ -232,7 +232,7 @@ namespace GraphData
                         // Rolls back every step added after the current one, clearing their
                         // visited marks. The current step itself is also removed and unmarked, so
                         // the walk resumes from the step before it, or ends when it was the start.
-                        int failsafeNode = _currentStep.Value.Key;
+                        int currentStepKey = _currentStep.Value.Key;
                         int visitedNode;
                         do
                         {
@@ -240,7 +240,7 @@ namespace GraphData
                             Visited[visitedNode] = false;
                             Steps.RemoveLast();
 
-                        } while (!(failsafeNode == visitedNode));
+                        } while (!(currentStepKey == visitedNode));
                         _currentStep = Steps.Last;
                         if (_currentStep == null)
                             break;
