@@ -79,7 +79,7 @@ namespace GraphData
         /// Generates one new cluster for each outgoing edge of this cluster, with that edge and its nodes added to it.
         /// </summary>
         /// <returns></returns>
-        public IEnumerable<Graph_Cluster<T1, T2>> Propogate()
+        public IEnumerable<Graph_Cluster<T1, T2>> Propagate()
         {
             // Each child copies this cluster and moves exactly one outer edge inward, so children
             // differ by a single edge.
@@ -113,11 +113,11 @@ namespace GraphData
             remaining.Enqueue(this);
             while (remaining.Count > 0)
             {
-                Graph_Cluster<T1, T2> cg = remaining.Dequeue();
-                if (testFunction(cg))
-                    return cg;
-                foreach (var cg2 in cg.Propogate())
-                    remaining.Enqueue(cg2);
+                Graph_Cluster<T1, T2> cluster = remaining.Dequeue();
+                if (testFunction(cluster))
+                    return cluster;
+                foreach (var child in cluster.Propagate())
+                    remaining.Enqueue(child);
             }
             return null;
         }
