@@ -212,7 +212,6 @@ namespace GraphData
             bool closed = IsClosed();
             bool found1 = false;
             bool found2 = false;
-            bool include3 = true;
 
             // Walks each node together with the edge that leaves it; the final node is handled
             // after the loop.
