@@ -479,7 +479,7 @@ namespace GraphData
 			return EdgesDic.Values.Where(e => edge.ConnectAtNode2(e));
 		}
 
-		public IEnumerable<GraphEdge<T2>> GetIncomingEdges(GraphEdge<T2> edge)
+		public IEnumerable<GraphEdge<T2>> GetIncominEdges(GraphEdge<T2> edge)
 		{
 			return EdgesDic.Values.Where(e => edge.ConnectAtNode1(e));
 		}

@@ -575,7 +575,7 @@ namespace GraphData
                 }
             }
         }
-        public void Truncate(int nodeKey)
+        public void Turncate(int nodeKey)
         {
             int index = this.IndexOf(nodeKey);
             if (index == -1)

@@ -79,7 +79,7 @@ namespace GraphData
         /// Generates one new cluster for each outgoing edge of this cluster, with that edge and its nodes added to it.
         /// </summary>
         /// <returns></returns>
-        public IEnumerable<Graph_Cluster<T1, T2>> Propagate()
+        public IEnumerable<Graph_Cluster<T1, T2>> Propogate()
         {
             // Each child copies this cluster and moves exactly one outer edge inward, so children
             // differ by a single edge.
@@ -116,7 +116,7 @@ namespace GraphData
                 Graph_Cluster<T1, T2> cluster = remaining.Dequeue();
                 if (testFunction(cluster))
                     return cluster;
-                foreach (var child in cluster.Propagate())
+                foreach (var child in cluster.Propogate())
                     remaining.Enqueue(child);
             }
             return null;
