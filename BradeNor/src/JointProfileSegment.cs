@@ -1,9 +1,7 @@
-using Grasshopper.Kernel.Types;
 using Rhino;
 using Rhino.Geometry;
 using Rhino.Geometry.Intersect;
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 
@@ -456,9 +454,9 @@ namespace BradeNor
                     {
                         List<Curve> curves = new List<Curve> { MidCurve.ToCurve(),
                         Projected.MidCurve.ToCurve()};
-                        Brep[] loftedSurface4 = Brep.CreateFromLoft(curves, Point3d.Unset, Point3d.Unset, LoftType.Straight, false);
-                        if (loftedSurface4 != null && loftedSurface4.Length == 1)
-                            _backFace = loftedSurface4;
+                        Brep[] loftedSurface = Brep.CreateFromLoft(curves, Point3d.Unset, Point3d.Unset, LoftType.Straight, false);
+                        if (loftedSurface != null && loftedSurface.Length == 1)
+                            _backFace = loftedSurface;
                     }
                     else
                     {
@@ -537,9 +535,9 @@ namespace BradeNor
             {
                 if (_topFace != null) return _topFace;
                 // The reversed top line closes BaseCurve into a loop for the planar face.
-                List<Curve> cutter = new List<Curve>() { BaseCurve
+                List<Curve> outline = new List<Curve>() { BaseCurve
                     , Helpers.CreateRevese( TopLine) };
-                _topFace = Brep.CreatePlanarBreps(cutter, AbsoluteTolerance);
+                _topFace = Brep.CreatePlanarBreps(outline, AbsoluteTolerance);
                 return _topFace;
             }
         }
@@ -551,9 +549,9 @@ namespace BradeNor
             get
             {
                 if (_bottomFace != null) return _bottomFace;
-                List<Curve> cutter = new List<Curve>() { Projected.BaseCurve
+                List<Curve> outline = new List<Curve>() { Projected.BaseCurve
                     ,  BottomLine };
-                _bottomFace = Brep.CreatePlanarBreps(cutter, AbsoluteTolerance);
+                _bottomFace = Brep.CreatePlanarBreps(outline, AbsoluteTolerance);
                 return _bottomFace;
             }
         }
