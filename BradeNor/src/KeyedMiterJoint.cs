@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Rhino.Geometry;
 using Rhino;
-using Rhino.Collections;
 
 namespace BradeNor
 {
@@ -66,9 +65,9 @@ namespace BradeNor
             Brep[] allKeys = new Brep[KeyPoints.Count];
             for (int i = 0; i < allKeys.Length; i++)
             {
-                Brep p_key = key.DuplicateBrep();
-                p_key.Translate(KeyPoints[i] - KeyPoint);
-                allKeys[i] = p_key;
+                Brep keyCopy = key.DuplicateBrep();
+                keyCopy.Translate(KeyPoints[i] - KeyPoint);
+                allKeys[i] = keyCopy;
             }
 
 
@@ -82,12 +81,12 @@ namespace BradeNor
         }
 
         
-        private void AddUShape(Poly_Curve pl, Vector3d width_, Vector3d length_ , double length,  Point3d point)
+        private void AddUShape(Poly_Curve pl, Vector3d widthDirection, Vector3d lengthDirection , double length,  Point3d point)
         {
-            pl.Add(point - width_*_thickness/2);
-            pl.Add(pl.PointAtEnd + length_ * length);
-            pl.Add(pl.PointAtEnd + width_ * _thickness);
-            pl.Add(point + width_ * _thickness/2);
+            pl.Add(point - widthDirection*_thickness/2);
+            pl.Add(pl.PointAtEnd + lengthDirection * length);
+            pl.Add(pl.PointAtEnd + widthDirection * _thickness);
+            pl.Add(point + widthDirection * _thickness/2);
         }
 
         private Polyline BasicVShape(MiteredManifoldMap map, out Vector3d bisector)
@@ -132,7 +131,7 @@ namespace BradeNor
 
             // A unit-length copy is kept here, because the next line scales the bisector by the
             // depth.
-            var halfBisector = bisector; // amount by which to shift poly down
+            var unitBisector = bisector; // amount by which to shift poly down
             bisector = bisectorDepth * bisector; // amount to move key over
 
 
@@ -165,13 +164,13 @@ namespace BradeNor
                 KeyProfile.RemoveAt(KeyProfile.Count - 1);
                 if (firstIsPerpendicular)
                 {
-                    KeyProfile[0] = KeyProfile[0] - (halfBisector * _size);
-                    KeyProfile[KeyProfile.Count - 1] = KeyProfile[KeyProfile.Count-1] - (halfBisector * _size);
+                    KeyProfile[0] = KeyProfile[0] - (unitBisector * _size);
+                    KeyProfile[KeyProfile.Count - 1] = KeyProfile[KeyProfile.Count-1] - (unitBisector * _size);
                 }
                 else
                 {
-                    KeyProfile.Insert(0,KeyProfile.First - (halfBisector * _size));
-                    KeyProfile.Add(KeyProfile.Last - (halfBisector * _size));
+                    KeyProfile.Insert(0,KeyProfile.First - (unitBisector * _size));
+                    KeyProfile.Add(KeyProfile.Last - (unitBisector * _size));
                 }
 
                 // close the shape
@@ -182,23 +181,23 @@ namespace BradeNor
             return basicPl;
         }
 
-        private IEnumerable<Brep> Populate(Plane start,Plane end, Vector3d dir, Vector3d axis, Vector3d bisector, Poly_Curve topPolyLine, Poly_Curve facePolyLine, Polyline HalfVshape,bool isOpen)
+        private IEnumerable<Brep> Populate(Plane start,Plane end, Vector3d dir, Vector3d axis, Vector3d bisector, Poly_Curve topPolyLine, Poly_Curve facePolyLine, Polyline halfVShape,bool isOpen)
         {
             KeyPoints = new List<Point3d>();
             
             // Direction is pointing towards joining curve
             // we want the start of half v sthape
-            var toStart = Transform.Translation(start.ClosestPoint(HalfVshape.First) - HalfVshape.First);
-            HalfVshape.Transform(toStart);
+            var toStart = Transform.Translation(start.ClosestPoint(halfVShape.First) - halfVShape.First);
+            halfVShape.Transform(toStart);
             KeyProfile.Transform(toStart);
 
-            var startPoint = HalfVshape.First;
-            KeyPoint = HalfVshape.First;
-            var sidePl = new Polyline(HalfVshape);
+            var startPoint = halfVShape.First;
+            KeyPoint = halfVShape.First;
+            var sidePl = new Polyline(halfVShape);
             sidePl.Add(sidePl.First);
             var sideBrepPrime = Brep.CreatePlanarBreps(sidePl.ToPolylineCurve(), AbsoluteTolerance);
             Brep side = (sideBrepPrime != null && sideBrepPrime.Length == 1) ? sideBrepPrime[0] : null;
-            var openV = new Polyline(HalfVshape);
+            var openV = new Polyline(halfVShape);
             openV.RemoveAt(0);
 
             var length = dir.Length;
@@ -226,7 +225,7 @@ namespace BradeNor
             facePolyLine.Add(startPoint);
             startPoint -= dir * _thickness / 2;
             side?.Translate(-dir * _thickness / 2);
-            var depth = HalfVshape.First.DistanceTo(HalfVshape.Last);
+            var depth = halfVShape.First.DistanceTo(halfVShape.Last);
 
             for (int i = 0; i < numSlots; i++)
             {
@@ -280,21 +279,21 @@ namespace BradeNor
 
             Vector3d bisector;
 
-            var halfB = new Polyline(BasicVShape(map, out bisector));
+            var halfVShape = new Polyline(BasicVShape(map, out bisector));
             // With a gap the V follows the part's mitre face, moved off the mitre line with its offset profile.
-            halfB.Transform(Transform.Translation(path.OffsetProfile.PointAtStart - path.ValidProfile.PointAtStart));
+            halfVShape.Transform(Transform.Translation(path.OffsetProfile.PointAtStart - path.ValidProfile.PointAtStart));
 
 
             if (map.PathArray[0].Key == path.Key)
             {
                 // Keeps points 0 to 3 (start, width, reference, penetration) for the first path.
                 // Otherwise it keeps points 3 to 6, reversed so both halves start at startPoint.
-                halfB.RemoveRange(4, 3);
+                halfVShape.RemoveRange(4, 3);
             }
             else
             {
-                halfB.RemoveRange(0, 3);
-                halfB.Reverse();
+                halfVShape.RemoveRange(0, 3);
+                halfVShape.Reverse();
             }
 
 
@@ -312,39 +311,39 @@ namespace BradeNor
                 // the surface are added in the same order -  
                 // What we are doing here is swapping the start and end point if the orientation of the joint 
                 dir.Reverse();
-                var start_e = startPlane;
+                var originalStart = startPlane;
                 startPlane = endPlane;
-                endPlane = start_e;
+                endPlane = originalStart;
                 swapped = true;
             }
 
 
             // A key as deep as the panel cuts right through it, which makes the half V open and
             // needs separate face patches.
-            bool hasClosed = (_depth > start.Thickenss - AbsoluteTolerance);
+            bool isOpen = (_depth > start.Thickenss - AbsoluteTolerance);
 
-            List<Brep> geoms = Populate(startPlane, endPlane, dir, path.Axis, bisector / bisector.Length, topPolyline, facePolyline, halfB, hasClosed).ToList();
+            List<Brep> geoms = Populate(startPlane, endPlane, dir, path.Axis, bisector / bisector.Length, topPolyline, facePolyline, halfVShape, isOpen).ToList();
 
             
 
 
-            Curve topIntersectionCurve = facePolyline.ToCurve();
-            Curve bottomIntersectionCurve = topPolyline.ToCurve();
+            Curve faceCurve = facePolyline.ToCurve();
+            Curve surfaceCurve = topPolyline.ToCurve();
             
             if (swapped)
             {
-                topIntersectionCurve.Reverse();
-                bottomIntersectionCurve.Reverse();
+                faceCurve.Reverse();
+                surfaceCurve.Reverse();
             }
             
             if (_onTop)
             {
-                top = bottomIntersectionCurve;
+                top = surfaceCurve;
 
 
-                if (hasClosed)
+                if (isOpen)
                 {
-                    bottom = Helpers.CopyAndMove(bottomIntersectionCurve, bisector);
+                    bottom = Helpers.CopyAndMove(surfaceCurve, bisector);
                     // Each slot adds four face segments, so every fourth segment starts a
                     // rectangular patch. The final lone segment borrows the previous one to
                     // complete its rectangle.
@@ -371,18 +370,18 @@ namespace BradeNor
                 else
                 {
                     bottom = new LineCurve(topProfile.PointAtEnd, bottomProfile.PointAtEnd);
-                    geoms.AddRange(Brep.CreatePlanarBreps(new List<Curve> { bottom, new LineCurve(bottom.PointAtEnd, topIntersectionCurve.PointAtEnd), topIntersectionCurve, new LineCurve(topIntersectionCurve.PointAtStart, bottom.PointAtStart) },PlanarityTolerance));
+                    geoms.AddRange(Brep.CreatePlanarBreps(new List<Curve> { bottom, new LineCurve(bottom.PointAtEnd, faceCurve.PointAtEnd), faceCurve, new LineCurve(faceCurve.PointAtStart, bottom.PointAtStart) },PlanarityTolerance));
                 }
             }
             else
 
             {
-                bottom = bottomIntersectionCurve;
+                bottom = surfaceCurve;
                 
                
-                if (hasClosed)
+                if (isOpen)
                 {
-                    top = Helpers.CopyAndMove(bottomIntersectionCurve, bisector);
+                    top = Helpers.CopyAndMove(surfaceCurve, bisector);
                     for (int x = 0; x < facePolyline.Count; x += 4)
                     {
                         Point3d a, b,c,d;
@@ -408,7 +407,7 @@ namespace BradeNor
                 else
                 {
                     top = new LineCurve(topProfile.PointAtStart, bottomProfile.PointAtStart);
-                    geoms.AddRange(Brep.CreatePlanarBreps(new List<Curve> { top, new LineCurve(top.PointAtEnd, topIntersectionCurve.PointAtEnd), topIntersectionCurve, new LineCurve(topIntersectionCurve.PointAtStart, top.PointAtStart) }, PlanarityTolerance));
+                    geoms.AddRange(Brep.CreatePlanarBreps(new List<Curve> { top, new LineCurve(top.PointAtEnd, faceCurve.PointAtEnd), faceCurve, new LineCurve(faceCurve.PointAtStart, top.PointAtStart) }, PlanarityTolerance));
                 }
             }
 
