@@ -120,7 +120,7 @@ namespace BradeNor
         {
             // The sort must run before the query so the returned edges come back in order around
             // the vertex.
-            var flags = _mesh.TopologyVertices.SortEdges(_vertIndex);
+            _ = _mesh.TopologyVertices.SortEdges(_vertIndex);
             return _mesh.TopologyVertices.ConnectedEdges(_vertIndex);
         }
 
@@ -255,13 +255,13 @@ namespace BradeNor
         {
             var faces = mesh.TopologyEdges.GetConnectedFaces(edgeIndex);
             var line = mesh.TopologyEdges.EdgeLine(edgeIndex);
-            var vlineXN = line.Direction;
+            var edgeDirection = line.Direction;
             var n1 = (Rhino.Geometry.Vector3d)mesh.FaceNormals[faces[0]];
 
             // On a naked edge the plane is spanned by the edge and the single face normal.
             if (faces.Length == 1)
             {
-                return new Rhino.Geometry.Plane(line.From, vlineXN, n1);
+                return new Rhino.Geometry.Plane(line.From, edgeDirection, n1);
             }
 
             var n2 = (Rhino.Geometry.Vector3d)mesh.FaceNormals[faces[1]];
@@ -275,7 +275,7 @@ namespace BradeNor
                 return new Rhino.Geometry.Plane(line.From, n1);
             }
 
-            return new Rhino.Geometry.Plane(line.From, vlineXN, b);
+            return new Rhino.Geometry.Plane(line.From, edgeDirection, b);
         }
 
 
@@ -354,7 +354,7 @@ namespace BradeNor
             var verts = _ngon.BoundaryVertexIndexList();
             var vertCount = verts.Length;
             // Only the first face's normal is taken, and the overload below does not use it.
-            var normal = (Rhino.Geometry.Vector3f)_mesh.FaceNormals[(int)_ngon.FaceIndexList()[0]];
+            var normal = _mesh.FaceNormals[(int)_ngon.FaceIndexList()[0]];
 
             return SumOfInternalAngles(
                                 vertexLocation: i => new Rhino.Geometry.Vector3d(_mesh.Vertices[(int)verts[i]]),
@@ -535,16 +535,16 @@ namespace BradeNor
                 }
 
                 //check if the intersection of the edges of the ngons are empty
-                var onEdges = ngon1.FaceIndexList().SelectMany(f => _mesh.TopologyEdges.GetEdgesForFace((int)f));
-                var ngEges = ngon2.FaceIndexList().SelectMany(f => _mesh.TopologyEdges.GetEdgesForFace((int)f));
+                var ngon1Edges = ngon1.FaceIndexList().SelectMany(f => _mesh.TopologyEdges.GetEdgesForFace((int)f));
+                var ngon2Edges = ngon2.FaceIndexList().SelectMany(f => _mesh.TopologyEdges.GetEdgesForFace((int)f));
 
                 // Any other edge shared by the two ngons must also be flat; otherwise the merge
                 // would span a crease.
-                var cEdges = onEdges.Intersect(ngEges).Except(new List<int>() { _edgeIndex }).ToList();
+                var sharedEdges = ngon1Edges.Intersect(ngon2Edges).Except(new List<int>() { _edgeIndex }).ToList();
 
-                if (cEdges.Count > 0)
+                if (sharedEdges.Count > 0)
                 {
-                    foreach (var edge in cEdges)
+                    foreach (var edge in sharedEdges)
                     {
                         if (!_mesh.IsEdgeFlat(edge, threshold))
                         {
@@ -734,21 +734,21 @@ namespace BradeNor
                     // Corners are kept where more than two polygons meet or where the boundary
                     // turns more than angleTolerance away from straight. The other corners are
                     // dropped as collinear.
-                    var z = ngon.BoundaryVertexIndexList().Where(i => vertPoly.GetCount(i) > 2 || Math.Abs(mod.GetVertexAngle(ngon, i) - Math.PI) > angleTolerance).ToList();
+                    var cornerVertices = ngon.BoundaryVertexIndexList().Where(i => vertPoly.GetCount(i) > 2 || Math.Abs(mod.GetVertexAngle(ngon, i) - Math.PI) > angleTolerance).ToList();
 
-                    var temp = mod.ExtractNgon(ngon);
+                    var ngonMesh = mod.ExtractNgon(ngon);
 
                     // A single-face ngon is copied as is, with no rebuild.
-                    if (temp.Faces.Count == 1)
+                    if (ngonMesh.Faces.Count == 1)
                     {
-                        nMesh.Append(temp);
+                        nMesh.Append(ngonMesh);
                     }
                     else
                     {
-                        var boundary = temp.GetNakedEdges();
+                        var boundary = ngonMesh.GetNakedEdges();
                         var bc = boundary.Length;
 
-                        var surfaceBoundary = new Rhino.Geometry.Polyline(z.Select(i => new Rhino.Geometry.Point3d(mod.Vertices[(int)i])));
+                        var surfaceBoundary = new Rhino.Geometry.Polyline(cornerVertices.Select(i => new Rhino.Geometry.Point3d(mod.Vertices[(int)i])));
 
                         if (!surfaceBoundary.IsClosed)
                         {
