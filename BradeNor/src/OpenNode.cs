@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Rhino.Geometry;
-using Rhino.DocObjects;
 using Rhino.Collections;
 using Rhino.Geometry.Intersect;
 
@@ -53,7 +52,6 @@ namespace BradeNor
 
             List<Brep> res = new List<Brep>();
             Point3d vert = Solvers.Values.First().Vertex;
-            Line baseLn = new Line(vert,Normal);
             // The apex lies _length behind the vertex along the node normal, on the side opposite
             // the normal direction.
             Point3d apex = vert - _length* Normal;
@@ -91,9 +89,6 @@ namespace BradeNor
             if (Solvers.Count == 1) return;
             if (Solvers.Count == 2 && Solvers.Values.First().AngleType == AngleType.NonReflex && Solvers.Values.Last().AngleType == AngleType.NonReflex)
                 return;
-
-            Point3d vert = Vertex;
-            Line baseLn = new Line(vert, Normal);
 
             if (_radius == 0)
             {
@@ -162,23 +157,22 @@ namespace BradeNor
 
 
                 //this is a quadrilateral, double check all
-                VertexSolver tp1 = s1, tp2 = s2;
-                var inters = Brep.CreateBooleanIntersection(tp1.Form, tp2.Form, AbsoluteTolerance);
+                var inters = Brep.CreateBooleanIntersection(s1.Form, s2.Form, AbsoluteTolerance);
 
                 // Pairs whose forms do not intersect in exactly one solid are skipped.
                 if (inters == null || inters.Length != 1)  continue;
 
                 //otherwise this is a disk, so get the edges
-                var sises = inters[0].DuplicateEdgeCurves();
-                if(sises.Length == 0) continue;
+                var edgeCurves = inters[0].DuplicateEdgeCurves();
+                if(edgeCurves.Length == 0) continue;
                 
-                List<Line> sils = new List<Line>();
-                foreach (var s in sises)
+                List<Line> edgeLines = new List<Line>();
+                foreach (var s in edgeCurves)
                 {
                     if(s.SpanCount == 1)
-                        sils.Add(new Line(s.PointAtStart, s.PointAtEnd));
+                        edgeLines.Add(new Line(s.PointAtStart, s.PointAtEnd));
                     else
-                        sils.AddRange(s.DuplicateSegments().Select(cc => new Line(cc.PointAtStart, cc.PointAtEnd)));
+                        edgeLines.AddRange(s.DuplicateSegments().Select(cc => new Line(cc.PointAtStart, cc.PointAtEnd)));
                 }
 
                 // A reflex corner is divided along its bisector into two convex halves, and each
@@ -187,27 +181,27 @@ namespace BradeNor
                 {
                     if (s2.AngleType == AngleType.NonReflex)
                     {
-                        maxDistance(s1.Vector1, s1.Vector2, s2.Vector1, s2.Vector2, sils, ref safe);
+                        maxDistance(s1.Vector1, s1.Vector2, s2.Vector1, s2.Vector2, edgeLines, ref safe);
                     }
                     else
                     {
-                        maxDistance(s1.Vector1, s1.Vector2, s2.Vector1, s2.Bisector / s2.Bisector.Length, sils, ref safe);
-                        maxDistance(s1.Vector1, s1.Vector2, s2.Bisector / s2.Bisector.Length, s2.Vector2, sils, ref safe);
+                        maxDistance(s1.Vector1, s1.Vector2, s2.Vector1, s2.Bisector / s2.Bisector.Length, edgeLines, ref safe);
+                        maxDistance(s1.Vector1, s1.Vector2, s2.Bisector / s2.Bisector.Length, s2.Vector2, edgeLines, ref safe);
                     }
                 }
                 else
                 {
                     if (s2.AngleType == AngleType.NonReflex)
                     {
-                        maxDistance(s1.Vector1, s1.Bisector / s1.Bisector.Length, s2.Vector1, s2.Vector2, sils, ref safe);
-                        maxDistance(s1.Bisector / s1.Bisector.Length, s1.Vector2, s2.Vector1, s2.Vector2, sils, ref safe);
+                        maxDistance(s1.Vector1, s1.Bisector / s1.Bisector.Length, s2.Vector1, s2.Vector2, edgeLines, ref safe);
+                        maxDistance(s1.Bisector / s1.Bisector.Length, s1.Vector2, s2.Vector1, s2.Vector2, edgeLines, ref safe);
                     }
                     else
                     {
-                        maxDistance(s1.Vector1, s1.Bisector / s1.Bisector.Length, s2.Vector1, s2.Bisector / s2.Bisector.Length, sils, ref safe);
-                        maxDistance(s1.Vector1, s1.Bisector / s1.Bisector.Length, s2.Bisector / s2.Bisector.Length, s2.Vector2, sils, ref safe);
-                        maxDistance(s1.Bisector / s1.Bisector.Length, s1.Vector2, s2.Vector1, s2.Bisector / s2.Bisector.Length, sils, ref safe);
-                        maxDistance(s1.Bisector / s1.Bisector.Length, s1.Vector2, s2.Bisector / s2.Bisector.Length, s2.Vector2, sils, ref safe);
+                        maxDistance(s1.Vector1, s1.Bisector / s1.Bisector.Length, s2.Vector1, s2.Bisector / s2.Bisector.Length, edgeLines, ref safe);
+                        maxDistance(s1.Vector1, s1.Bisector / s1.Bisector.Length, s2.Bisector / s2.Bisector.Length, s2.Vector2, edgeLines, ref safe);
+                        maxDistance(s1.Bisector / s1.Bisector.Length, s1.Vector2, s2.Vector1, s2.Bisector / s2.Bisector.Length, edgeLines, ref safe);
+                        maxDistance(s1.Bisector / s1.Bisector.Length, s1.Vector2, s2.Bisector / s2.Bisector.Length, s2.Vector2, edgeLines, ref safe);
                     }
                 }
             }
@@ -234,13 +228,13 @@ namespace BradeNor
 
                 // Counts only crossings strictly inside the segment, away from both endpoints by
                 // more than the tolerance.
-                double t1; var flag1 =
+                double t1; var crossesPlane1 =
                     Intersection.LinePlane(cv, plane1, out t1) && t1 > AbsoluteTolerance && t1 < 1 - AbsoluteTolerance;
 
-                double t2; var flag2 =
+                double t2; var crossesPlane2 =
                     Intersection.LinePlane(cv, plane2, out t2) && t2 > AbsoluteTolerance && t2 < 1 - AbsoluteTolerance;
 
-                if (flag1 && flag2) //if the edge intersects both
+                if (crossesPlane1 && crossesPlane2) //if the edge intersects both
                 {
 
                     Line intersPl;
@@ -250,10 +244,10 @@ namespace BradeNor
 
                     // When the edge crosses both planes, it is sampled where it meets the plane
                     // through the vertex and the line where the two planes meet.
-                    Plane norm = new Plane(Vertex, intersPl.From, intersPl.To);
+                    Plane samplePlane = new Plane(Vertex, intersPl.From, intersPl.To);
 
-                    double pt; Intersection.LinePlane(cv, norm, out pt);
-                    var p = cv.PointAt(pt);
+                    double t; Intersection.LinePlane(cv, samplePlane, out t);
+                    var p = cv.PointAt(t);
 
                     d1 = plane1.DistanceTo(p);
                     d2 = plane2.DistanceTo(p);
