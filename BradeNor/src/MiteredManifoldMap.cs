@@ -1,8 +1,6 @@
-using GraphData;
 using Rhino.Geometry;
 using Rhino.Geometry.Intersect;
 using System;
-using System.Linq;
 
 
 namespace BradeNor
@@ -123,8 +121,8 @@ namespace BradeNor
                     plane4 = path2.TopPlane;
                 }
 
-                Rhino.Geometry.Intersect.Intersection.PlanePlanePlane(CrossSectionPlane, plane1, plane2, out InnerPoint);
-                Rhino.Geometry.Intersect.Intersection.PlanePlanePlane(CrossSectionPlane, plane3, plane4, out OuterPoint);
+                Intersection.PlanePlanePlane(CrossSectionPlane, plane1, plane2, out InnerPoint);
+                Intersection.PlanePlanePlane(CrossSectionPlane, plane3, plane4, out OuterPoint);
 
 
                 var node1 = AddNode(InnerPoint);
@@ -144,8 +142,7 @@ namespace BradeNor
                 // its own thickness.
                 if (path1.IsCoplanarWith(path2))
                 {
-                    var d = CrossSectionPlane.Origin;
-                    InnerPoint = d;
+                    InnerPoint = CrossSectionPlane.Origin;
                     var pt1 = path1.TopPlane.ClosestPoint(CrossSectionPlane.Origin);
                     var pt2 = path1.BottomPlane.ClosestPoint(CrossSectionPlane.Origin);
                     var pt3 = path2.TopPlane.ClosestPoint(CrossSectionPlane.Origin);
@@ -165,7 +162,7 @@ namespace BradeNor
                     m.Unitize();
                     var k = (0.5) * Math.Min(path1.Thickness, path2.Thickness) * (m * path1.Axis) / Vector3d.CrossProduct(path1.Axis, m).Length;
                     Point3d innerPoint;
-                    Rhino.Geometry.Intersect.Intersection.PlanePlanePlane(path1.AxialPlane, path2.AxialPlane, CrossSectionPlane, out innerPoint);
+                    Intersection.PlanePlanePlane(path1.AxialPlane, path2.AxialPlane, CrossSectionPlane, out innerPoint);
 
                     var p1n = innerPoint + path1.Axis * k;
                     var p2n = innerPoint + path2.Axis * k;
