@@ -42,14 +42,14 @@ namespace BradeNor
                 if (l3.DistanceTo(pt2, false) > l3.DistanceTo(p1, false))
                 {
                     double a, b;
-                    Rhino.Geometry.Intersect.Intersection.LineLine(l2, l3, out a, out b);
+                    Intersection.LineLine(l2, l3, out a, out b);
                     ip1 = l2.PointAt(a);
                     ip2 = l4.ClosestPoint(ip1, false);
                 }
                 else
                 {
                     double a, b;
-                    Rhino.Geometry.Intersect.Intersection.LineLine(l4, l3, out a, out b);
+                    Intersection.LineLine(l4, l3, out a, out b);
                     ip2 = l4.PointAt(a);
                     ip1 = l2.ClosestPoint(ip2, false);
                 }
@@ -72,7 +72,7 @@ namespace BradeNor
 
             {
                 double a, b;
-                Rhino.Geometry.Intersect.Intersection.LineLine(l1, l5, out a, out b);
+                Intersection.LineLine(l1, l5, out a, out b);
                 Rhino.Geometry.Point3d ip3 = l1.PointAt(a);
 
                 // Both panels get the same seven-point outline, so their cut faces meet exactly.
