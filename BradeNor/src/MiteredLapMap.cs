@@ -28,8 +28,8 @@ namespace BradeNor
 
                 Point3d pt;
 
-                var l1 = new Rhino.Geometry.Line(p1, p2);
-                Rhino.Geometry.Line l2;
+                var l1 = new Line(p1, p2);
+                Line l2;
                 var angle = Vector3d.VectorAngle(male.Axis, female.Axis);
                 // Up to a right angle the step is measured along the male axis and stretched by
                 // 1/sin of the angle; beyond it the step is taken straight across the female
@@ -39,7 +39,7 @@ namespace BradeNor
 
                     var d = _depth * female.Thickness / Math.Sin(angle);
                     var pt2 = p1 - d * male.Axis;
-                    l2 = new Rhino.Geometry.Line(pt2, female.Axis);
+                    l2 = new Line(pt2, female.Axis);
                     pt = pt2;
                 }
                 else
@@ -48,7 +48,7 @@ namespace BradeNor
                     var n = female.AxialPlane.DistanceTo(p1) > 0 ? -female.AxialPlane.Normal : female.AxialPlane.Normal;
 
                     var pt3 = p1 + _depth * female.Thickness * n;
-                    l2 = new Rhino.Geometry.Line(pt3, female.Axis);
+                    l2 = new Line(pt3, female.Axis);
                     pt = pt3;
                 }
 
