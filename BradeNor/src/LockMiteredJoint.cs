@@ -33,8 +33,8 @@ namespace BradeNor
             var map = GetCrossSectionMap(JointEnd.Start);
             // The part at position 1 of map.Config supplies the top-face normal that bounds the
             // half-space, whichever part is moving.
-            var hh = map.Config[1];
-            return new FittingHalf2dSpace(Parts[hh].TopPlane.Normal,map.JointAxis, ((CrossSectionPath)map.GetPathByKey(movingIndex)).Axis);
+            var boundingPartIndex = map.Config[1];
+            return new FittingHalf2dSpace(Parts[boundingPartIndex].TopPlane.Normal,map.JointAxis, ((CrossSectionPath)map.GetPathByKey(movingIndex)).Axis);
         }
     }
 }
