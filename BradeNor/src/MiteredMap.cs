@@ -1,7 +1,5 @@
 using Rhino;
-using Rhino.Collections;
 using Rhino.Geometry;
-using Rhino.Geometry.Intersect;
 using System;
 using System.Linq;
 using GraphData;
@@ -168,15 +166,15 @@ namespace BradeNor
             Vector3d v1, v2;
             //Find the intersection point between the 2 path-curves.
             Point3d ip = CrossSectionPath.Intersect(previousCrossSection, nextCrossSection, out v1, out v2);
-            Vector3d sv = v1 + v2;
+            Vector3d bisector = v1 + v2;
             if (Vector3d.VectorAngle(previousCrossSection.Axis, nextCrossSection.Axis, SortPlane) > Math.PI)
-                sv = -sv;
+                bisector = -bisector;
             //offset the intersection point by distancetobranch amount in the bisector direction.
-            Point3d np1 = ip + 0.5 * sv;
+            Point3d np1 = ip + 0.5 * bisector;
             var node1 = AddNode(np1);
             //This is done to extend the edge into the polygon so as to ensure it 
             //is fully inside the polygon for solid difference.
-            ip += 0.5 * _factor * sv;
+            ip += 0.5 * _factor * bisector;
             var node2 = AddNodeIfUnique(ip);
             // The extended edge is added only for paths selected in the current configuration.
             if(Config.Contains(previousPath.Key))
