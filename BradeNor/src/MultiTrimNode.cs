@@ -2,7 +2,6 @@ using BradeNor.Nodes;
 using Rhino.Geometry;
 using System;
 using System.Collections.Generic;
-using System.Linq;
 
 namespace BradeNor
 {
@@ -59,13 +58,13 @@ namespace BradeNor
 
         internal override void Resolve(Messenger messages)
         {
-            var tuple = CleanUp(messages);
-            if (tuple.Count == 0)
+            var vertexSolverPairs = CleanUp(messages);
+            if (vertexSolverPairs.Count == 0)
             {
                 return;
             }
             //loop through all pair of vertex solvers
-            foreach (var vertexSolverPair in tuple)
+            foreach (var vertexSolverPair in vertexSolverPairs)
             {
                 // Pairs whose old intersection test finds no curves are skipped; each other pair
                 // is solved on its own.
@@ -79,7 +78,7 @@ namespace BradeNor
                     optimizer = new TrimOptimizer1(new List<Tuple<VertexSolver, VertexSolver, Curve[]>> { input }, _funcTol, AbsoluteTolerance);
                 else
                     optimizer = new TrimOptimizer2(new List<Tuple<VertexSolver, VertexSolver, Curve[]>> { input }, _funcTol, AbsoluteTolerance);
-                optimizer.Solve(AbsoluteTolerance, Gap, out var dummy, messages);
+                optimizer.Solve(AbsoluteTolerance, Gap, out _, messages);
             }
         }
 
