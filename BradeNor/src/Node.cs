@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using BradeNor.Materials;
 using Rhino.Geometry;
-using Rhino.Collections;
 using Rhino.Geometry.Intersect;
 
 namespace BradeNor
@@ -168,8 +166,6 @@ namespace BradeNor
             // farthest along VertexNormal and the plane is moved to it.
             Array.Sort(dist, ptSet);
 
-            Line ln = new Line(Vertex, Normal);
-            
             return Helpers.CopyAndMove(pl, ptSet[ptSet.Length - 1]);
         }
 
