@@ -1,6 +1,5 @@
 using System;
 using Rhino.Geometry;
-using Rhino.Geometry.Intersect;
 using GraphData;
 namespace BradeNor
 {

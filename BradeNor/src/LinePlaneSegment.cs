@@ -1,5 +1,4 @@
 using System;
-using System.Linq;
 using GraphData;
 using Rhino;
 using Rhino.Geometry;

@@ -1,6 +1,5 @@
 using System.Linq;
 using Rhino.Geometry;
-using BradeNor.Simulation;
 
 namespace BradeNor
 {

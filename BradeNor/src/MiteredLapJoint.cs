@@ -1,5 +1,4 @@
 using System.Linq;
-using Rhino.Geometry;
 using BradeNor.Simulation;
 
 namespace BradeNor

@@ -1,6 +1,5 @@
 using GraphData;
 using Rhino.Geometry;
-using Rhino.Geometry.Intersect;
 using System;
 using System.Linq;
 namespace BradeNor

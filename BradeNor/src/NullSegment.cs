@@ -1,6 +1,4 @@
-using Rhino;
 using Rhino.Geometry;
-using Rhino.Geometry.Intersect;
 
 namespace BradeNor
 {
