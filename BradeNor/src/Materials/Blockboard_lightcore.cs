@@ -1,5 +1,3 @@
-using Rhino.Geometry;
-
 namespace BradeNor.Materials
 {
     public class Blockboard_lightcore : Material

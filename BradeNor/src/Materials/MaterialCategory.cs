@@ -1,7 +1,3 @@
-using Rhino.Geometry;
-using Rhino;
-using System.Collections.Concurrent;
-
 namespace BradeNor.Materials
 {
     public enum MaterialCategory

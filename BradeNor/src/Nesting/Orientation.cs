@@ -1,5 +1,3 @@
-using Rhino.Geometry;
-
 namespace BradeNor.Nesting
 {
     public enum Orientation

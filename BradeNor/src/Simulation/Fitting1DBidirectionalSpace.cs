@@ -1,6 +1,5 @@
 using Rhino.Geometry;
 using System;
-using System.Linq;
 
 namespace BradeNor.Simulation
 {

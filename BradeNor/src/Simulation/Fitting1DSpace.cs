@@ -1,7 +1,5 @@
-using Rhino;
 using Rhino.Geometry;
 using System;
-using System.Linq;
 
 namespace BradeNor.Simulation
 {
