@@ -9,12 +9,12 @@ namespace BradeNor.Materials
     /// Board catalogue with values in millimetres; the conversion helpers move lengths between
     /// millimetres and the active document's model units.
     /// </summary>
-    public class SizeTable:System.Data.DataTable
+    public class SizeTable:DataTable
     {
-        System.Data.DataColumn Thickness;
-        System.Data.DataColumn Mass;
-        System.Data.DataColumn Length;
-        System.Data.DataColumn Width;
+        DataColumn Thickness;
+        DataColumn Mass;
+        DataColumn Length;
+        DataColumn Width;
 
         private void init()
         {
@@ -30,7 +30,7 @@ namespace BradeNor.Materials
         /// </summary>
         public static double ConvertToGlobal(double length)
         {
-            var val = Rhino.LengthValue.Create(length, Rhino.UnitSystem.Millimeters, Rhino.LengthValue.StringFormat.ExactDecimal);
+            var val = LengthValue.Create(length, UnitSystem.Millimeters, LengthValue.StringFormat.ExactDecimal);
             return val.Length((RhinoDoc.ActiveDoc).ModelUnitSystem);
         }
 
@@ -39,8 +39,8 @@ namespace BradeNor.Materials
         /// </summary>
         public static double ConvertToLocal(double length)
         {
-            var val = Rhino.LengthValue.Create(length, RhinoDoc.ActiveDoc.ModelUnitSystem, Rhino.LengthValue.StringFormat.ExactDecimal);
-            return val.Length(Rhino.UnitSystem.Millimeters);
+            var val = LengthValue.Create(length, RhinoDoc.ActiveDoc.ModelUnitSystem, LengthValue.StringFormat.ExactDecimal);
+            return val.Length(UnitSystem.Millimeters);
         }
 
         /// <summary>
