@@ -1,11 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Accord.Math;
 using Accord.Math.Optimization;
 using Accord.Math.Differentiation;
 using Rhino;
-using Rhino.Collections;
 using Rhino.Geometry;
 
 namespace BradeNor.Optimizations
@@ -164,7 +162,7 @@ namespace BradeNor.Optimizations
 
                         // Points already within model tolerance of the fitted plane get no
                         // planarity force, which stops jitter around the plane.
-                        if(System.Math.Abs(distanceToPlane) > RhinoDoc.ActiveDoc.ModelAbsoluteTolerance)
+                        if(Math.Abs(distanceToPlane) > RhinoDoc.ActiveDoc.ModelAbsoluteTolerance)
                             forcePlanarity[_polyMesh.MeshToPoly[meshIndex]] += -distanceToPlane * pln.Normal * planarity;
                     }
                 }
@@ -189,7 +187,7 @@ namespace BradeNor.Optimizations
                     var c = _polyMesh.Constrains[_polyMesh.PolyToMesh[j]];
                     var p = c.MeshPoint;
                     c.Translate(delta);
-                    maxDelta = System.Math.Max(maxDelta, p.DistanceTo(c.MeshPoint));
+                    maxDelta = Math.Max(maxDelta, p.DistanceTo(c.MeshPoint));
                 }
                 i++;
 
