@@ -1,6 +1,5 @@
 using Rhino.Geometry;
 using System;
-using System.Linq;
 
 namespace BradeNor.Simulation
 {
@@ -107,15 +106,14 @@ namespace BradeNor.Simulation
 
             if (space is Fitting2DCornerSpace corner)
             {
-                var normal = Normal;
-                int val = normal.IsParallelTo(corner.Normal, Tolerance);
+                int parallel = Normal.IsParallelTo(corner.Normal, Tolerance);
                 // 1 means same facing and -1 opposite; for opposite normals the other wedge's
                 // vectors swap roles, so the partner edge changes.
-                if (val != 0)//Normales are parallel
+                if (parallel != 0)//Normales are parallel
                 {
                     if (detectVector1)
                     {
-                        if (val == 1)
+                        if (parallel == 1)
                         {
                             // Touching edges shrink the overlap to a single ray.
                             if (IsParallel(Vector1, corner.Vector2))
@@ -135,7 +133,7 @@ namespace BradeNor.Simulation
                     }
                     if (detectVector2)
                     {
-                        if (val == 1)
+                        if (parallel == 1)
                         {
                             if (IsParallel(Vector2, corner.Vector1))
                             {
@@ -192,8 +190,7 @@ namespace BradeNor.Simulation
                 // When the cut still gives a 3D space, only its face in this plane counts.
                 if (intersect is Fitting3dSpace _3Space)
                 {
-                    var overlapFace = _3Space.OverlapFace as Fitting2DCornerSpace;
-                    return Add(overlapFace);
+                    return Add(_3Space.OverlapFace);
                 }
                 else
                 {
@@ -316,8 +313,7 @@ namespace BradeNor.Simulation
         /// </summary>
         internal IFittingSpace Intersect(Vector3d normal)
         {
-            var thisNormal = Normal;
-            if (thisNormal.IsParallelTo(normal, Tolerance) != 0)
+            if (Normal.IsParallelTo(normal, Tolerance) != 0)
             {
                 return CreateInstance();
             }
