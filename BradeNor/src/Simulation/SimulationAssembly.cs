@@ -12,11 +12,11 @@ namespace BradeNor.Simulation
     {
         private delegate void AssemblyCallBack(Graph<CompositePart, SingleJoint> assemblyGraph, AsyncOperation asyncOperation, int state);
 
-        private double absoluteTolerance;
+        private double squaredTolerance;
         private IndexedBitArray visitedNodes;
         private Disassemble _assembly;
         private Graph<CompositePart, SingleJoint> _assemblyGraph;
-        private List<List<int>> _faildSequences;
+        private List<List<int>> _failedSequences;
         private readonly SendOrPostCallback assemblyCompletedCallBack;
         /// <summary>
         /// Simulate Disassembling processs
@@ -25,10 +25,10 @@ namespace BradeNor.Simulation
         public AssemblySimulator(Disassemble assembly)
         {
             _assemblyGraph = new Graph<CompositePart, SingleJoint>();
-            assemblyCompletedCallBack = new SendOrPostCallback(assmeblyCompleted);
+            assemblyCompletedCallBack = new SendOrPostCallback(assemblyCompleted);
 
             // Stored as the squared value.
-            absoluteTolerance = assembly.AbsoluteTolerance * assembly.AbsoluteTolerance;
+            squaredTolerance = assembly.AbsoluteTolerance * assembly.AbsoluteTolerance;
 
             _assembly = assembly;
 
@@ -88,8 +88,8 @@ namespace BradeNor.Simulation
 
                                 if (node2 == null)
                                 {
-                                    var index1 = part2.MergedParts.First();
-                                    node2 = _assemblyGraph.GetNodeByKey(index1);
+                                    var index2 = part2.MergedParts.First();
+                                    node2 = _assemblyGraph.GetNodeByKey(index2);
                                 }
 
                                 // The joint is skipped when both parts resolve to the same node.
@@ -152,9 +152,9 @@ namespace BradeNor.Simulation
             return !(space is FittingNullSpace);
         };
 
-        private Graph_Cluster<CompositePart, SingleJoint> findCluster(Graph<CompositePart, SingleJoint> assemblyGrap, GraphNode<CompositePart> startNode)
+        private Graph_Cluster<CompositePart, SingleJoint> findCluster(Graph<CompositePart, SingleJoint> assemblyGraph, GraphNode<CompositePart> startNode)
         {
-            var g = new Graph_Cluster<CompositePart, SingleJoint>(assemblyGrap, startNode);
+            var g = new Graph_Cluster<CompositePart, SingleJoint>(assemblyGraph, startNode);
 
             return g.BFS(searchFunction);
         }
@@ -232,20 +232,20 @@ namespace BradeNor.Simulation
         {
 
             var explorer = (GraphExplorer<CompositePart, SingleJoint>)sender;
-            // _faildSequences is never initialized here, so this handler needs it set beforehand.
-            _faildSequences.Add(explorer.Explored.ToList());
+            // _failedSequences is never initialized here, so this handler needs it set beforehand.
+            _failedSequences.Add(explorer.Explored.ToList());
 
         }
-        public event EventHandler<AssemblyCompletedAsynchArgs> AssmeblyCompleted;
-        protected void OnAssmeblyCompleted(AssemblyCompletedAsynchArgs e)
+        public event EventHandler<AssemblyCompletedAsynchArgs> AssemblyCompleted;
+        protected void OnAssemblyCompleted(AssemblyCompletedAsynchArgs e)
         {
-            AssmeblyCompleted?.Invoke(this, e);
+            AssemblyCompleted?.Invoke(this, e);
         }
 
-        private void assmeblyCompleted(object state)
+        private void assemblyCompleted(object state)
         {
 
-            OnAssmeblyCompleted((AssemblyCompletedAsynchArgs)state);
+            OnAssemblyCompleted((AssemblyCompletedAsynchArgs)state);
 
         }
 
