@@ -1,5 +1,4 @@
 using Rhino.Geometry;
-using System;
 
 namespace BradeNor.Simulation
 {
@@ -94,16 +93,16 @@ namespace BradeNor.Simulation
             }
             else if (space is FittingPlanarSpace)
             {
-                Plane space2 = ((FittingPlanarSpace)space).Plane;
+                Plane otherPlane = ((FittingPlanarSpace)space).Plane;
 
 
-                if (space2.Normal.IsParallelTo(Plane.Normal, Tolerance) != 0)
+                if (otherPlane.Normal.IsParallelTo(Plane.Normal, Tolerance) != 0)
                 {
                     return CreateInstance();
                 }
                 else
                 {
-                    return this.Intersect(space2.Normal);
+                    return this.Intersect(otherPlane.Normal);
                 }
             }
             else if (space is Fitting3dSpace || space is Fitting3dCornerSpace)
