@@ -2,7 +2,6 @@ using Rhino;
 using Rhino.Geometry;
 using System;
 using System.Collections.Generic;
-using System.Linq;
 
 namespace BradeNor.Simulation
 {
@@ -62,18 +61,18 @@ namespace BradeNor.Simulation
             else
             {
                 IFittingSpace intersect;
-                if (space is Fitting3dCornerSpace _3dalg)
+                if (space is Fitting3dCornerSpace corner)
                 {
                     // Cutting by one normal first and then the other gives the meet of both
                     // corners.
-                    intersect = Intersect(_3dalg.Normal1);
+                    intersect = Intersect(corner.Normal1);
                     if (intersect is Fitting3dCornerSpace _3intersectCorner)
                     {
-                        return _3intersectCorner.Intersect(_3dalg.Normal2);
+                        return _3intersectCorner.Intersect(corner.Normal2);
                     }
                     else
                     {
-                        return intersect.Add(new FittingHalfSpace3d(_3dalg.Normal2));
+                        return intersect.Add(new FittingHalfSpace3d(corner.Normal2));
                     }
                 }
                 else if (space is FittingHalfSpace3d half)
