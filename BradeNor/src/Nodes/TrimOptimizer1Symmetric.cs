@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Accord.Math.Differentiation;
 using Rhino.Geometry;
 
 namespace BradeNor.Nodes
@@ -28,12 +27,12 @@ namespace BradeNor.Nodes
 
         internal override double GetArea(double[] x, VertexSolver vs, int i)
         {
-            var v1 = x[0];
-            var v2 = x[1];
+            var bisectorOffset = x[0];
+            var baseFactor = x[1];
 
-            var l1 = new Line(vs.BottomCorner + v2 * vs.Vector1, vs.BottomCorner + v2 * vs.Vector2);
+            var l1 = new Line(vs.BottomCorner + baseFactor * vs.Vector1, vs.BottomCorner + baseFactor * vs.Vector2);
             // Triangle area from the moved top point down to the base line.
-            return 0.5 * l1.Length * l1.DistanceTo(vs.TopCorner + v1 * vs.Bisector, false);
+            return 0.5 * l1.Length * l1.DistanceTo(vs.TopCorner + bisectorOffset * vs.Bisector, false);
         }
 
         internal override bool CutTopCorner => true;
