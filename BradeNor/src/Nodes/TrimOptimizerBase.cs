@@ -1,10 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Accord.Math;
 using Accord.Math.Differentiation;
 using Accord.Math.Optimization;
-using Grasshopper.Kernel;
 using Rhino.Geometry;
 using Rhino.Geometry.Intersect;
 
@@ -306,7 +304,7 @@ namespace BradeNor.Nodes
          return new Plane(vs.TopCorner, vs.BottomCorner - vs.TopCorner , n);
         }
 
-        private double jd(double[] x)
+        private double totalArea(double[] x)
         {
             var sum = 0.0;
             for (var i = 0; i < _vertices.Count; i++)
