@@ -14,14 +14,14 @@ namespace BradeNor.Simulation
         public Vector3d Normal1 { get; private set; }
         public Vector3d Normal2 { get; private set; }
         public Vector3d Edge { get; private set; }
-        public Fitting3dCornerSpace(Vector3d vector1, Vector3d vector2)
+        public Fitting3dCornerSpace(Vector3d normal1, Vector3d normal2)
         {
-            if (vector1.IsParallelTo(vector2, Tolerance) != 0)
+            if (normal1.IsParallelTo(normal2, Tolerance) != 0)
             {
                 throw new Exception("Vectors are colinear!");
             }
-            Normal1 = vector1;
-            Normal2 = vector2;
+            Normal1 = normal1;
+            Normal2 = normal2;
             var edge = Vector3d.CrossProduct(Normal1, Normal2);
             edge.Unitize();
             Edge = edge;
