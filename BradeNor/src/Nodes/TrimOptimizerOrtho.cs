@@ -30,12 +30,12 @@ namespace BradeNor.Nodes
             var v2 = x[i + 1];
 
             var l1 = new Line(vs.BottomCorner + v1 * vs.Vector1, vs.BottomCorner + v2 * vs.Vector2);
-            var p1 = GetPlane(x, vs, i);
+            var plane = GetPlane(x, vs, i);
             var t1 = new Line(vs.TopCorner, vs.Vector1);
             var t2 = new Line(vs.TopCorner, vs.Vector2);
             // The plane's hits on lines through the top corner give the top edge of the cut.
-            Intersection.LinePlane(t1, p1, out var ct1);
-            Intersection.LinePlane(t2, p1, out var ct2);
+            Intersection.LinePlane(t1, plane, out var ct1);
+            Intersection.LinePlane(t2, plane, out var ct2);
             var p2 = t1.PointAt(ct1);
             var p3 = t2.PointAt(ct2);
 
