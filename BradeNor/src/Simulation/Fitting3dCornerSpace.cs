@@ -2,7 +2,6 @@ using Rhino;
 using Rhino.Geometry;
 using System;
 using System.Collections.Generic;
-using System.Linq;
 
 namespace BradeNor.Simulation
 {
@@ -15,14 +14,14 @@ namespace BradeNor.Simulation
         public Vector3d Normal1 { get; private set; }
         public Vector3d Normal2 { get; private set; }
         public Vector3d Edge { get; private set; }
-        public Fitting3dCornerSpace(Vector3d vector1, Vector3d vector2)
+        public Fitting3dCornerSpace(Vector3d normal1, Vector3d normal2)
         {
-            if (vector1.IsParallelTo(vector2, Tolerance) != 0)
+            if (normal1.IsParallelTo(normal2, Tolerance) != 0)
             {
                 throw new Exception("Vectors are colinear!");
             }
-            Normal1 = vector1;
-            Normal2 = vector2;
+            Normal1 = normal1;
+            Normal2 = normal2;
             var edge = Vector3d.CrossProduct(Normal1, Normal2);
             edge.Unitize();
             Edge = edge;
@@ -62,18 +61,18 @@ namespace BradeNor.Simulation
             else
             {
                 IFittingSpace intersect;
-                if (space is Fitting3dCornerSpace _3dalg)
+                if (space is Fitting3dCornerSpace corner)
                 {
                     // Cutting by one normal first and then the other gives the meet of both
                     // corners.
-                    intersect = Intersect(_3dalg.Normal1);
+                    intersect = Intersect(corner.Normal1);
                     if (intersect is Fitting3dCornerSpace _3intersectCorner)
                     {
-                        return _3intersectCorner.Intersect(_3dalg.Normal2);
+                        return _3intersectCorner.Intersect(corner.Normal2);
                     }
                     else
                     {
-                        return intersect.Add(new FittingHalfSpace3d(_3dalg.Normal2));
+                        return intersect.Add(new FittingHalfSpace3d(corner.Normal2));
                     }
                 }
                 else if (space is FittingHalfSpace3d half)
