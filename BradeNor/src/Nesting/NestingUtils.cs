@@ -49,7 +49,7 @@ namespace BradeNor.Nesting
     {
         public static Orientation GetOrientation(this Vector2d v1, Vector2d v2)
         {
-            double result = Determinant(v1, v2);
+            double result = Determinent(v1, v2);
             // Exact sign tests with no tolerance, so nearly parallel vectors are rarely Colinear.
             if (result > 0)
                 return Orientation.CounterClockWise;
@@ -58,7 +58,7 @@ namespace BradeNor.Nesting
             return Orientation.Colinear;
         }
 
-        public static double Determinant(this Vector2d v1, Vector2d v2) => v1.X * v2.Y - v1.Y * v2.X;
+        public static double Determinent(this Vector2d v1, Vector2d v2) => v1.X * v2.Y - v1.Y * v2.X;
 
         public static Vector2d MakeVactor(this Point2d p1, Point2d p2) => new Vector2d(p2.X - p1.X, p2.Y - p1.Y);
 
@@ -67,7 +67,7 @@ namespace BradeNor.Nesting
         /// Asin limits the result to [-π/2, π/2], so obtuse angles are not told apart; a
         /// zero-length vector gives NaN.
         /// </summary>
-        public static double Angle(this Vector2d v1, Vector2d v2) => Math.Asin(Determinant(v1, v2) / (v1.Length * v2.Length));
+        public static double Angle(this Vector2d v1, Vector2d v2) => Math.Asin(Determinent(v1, v2) / (v1.Length * v2.Length));
 
         public static double AngleX(this Vector2d v)
         {

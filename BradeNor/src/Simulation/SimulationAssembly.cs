@@ -236,16 +236,16 @@ namespace BradeNor.Simulation
             _failedSequences.Add(explorer.Explored.ToList());
 
         }
-        public event EventHandler<AssemblyCompletedAsynchArgs> AssemblyCompleted;
-        protected void OnAssemblyCompleted(AssemblyCompletedAsynchArgs e)
+        public event EventHandler<AssemblyCompletedAsynchArgs> AssmeblyCompleted;
+        protected void OnAssmeblyCompleted(AssemblyCompletedAsynchArgs e)
         {
-            AssemblyCompleted?.Invoke(this, e);
+            AssmeblyCompleted?.Invoke(this, e);
         }
 
         private void assemblyCompleted(object state)
         {
 
-            OnAssemblyCompleted((AssemblyCompletedAsynchArgs)state);
+            OnAssmeblyCompleted((AssemblyCompletedAsynchArgs)state);
 
         }
 
