@@ -301,7 +301,7 @@ namespace BradeNor
             }
 
 
-            IEnumerable<Brep> reamin1, rem2;
+            IEnumerable<Brep> remaining1, remaining2;
             // Two-point profiles are single segments, so flat quads between the corners and the
             // start planes replace the extrusions.
             if (CrossSection1.OffsetProfile.PointCount == 2 && CrossSection2.OffsetProfile.PointCount == 2)
@@ -314,8 +314,8 @@ namespace BradeNor
                 Brep quad = Brep.CreateFromCornerPoints(BottomCorner, TopCorner, pT1, pB1, PlanarityTolerance);
                 Brep quad2 = Brep.CreateFromCornerPoints(TopCorner, BottomCorner, pB2, pT2, PlanarityTolerance);
 
-                reamin1 = new List<Brep>() { quad };
-                rem2 = new List<Brep> { quad2 };
+                remaining1 = new List<Brep>() { quad };
+                remaining2 = new List<Brep> { quad2 };
             }
             else
             {
@@ -400,15 +400,15 @@ namespace BradeNor
 
                 if (AngleType == AngleType.Straight)
                 {
-                    reamin1 = new List<Brep> { extrudeSrv1 };
-                    rem2 = new List<Brep> { extrudeSrv2 };
+                    remaining1 = new List<Brep> { extrudeSrv1 };
+                    remaining2 = new List<Brep> { extrudeSrv2 };
                 }
                 else
                 {
                     // Each extrusion is trimmed by the other, so the order of the two arguments
                     // decides which side remains.
-                    reamin1 = Trim(extrudeSrv1, extrudeSrv2, extrudeSrv2Alt);
-                    rem2 = Trim(extrudeSrv2, extrudeSrv1, extrudeSrv1Alt);
+                    remaining1 = Trim(extrudeSrv1, extrudeSrv2, extrudeSrv2Alt);
+                    remaining2 = Trim(extrudeSrv2, extrudeSrv1, extrudeSrv1Alt);
                 }
             }
 
@@ -416,7 +416,7 @@ namespace BradeNor
             SidePlane1 = new Plane(TopCorner, Vector1, BottomCorner - TopCorner);
             SidePlane2 = new Plane(TopCorner, Vector2, TopCorner - BottomCorner);
 
-            List<Brep> all = reamin1.Concat(rem2).ToList();
+            List<Brep> all = remaining1.Concat(remaining2).ToList();
 
             // joint the results together
             Brep[] joined = Brep.JoinBreps(all, AbsoluteTolerance);
@@ -474,18 +474,18 @@ namespace BradeNor
                 Point3d pp1 = TopCorner + finalMiter * Bisector;
                 Point3d pp2 = BottomCorner + finalMiter * Bisector;
 
-                Polyline incomingP = IncomingProfile.Duplicate();
-                incomingP.Insert(0, pp1);
-                incomingP.Add(pp2);
-                incomingP.Add(pp1);
+                Polyline incomingOutline = IncomingProfile.Duplicate();
+                incomingOutline.Insert(0, pp1);
+                incomingOutline.Add(pp2);
+                incomingOutline.Add(pp1);
 
-                Polyline outgoingG = OutgoingProfile.Duplicate();
-                outgoingG.Insert(0, pp1);
-                outgoingG.Add(pp2);
-                outgoingG.Add(pp1);
+                Polyline outgoingOutline = OutgoingProfile.Duplicate();
+                outgoingOutline.Insert(0, pp1);
+                outgoingOutline.Add(pp2);
+                outgoingOutline.Add(pp1);
 
-                Curve cs1 = incomingP.ToPolylineCurve();
-                Curve cs2 = outgoingG.ToPolylineCurve();
+                Curve cs1 = incomingOutline.ToPolylineCurve();
+                Curve cs2 = outgoingOutline.ToPolylineCurve();
 
 
                 Curve[] result1 = Curve.CreateBooleanDifference(cs1, cs2, AbsoluteTolerance);
@@ -506,12 +506,12 @@ namespace BradeNor
                 }
             }
 
-            Brep[] ff = Brep.JoinBreps(all, AbsoluteTolerance);
+            Brep[] joinedForm = Brep.JoinBreps(all, AbsoluteTolerance);
             // Only a join that yields exactly one brep is accepted. Otherwise the form is null,
             // and Build then throws for non-straight vertices.
-            if (ff != null && ff.Length == 1)
+            if (joinedForm != null && joinedForm.Length == 1)
             {
-                _brep = ff[0];
+                _brep = joinedForm[0];
             }
             else
             {
@@ -588,7 +588,6 @@ namespace BradeNor
             Brep[] joined = Brep.JoinBreps(breps, joinTolerance);
             if (joined != null)
             {
-                int count = joined.Length;
                 return joined[0];
             }
             else
@@ -598,18 +597,18 @@ namespace BradeNor
 
         }
 
-        private IEnumerable<Brep> Trim(Brep stocke, Brep cutter, Brep alternateCutter)
+        private IEnumerable<Brep> Trim(Brep stock, Brep cutter, Brep alternateCutter)
         {
             if (cutter.Faces.Count == 1 && cutter.Faces[0].IsPlanar(PlanarityTolerance))
             {
                 // A single planar cutter is replaced by its plane through its first vertex, which
                 // trims more reliably than a brep cutter.
                 Plane pl = new Plane(cutter.Vertices[0].Location, cutter.Faces[0].NormalAt(0, 0));
-                return stocke.Trim(pl, AbsoluteTolerance);
+                return stock.Trim(pl, AbsoluteTolerance);
             }
 
 
-            return stocke.Faces.SelectMany(f =>
+            return stock.Faces.SelectMany(f =>
             {
                 Brep b = f.DuplicateFace(false);
                 Vector3d v = f.NormalAt(0, 0);
@@ -764,11 +763,11 @@ namespace BradeNor
             // This consumes the caller's list: each plane is removed after use, down to the last
             // one. It returns null as soon as a trim does not give exactly one piece, and throws
             // if that piece is invalid.
-            var tmp2 = brep.Trim(planes[0], AbsoluteTolerance);
+            var pieces = brep.Trim(planes[0], AbsoluteTolerance);
 
-            if (tmp2 != null && tmp2.Length == 1)
+            if (pieces != null && pieces.Length == 1)
             {
-                var res = tmp2[0];
+                var res = pieces[0];
 
                 if (!res.IsValid)
                 {
@@ -938,19 +937,19 @@ namespace BradeNor
 
 
             // the face we are about to remove
-            var firstOrDefault = _brep.Faces.FirstOrDefault(f => Helpers.PointOnLoop(f, pT1, AbsoluteTolerance) && Helpers.PointOnLoop(f, pT2, AbsoluteTolerance) && !Helpers.PointOnLoop(f, pB1, AbsoluteTolerance));
+            var topFace = _brep.Faces.FirstOrDefault(f => Helpers.PointOnLoop(f, pT1, AbsoluteTolerance) && Helpers.PointOnLoop(f, pT2, AbsoluteTolerance) && !Helpers.PointOnLoop(f, pB1, AbsoluteTolerance));
             // The top cap is the face whose loop passes through both start-plane top points, but not
             // a bottom one (the end face between the start planes passes through all four). Its
             // outline is cut back to the end plane and kept, and then the face is removed.
-            if (firstOrDefault != null)
+            if (topFace != null)
             {
 
-                Curve top = firstOrDefault.
+                Curve top = topFace.
                     DuplicateFace(false).Loops.FirstOrDefault().To3dCurve();
-                Plane uppperCut = new Plane(pp1, Normal, pp1 - pp2);
+                Plane upperCut = new Plane(pp1, Normal, pp1 - pp2);
 
 
-                var res3 = Helpers.TryTrim(top, uppperCut, AbsoluteTolerance);
+                var res3 = Helpers.TryTrim(top, upperCut, AbsoluteTolerance);
 
                 if (res3 == null)
                 {
@@ -961,7 +960,7 @@ namespace BradeNor
                     topPoly = pp.ToPolylineCurve();
                 }
 
-                _brep.Faces.RemoveAt(firstOrDefault.FaceIndex);
+                _brep.Faces.RemoveAt(topFace.FaceIndex);
 
 
             }
@@ -969,10 +968,10 @@ namespace BradeNor
 
             // The bottom cap is searched again after the top face has been removed, because face
             // indices shift; the end face passes through the top points too.
-            var orDefault = _brep.Faces.FirstOrDefault(f => Helpers.PointOnLoop(f, pB1, AbsoluteTolerance) && Helpers.PointOnLoop(f, pB2, AbsoluteTolerance) && !Helpers.PointOnLoop(f, pT1, AbsoluteTolerance));
-            if (orDefault != null)
+            var bottomFace = _brep.Faces.FirstOrDefault(f => Helpers.PointOnLoop(f, pB1, AbsoluteTolerance) && Helpers.PointOnLoop(f, pB2, AbsoluteTolerance) && !Helpers.PointOnLoop(f, pT1, AbsoluteTolerance));
+            if (bottomFace != null)
             {
-                Curve bottom = orDefault.DuplicateFace(false).Loops.FirstOrDefault().To3dCurve();
+                Curve bottom = bottomFace.DuplicateFace(false).Loops.FirstOrDefault().To3dCurve();
                 Plane lowerCut = new Plane(pp3, Normal, pp3 - pp4);
 
 
@@ -987,21 +986,21 @@ namespace BradeNor
                     bottomPoly = pp.ToPolylineCurve();
                 }
 
-                _brep.Faces.RemoveAt(orDefault.FaceIndex);
+                _brep.Faces.RemoveAt(bottomFace.FaceIndex);
             }
 
-            var tmp2 = _brep.Trim(IncomingPlane, AbsoluteTolerance);
+            var incomingTrim = _brep.Trim(IncomingPlane, AbsoluteTolerance);
 
-            if (tmp2 != null && tmp2.Length == 1)
+            if (incomingTrim != null && incomingTrim.Length == 1)
             {
-                _brep = tmp2[0];
+                _brep = incomingTrim[0];
 
-                var tmp3 = tmp2[0].Trim(OutgoingPlane, AbsoluteTolerance);
+                var outgoingTrim = incomingTrim[0].Trim(OutgoingPlane, AbsoluteTolerance);
                 // The outgoing trim is applied only when the incoming trim left exactly one piece.
                 // A failed trim keeps the previous solid.
-                if (tmp3 != null && tmp3.Length == 1)
+                if (outgoingTrim != null && outgoingTrim.Length == 1)
                 {
-                    _brep = tmp3[0];
+                    _brep = outgoingTrim[0];
 
                 }
             }
@@ -1088,9 +1087,7 @@ namespace BradeNor
 
         public IEnumerable<BrepFace> GetNewFaces()
         {
-            Brep b = Form;
-
-            return b?.Faces;
+            return Form?.Faces;
         }
 
         public void SetJointPlane(Joint joint1, Joint joint2)
@@ -1131,16 +1128,16 @@ namespace BradeNor
             Line startingPl1 = new Line(plane.Origin, joint_1_direction);
             Line startingPl2 = new Line(plane.Origin, joint_2_direction);
 
-            Line insectinLine = new Line(startingPl1.To, startingPl2.To);
-            var tp1 = ((topOrBottom == 0) ? topPoly : bottomPoly).DuplicateSegments();
+            Line closingLine = new Line(startingPl1.To, startingPl2.To);
+            var segments = ((topOrBottom == 0) ? topPoly : bottomPoly).DuplicateSegments();
 
             // Segments lying on the closing line between the two joint ends are dropped, leaving
             // the open outline around the corner.
-            var tp2 = tp1.Where(c => insectinLine.DistanceTo(c.PointAtStart, limitToFiniteSegment: true) > AbsoluteTolerance || insectinLine.DistanceTo(c.PointAtEnd, limitToFiniteSegment: true) > AbsoluteTolerance).ToArray();
-            var tp = tp2.Select(s => s.PointAtStart).Append(tp2[tp2.Length - 1].PointAtEnd);
+            var outlineSegments = segments.Where(c => closingLine.DistanceTo(c.PointAtStart, limitToFiniteSegment: true) > AbsoluteTolerance || closingLine.DistanceTo(c.PointAtEnd, limitToFiniteSegment: true) > AbsoluteTolerance).ToArray();
+            var outlinePoints = outlineSegments.Select(s => s.PointAtStart).Append(outlineSegments[outlineSegments.Length - 1].PointAtEnd);
 
 
-            var pl = new Polyline(tp);
+            var pl = new Polyline(outlinePoints);
             // The outline is reversed unless it starts on joint 1's line.
             if (startingPl1.DistanceTo(pl.First, limitToFiniteSegment: false) >= AbsoluteTolerance)
                 pl.Reverse();
@@ -1394,14 +1391,14 @@ namespace BradeNor
             if (b1 == null || b2 == null)
                 throw new Exception($"Unable to compute intersection of Node {vs1.PartIndex} & {vs2.PartIndex}");
 
-            var y = Brep.CreateBooleanIntersection(b1, b2, vs1.AbsoluteTolerance);
-            if (y == null || y.Length == 0)
+            var intersection = Brep.CreateBooleanIntersection(b1, b2, vs1.AbsoluteTolerance);
+            if (intersection == null || intersection.Length == 0)
             {
                 curves = new Curve[] { };
                 return false;
             }
 
-            curves = y[0].Edges.Where(e => e.EdgeIndex >= 0).Select(e => e.EdgeCurve).ToArray();
+            curves = intersection[0].Edges.Where(e => e.EdgeIndex >= 0).Select(e => e.EdgeCurve).ToArray();
             return true;
         }
 
