@@ -6,7 +6,7 @@ namespace BradeNor
 {
     public abstract class SimpleJoint : Joint
     {
-        protected SimpleJoint(int edgeIndex, int config, double gap, double extension, bool joinCopplanarParts, double angleTolerance) : base(edgeIndex, config, gap, extension, joinCopplanarParts, angleTolerance)
+        protected SimpleJoint(int edgeIndex, int config, double gap, double extension, bool joinCoplanarParts, double angleTolerance) : base(edgeIndex, config, gap, extension, joinCoplanarParts, angleTolerance)
         {
         }
 
@@ -49,7 +49,6 @@ namespace BradeNor
             var pathA = (CrossSectionPath)GetCrossSectionMap(JointEnd.Start).GetPathByKey(movingpart);
             var pathB = (CrossSectionPath)GetCrossSectionMap(JointEnd.Start).GetPathByKey(fixedPart);
             var aAxis = pathA.Axis;
-            var bAxis = pathB.Axis;
 
             if (!IsBefore(movingpart, fixedPart))
             {
