@@ -14,8 +14,8 @@ namespace BradeNor
         private double _depth;
         
 
-        public SpliendMiterJoint(int edgeIndex, int config, double gap, bool joinCopplanarParts, double depth, double width)
-            : base(edgeIndex, config, gap, 0, joinCopplanarParts, 0)
+        public SpliendMiterJoint(int edgeIndex, int config, double gap, bool joinCoplanarParts, double depth, double width)
+            : base(edgeIndex, config, gap, 0, joinCoplanarParts, 0)
         {
             _depth = depth;
             _width = width;
@@ -31,8 +31,7 @@ namespace BradeNor
             var map = GetCrossSectionMap(JointEnd.Start);
             if (map is SplinedMiterMap mMap)
             {
-                var breps = mMap.polylines.Select(pl => createExtrusion(pl)).ToArray();
-                return breps;
+                return mMap.polylines.Select(pl => createExtrusion(pl)).ToArray();
             }
             return null;
         }
