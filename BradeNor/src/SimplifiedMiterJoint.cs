@@ -1,6 +1,5 @@
 using System.Linq;
 using Rhino.Geometry;
-using BradeNor.Simulation;
 
 namespace BradeNor
 {
@@ -9,16 +8,16 @@ namespace BradeNor
     /// </summary>
     public class SimplifiedMiterJoint : SimpleJoint
     {
-        private bool _orthoGonal;
-        public SimplifiedMiterJoint(int edgeIndex, double gap, bool joinCoplanarParts, bool orthoGonal)
+        private bool _orthogonal;
+        public SimplifiedMiterJoint(int edgeIndex, double gap, bool joinCoplanarParts, bool orthogonal)
             : base(edgeIndex, 0, gap, 0, joinCoplanarParts, 0)
         {
-            _orthoGonal = orthoGonal;
+            _orthogonal = orthogonal;
         }
 
         public override Joint Create(int edgeIndex)
         {
-            return new SimplifiedMiterJoint(edgeIndex, Gap, JoinCoplanarParts, _orthoGonal);
+            return new SimplifiedMiterJoint(edgeIndex, Gap, JoinCoplanarParts, _orthogonal);
         }
 
         public override GeometryBase[] GetGeoms()
@@ -41,7 +40,7 @@ namespace BradeNor
             // In orthogonal mode a two-part joint uses a manifold miter with angle π; other joints
             // use the orthogonal map with model tolerance. The return keeps the non-orthogonal
             // branch from also adding key 0.
-            if (_orthoGonal)
+            if (_orthogonal)
             {
                 if (JointType == JointType.Dual)
                     CrossSectionMaps.Add(0, CrossSectionFactory.CreateMiteredManifoldMap(ref messenger,
