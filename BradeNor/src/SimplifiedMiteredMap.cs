@@ -55,9 +55,9 @@ namespace BradeNor
             Point3d center = AreaMassProperties.Compute(poly.ToPolylineCurve()).Centroid;
             // AddNodeIfUnique avoids duplicating a node when the centroid falls on an existing
             // one.
-            var Cnode = AddNodeIfUnique(center);
-            foreach (var np in NodeArray)
-                AddEdge(true, np, Cnode);
+            var centerNode = AddNodeIfUnique(center);
+            foreach (var node in NodeArray)
+                AddEdge(true, node, centerNode);
 
             foreach (var p in PathArray)
                 this.BuildShortestPath(p);
@@ -94,10 +94,10 @@ namespace BradeNor
                 if (Vector3d.VectorAngle(previousCrossSection.Axis, nextCrossSection.Axis, SortPlane) > Math.PI)
                     sv = -sv;
                 //offset the intersection point by distancetobranch amount in the bisector direction.
-                Point3d np1 = ip + 0.5 * sv;
-                var node1 = AddNode(np1);
-                previousPath.Add(node1);
-                nextPath.Add(node1);
+                Point3d nodePoint = ip + 0.5 * sv;
+                var node = AddNode(nodePoint);
+                previousPath.Add(node);
+                nextPath.Add(node);
 
             }
         }
