@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using Rhino.Geometry;
-using Accord.Math;
 using BradeNor.Nodes;
 
 namespace BradeNor
@@ -70,18 +68,17 @@ namespace BradeNor
                 return;
 
             //now add all of  them together.
-            Dictionary<int, Plane> planes = new Dictionary<int, Plane>();
 
             TrimOptimizerBase trimOptimizerBase;
             var intersections = new List<Tuple<VertexSolver, VertexSolver, Curve[]>>();
-            foreach (var tt in cuts)
+            foreach (var cut in cuts)
             {
                 Curve[] crvs;
                 // Only pairs whose forms actually intersect are passed to the optimizer, together
                 // with their intersection curves.
-                if (VertexSolver.IntersectOLD(tt.Item1, tt.Item2, out crvs))
+                if (VertexSolver.IntersectOLD(cut.Item1, cut.Item2, out crvs))
                 {
-                    intersections.Add(new Tuple<VertexSolver, VertexSolver, Curve[]>(tt.Item1, tt.Item2, crvs));
+                    intersections.Add(new Tuple<VertexSolver, VertexSolver, Curve[]>(cut.Item1, cut.Item2, crvs));
                 }
             }
 
@@ -113,11 +110,11 @@ namespace BradeNor
             }
 
             double[] results;
-            var flag = trimOptimizerBase.Solve(AbsoluteTolerance, Gap, out results, messages);
+            var solved = trimOptimizerBase.Solve(AbsoluteTolerance, Gap, out results, messages);
 
             // Symmetric cutting gives planes only for the parts being optimized; the other convex
             // panels get a plane from the same results, moved back by half the gap.
-            if (flag && _symmetricCut)
+            if (solved && _symmetricCut)
             {
                 //now we know all the other vertices are symmetric
                 foreach (var s in Solvers.Values)
