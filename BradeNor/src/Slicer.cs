@@ -177,8 +177,8 @@ namespace BradeNor
             // along the plane normal.
             var localPPSbox = new BoundingBox(_pps.Nodes.Select(n => n.Value), refplaneBasis);
             var PPSbox = new Box(localPPSbox);
-            var toPPSrefPlane = refplaneBasis.TryGetInverse(out Transform tppref);
-            PPSbox.Transform(tppref);
+            refplaneBasis.TryGetInverse(out Transform inverseBasis);
+            PPSbox.Transform(inverseBasis);
 
             //Change dimensions if any given
             var effectiveHeight = PPSbox.Z.Length - startOffset - endOffset;
@@ -231,7 +231,7 @@ namespace BradeNor
 
             // The list must be sorted first: joining only merges each interval into the last
             // result, which assumes ascending starts.
-            var intervals = JoinnIntervals(sortedVerticesDistanceFromFirstPlane.Select(d => new Interval(d - _distFromVertex, d + _distFromVertex)).ToList());
+            var intervals = JoinIntervals(sortedVerticesDistanceFromFirstPlane.Select(d => new Interval(d - _distFromVertex, d + _distFromVertex)).ToList());
 
             var constraints = new List<NonlinearConstraint>();
 
@@ -278,15 +278,15 @@ namespace BradeNor
         /// <summary>
         /// Merges overlapping intervals in a list sorted by start; the list must not be empty.
         /// </summary>
-        static List<Interval> JoinnIntervals(List<Interval> intervals)
+        static List<Interval> JoinIntervals(List<Interval> intervals)
         {
             var results = new List<Interval>() { intervals[0] };
             for (int i = 1; i < intervals.Count; i++)
             {
                 var other = intervals[i];
-                if (JointIntervals(results[results.Count - 1], other, out var joint))
+                if (TryJoinIntervals(results[results.Count - 1], other, out var joined))
                 {
-                    results[results.Count - 1] = joint;
+                    results[results.Count - 1] = joined;
                 }
                 else
                 {
@@ -296,7 +296,7 @@ namespace BradeNor
             return results;
         }
 
-        static bool JointIntervals(Interval interval1, Interval interval2, out Interval result)
+        static bool TryJoinIntervals(Interval interval1, Interval interval2, out Interval result)
         {
             // On overlap the merged interval ends at the second interval's end, which assumes it
             // is not contained inside the first.
