@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using Rhino.Geometry;
-using Rhino;
 using GraphData;
 
 namespace BradeNor
@@ -20,9 +19,9 @@ namespace BradeNor
         #region Internal Constructor
         internal List<Polyline> polylines = new List<Polyline>();
 
-        public SplinedMiterMap(Part[] parts, Joint joint, bool jointCoplanars, double gap,
+        public SplinedMiterMap(Part[] parts, Joint joint, bool joinCoplanarParts, double gap,
             double depth, double width)
-            : base(parts, joint, jointCoplanars, gap, 0.5)
+            : base(parts, joint, joinCoplanarParts, gap, 0.5)
         {
             _depth = depth;
             _width = width;
@@ -43,9 +42,9 @@ namespace BradeNor
             {
                 // Wraps to the last path for k = 0, so each path is cut together with its
                 // predecessor in the ring.
-                int l = k == 0 ? NumPaths - 1 : k - 1;
+                int previousIndex = k == 0 ? NumPaths - 1 : k - 1;
                 CrossSectionPath cPath = paths[k] as CrossSectionPath;
-                CrossSectionPath pPath = paths[l] as CrossSectionPath;
+                CrossSectionPath pPath = paths[previousIndex] as CrossSectionPath;
                 if (JoinCoplanarParts)
                 {
                     // When coplanar parts are joined, a shared edge with value false marks a
@@ -80,18 +79,18 @@ namespace BradeNor
         {
             Vector3d axis = p2 - p1;
             axis.Unitize();
-            Point3d cp1 = 0.5 * (p1 + p2);
-            Point3d cp2 = cp1 - _width / 2.0 * axis;
-            Point3d cp3 = cp1 + _width / 2.0 * axis;
+            Point3d center = 0.5 * (p1 + p2);
+            Point3d startCenter = center - _width / 2.0 * axis;
+            Point3d endCenter = center + _width / 2.0 * axis;
             // The cross direction is normal to both the segment and the joint axis, so the
             // rectangle lies in the cross-section plane. A segment parallel to JointAxis would
             // give a zero vector here.
             Vector3d cutAxis = Vector3d.CrossProduct(axis, JointAxis);
             cutAxis.Unitize();
-            Point3d p = cp2 + _depth / 2.0 * cutAxis;
-            Point3d q = cp3 + _depth / 2.0 * cutAxis;
-            Point3d r = cp3 - _depth / 2.0 * cutAxis;
-            Point3d s = cp2 - _depth / 2.0 * cutAxis;
+            Point3d p = startCenter + _depth / 2.0 * cutAxis;
+            Point3d q = endCenter + _depth / 2.0 * cutAxis;
+            Point3d r = endCenter - _depth / 2.0 * cutAxis;
+            Point3d s = startCenter - _depth / 2.0 * cutAxis;
             Polyline polyline = new Polyline();
             polyline.Add(p);
             polyline.Add(q);
