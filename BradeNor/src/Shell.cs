@@ -1,4 +1,3 @@
-using System;
 using BradeNor.Materials;
 using Rhino.Geometry;
 
@@ -34,12 +33,12 @@ namespace BradeNor
         /// <param name="ngonIndex">Index of the parent polygon.</param>
         /// <param name="thickness">Offset of the shell. In case the material is specified
         /// the thickness will be updated.</param>
-        /// <param name="basePlane">Location of the currently drawn shell.</param>
+        /// <param name="planeLocation">Location of the currently drawn shell.</param>
         /// <param name="material">Material type specifeid for this neighbor faces.</param>
-        public Shell(int ngonIndex, double thickness, BasePlaneLocation basePlane,Material material, Vector3d fittingDirection)
+        public Shell(int ngonIndex, double thickness, BasePlaneLocation planeLocation,Material material, Vector3d fittingDirection)
         {
             NgonIndex = ngonIndex;
-            PlaneLocation = basePlane;
+            PlaneLocation = planeLocation;
             // When a material is given, its thickness overrides the thickness argument.
             Thickness = material== null? thickness:SizeTable.ConvertToGlobal(material.SelectedThickness);
             ShellMaterial = material;
