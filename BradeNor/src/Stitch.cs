@@ -40,9 +40,9 @@ namespace BradeNor
 
         internal StitchLocation Location;
 
-        public Stitch(GeometryBase brep, Vector3d direction, Point3d basePoint)
+        public Stitch(GeometryBase geometry, Vector3d direction, Point3d basePoint)
         {
-            _geometry = brep;
+            _geometry = geometry;
 
             BasePoint = basePoint;
             // Location is taken from the sign of Y in the edge frame, with the active document
