@@ -43,34 +43,34 @@ namespace BradeNor
         {
             var fs = getFittingSpace(movingpart, fixedPart);
             var map = GetCrossSectionMap(JointEnd.Start);
-            var movingArray = (CrossSectionPath)map.GetPathByKey(movingpart);
-            var fixedArray = (CrossSectionPath)map.GetPathByKey(fixedPart);
-            var movingPartAxis = movingArray.Axis;
-            var fixedPartAxis = fixedArray.Axis;
+            var movingPath = (CrossSectionPath)map.GetPathByKey(movingpart);
+            var fixedPath = (CrossSectionPath)map.GetPathByKey(fixedPart);
+            var movingPartAxis = movingPath.Axis;
+            var fixedPartAxis = fixedPath.Axis;
             // When the moving part comes first, its own top or bottom normal is added; otherwise
             // the fixed part's normal is used.
             if (IsBefore(movingpart, fixedPart))
             {
                 // A positive dot product means the fixed axis points out of the moving top face,
                 // so the bottom normal is taken.
-                if (fixedPartAxis * movingArray.TopPlane.Normal > 0)
+                if (fixedPartAxis * movingPath.TopPlane.Normal > 0)
                 {
-                    fs = fs.Add(movingArray.BottomPlane.Normal);
+                    fs = fs.Add(movingPath.BottomPlane.Normal);
                 }
                 else
                 {
-                    fs = fs.Add(movingArray.TopPlane.Normal);
+                    fs = fs.Add(movingPath.TopPlane.Normal);
                 }
             }
             else
             {
-                if (movingPartAxis * fixedArray.TopPlane.Normal > 0)
+                if (movingPartAxis * fixedPath.TopPlane.Normal > 0)
                 {
-                    fs = fs.Add(fixedArray.TopPlane.Normal);
+                    fs = fs.Add(fixedPath.TopPlane.Normal);
                 }
                 else
                 {
-                    fs = fs.Add(fixedArray.BottomPlane.Normal);
+                    fs = fs.Add(fixedPath.BottomPlane.Normal);
                 }
             }
             return fs;
