@@ -24,7 +24,6 @@ namespace BradeNor
 
         public static Polyline minkowskiSum(Polyline a, Polyline b)
         {
-            List<Line> segments = new List<Line>();
             Polyline result = new Polyline();
 
             for (int i = 0; i < a.Count - 1; i++)
@@ -225,7 +224,7 @@ namespace BradeNor
                 Tuple<int, int> cur_state = state_queue.Peek();
                 state_queue.Dequeue();
 
-                int cur_state_p = cur_state.Item1, next_state_p = cur_state.Item2;
+                int cur_state_p = cur_state.Item1, cur_state_q = cur_state.Item2;
 
                 /* If the current state was not visited before we try to continue
                  * the process. Otherwise, we have stopped in this state and we
@@ -236,8 +235,8 @@ namespace BradeNor
                     visited_states.Add(cur_state);
 
                     int prev_state_p = (pgn1_size + cur_state_p - 1) % pgn1_size,
-                        prev_state_q = (pgn2_size + next_state_p - 1) % pgn2_size;
-                    int neighbor_p = (cur_state_p + 1) % pgn1_size, neighbor_q = (next_state_p + 1) % pgn2_size;
+                        prev_state_q = (pgn2_size + cur_state_q - 1) % pgn2_size;
+                    int neighbor_p = (cur_state_p + 1) % pgn1_size, neighbor_q = (cur_state_q + 1) % pgn2_size;
 
                     /* Find the sub-sum and smallest element in the arrangement
                      * induced by P and -Q edge directions.
@@ -253,7 +252,7 @@ namespace BradeNor
                         {
                             prev_state = prev_state_q;
                             state_p = neighbor_p;
-                            state_q = next_state_p;
+                            state_q = cur_state_q;
                         }
 
                         else
@@ -270,27 +269,27 @@ namespace BradeNor
                         if ((partition != 0 && (someHelpers.Counterclockwise_in_between_2(
                                                                Pedg_dirs[cur_state_p],
                                                                Qedg_dirs[prev_state],
-                                                               Qedg_dirs[next_state_p])
-                                                    || (someHelpers.Compare_angle_with_x_axis_2(Pedg_dirs[cur_state_p], Qedg_dirs[next_state_p]) == ComparisonResult.EQUAL)
+                                                               Qedg_dirs[cur_state_q])
+                                                    || (someHelpers.Compare_angle_with_x_axis_2(Pedg_dirs[cur_state_p], Qedg_dirs[cur_state_q]) == ComparisonResult.EQUAL)
                                                             ))
                             || (!(partition != 0) && (someHelpers.Counterclockwise_in_between_2(
-                                                                Qedg_dirs[next_state_p],
+                                                                Qedg_dirs[cur_state_q],
                                                                 Pedg_dirs[prev_state],
                                                                 Pedg_dirs[cur_state_p])
-                                                        || (someHelpers.Compare_angle_with_x_axis_2(Qedg_dirs[next_state_p], Pedg_dirs[prev_state]) == ComparisonResult.EQUAL)
+                                                        || (someHelpers.Compare_angle_with_x_axis_2(Qedg_dirs[cur_state_q], Pedg_dirs[prev_state]) == ComparisonResult.EQUAL)
                                                         )))
                         {
                             state_queue.Enqueue(new Tuple<int, int>(state_p, state_q));
 
                             /* Find the type of reduced convex vertex. */
                             if ((partition != 0 && (someHelpers.is_convex(Q[prev_state],
-                                                         Q[next_state_p],
+                                                         Q[cur_state_q],
                                                          Q[neighbor_q]))) || (!(partition != 0)
                                 && (someHelpers.is_convex(P[prev_state],
                                                       P[cur_state_p],
                                                       P[neighbor_p]))))
                             {
-                                var u = someHelpers.get_point(cur_state_p, next_state_p, P, Q);
+                                var u = someHelpers.get_point(cur_state_p, cur_state_q, P, Q);
                                 var vy = someHelpers.get_point(state_p, state_q, P, Q);
 
                                 reduced_convolution.Add(new Line(u, vy));
