@@ -59,7 +59,6 @@ namespace BradeNor
             double chunk = 0;
             CrossSectionMap map = CreateBaseMap(parts);
 
-            var partsPaths = map.PathArray;
             int[] pathKeys = map.PathArray.Select((p) => p.Key).ToArray();
             var uniqueParts = new List<int>();
             parallelParts = new Dictionary<int, int>();
