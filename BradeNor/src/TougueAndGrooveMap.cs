@@ -1,7 +1,6 @@
 using System;
 using Rhino.Geometry;
 using Rhino.Geometry.Intersect;
-using GraphData;
 
 namespace BradeNor
 {

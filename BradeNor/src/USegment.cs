@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using Rhino;
 using Rhino.Geometry;
-using Rhino.Geometry.Intersect;
-using System.ComponentModel.Design;
 
 namespace BradeNor
 {
