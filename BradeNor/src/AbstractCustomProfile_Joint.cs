@@ -32,12 +32,12 @@ namespace BradeNor
         public AbstractCustomProfile_Joint(int edgeIndex, int config, double gap, double extension, bool jointCoplanarParts, double angleTolerance) : base(edgeIndex, config, gap, extension, jointCoplanarParts, angleTolerance)        {        }
 
 
-        internal static IProfile GenerateJointProfile(JointProfile baseProfile, double length, double startOffset, double endOffset, bool fixedLenght, int profileCount, double absoluteTolerance, JointProfileSegment last = null)
+        internal static IProfile GenerateJointProfile(JointProfile baseProfile, double length, double startOffset, double endOffset, bool fixedLength, int profileCount, double absoluteTolerance, JointProfileSegment last = null)
         {
             int count;
-            double fittedCount, remainingLength;
+            double fittedLength, remainingLength;
             ArrayJointProfile array;
-            if (fixedLenght)
+            if (fixedLength)
             {
                 // Zero count with fixed length leaves the number of units to
                 // ArrayJointProfile.Create.
@@ -60,11 +60,11 @@ namespace BradeNor
                 // base 20, no last segment gives floor(90/20) = 4.
                 count = Math.Min((int)Math.Floor((length - startOffset * 2 - (last == null ? 0 : last.Length)) / baseProfile.Length), profileCount);
                 // The last segment is placed once, after the units.
-                fittedCount = baseProfile.Length * count + (last == null ? 0 : last.Length);
+                fittedLength = baseProfile.Length * count + (last == null ? 0 : last.Length);
 
                 // Half of the unused length goes before the array, which centres the fitted units
                 // on the edge. With the example above, (100 - 80) / 2 = 10.
-                remainingLength = (length - fittedCount) / 2;
+                remainingLength = (length - fittedLength) / 2;
 
                 array = new ArrayJointProfile(baseProfile.CopyAndMove(remainingLength), count, absoluteTolerance);
                 if(last != null)
@@ -124,10 +124,10 @@ namespace BradeNor
             PolylineCurve _outgoingProfile = startSolver.OutgoingProfile.ToPolylineCurve();
             PolylineCurve _incomingProfile = endSolver.IncomingProfile.ToPolylineCurve();
 
-            int p1 = startSolver.PartIndex;
+            int partIndex = startSolver.PartIndex;
             // When this part meets the joint at its End, the two vertex profiles swap so that
             // "outgoing" always means the start side of the profile path.
-            if (jointEnds[p1] == JointEnd.End)
+            if (jointEnds[partIndex] == JointEnd.End)
             {
                 PolylineCurve temp = _outgoingProfile;
                 _outgoingProfile = _incomingProfile;
@@ -166,7 +166,7 @@ namespace BradeNor
                 Curve cutterCurve = Curve.JoinCurves(IC1, AbsoluteTolerance)[0];
                 // The cutter curve is turned so it starts on the part's top plane, which keeps its
                 // direction the same as the connector and the profile curves used in PlanarBrep.
-                if (System.Math.Abs(Parts[p1].TopPlane.DistanceTo(cutterCurve.PointAtStart)) > AbsoluteTolerance)
+                if (Math.Abs(Parts[partIndex].TopPlane.DistanceTo(cutterCurve.PointAtStart)) > AbsoluteTolerance)
                     cutterCurve.Reverse();
                 double t;
                 Intersection.LinePlane(Ls_top, planeS, out t);
@@ -187,11 +187,11 @@ namespace BradeNor
                 // is always a two-element array.
                 if (curves[0] != null)
                 {
-                    topPoly.Append(curves[0], out LineCurve l1);
+                    topPoly.Append(curves[0], out LineCurve _);
                 }
                 if (curves[1] != null)
                 {
-                    bottomPoly.Append(curves[1], out LineCurve l2);
+                    bottomPoly.Append(curves[1], out LineCurve _);
                 }
 
                 if (Helpers.PlanarBrep(connector, cutterCurve, AbsoluteTolerance, out breps, out curves))
@@ -218,14 +218,14 @@ namespace BradeNor
                 {
                     if (bottomPoly.Count == 0 && jointProfile.FirstSegment.IsFullHeight)
                         bottomPoly.Add(new LineCurve(_outgoingProfile.PointAtEnd, bottomCurves.PointAtStart));
-                    bottomPoly.AddRange(bottomCurves.TrimByPlane(planeS), out LineCurve t5);
+                    bottomPoly.AddRange(bottomCurves.TrimByPlane(planeS), out LineCurve _);
                 }
 
                 if (topCurves.Count > 0)
                 {
                     if (topPoly.Count == 0 && jointProfile.FirstSegment.IsFullHeight)
                         topPoly.Add(new LineCurve(_outgoingProfile.PointAtStart, topCurves.PointAtStart));
-                    topPoly.AddRange(topCurves.TrimByPlane(planeS), out LineCurve t6);
+                    topPoly.AddRange(topCurves.TrimByPlane(planeS), out LineCurve _);
                 }
 
                 // When the trim does not give exactly one piece, geom is kept as it was.
@@ -236,7 +236,7 @@ namespace BradeNor
             {
                 // Without an intersection, the outlines are fitted to the vertex plane that lies
                 // on this part's start side.
-                planeS = jointEnds[p1] == JointEnd.Start ? startSolver.OutgoingPlane : endSolver.IncomingPlane;
+                planeS = jointEnds[partIndex] == JointEnd.Start ? startSolver.OutgoingPlane : endSolver.IncomingPlane;
 
                 if (topCurves.Count > 0)
                 {
@@ -291,7 +291,7 @@ namespace BradeNor
                     topPoly = topPoly.TrimByPlane(planeE);
 
                 Curve cutterCurve = Curve.JoinCurves(IC2, AbsoluteTolerance)[0];
-                if (System.Math.Abs(Parts[p1].TopPlane.DistanceTo(cutterCurve.PointAtStart)) > AbsoluteTolerance)
+                if (Math.Abs(Parts[partIndex].TopPlane.DistanceTo(cutterCurve.PointAtStart)) > AbsoluteTolerance)
                     cutterCurve.Reverse();
 
                 double t;
@@ -312,11 +312,11 @@ namespace BradeNor
 
                 if (curves[0] != null)
                 {
-                    topPoly.Append(curves[0], out LineCurve l1);
+                    topPoly.Append(curves[0], out LineCurve _);
                 }
                 if (curves[1] != null)
                 {
-                    bottomPoly.Append(curves[1], out LineCurve l2);
+                    bottomPoly.Append(curves[1], out LineCurve _);
                 }
 
                 if (Helpers.PlanarBrep(connector, _incomingProfile, AbsoluteTolerance, out breps, out curves))
@@ -327,7 +327,7 @@ namespace BradeNor
                 // With no face edge, the profile corner point alone closes the outline.
                 if (curves[0] != null)
                 {
-                    topPoly.Append(curves[0], out LineCurve l1);
+                    topPoly.Append(curves[0], out LineCurve _);
                 }
                 else
                 {
@@ -335,7 +335,7 @@ namespace BradeNor
                 }
                 if (curves[1] != null)
                 {
-                    bottomPoly.Append(curves[1], out LineCurve l2);
+                    bottomPoly.Append(curves[1], out LineCurve _);
                 }
                 else
                 {
@@ -370,7 +370,7 @@ namespace BradeNor
             }
             else  //the geometry is not cut by the end plane.
             {
-                planeE = jointEnds[p1] == JointEnd.Start ? endSolver.IncomingPlane : startSolver.OutgoingPlane;
+                planeE = jointEnds[partIndex] == JointEnd.Start ? endSolver.IncomingPlane : startSolver.OutgoingPlane;
 
                 if (topPoly.Count > 0)
                 {
@@ -405,9 +405,7 @@ namespace BradeNor
             // Open and flat joints skip the profile geometry completely.
             if (IsOpen())
             {
-                var openBreps = Joint.GetOpenJointBreps(startSolver, endSolver, PlanarityTolerance, out top, out bottom);
-
-                return openBreps;
+                return Joint.GetOpenJointBreps(startSolver, endSolver, PlanarityTolerance, out top, out bottom);
             }
 
             if (IsFlat)
@@ -418,13 +416,13 @@ namespace BradeNor
                 return flatBreps;
             }
 
-            int p1 = startSolver.PartIndex;
-            Vector3d jointaxis = ((CrossSectionPath)GetCrossSectionMap(JointEnd.Start).GetPathByKey(p1)).Axis;
+            int partIndex = startSolver.PartIndex;
+            Vector3d jointaxis = ((CrossSectionPath)GetCrossSectionMap(JointEnd.Start).GetPathByKey(partIndex)).Axis;
 
 
-            IProfile joint_p = JointProfiles[p1];
+            IProfile joint_p = JointProfiles[partIndex];
 
-            Plane TopPlane = Parts[p1].TopPlane;
+            Plane TopPlane = Parts[partIndex].TopPlane;
             // When the profile origin is off the part's top plane, the profile's top and bottom
             // outlines are read in reverse order.
             bool startToEnd = (Math.Abs(TopPlane.DistanceTo(joint_p.Origin)) > AbsoluteTolerance);
@@ -486,7 +484,7 @@ namespace BradeNor
                 top = new LineCurve(startSolver.OutgoingProfile.First, endSolver.IncomingProfile.First);
                 bottom = new LineCurve(startSolver.OutgoingProfile.Last, endSolver.IncomingProfile.Last);
 
-                messenger.Add(string.Format("Unable to construct the geometry for part {0} at joint {1}", p1, EdgeIndex), WarningLevel.Error);
+                messenger.Add(string.Format("Unable to construct the geometry for part {0} at joint {1}", partIndex, EdgeIndex), WarningLevel.Error);
                 return preResult;
             }
 
@@ -495,14 +493,12 @@ namespace BradeNor
             // bottomCurve and topCurve are passed in swapped order.
             List<Brep> extraGeom = finalizeGeom(ref mitered_brep, joint_p, bottomCurve, topCurve, startSolver, endSolver, out Poly_Curve tPoly, out Poly_Curve bPoly);
 
-            var t1 = tPoly.ToCurve();
-            var t2 = bPoly.ToCurve();
-            top = t1;
-            bottom = t2;
+            top = tPoly.ToCurve();
+            bottom = bPoly.ToCurve();
             // Parts that meet the joint at its End get reversed outlines so that direction matches
             // the edge. The added faces point into the part unless it meets the joint at its End,
             // so the others get them flipped.
-            if (jointEnds[p1] == JointEnd.End)
+            if (jointEnds[partIndex] == JointEnd.End)
             {
                 top.Reverse();
                 bottom.Reverse();
@@ -617,18 +613,18 @@ namespace BradeNor
             double h = m.EdgeLength;
             ButtJointManifoldMap l0 = CrossSectionFactory.CreateButJointManifoldMap(ref messenger, _parts, this, 0, JoinCoplanarParts, 0, Extension, AngleTolerance);
 
-            double lp = 1, lp2 = 1;
+            double leftProfileLength = 1, rightProfileLength = 1;
 
 
-            lp = ((CrossSectionPath)l0.GetPathByKey(left.PartIndex)).ValidProfile.GetLength();
-            lp2 = ((CrossSectionPath)l0.GetPathByKey(right.PartIndex)).ValidProfile.GetLength();
+            leftProfileLength = ((CrossSectionPath)l0.GetPathByKey(left.PartIndex)).ValidProfile.GetLength();
+            rightProfileLength = ((CrossSectionPath)l0.GetPathByKey(right.PartIndex)).ValidProfile.GetLength();
 
 
 
             // Gap offsets for each side, scaled by the other part's butt profile length over its
-            // thickness. Example: lp2 = 20, Gap = 2, thickness 10 gives 2.
-            double s1 = (lp2 * Gap) / (2 * right.Thickness);
-            double s2 = (lp * Gap) / (2 * left.Thickness);
+            // thickness. Example: rightProfileLength = 20, Gap = 2, thickness 10 gives 2.
+            double s1 = (rightProfileLength * Gap) / (2 * right.Thickness);
+            double s2 = (leftProfileLength * Gap) / (2 * left.Thickness);
             double s12 = (left.Thickness * s1 / h);
             double s21 = (right.Thickness * s2 / h);
 
@@ -637,7 +633,7 @@ namespace BradeNor
             Plane r = Plane.Unset;
             l = m.GetSidePlane(left.PartIndex);
             r = m.GetSidePlane(right.PartIndex);
-            var ordigin = l.Origin;
+            var origin = l.Origin;
 
             // The return values are thrown away, so l and r stay unchanged.
             Helpers.CopyAndMove(l, -r.YAxis * Extension);
@@ -646,15 +642,15 @@ namespace BradeNor
 
             // Maps the unit profile space onto the side plane, with Y stretched to the other
             // part's profile length. The _short variants add Extension to that length.
-            Transform miteredSide1 = (Transform.ChangeBasis(l, Plane.WorldXY) * Transform.Scale(Plane.WorldXY, 1, lp2, 1));
-            Transform miteredSide1_short = (Transform.ChangeBasis(l, Plane.WorldXY) * Transform.Scale(Plane.WorldXY, 1, lp2 + Extension, 1));
+            Transform miteredSide1 = (Transform.ChangeBasis(l, Plane.WorldXY) * Transform.Scale(Plane.WorldXY, 1, rightProfileLength, 1));
+            Transform miteredSide1_short = (Transform.ChangeBasis(l, Plane.WorldXY) * Transform.Scale(Plane.WorldXY, 1, rightProfileLength + Extension, 1));
 
-            Transform miteredSide2 = (Transform.ChangeBasis(r, Plane.WorldXY) * Transform.Scale(Plane.WorldXY, 1, lp, 1));
-            Transform miteredSide2_short = (Transform.ChangeBasis(r, Plane.WorldXY) * Transform.Scale(Plane.WorldXY, 1, lp + Extension, 1));
+            Transform miteredSide2 = (Transform.ChangeBasis(r, Plane.WorldXY) * Transform.Scale(Plane.WorldXY, 1, leftProfileLength, 1));
+            Transform miteredSide2_short = (Transform.ChangeBasis(r, Plane.WorldXY) * Transform.Scale(Plane.WorldXY, 1, leftProfileLength + Extension, 1));
 
             Plane jointPlane = new Plane(l.Origin, JointDirection, vec);
-            var originPlane1 = new Plane(ordigin + s1 * l.YAxis, vec, Vector3d.CrossProduct(vec, l.YAxis));
-            var originPlane2 = new Plane(ordigin + s2 * r.YAxis, vec, Vector3d.CrossProduct(vec, r.YAxis));
+            var originPlane1 = new Plane(origin + s1 * l.YAxis, vec, Vector3d.CrossProduct(vec, l.YAxis));
+            var originPlane2 = new Plane(origin + s2 * r.YAxis, vec, Vector3d.CrossProduct(vec, r.YAxis));
 
             Transform full_short1 = (Transform.ChangeBasis(jointPlane.CopyAndMove(s1 * l.YAxis), Plane.WorldXY) * Transform.Scale(Plane.WorldXY, 1, vec.Length, 1));
             Transform full_short2 = (Transform.ChangeBasis(jointPlane.CopyAndMove(s2 * r.YAxis), Plane.WorldXY) * Transform.Scale(Plane.WorldXY, 1, vec.Length, 1));
