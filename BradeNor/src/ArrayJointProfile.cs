@@ -309,8 +309,8 @@ namespace BradeNor
             var count = (int)Math.Round(newLength / originalLength, 0);
             // The leftover is split evenly between both ends; for length 100, offsets 5 and 5, and
             // period 12, count is 8 and 2 is added to the start offset.
-            var reminder = (newLength - (count * originalLength)) / 2;
-            var newStartOffset = startOffset + reminder;
+            var remainder = (newLength - (count * originalLength)) / 2;
+            var newStartOffset = startOffset + remainder;
             return new ArrayJointProfile(baseProfile.CopyAndMove(newStartOffset), count, absoluteTolerance);
         }
 
