@@ -38,8 +38,7 @@ namespace BradeNor
         /// </summary>
         internal virtual Plane GetCutter(VertexSolver cutter, VertexSolver stock, int topOrBottom)
         {
-            var result = topOrBottom == 0 ? cutter.TopPlane : cutter.BottomPlane;
-            return result;
+            return topOrBottom == 0 ? cutter.TopPlane : cutter.BottomPlane;
         }
 
         /// <summary>
@@ -99,14 +98,14 @@ namespace BradeNor
         /// </summary>
         internal List<Tuple<VertexSolver, VertexSolver>> CleanUp(Messenger messages)
         {
-            var lst = GetIntersectingCorners(Config);
+            var intersectingCorners = GetIntersectingCorners(Config);
             if (!CleanUpNode)
             {
-                return lst;
+                return intersectingCorners;
             }
 
-            var intrscted = new List<Tuple<VertexSolver, VertexSolver>>();
-            foreach (var tup in lst)
+            var failedPairs = new List<Tuple<VertexSolver, VertexSolver>>();
+            foreach (var tup in intersectingCorners)
             {
                 var vs1 = tup.Item1;
                 var vs2 = tup.Item2;
@@ -114,13 +113,13 @@ namespace BradeNor
                 if (vs1.AngleType != AngleType.NonReflex && vs2.AngleType == AngleType.NonReflex)
                 {
                     if (!CleanUp(vs2, vs1, false, messages))
-                        intrscted.Add(tup);
+                        failedPairs.Add(tup);
                     continue;
                 }
                 if (vs2.AngleType != AngleType.NonReflex && vs1.AngleType == AngleType.NonReflex)
                 {
                     if (!CleanUp(vs1, vs2, false, messages))
-                        intrscted.Add(tup);
+                        failedPairs.Add(tup);
                     continue;
                 }
                 // With two non-reflex corners, vs1 is trimmed first; if that works, vs2 gets only
@@ -130,17 +129,17 @@ namespace BradeNor
                     if (CleanUp(vs1, vs2, false, messages))
                     {
                         if (!CleanUp(vs2, vs1, true, messages))
-                            intrscted.Add(tup);
+                            failedPairs.Add(tup);
                     }
                     else
                     {
                         if (!CleanUp(vs2, vs1, false, messages))
-                            intrscted.Add(tup);
+                            failedPairs.Add(tup);
                     }
                     continue;
                 }
             }
-            return lst;
+            return intersectingCorners;
         }
     }
 }
