@@ -78,8 +78,8 @@ namespace BradeNor
                 FunctionTolerance = 3 * tol * tol,
                 GradientTolerance = Math.Sqrt(3) * tol
             };
-            var lagrange = new NonlinearObjectiveFunction(3, Objective);
-            lagrangian = new AugmentedLagrangian(lagrangianBfgs, lagrange, constraints);
+            var objectiveFunction = new NonlinearObjectiveFunction(3, Objective);
+            lagrangian = new AugmentedLagrangian(lagrangianBfgs, objectiveFunction, constraints);
             lagrangian.Minimize(solution);
         }
 
