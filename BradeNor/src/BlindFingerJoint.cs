@@ -54,10 +54,10 @@ namespace BradeNor
         {
             // Number of fingers is edge length over spacing, truncated; 1 or fewer falls back to
             // one base map at t 0.
-            var number = (int)(Length / _spacing);
+            var fingerCount = (int)(Length / _spacing);
 
 
-            if (number <= 1)
+            if (fingerCount <= 1)
             {
                 if(Parts.Count == 2)
                 {
@@ -73,26 +73,26 @@ namespace BradeNor
             {
                 // Fingers are widened to fill the edge exactly; length 100 with spacing 30 gives 3
                 // fingers of 33.3.
-                _actualLength = Length / number;
+                _actualLength = Length / fingerCount;
 
                 var t = 0.0;
 
                 var parts = Parts.Values.ToArray();
 
-                var map2 = CrossSectionFactory.CreateButJointMap(ref messenger, parts, this, Config, JoinCoplanarParts, 0,
+                var buttMap = CrossSectionFactory.CreateButJointMap(ref messenger, parts, this, Config, JoinCoplanarParts, 0,
                                           Extension, AngleTolerance);
 
                 // The butt map's config is cached for CreateFinger to decide gap signs.
-                _config = map2.Config;
+                _config = buttMap.Config;
 
                 if (JoinCoplanarParts)
                 {
                     // With a false edge, only the two paths on that edge stay joinable.
-                    if (map2.FalseEdges.Any())
+                    if (buttMap.FalseEdges.Any())
                     {
-                        var falseEdge = map2.Edges.First(e => e.Value == false);
-                        var paths = map2.GetPathByEdge(falseEdge).ToArray();
-                        foreach (CrossSectionPath pa in map2.PathArray)
+                        var falseEdge = buttMap.Edges.First(e => e.Value == false);
+                        var paths = buttMap.GetPathByEdge(falseEdge).ToArray();
+                        foreach (CrossSectionPath pa in buttMap.PathArray)
                         {
                             if (pa.Key != paths[0].Key && pa.Key != paths[1].Key)
                             {
@@ -102,23 +102,23 @@ namespace BradeNor
                     }
                 }
 
-                var map1 = CrossSectionFactory.CreateLapJointMap(ref messenger, parts, this, Config, JoinCoplanarParts, Gap,
+                var lapMap = CrossSectionFactory.CreateLapJointMap(ref messenger, parts, this, Config, JoinCoplanarParts, Gap,
                                           Extension, _depth, AngleTolerance);
 
-                for (int i = 0; i < number; i++)
+                for (int i = 0; i < fingerCount; i++)
                 {
 
                     // The XOR with _reverse swaps which map goes on even and odd slots.
                     if (i % 2 != 0 ^ _reverse)
                     {
-                        CrossSectionMaps.Add((float)t, map2);
+                        CrossSectionMaps.Add((float)t, buttMap);
                     }
                     else
                     {
 
-                        CrossSectionMaps.Add((float)t, map1);
+                        CrossSectionMaps.Add((float)t, lapMap);
                     }
-                    t = t + (1.0 / number);
+                    t = t + (1.0 / fingerCount);
                 }
                 // A map at t 1 closes the range, repeating the last finger's map.
                 CrossSectionMaps.Add(1, CrossSectionMaps.Values.Last());
