@@ -58,31 +58,31 @@ namespace BradeNor
 
         /// <summary>
         /// Appends the other boundary's breps and edges, then moves each end solver to the far end
-        /// of the merged boundary. An end that shares no vertex with mergedJoint keeps its solver.
+        /// of the merged boundary. An end that shares no vertex with mergedEdge keeps its solver.
         /// The early return after the EndSolver swap only skips the else branch.
         /// </summary>
-        public void Merge(BoundaryEdge mergedJoint)
+        public void Merge(BoundaryEdge mergedEdge)
         {
-            Breps.AddRange(mergedJoint.Breps);
-            edges.AddRange(mergedJoint.edges);
+            Breps.AddRange(mergedEdge.Breps);
+            edges.AddRange(mergedEdge.edges);
 
-            if (StartSolver.VertexIndex == mergedJoint.EndSolver.VertexIndex)
+            if (StartSolver.VertexIndex == mergedEdge.EndSolver.VertexIndex)
             {
-                StartSolver = mergedJoint.StartSolver;
+                StartSolver = mergedEdge.StartSolver;
             }
-            else if (StartSolver.VertexIndex == mergedJoint.StartSolver.VertexIndex)
+            else if (StartSolver.VertexIndex == mergedEdge.StartSolver.VertexIndex)
             {
-                StartSolver = mergedJoint.EndSolver;
+                StartSolver = mergedEdge.EndSolver;
             }
 
-            if (EndSolver.VertexIndex == mergedJoint.StartSolver.VertexIndex)
+            if (EndSolver.VertexIndex == mergedEdge.StartSolver.VertexIndex)
             {
-                EndSolver = mergedJoint.EndSolver;
+                EndSolver = mergedEdge.EndSolver;
                 return;
             }
-            else if (EndSolver.VertexIndex == mergedJoint.EndSolver.VertexIndex)
+            else if (EndSolver.VertexIndex == mergedEdge.EndSolver.VertexIndex)
             {
-                EndSolver = mergedJoint.StartSolver;
+                EndSolver = mergedEdge.StartSolver;
             }
         }
 
@@ -147,24 +147,24 @@ namespace BradeNor
                     var p1 = poly[i];
                     var p2 = poly[i + 1];
 
-                    var r1 = Math.Abs(TopPlane.DistanceTo(p1)) < tolerance;
-                    var r2 = Math.Abs(TopPlane.DistanceTo(p2)) < tolerance;
+                    var p1OnTop = Math.Abs(TopPlane.DistanceTo(p1)) < tolerance;
+                    var p2OnTop = Math.Abs(TopPlane.DistanceTo(p2)) < tolerance;
 
-                    var t1 = Math.Abs(BottomPlane.DistanceTo(p1)) < tolerance;
-                    var t2 = Math.Abs(BottomPlane.DistanceTo(p2)) < tolerance;
+                    var p1OnBottom = Math.Abs(BottomPlane.DistanceTo(p1)) < tolerance;
+                    var p2OnBottom = Math.Abs(BottomPlane.DistanceTo(p2)) < tolerance;
 
 
-                    var w = p1.EpsilonEquals(topFar, tolerance);
-                    var z = p1.EpsilonEquals(bottomFar, tolerance);
+                    var p1AtTopFar = p1.EpsilonEquals(topFar, tolerance);
+                    var p1AtBottomFar = p1.EpsilonEquals(bottomFar, tolerance);
 
-                    var c = p2.EpsilonEquals(topFar, tolerance);
-                    var d = p2.EpsilonEquals(bottomFar, tolerance);
+                    var p2AtTopFar = p2.EpsilonEquals(topFar, tolerance);
+                    var p2AtBottomFar = p2.EpsilonEquals(bottomFar, tolerance);
 
 
                     // Hull edges lying on the top plane or the bottom plane are dropped, as are
                     // edges joining topFar to bottomFar. What remains is the open profile of the
                     // edge treatment.
-                    if (r1 && r2 || t1 && t2 || w && d || c && z) continue;
+                    if (p1OnTop && p2OnTop || p1OnBottom && p2OnBottom || p1AtTopFar && p2AtBottomFar || p2AtTopFar && p1AtBottomFar) continue;
                     lines.Add(new LineCurve(p1, p2));
                 }
 
