@@ -16,19 +16,19 @@ namespace BradeNor
     {
         internal override Plane ConstructBasePlane()
         {
-            Vector3d rhAx = Axis;
-            Vector3d rhNorml = TopPlane.Normal;
+            Vector3d xAxis = Axis;
+            Vector3d yAxis = TopPlane.Normal;
 
             // The cross section's own fitting direction replaces Axis as the base plane's x axis
             // only when it is non-zero and lies along neither the plate normal nor the joint axis;
             // otherwise the plane would be degenerate.
-            Vector3d normal = CrossSection.FittingDirection;
-            if (normal.Length > DistanceTolerance)
+            Vector3d sectionFittingDirection = CrossSection.FittingDirection;
+            if (sectionFittingDirection.Length > DistanceTolerance)
             {
-                if (normal.IsParallelTo(TopPlane.Normal, AngleTolerance) == 0 &&
-                    normal.IsParallelTo(JointAxis, AngleTolerance) == 0)
+                if (sectionFittingDirection.IsParallelTo(TopPlane.Normal, AngleTolerance) == 0 &&
+                    sectionFittingDirection.IsParallelTo(JointAxis, AngleTolerance) == 0)
                 {
-                    rhAx = normal;
+                    xAxis = sectionFittingDirection;
                 }
             }
 
@@ -38,27 +38,27 @@ namespace BradeNor
                 // becomes the plane's y axis and x is rebuilt from it and the joint axis so the
                 // two stay perpendicular.
                 if (!FittingDirection.IsPerpendicularTo(TopPlane.Normal, AngleTolerance) &&
-                    FittingDirection.IsParallelTo(rhAx, AngleTolerance) == 0)
+                    FittingDirection.IsParallelTo(xAxis, AngleTolerance) == 0)
                 {
-                    rhNorml = FittingDirection;
-                    rhAx = Vector3d.CrossProduct(FittingDirection, JointAxis);
+                    yAxis = FittingDirection;
+                    xAxis = Vector3d.CrossProduct(FittingDirection, JointAxis);
                 }
             }
 
-            Plane rs = new Plane(new Line(CrossSection.CrossSectionPlane.Origin, JointAxis).ClosestPoint(midPoint, false), rhAx, rhNorml);
+            Plane plane = new Plane(new Line(CrossSection.CrossSectionPlane.Origin, JointAxis).ClosestPoint(midPoint, false), xAxis, yAxis);
             // The normal is kept pointing along JointAxis so the half-size shift below always
             // moves the flank back to the start of the finger.
-            if (rs.Normal * JointAxis < 0) rs.Flip();
+            if (plane.Normal * JointAxis < 0) plane.Flip();
 
             // The base plane sits half a finger before the midpoint, so the finger spans from here
             // to the next finger's base plane.
-            rs.Origin += -0.5 * FingerSize * JointAxis;
-            return rs;
+            plane.Origin += -0.5 * FingerSize * JointAxis;
+            return plane;
         }
 
         internal override Plane ConstructSidePlane()
         {
-            Vector3d direction = ((Curve)SectionLine).PointAtEnd - ((Curve)SectionLine).PointAtStart;
+            Vector3d direction = SectionLine.PointAtEnd - SectionLine.PointAtStart;
             Vector3d normal = JointAxis;
 
             Plane plane = new Plane(midPoint, direction, normal);
@@ -88,8 +88,8 @@ namespace BradeNor
                     basePlane = Helpers.OffsetPlane(basePlane, -gap / 2);
                 }
             }
-            Rhino.Geometry.Intersect.Intersection.PlanePlanePlane(TopPlane, basePlane, sidePlane, out point1);
-            Rhino.Geometry.Intersect.Intersection.PlanePlanePlane(BottomPlane, basePlane, sidePlane, out point2);
+            Intersection.PlanePlanePlane(TopPlane, basePlane, sidePlane, out point1);
+            Intersection.PlanePlanePlane(BottomPlane, basePlane, sidePlane, out point2);
         }
 
         public override List<Brep> BuildGeometry(FingerBase second,
@@ -97,7 +97,7 @@ namespace BradeNor
         {
             // Area threshold is the squared distance tolerance, so faces narrower than the
             // tolerance in both directions are dropped as slivers.
-            double tolerance = DistanceTolerance * DistanceTolerance;
+            double areaTolerance = DistanceTolerance * DistanceTolerance;
             Intersection.PlanePlanePlane(sidePlane, second.basePlane, TopPlane, out Point3d pt1);
             Intersection.PlanePlanePlane(sidePlane, second.basePlane, BottomPlane, out Point3d pt2);
             var breps = new List<Brep>();
@@ -111,8 +111,7 @@ namespace BradeNor
                 if (result != null) breps.AddRange(result);
             }
 
-            Polyline pp = new Polyline {pt1, pt2, second.point2, second.point1, pt1};
-            outlinePoints = pp;
+            outlinePoints = new Polyline {pt1, pt2, second.point2, second.point1, pt1};
             // Welding removes coincident corners; with three or fewer points left the fingers meet
             // flush and only the outline segments are appended.
             outlinePoints = Helpers.Weld(outlinePoints, DistanceTolerance);
@@ -126,7 +125,7 @@ namespace BradeNor
                         var result = Brep.CreatePlanarBreps(outlinePoints.ToPolylineCurve(), PlanarityTolerance);
                         // A face is kept only when it yields exactly one planar brep with area
                         // above the threshold.
-                        if (result != null && result.Length == 1 && result[0].GetArea(DistanceTolerance, DistanceTolerance) > tolerance)
+                        if (result != null && result.Length == 1 && result[0].GetArea(DistanceTolerance, DistanceTolerance) > areaTolerance)
                             breps.AddRange(result);
                     }
                 }
@@ -152,7 +151,7 @@ namespace BradeNor
         public override List<Brep> BuildGeometry(Plane startPlane, FingerBase second, ref Poly_Curve top,
             ref Poly_Curve bottom)
         {
-            double tolerance = DistanceTolerance * DistanceTolerance;
+            double areaTolerance = DistanceTolerance * DistanceTolerance;
             Intersection.PlanePlanePlane(sidePlane, second.basePlane, TopPlane, out Point3d pt1);
             Intersection.PlanePlanePlane(sidePlane, second.basePlane, BottomPlane, out Point3d pt2);
 
@@ -173,15 +172,14 @@ namespace BradeNor
                 }
             }
 
-            Polyline pp = new Polyline {pt1, pt2, second.point2, second.point1, pt1};
-            outlinePoints = pp;
+            outlinePoints = new Polyline {pt1, pt2, second.point2, second.point1, pt1};
             outlinePoints = Helpers.Weld(outlinePoints, DistanceTolerance);
             if (outlinePoints.Count > 3 && outlinePoints.IsValid)
             {
                 if (second._edgeValue || _edgeValue)
                 {
                     var result = Brep.CreatePlanarBreps(outlinePoints.ToPolylineCurve(), PlanarityTolerance);
-                    if (result != null && result.Length == 1 && result[0].GetArea(DistanceTolerance, DistanceTolerance) > tolerance)
+                    if (result != null && result.Length == 1 && result[0].GetArea(DistanceTolerance, DistanceTolerance) > areaTolerance)
                         breps.AddRange(result);
                     // Once a face is built the full three-point outline is appended and the method
                     // returns, skipping the short outline below.
@@ -207,7 +205,7 @@ namespace BradeNor
             var point22 = endPlane.ClosestPoint(point2);
 
             topLine.Append(new LineCurve(point1, point11), out LineCurve _);
-            bottomLine.Append(new LineCurve(point2, point22), out LineCurve __);
+            bottomLine.Append(new LineCurve(point2, point22), out LineCurve _);
 
             if (_edgeValue)
             {
@@ -236,8 +234,8 @@ namespace BradeNor
             // base plane only reads fields set by the base constructor.
             sidePlane = ConstructSidePlane();
             basePlane = ConstructBasePlane();
-            Rhino.Geometry.Intersect.Intersection.PlanePlanePlane(TopPlane, basePlane, sidePlane, out point1);
-            Rhino.Geometry.Intersect.Intersection.PlanePlanePlane(BottomPlane, basePlane, sidePlane, out point2);
+            Intersection.PlanePlanePlane(TopPlane, basePlane, sidePlane, out point1);
+            Intersection.PlanePlanePlane(BottomPlane, basePlane, sidePlane, out point2);
         }
     }
 }
