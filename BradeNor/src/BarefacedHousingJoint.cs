@@ -21,12 +21,12 @@ namespace BradeNor
         /// <param name="config">The configuration of the joint</param>
         /// <param name="gap">The gap between the two segments.</param>
         /// <param name="extension">Segment extension at ends of the joint path.</param>
-        /// <param name="joinCopplanarParts">Should neighbouring parts with parallel normals joint coplanar or maintain a relative angel with each other?</param>
+        /// <param name="joinCoplanarParts">Should neighbouring parts with parallel normals joint coplanar or maintain a relative angel with each other?</param>
         /// <param name="angleTolerance">Angle Tolerance.</param>
         /// <param name="width">The width of the joint</param>
         /// <param name="depth">The depth of the joint (from inner side to outer side!)</param>
-        public BarefacedHousingJoint(int edgeIndex, int config, double gap, double extension, bool joinCopplanarParts, double angleTolerance, double width, double depth) :
-            base(edgeIndex, config, gap, extension, joinCopplanarParts, angleTolerance)
+        public BarefacedHousingJoint(int edgeIndex, int config, double gap, double extension, bool joinCoplanarParts, double angleTolerance, double width, double depth) :
+            base(edgeIndex, config, gap, extension, joinCoplanarParts, angleTolerance)
         {
             _depth = depth;
             _width = width;
