@@ -114,9 +114,9 @@ namespace BradeNor
 
         public CrossSectionPath GetIntersectingPath(CrossSectionPath path)
         {
-            GraphPath[] keys = PathArray;
-            if(path.Key != keys[0].Key) return keys[0] as CrossSectionPath;
-            return keys[1] as CrossSectionPath;
+            GraphPath[] paths = PathArray;
+            if(path.Key != paths[0].Key) return paths[0] as CrossSectionPath;
+            return paths[1] as CrossSectionPath;
         }
     }
 }
