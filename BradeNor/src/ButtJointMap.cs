@@ -2,9 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection.Emit;
-using System.Runtime.ConstrainedExecution;
-using System.Security.Cryptography;
 using GraphData;
 using Rhino.Geometry;
 using Rhino.Geometry.Intersect;
@@ -40,10 +37,10 @@ namespace BradeNor
         {
             if (map is IButtJointMap)
             {
-                var butjoint = (IButtJointMap)map;
-                this._cleanUp = butjoint._cleanUp;
-                this._centralized = butjoint._centralized;
-                this.Extension = butjoint.Extension;
+                var buttMap = (IButtJointMap)map;
+                this._cleanUp = buttMap._cleanUp;
+                this._centralized = buttMap._centralized;
+                this.Extension = buttMap.Extension;
             }
         }
         #endregion
@@ -108,12 +105,12 @@ namespace BradeNor
                 {
                     for (int end = 0; end < numNodes; end++)
                     {
-                        CrossSectionPath ss = refPaths.FirstOrDefault(p=>p.Contains(path1[end]));
-                        if (ss is null) continue;
+                        CrossSectionPath earlierPath = refPaths.FirstOrDefault(p=>p.Contains(path1[end]));
+                        if (earlierPath is null) continue;
                         else
                         {
                             if (end < path1.Count - 1) path1.RemoveRange(end + 1, path1.Count - end - 1);
-                            this.IntersectingPaths.Add(path1.Key,ss.Key);
+                            this.IntersectingPaths.Add(path1.Key,earlierPath.Key);
                             break;
                         }
                     }
@@ -201,9 +198,9 @@ namespace BradeNor
                         GraphNode<Point3d> g22=this.AddNodeIfUnique(p22);
                         
 
-                        GraphEdge<bool> e1=(GraphEdge<bool>)this.AddEdgeIfUnique(true,g21,g11,out bool c);
+                        GraphEdge<bool> e1=this.AddEdgeIfUnique(true,g21,g11,out bool c);
                         path1.Add(e1);
-                        GraphEdge<bool> e2=(GraphEdge<bool>)this.AddEdgeIfUnique(true,g22,g12,out c);
+                        GraphEdge<bool> e2=this.AddEdgeIfUnique(true,g22,g12,out c);
                         path2.Add(e2);
                         continue;
                     }
@@ -258,17 +255,17 @@ namespace BradeNor
             }
             if (this._cleanUp)
             {
-                GraphPath[] localpath = base.PathArray;
+                GraphPath[] paths = base.PathArray;
                 // Compares every path with the ones 1 to NumPaths/2 - 1 steps ahead, wrapping past
                 // the end. For example, with 6 paths the offsets are 1 and 2, and j=5 with offset
                 // 2 gives next=1.
-                for (int end = 1; end < NumPaths / 2; end++)
+                for (int offset = 1; offset < NumPaths / 2; offset++)
                 {
                     for (int j = 0; j < NumPaths; j++)
                     {
-                        int next = j + end >NumPaths-1? j - NumPaths + end : j + end;
-                        CrossSectionPath refPath =(CrossSectionPath)localpath[j];
-                        CrossSectionPath testPath = (CrossSectionPath)localpath[next];
+                        int next = j + offset >NumPaths-1? j - NumPaths + offset : j + offset;
+                        CrossSectionPath refPath =(CrossSectionPath)paths[j];
+                        CrossSectionPath testPath = (CrossSectionPath)paths[next];
                         // The paths are swapped so that refPath is the one earlier in Config. A
                         // path coplanar with the first sorted path, or the first path itself when
                         // coplanar, always becomes the test path.
@@ -304,7 +301,7 @@ namespace BradeNor
                                     this.GetNodeByKey(testPath.First) : this.AddNodeIfUnique(p1);
                                 GraphNode<Point3d> node2 = p2.Equals(Point3d.Unset) ?
                                     this.GetNodeByKey(testPath.Last) : this.AddNodeIfUnique(p2);
-                                GraphEdge<bool> edge = (GraphEdge<bool>)this.AddEdgeIfUnique(true, node1, node2,out bool added);
+                                GraphEdge<bool> edge = this.AddEdgeIfUnique(true, node1, node2,out bool added);
                                 
                                 testPath.Clear();
                                 testPath.Add(edge);
@@ -318,7 +315,7 @@ namespace BradeNor
                                 GraphNode<Point3d> node2 = p4.Equals(Point3d.Unset) ?
                                     this.GetNodeByKey(refPath.Last) : this.AddNodeIfUnique(p4);
 
-                                GraphEdge<bool> edge = (GraphEdge<bool>)this.AddEdgeIfUnique(true, node1, node2,out bool added);
+                                GraphEdge<bool> edge = this.AddEdgeIfUnique(true, node1, node2,out bool added);
                                 refPath.Clear();
                                 refPath.Add(edge);
                             }
@@ -355,14 +352,14 @@ namespace BradeNor
 
             if (plane.DistanceTo(p1) < this.AbsoluteModelTolerance)
             {
-                Intersection.LinePlane(line, path2.TopPlane, out double d2);
+                Intersection.LinePlane(line, path2.TopPlane, out double paramA);
                 Intersection.LinePlane(line, path2.BottomPlane, out double paramB);
                 // The two line parameters have opposite signs when the end lies between path2's
                 // faces. The squared tolerance keeps touching contacts from counting. The positive
                 // parameter is kept, which moves the end forward along path1's axis.
-                if (d2 * paramB < -(this.AbsoluteModelTolerance * this.AbsoluteModelTolerance))
+                if (paramA * paramB < -(this.AbsoluteModelTolerance * this.AbsoluteModelTolerance))
                 {
-                    point1 = ((d2 > 0.0) ? line.PointAt(d2) : line.PointAt(paramB));
+                    point1 = ((paramA > 0.0) ? line.PointAt(paramA) : line.PointAt(paramB));
                     found = true;
                 }
             }
@@ -411,8 +408,8 @@ namespace BradeNor
             // panels' thickness strips.
             Point3d A = p + (localVector1 + localVector2)/2.0;
             Point3d B= p + (localVector1 - localVector2)/2.0;
-            GraphEdge<bool> i = this.AddEdgeIfUnique(A, B);
-            path1.Add(i);
+            GraphEdge<bool> edge = this.AddEdgeIfUnique(A, B);
+            path1.Add(edge);
         }
 
         /// <summary>
@@ -531,10 +528,10 @@ namespace BradeNor
         {
             // Derived joints build their base butt map without cleanup and reshape its outline
             // afterwards.
-            ButtJointMap map1 = new ButtJointMap(parts, joint, jointCoplanars,gap,extension,false,false,angleTolerance);
-            map1.Config = map1.GetConfiguration(config);
-            map1.Build(ref messenger);
-            TougueAndGrooveMap map = new TougueAndGrooveMap(map1,width,length);
+            ButtJointMap baseMap = new ButtJointMap(parts, joint, jointCoplanars,gap,extension,false,false,angleTolerance);
+            baseMap.Config = baseMap.GetConfiguration(config);
+            baseMap.Build(ref messenger);
+            TougueAndGrooveMap map = new TougueAndGrooveMap(baseMap,width,length);
             map.Build(ref messenger);
             map.AfterBuild(ref messenger);
             return map;
@@ -542,10 +539,10 @@ namespace BradeNor
         internal static LapJointMap CreateLapJointMap(ref Messenger messenger,Part[] parts,Joint joint,int config,bool jointCoplanars,double gap
         ,double extension, double depth, double angleTolerance)
         {
-            ButtJointMap map1 = new ButtJointMap(parts, joint, jointCoplanars,gap,extension,false,false,angleTolerance);
-            map1.Config = map1.GetConfiguration(config);
-            map1.Build(ref messenger);
-            LapJointMap map = new LapJointMap(map1,depth);
+            ButtJointMap baseMap = new ButtJointMap(parts, joint, jointCoplanars,gap,extension,false,false,angleTolerance);
+            baseMap.Config = baseMap.GetConfiguration(config);
+            baseMap.Build(ref messenger);
+            LapJointMap map = new LapJointMap(baseMap,depth);
             map.Build(ref messenger);
             map.AfterBuild(ref messenger);
             return map;
@@ -553,10 +550,10 @@ namespace BradeNor
         internal static HalfLapJointMap CreateHalfLapJointMap(ref Messenger messenger, Part[] parts, Joint joint, int config, bool jointCoplanars, double gap
             , double extension, double angleTolerance, double depth, double width)
         {
-            ButtJointMap map1 = new ButtJointMap(parts, joint, jointCoplanars, gap, extension, false, false, angleTolerance);
-            map1.Config = map1.GetConfiguration(config);
-            map1.Build(ref messenger);
-            HalfLapJointMap map = new HalfLapJointMap(map1, depth, width);
+            ButtJointMap baseMap = new ButtJointMap(parts, joint, jointCoplanars, gap, extension, false, false, angleTolerance);
+            baseMap.Config = baseMap.GetConfiguration(config);
+            baseMap.Build(ref messenger);
+            HalfLapJointMap map = new HalfLapJointMap(baseMap, depth, width);
             map.Build(ref messenger);
             map.AfterBuild(ref messenger);
             return map;
@@ -564,10 +561,10 @@ namespace BradeNor
         internal static BarefacedHousingMap CreateBarefacedHousingMap(ref Messenger messenger, Part[] parts, Joint joint, int config, bool jointCoplanars, double gap, double extension,
             double width, double depth, double angleTolerance)
         {
-            ButtJointMap map1 = new ButtJointMap(parts, joint, jointCoplanars, gap,extension, false, false, angleTolerance);
-            map1.Config = map1.GetConfiguration(config);
-            map1.Build(ref messenger);
-            BarefacedHousingMap map = new BarefacedHousingMap(map1, width, depth);
+            ButtJointMap baseMap = new ButtJointMap(parts, joint, jointCoplanars, gap,extension, false, false, angleTolerance);
+            baseMap.Config = baseMap.GetConfiguration(config);
+            baseMap.Build(ref messenger);
+            BarefacedHousingMap map = new BarefacedHousingMap(baseMap, width, depth);
             map.Build(ref messenger);
             map.AfterBuild(ref messenger);
             return map;
@@ -575,10 +572,10 @@ namespace BradeNor
         internal static LockMiteredMap CreateLockMiteredJoint(ref Messenger messenger,Part[] parts,Joint joint,
             int config,bool jointCoplanars, double gap,double depth,double width)
         {
-            MiteredMap map1 = new MiteredMap(parts, joint,jointCoplanars,gap,0.5);
-            map1.Config = map1.GetConfiguration(config);
-            map1.Build(ref messenger);
-            LockMiteredMap map = new LockMiteredMap(map1,depth,width);
+            MiteredMap baseMap = new MiteredMap(parts, joint,jointCoplanars,gap,0.5);
+            baseMap.Config = baseMap.GetConfiguration(config);
+            baseMap.Build(ref messenger);
+            LockMiteredMap map = new LockMiteredMap(baseMap,depth,width);
             map.Config = map.GetConfiguration(config);
             map.Build(ref messenger);
             map.AfterBuild(ref messenger);
@@ -586,10 +583,10 @@ namespace BradeNor
         }
         internal static MiteredLapMap CreateMiteredLapMap(ref Messenger messenger,Part[] parts,Joint joint,int config,bool jointCoplanars,double gap,double depth)
         {
-            MiteredMap map1 = new MiteredMap(parts, joint,jointCoplanars,gap,0.5);
-            map1.Config = map1.GetConfiguration(config);
-            map1.Build(ref messenger);
-            MiteredLapMap map = new MiteredLapMap(map1,depth);
+            MiteredMap baseMap = new MiteredMap(parts, joint,jointCoplanars,gap,0.5);
+            baseMap.Config = baseMap.GetConfiguration(config);
+            baseMap.Build(ref messenger);
+            MiteredLapMap map = new MiteredLapMap(baseMap,depth);
             map.Config = map.GetConfiguration(config);
             map.Build(ref messenger);
             map.AfterBuild(ref messenger);
