@@ -13,7 +13,7 @@ namespace BradeNor
     public class ButtRubJoint : Mitered_Joint
     {
         double _depth;
-        public ButtRubJoint(int edgeIndex, int config, double gap, bool joinCopplanarParts, double depth) : base(edgeIndex, config, gap, joinCopplanarParts, 0.5)
+        public ButtRubJoint(int edgeIndex, int config, double gap, bool joinCoplanarParts, double depth) : base(edgeIndex, config, gap, joinCoplanarParts, 0.5)
         {
             _depth = depth;
         }
@@ -27,7 +27,7 @@ namespace BradeNor
         {
             var xSecMap = GetCrossSectionMap(JointEnd.Start);
             var paths = xSecMap.PathArray;
-            var breps3 = new Brep[PartCount];
+            var breps = new Brep[PartCount];
             for (int c = 0; c < PartCount; c++)
             {
                 // Each path is paired with the one before it, and the first path wraps around to
@@ -38,11 +38,10 @@ namespace BradeNor
                 // The apex is the path's node that lies on the shared corner, which sits at the
                 // last node when the path is reversed.
                 var apex = (path1.IsPathRevesed) ? xSecMap.GetNodeByKey(path1[path1.Count - 1]).Value : xSecMap.GetNodeByKey(path1[0]).Value;
-                var brep = createExtrusion(apex, path1, path2, xSecMap.SortPlane);
-                breps3[c] = brep;
+                breps[c] = createExtrusion(apex, path1, path2, xSecMap.SortPlane);
             }
 
-            return breps3;
+            return breps;
         }
 
         Brep createExtrusion(Point3d apex, CrossSectionPath path1, CrossSectionPath path2, Plane plane)
