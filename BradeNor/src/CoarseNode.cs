@@ -97,15 +97,15 @@ namespace BradeNor
 
         internal override void Resolve(Messenger messages)
         {
-            var tuple = CleanUp(messages);
-            if (tuple.Count == 0)
+            var pairs = CleanUp(messages);
+            if (pairs.Count == 0)
             {
                 return;
             }
 
-            foreach (var tou in tuple)
+            foreach (var pair in pairs)
             {
-                CutbyOppositePart(tou.Item1, tou.Item2);
+                CutbyOppositePart(pair.Item1, pair.Item2);
             }
         }
 
