@@ -94,11 +94,11 @@ namespace BradeNor
                 var p = (CrossSectionPath)path;
 
                 p.OriginalProfile = new PolylineCurve(this.GetNodesByPath(p).Select(n => n.Value));
-                p.ValidProfile = p.ValidateProfile(p.OriginalProfile, this.AbsoluteAngleTolernace, out var fixedPl);
+                p.ValidProfile = p.ValidateProfile(p.OriginalProfile, this.AbsoluteAngleTolernace, out var profileFixed);
 
                 // When validation changed the profile, the path is rebuilt from the fixed polyline
                 // so graph edges match ValidProfile; n points give n-1 edges.
-                if(fixedPl)
+                if(profileFixed)
                 {
                     var pl = p.ValidProfile.ToPolyline();
                     path.Clear();
@@ -229,7 +229,7 @@ namespace BradeNor
 
 
             var topPlane = crossSectionPath.TopPlane;
-            var botttomPlane = crossSectionPath.BottomPlane;
+            var bottomPlane = crossSectionPath.BottomPlane;
 
             // The side to offset toward is a point ten units along the axis from the profile
             // start.
@@ -269,7 +269,7 @@ namespace BradeNor
             {
                 npl[0] = line.PointAt(p);
             }
-            if (Intersection.LinePlane(lineEnd, botttomPlane, out var p2))
+            if (Intersection.LinePlane(lineEnd, bottomPlane, out var p2))
             {
                 npl[npl.Count - 1] = lineEnd.PointAt(p2);
             }
@@ -300,7 +300,7 @@ namespace BradeNor
 
             var offsetCurves = segments.Select(s =>
             {
-                if (falseSegments.Any(top => s.Line.DistanceTo(top.PointAtStart, true) < this.AbsoluteModelTolerance || s.Line.DistanceTo(top.PointAtEnd, true) < this.AbsoluteModelTolerance))
+                if (falseSegments.Any(falseSegment => s.Line.DistanceTo(falseSegment.PointAtStart, true) < this.AbsoluteModelTolerance || s.Line.DistanceTo(falseSegment.PointAtEnd, true) < this.AbsoluteModelTolerance))
                 {
                     return s;
                 }
@@ -344,7 +344,7 @@ namespace BradeNor
             }
 
             var topPlane = crossSectionPath.TopPlane;
-            var botttomPlane = crossSectionPath.BottomPlane;
+            var bottomPlane = crossSectionPath.BottomPlane;
 
             List<LineCurve> res = null;
 
@@ -381,7 +381,7 @@ namespace BradeNor
             {
                 npl[0] = line.Line.PointAt(p);
             }
-            if (Intersection.LinePlane(lineend.Line, botttomPlane, out var p2))
+            if (Intersection.LinePlane(lineend.Line, bottomPlane, out var p2))
             {
                 npl[npl.Count - 1] = lineend.Line.PointAt(p2);
             }
@@ -634,7 +634,7 @@ namespace BradeNor
         public LinePlaneSegment[] GetCrossSectionSegments(int partIndex) => (this.GetPathByKey(partIndex) as CrossSectionPath).Segments;
 
 
-        public PolylineCurve GetOffsetPofile(int partIndex) => (this.GetPathByKey(partIndex) as CrossSectionPath).OffsetProfile;
+        public PolylineCurve GetOffsetProfile(int partIndex) => (this.GetPathByKey(partIndex) as CrossSectionPath).OffsetProfile;
         
         /// <summary>
         /// Points within model tolerance of an existing node reuse that node, so shared corners of
@@ -666,24 +666,24 @@ namespace BradeNor
         /// </summary>
         internal List<int[]> GetPartsToRemove()
         {
-            var kies = new List<int[]>();
+            var keys = new List<int[]>();
 
             foreach (var edge in this.EdgeArray)
             {
                 // a false edge means male female
                 if (!edge.Value)
                 {
-                    var pathKies = this.GetPathByEdge(edge).Select(p => p.Key).OrderBy(i => i).ToArray();
+                    var pathKeys = this.GetPathByEdge(edge).Select(p => p.Key).OrderBy(i => i).ToArray();
 
                     // we don;t want the same couple more then once
-                    if (kies.All(couple => couple[0] != pathKies[0] || couple[1] != pathKies[1]))
+                    if (keys.All(couple => couple[0] != pathKeys[0] || couple[1] != pathKeys[1]))
                     {
-                        kies.Add(pathKies);
+                        keys.Add(pathKeys);
                     }
                 }
             }
 
-            return kies;
+            return keys;
         }
 
         internal IEnumerable<GraphPath> GetOtherPathWithSameEnd(GraphPath path)
@@ -743,10 +743,10 @@ namespace BradeNor
 
             var plc = this.GetPolyline(path, this.CheckForInvalidCrossSection);
 
-            var plC = this.GetClosedPolyLineCurve(plc, path.Axis, el*2,out var line);
+            var closedCurve = this.GetClosedPolyLineCurve(plc, path.Axis, el*2,out var line);
 
             var curves = Curve.CreateBooleanDifference(
-                   plC,
+                   closedCurve,
                    cutter.ToPolylineCurve(),
                     AbsoluteModelTolerance);
 
@@ -869,9 +869,9 @@ namespace BradeNor
         {
             var plc = new PolylineCurve(this.GetNodesByPath(male).Select(n => n.Value));
 
-            var plC = this.GetClosedPolyLineCurve(plc, male.Axis, male.Thickness, out var cap);
+            var closedCurve = this.GetClosedPolyLineCurve(plc, male.Axis, male.Thickness, out var cap);
             
-            this.SubtractWithPolyline(female, plC.ToPolyline(), male.Key);
+            this.SubtractWithPolyline(female, closedCurve.ToPolyline(), male.Key);
         }
 
         /// <summary>
