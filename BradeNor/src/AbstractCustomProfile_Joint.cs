@@ -4,7 +4,6 @@ using Rhino;
 using Rhino.Geometry;
 using Rhino.Geometry.Intersect;
 using System;
-using Rhino.Collections;
 namespace BradeNor
 {
     /// <summary>

@@ -1,9 +1,6 @@
 using System.Linq;
-using GraphData;
 using Rhino;
 using Rhino.Geometry;
-
-using BradeNor.Simulation;
 
 namespace BradeNor
 {

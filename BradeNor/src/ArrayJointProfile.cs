@@ -1,4 +1,3 @@
-using Rhino;
 using Rhino.Geometry;
 using System;
 using System.Collections.Generic;

@@ -1,4 +1,3 @@
-using GraphData;
 using Rhino.Geometry;
 using Rhino.Geometry.Intersect;
 using System;

@@ -1,6 +1,5 @@
 using Accord.Math.Differentiation;
 using Accord.Math.Optimization;
-using BradeNor.Nodes;
 using Rhino;
 using Rhino.Geometry;
 using System;

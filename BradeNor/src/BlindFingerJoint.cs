@@ -1,5 +1,4 @@
 using BradeNor.Simulation;
-using GraphData;
 using Rhino.Geometry;
 using System.Linq;
 

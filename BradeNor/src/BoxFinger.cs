@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 
-using Rhino;
 using Rhino.Geometry;
 using Rhino.Geometry.Intersect;
 

@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using Rhino;
 using Rhino.Geometry;
 using Rhino.Geometry.Intersect;
 using GraphData;

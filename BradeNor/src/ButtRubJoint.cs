@@ -1,4 +1,3 @@
-using GraphData;
 using Rhino;
 using Rhino.Geometry;
 using System;

@@ -4,7 +4,6 @@ using System.Linq;
 using Rhino;
 using Rhino.Geometry;
 using GraphData;
-using Rhino.Collections;
 using Rhino.Geometry.Intersect;
 
 namespace BradeNor
