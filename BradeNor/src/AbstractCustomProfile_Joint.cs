@@ -601,22 +601,22 @@ namespace BradeNor
 
             isAlmostFlat = left.TopPlane.Normal.IsParallelTo(right.TopPlane.Normal, AngleTolerance) != 0;
 
-            MiteredManifoldMap m = CrossSectionFactory.CreateMiteredManifoldMap(ref messenger, _parts,
+            MiteredManifoldMap miteredMap = CrossSectionFactory.CreateMiteredManifoldMap(ref messenger, _parts,
             this, //Joint
             JoinCoplanarParts,
             0, //Gap,
             RhinoDoc.ActiveDoc.ModelAngleToleranceRadians
             );
 
-            var vec = m.InnerPoint - m.OuterPoint;
-            double h = m.EdgeLength;
-            ButtJointManifoldMap l0 = CrossSectionFactory.CreateButJointManifoldMap(ref messenger, _parts, this, 0, JoinCoplanarParts, 0, Extension, AngleTolerance);
+            var vec = miteredMap.InnerPoint - miteredMap.OuterPoint;
+            double h = miteredMap.EdgeLength;
+            ButtJointManifoldMap buttMap = CrossSectionFactory.CreateButJointManifoldMap(ref messenger, _parts, this, 0, JoinCoplanarParts, 0, Extension, AngleTolerance);
 
             double leftProfileLength = 1, rightProfileLength = 1;
 
 
-            leftProfileLength = ((CrossSectionPath)l0.GetPathByKey(left.PartIndex)).ValidProfile.GetLength();
-            rightProfileLength = ((CrossSectionPath)l0.GetPathByKey(right.PartIndex)).ValidProfile.GetLength();
+            leftProfileLength = ((CrossSectionPath)buttMap.GetPathByKey(left.PartIndex)).ValidProfile.GetLength();
+            rightProfileLength = ((CrossSectionPath)buttMap.GetPathByKey(right.PartIndex)).ValidProfile.GetLength();
 
 
 
@@ -630,14 +630,14 @@ namespace BradeNor
 
             Plane l = Plane.Unset;
             Plane r = Plane.Unset;
-            l = m.GetSidePlane(left.PartIndex);
-            r = m.GetSidePlane(right.PartIndex);
+            l = miteredMap.GetSidePlane(left.PartIndex);
+            r = miteredMap.GetSidePlane(right.PartIndex);
             var origin = l.Origin;
 
             // The return values are thrown away, so l and r stay unchanged.
             Helpers.CopyAndMove(l, -r.YAxis * Extension);
             Helpers.CopyAndMove(r, -l.YAxis * Extension);
-            CreateStartAndEndMap(p1, _parts, m, s12, s21, RhinoDoc.ActiveDoc.ModelAngleToleranceRadians, messenger);
+            CreateStartAndEndMap(p1, _parts, miteredMap, s12, s21, RhinoDoc.ActiveDoc.ModelAngleToleranceRadians, messenger);
 
             // Maps the unit profile space onto the side plane, with Y stretched to the other
             // part's profile length. The _short variants add Extension to that length.
