@@ -1,6 +1,5 @@
 using Accord.Math.Differentiation;
 using Accord.Math.Optimization;
-using BradeNor.Nodes;
 using Rhino;
 using Rhino.Geometry;
 using System;
@@ -78,8 +77,8 @@ namespace BradeNor
                 FunctionTolerance = 3 * tol * tol,
                 GradientTolerance = Math.Sqrt(3) * tol
             };
-            var lagrange = new NonlinearObjectiveFunction(3, Objective);
-            lagrangian = new AugmentedLagrangian(lagrangianBfgs, lagrange, constraints);
+            var objectiveFunction = new NonlinearObjectiveFunction(3, Objective);
+            lagrangian = new AugmentedLagrangian(lagrangianBfgs, objectiveFunction, constraints);
             lagrangian.Minimize(solution);
         }
 

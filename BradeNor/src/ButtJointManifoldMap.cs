@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using Rhino;
 using Rhino.Geometry;
 using Rhino.Geometry.Intersect;
 using GraphData;
@@ -114,9 +113,9 @@ namespace BradeNor
 
         public CrossSectionPath GetIntersectingPath(CrossSectionPath path)
         {
-            GraphPath[] keys = PathArray;
-            if(path.Key != keys[0].Key) return keys[0] as CrossSectionPath;
-            return keys[1] as CrossSectionPath;
+            GraphPath[] paths = PathArray;
+            if(path.Key != paths[0].Key) return paths[0] as CrossSectionPath;
+            return paths[1] as CrossSectionPath;
         }
     }
 }
