@@ -68,7 +68,7 @@ namespace BradeNor
         /// Tries a rectangle aligned to each hull edge and keeps the smallest by area. The hull
         /// must be in world XY; rotation is about world Z. An empty hull returns Rectangle3d.Unset.
         /// </summary>
-        public static Rectangle3d MinBoundingRectangle(List<Point3d> convexHull)
+        public static Rectangle3d MinBoudingRectangle(List<Point3d> convexHull)
         {
             int sides = convexHull.Count;
             Rectangle3d rect = Rectangle3d.Unset;
@@ -118,7 +118,7 @@ namespace BradeNor
             var xForm = Transform.ChangeBasis(Plane.WorldXY, plane);
             var pointList = xForm.TransformList(points);
             hull = Helpers.ConvexHull2D(pointList);
-            Rectangle3d rect = MinBoundingRectangle(hull);
+            Rectangle3d rect = MinBoudingRectangle(hull);
             var yForm = Transform.ChangeBasis(plane, Plane.WorldXY);
             rect.Transform(yForm);
             hull = yForm.TransformList(hull).ToList();

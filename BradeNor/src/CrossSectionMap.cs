@@ -633,7 +633,7 @@ namespace BradeNor
         public LinePlaneSegment[] GetCrossSectionSegments(int partIndex) => (this.GetPathByKey(partIndex) as CrossSectionPath).Segments;
 
 
-        public PolylineCurve GetOffsetProfile(int partIndex) => (this.GetPathByKey(partIndex) as CrossSectionPath).OffsetProfile;
+        public PolylineCurve GetOffsetPofile(int partIndex) => (this.GetPathByKey(partIndex) as CrossSectionPath).OffsetProfile;
         
         /// <summary>
         /// Points within model tolerance of an existing node reuse that node, so shared corners of
