@@ -96,20 +96,20 @@ namespace BradeNor
             Vector3d inFace = joint.DirectionInFace(part.PartIndex);
             // Picks the top-plane axis that is not parallel to the joint direction, so the axial
             // plane built below has two independent axes.
-            Vector3d vector3 = joint.JointDirection.IsParallelTo(part.TopPlane.XAxis, RhinoDoc.ActiveDoc.ModelAngleToleranceRadians) == 0
+            Vector3d yAxis = joint.JointDirection.IsParallelTo(part.TopPlane.XAxis, RhinoDoc.ActiveDoc.ModelAngleToleranceRadians) == 0
                     ? part.TopPlane.XAxis
                     : part.TopPlane.YAxis;
             var joinPlane = new Plane(joint.StartPoint, inFace, part.TopPlane.ZAxis);
 
             // Flips the second axis so a point one unit along it lies on the non-positive side of
             // the join plane; this fixes which way the axial plane's Y axis points.
-            if (joinPlane.DistanceTo(joint.StartPoint + vector3) > 0)
+            if (joinPlane.DistanceTo(joint.StartPoint + yAxis) > 0)
             {
-                vector3 = -vector3;
+                yAxis = -yAxis;
             }
             // Origin is projected onto the part's center plane, so the axial plane sits midway
             // through the thickness.
-            this.AxialPlane = new Plane(part.CenterPlane.ClosestPoint(joint.StartPoint), joint.JointDirection, vector3);
+            this.AxialPlane = new Plane(part.CenterPlane.ClosestPoint(joint.StartPoint), joint.JointDirection, yAxis);
             this.TopPlane = part.TopPlane;
             this.BottomPlane = part.BottomPlane;
             this.Thickness = part.Thickness;
@@ -183,16 +183,16 @@ namespace BradeNor
         internal static Point3d Intersect(CrossSectionPath path1, CrossSectionPath path2, out Vector3d path1Scale,
                 out Vector3d path2Scale)
         {
-            Point3d point3d;
-            if (Intersection.PlanePlanePlane(path1.AxialPlane, path2.AxialPlane, path1.CrossSectionPlane, out point3d))
+            Point3d intersection;
+            if (Intersection.PlanePlanePlane(path1.AxialPlane, path2.AxialPlane, path1.CrossSectionPlane, out intersection))
             {
-                double num = Vector3d.VectorAngle(path1.Axis, path2.Axis);
+                double angle = Vector3d.VectorAngle(path1.Axis, path2.Axis);
                 // Divides by the sine of the angle between axes; parallel axes give zero and an
                 // infinite scale, but then the three-plane intersection normally fails first and
                 // throws.
-                path2Scale = path1.Axis * path2.Thickness / Math.Sin(num);
-                path1Scale = path2.Axis * path1.Thickness / Math.Sin(num);
-                return point3d;
+                path2Scale = path1.Axis * path2.Thickness / Math.Sin(angle);
+                path1Scale = path2.Axis * path1.Thickness / Math.Sin(angle);
+                return intersection;
             }
 
             throw new EndoskeletonExceptions_InvalidJoint("CorssSectionPath.Intersect()",
@@ -336,7 +336,7 @@ namespace BradeNor
             var result = new List<Polyline>();
             int left = 0;
             int right = polyline.Count;
-            bool flag = false;
+            bool offPlaneSeen = false;
 
             // Cuts the point list at every vertex lying on the plane. A run of just two points
             // before the cut is kept only while nothing has been emitted or passed yet; the tail
@@ -349,18 +349,18 @@ namespace BradeNor
                     if (i - left > 1)
                     {
                         result.Add(new Polyline(polyline.GetRange(left, i - left + 1)));
-                        flag = true;
+                        offPlaneSeen = true;
                     }
                     else
                     {
-                        if (!flag) result.Add(new Polyline(polyline.GetRange(left, 2)));
+                        if (!offPlaneSeen) result.Add(new Polyline(polyline.GetRange(left, 2)));
                     }
 
                     left = i;
                 }
                 else
                 {
-                    flag = true;
+                    offPlaneSeen = true;
                 }
             }
 
@@ -376,13 +376,13 @@ namespace BradeNor
             // the start plane; reversed below so the end-placed profile is extruded back toward
             // the start.
             var dir = end.Origin - start.ClosestPoint(end.Origin);
-            var p1 = Helpers.CopyAndMove(OffsetProfile, start.ClosestPoint(OffsetProfile.PointAtStart));
+            var crossSectionStart = Helpers.CopyAndMove(OffsetProfile, start.ClosestPoint(OffsetProfile.PointAtStart));
             var crossSectionEnd =
                 Helpers.CopyAndMove(OffsetProfile, end.ClosestPoint(OffsetProfile.PointAtStart));
-            top = new LineCurve(new Line(p1.PointAtStart, dir));
-            bottom = new LineCurve(new Line(p1.PointAtEnd, dir));
+            top = new LineCurve(new Line(crossSectionStart.PointAtStart, dir));
+            bottom = new LineCurve(new Line(crossSectionStart.PointAtEnd, dir));
             dir.Reverse();
-            if (p1.SpanCount == 1)
+            if (crossSectionStart.SpanCount == 1)
             {
                 if (!HasFalseEdge)
                 {
@@ -409,12 +409,12 @@ namespace BradeNor
             // extrusion grows by 40.
             var ang = Math.Tan(angle);
             var extrusionIncline = Math.Abs(ang * Math.Abs(this.BackLimit.DistanceTo(this.FrontLimit.Origin)));
-            var p1 = Helpers.CopyAndMove(curve, startPoint - start.Normal * extrusionIncline);
+            var startCurve = Helpers.CopyAndMove(curve, startPoint - start.Normal * extrusionIncline);
             var line = new Line(startPoint, start.Normal);
             Intersection.LinePlane(line, end, out var intersection);
             var p2 = line.PointAt(intersection);
 
-            return Surface.CreateExtrusion(p1, p2 - startPoint + 2 * extrusionIncline * start.Normal)
+            return Surface.CreateExtrusion(startCurve, p2 - startPoint + 2 * extrusionIncline * start.Normal)
                     .ToBrep();
         }
 
@@ -445,13 +445,13 @@ namespace BradeNor
                     var line = polyline.SegmentAt(i);
                     line.Transform(Transform.Translation(offset * TopPlane.Normal));
 
-                    var line2 = polyline.SegmentAt(i - 1);
-                    var line3 = polyline.SegmentAt(k);
+                    var previousSegment = polyline.SegmentAt(i - 1);
+                    var nextSegment = polyline.SegmentAt(k);
 
-                    Intersection.LineLine(line, line2, out var a, out var b);
+                    Intersection.LineLine(line, previousSegment, out var a, out var b);
                     polyline[i] = line.PointAt(a);
 
-                    Intersection.LineLine(line, line3, out a, out b);
+                    Intersection.LineLine(line, nextSegment, out a, out b);
                     polyline[k] = line.PointAt(a);
                 }
             }
@@ -463,8 +463,7 @@ namespace BradeNor
         {
             get
             {
-                var i = BackLimit;
-                return Math.Abs(i.DistanceTo(FrontLimit.Origin));
+                return Math.Abs(BackLimit.DistanceTo(FrontLimit.Origin));
             }
         }
 
@@ -495,30 +494,30 @@ namespace BradeNor
                     joinTolerance)[0];
         }
 
-        internal PolylineCurve ValidateProfile(PolylineCurve plc, double weldTolerance, out bool needsUdate)
+        internal PolylineCurve ValidateProfile(PolylineCurve plc, double weldTolerance, out bool needsUpdate)
         {
-            needsUdate = false;
+            needsUpdate = false;
             Polyline profile = plc.ToPolyline();
             int oldCount = profile.Count;
             // Weld runs in place here; a change in vertex count means points were merged.
             Helpers.Weld(profile, AbsoluteTolerance);
-            if (profile.Count != oldCount) needsUdate = true;
+            if (profile.Count != oldCount) needsUpdate = true;
             // A positive distance means above the top plane (or below the bottom plane), so the
             // profile is trimmed by the flipped plane.
             if (profile.Any(p => TopPlane.DistanceTo(p) > AbsoluteTolerance))
             {
                 var plane = new Plane(TopPlane);
                 plane.Flip();
-                plc = Helpers.TrimAnJoint(plc, plane, this.AbsoluteTolerance) as PolylineCurve;
-                needsUdate = true;
+                plc = Helpers.TrimAndJoin(plc, plane, this.AbsoluteTolerance) as PolylineCurve;
+                needsUpdate = true;
             }
 
             if (profile.Any(p => BottomPlane.DistanceTo(p) > AbsoluteTolerance))
             {
                 var plane = new Plane(BottomPlane);
                 plane.Flip();
-                plc = Helpers.TrimAnJoint(plc, plane, this.AbsoluteTolerance) as PolylineCurve;
-                needsUdate = true;
+                plc = Helpers.TrimAndJoin(plc, plane, this.AbsoluteTolerance) as PolylineCurve;
+                needsUpdate = true;
             }
 
             // Reversed only if neither end still matches the original start or end, to restore the
@@ -527,7 +526,7 @@ namespace BradeNor
                 if (!plc.PointAtEnd.EpsilonEquals(profile.Last, AbsoluteTolerance))
                     plc.Reverse();
 
-            if (needsUdate)
+            if (needsUpdate)
             {
                 profile = plc.ToPolyline();
                 profile = Helpers.Weld(profile, weldTolerance);
