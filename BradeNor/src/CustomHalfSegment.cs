@@ -76,10 +76,10 @@ namespace BradeNor
                 SegmentGeometry.AddRange(BottomFace);
             }
 
-            var unjoinedGeometry = Brep.JoinBreps(SegmentGeometry, AbsoluteTolerance);
+            var joinedGeometry = Brep.JoinBreps(SegmentGeometry, AbsoluteTolerance);
             // Geometry that does not join into a single brep yields null together with a null
             // intersection curve.
-            if (unjoinedGeometry == null || unjoinedGeometry.Length != 1)
+            if (joinedGeometry == null || joinedGeometry.Length != 1)
             {
                 intersectionCurve = null;
                 return null;
@@ -88,7 +88,7 @@ namespace BradeNor
             Curve[] profileIntersection;
             Point3d[] pp;
 
-            Intersection.BrepPlane(unjoinedGeometry[0], Cutter, AbsoluteTolerance, out profileIntersection, out pp);
+            Intersection.BrepPlane(joinedGeometry[0], Cutter, AbsoluteTolerance, out profileIntersection, out pp);
 
             var joinedIntersectionCurve = Curve.JoinCurves(profileIntersection, AbsoluteTolerance);
 
@@ -101,7 +101,7 @@ namespace BradeNor
             // outline.
             intersectionCurve = Helpers.CloseByLine(joinedIntersectionCurve[0], AbsoluteTolerance, out LineCurve tempJoinLine);
 
-            var trims = unjoinedGeometry[0].Trim(Cutter, AbsoluteTolerance);
+            var trims = joinedGeometry[0].Trim(Cutter, AbsoluteTolerance);
 
             Geomerty = trims[0];
 
