@@ -49,8 +49,7 @@ namespace BradeNor
             var segTotal = new JointProfile(1.0, absoluteTolerance);
             foreach (var seg in segments)
             {
-                var another = seg.Clone();
-                segTotal.Append(another);
+                segTotal.Append(seg.Clone());
             }
             var profile = GenerateJointProfile(segTotal, edgeLength, 
                 0, 0, fixedLength, profileCount, absoluteTolerance, lastSeg);
