@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 
 using Rhino.Geometry;
-using Rhino.Geometry.Intersect;
-using Rhino.DocObjects;
 using GraphData;
 
 namespace BradeNor
@@ -138,18 +136,18 @@ namespace BradeNor
             {
                 var connectedParts = g.GetAllConnectedNodes(g.Nodes.First()).ToList();
 
-                var Part = Parts[connectedParts[0].Value];
+                var survivingPart = Parts[connectedParts[0].Value];
                 g.DeleteNode(connectedParts[0]);
 
                 for(int i=1;i<connectedParts.Count;i++ )
                 {
                     var mergedPart = Parts[connectedParts[i].Value];
-                    if (Part.Join(mergedPart))
+                    if (survivingPart.Join(mergedPart))
                     {
                         // After a merge, the absorbed part's key points to the surviving part.
                         // GetParts filters these aliases by checking that the key equals
                         // PartIndex.
-                        Parts[mergedPart.PartIndex] = Part;
+                        Parts[mergedPart.PartIndex] = survivingPart;
                     }
                     g.DeleteNode(connectedParts[i]);
                 }
@@ -171,11 +169,11 @@ namespace BradeNor
                 foreach ( var loop in poly.Loops)
                 {
                     int segment = 0;
-                    foreach (var key3 in loop.GetKeyEnumerable())
+                    foreach (var stepKeys in loop.GetKeyEnumerable())
                     {
-                        int vertIndex = key3[0];
-                        int nextVertIndex = key3[1];
-                        int edgeKey = key3[2];
+                        int vertIndex = stepKeys[0];
+                        int nextVertIndex = stepKeys[1];
+                        int edgeKey = stepKeys[2];
                         var template = jointTypes[edgeKey];
                         var edge = assembly.GetEdgeByKey(edgeKey);
 
@@ -198,7 +196,6 @@ namespace BradeNor
                     VertexToPart.AddRange(part.VertexIndices[edgeIndex], key);
                     edgeIndex++;
                 }
-                var count = part.Count;
         }
 
         }
