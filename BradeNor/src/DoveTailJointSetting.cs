@@ -28,7 +28,7 @@ namespace BradeNor
         public bool Symmetric { get; set; } = true;
 
         public DoveTailJointSetting(bool isMitered, double angle, double tLength, double tSpacing, double offset, double radius, 
-                                            bool symmetric, bool optmizeFitting)
+                                            bool symmetric, bool optimizeFitting)
         {
             TailAngle = angle;
             TailLength = tLength;
@@ -36,7 +36,7 @@ namespace BradeNor
             Radius = radius;
             Symmetric = symmetric;
             Offset = offset;
-            OptimizeForFitting = optmizeFitting;
+            OptimizeForFitting = optimizeFitting;
             // Explicit values switch optimumSettings off.
             optimumSettings = false;
             IsMitered = isMitered;
