@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Rhino;
 using Rhino.Geometry;
 using BradeNor.Simulation;
 
@@ -44,38 +43,38 @@ namespace BradeNor
             // By default dowels run along the reversed cross-section axis; with direction 0 they
             // are instead turned perpendicular to both the profile tangent and the joint
             // direction.
-            var normmal = -path.Axis;
+            var normal = -path.Axis;
 
             if (_direction == 0) // joint direction
             {
-                normmal = Vector3d.CrossProduct(path.OffsetProfile.TangentAtStart, this.JointDirection);
+                normal = Vector3d.CrossProduct(path.OffsetProfile.TangentAtStart, this.JointDirection);
                 // Keeps the dowel normal pointing away from the axis so the holes face the same
                 // way for every path.
-                if (normmal * path.Axis > 0)
+                if (normal * path.Axis > 0)
                 {
-                    normmal.Reverse();
+                    normal.Reverse();
                 }
                 
             }
 
 
 
-            var pln = new Plane(pa, normmal);
+            var pln = new Plane(pa, normal);
 
             // A number of zero means the dowels are spaced by the spacing value; otherwise that
             // fixed count is spread along the line. The diameter is passed so the dowels stay
             // inside the line length.
-            var counts = _number == 0 ? Helpers.Repeat(line.Length, _spacing, _diameter) : Helpers.Repeat(line.Length, _number, _diameter);
+            var distances = _number == 0 ? Helpers.Repeat(line.Length, _spacing, _diameter) : Helpers.Repeat(line.Length, _number, _diameter);
 
-            foreach (var point in counts)
+            foreach (var distance in distances)
             {
                 // Repeat returns distances along the line, so dividing by the length gives the
                 // normalized parameter PointAt expects.
-                var cir = new Circle(pln.CopyAndMove(line.PointAt(point / line.Length)), radius);
+                var cir = new Circle(pln.CopyAndMove(line.PointAt(distance / line.Length)), radius);
                 // The extrusion is twice the depth and is then shifted back by one depth, so each
                 // dowel reaches the same depth on both sides of the joint plane.
                 var brep = Extrusion.Create(cir.ToNurbsCurve(), _depth * 2, true).ToBrep();
-                brep.Translate(-_depth * normmal);
+                brep.Translate(-_depth * normal);
                 geom.Add(brep);
             }
 
@@ -86,22 +85,22 @@ namespace BradeNor
         internal override void GenerateBreps(ref Messenger messenger)
         {
             base.GenerateBreps(ref messenger);
-            var GenData = GetCrossSectionMap(JointEnd.Start);
-            if (GenData is NullJointMap)
+            var crossSectionMap = GetCrossSectionMap(JointEnd.Start);
+            if (crossSectionMap is NullJointMap)
                 return;
 
             _dowels = new List<Brep>();
 
-            if (GenData is ButtJointMap)
+            if (crossSectionMap is ButtJointMap)
             {
-                var crossMap = (GenData as ButtJointMap).ButtJointDiagram;
+                var crossMap = (crossSectionMap as ButtJointMap).ButtJointDiagram;
 
                 foreach (var node in crossMap.NodeArray)
                 {
                     var paths = crossMap.GetPathByNode(node);
                     // Paths are sorted by their position in Config, so index 0 is the first part
                     // in the stacking order.
-                    var queryList = paths.OrderBy(p => Array.IndexOf(GenData.Config, p.Key)).Cast<CrossSectionPath>().ToList(); // Get all cross sections for the current node
+                    var queryList = paths.OrderBy(p => Array.IndexOf(crossSectionMap.Config, p.Key)).Cast<CrossSectionPath>().ToList(); // Get all cross sections for the current node
                     if (JoinCoplanarParts)
                     {
                         // If the first part is coplanar with others, that whole coplanar group is
@@ -117,7 +116,7 @@ namespace BradeNor
                         queryList.RemoveAt(0);
 
 
-                    var dowels = queryList.SelectMany((p) => generateDowels((CrossSectionPath)GenData.GetPathByKey(p.Key)));
+                    var dowels = queryList.SelectMany((p) => generateDowels((CrossSectionPath)crossSectionMap.GetPathByKey(p.Key)));
                     _dowels.AddRange(dowels);
 
 
@@ -133,7 +132,7 @@ namespace BradeNor
 
             // For a map that is not a butt map, dowels are built only on the path of the second
             // configured part and cut into every part.
-            _dowels = generateDowels((CrossSectionPath)GenData.GetPathByKey(GenData.Config[1]));
+            _dowels = generateDowels((CrossSectionPath)crossSectionMap.GetPathByKey(crossSectionMap.Config[1]));
             foreach (var part in Parts.Values)
             {
                 part.Voids.AddRange(_dowels);
@@ -145,73 +144,72 @@ namespace BradeNor
         {
 
             IFittingSpace fittingSpace = new FittingSpace();
-            var cro = GetCrossSectionMap(JointEnd.Start);
-            var movingPlane = (CrossSectionPath)cro.GetPathByKey(movingPart);
-            var fixedPlane = (CrossSectionPath)cro.GetPathByKey(fixPart);
+            var crossSectionMap = GetCrossSectionMap(JointEnd.Start);
+            var movingPath = (CrossSectionPath)crossSectionMap.GetPathByKey(movingPart);
+            var fixedPath = (CrossSectionPath)crossSectionMap.GetPathByKey(fixPart);
 
-            var a = movingPlane.Axis;
-            var b = fixedPlane.Axis;
+            var movingAxis = movingPath.Axis;
 
 
             // Coplanar parts can only slide along the moving part's axis.
-            if (movingPlane.IsCoplanarWith(fixedPlane)) // Handle connecting parts that are coplanar
+            if (movingPath.IsCoplanarWith(fixedPath)) // Handle connecting parts that are coplanar
             {
-                return new Fitting1DSpace(a);
+                return new Fitting1DSpace(movingAxis);
             }
 
             // The positions in Config give the stacking order, which decides whether the moving
             // part sits below or above the fixed part.
-            int movingIsBelow = Array.IndexOf(cro.Config, movingPart);
-            int fixIsAbove = Array.IndexOf(cro.Config, fixPart);
+            int movingOrder = Array.IndexOf(crossSectionMap.Config, movingPart);
+            int fixedOrder = Array.IndexOf(crossSectionMap.Config, fixPart);
 
-            if (movingIsBelow > fixIsAbove)
+            if (movingOrder > fixedOrder)
             {
                 // With direction 0 the part slides along the fixed panel's face normal on the side
                 // the moving axis points to; otherwise it slides along its own axis, the way the
                 // dowels point.
-                if (a * fixedPlane.TopPlane.Normal > 0)
+                if (movingAxis * fixedPath.TopPlane.Normal > 0)
                 {
                     if(_direction == 0)
-                        return new Fitting1DSpace(fixedPlane.TopPlane.Normal);
+                        return new Fitting1DSpace(fixedPath.TopPlane.Normal);
                     else
-                        return new Fitting1DSpace(movingPlane.Axis);
+                        return new Fitting1DSpace(movingPath.Axis);
                 }
                 else
                 {
                     if (_direction == 0)
-                        return new Fitting1DSpace(fixedPlane.BottomPlane.Normal);
+                        return new Fitting1DSpace(fixedPath.BottomPlane.Normal);
                     else
-                        return new Fitting1DSpace(movingPlane.Axis);
+                        return new Fitting1DSpace(movingPath.Axis);
                 }
             }
             else
             {
-                if (a * fixedPlane.TopPlane.Normal > 0)
+                if (movingAxis * fixedPath.TopPlane.Normal > 0)
                 {
                     if (_direction == 0)
                     {
 
                         // The face normal that points away from the fixed part's axis is chosen,
                         // so the moving panel is inserted along the dowels.
-                        if ((movingPlane.TopPlane.Normal * fixedPlane.Axis) > 0)
-                            return new Fitting1DSpace(movingPlane.BottomPlane.Normal);
+                        if ((movingPath.TopPlane.Normal * fixedPath.Axis) > 0)
+                            return new Fitting1DSpace(movingPath.BottomPlane.Normal);
                         else
-                            return new Fitting1DSpace(movingPlane.TopPlane.Normal);
+                            return new Fitting1DSpace(movingPath.TopPlane.Normal);
                     }
                     else
-                        return new Fitting1DSpace(-fixedPlane.Axis);
+                        return new Fitting1DSpace(-fixedPath.Axis);
                 }
                 else
                 {
                     if (_direction == 0)
                     {
-                        if ((movingPlane.TopPlane.Normal * fixedPlane.Axis) > 0)
-                            return new Fitting1DSpace(movingPlane.BottomPlane.Normal);
+                        if ((movingPath.TopPlane.Normal * fixedPath.Axis) > 0)
+                            return new Fitting1DSpace(movingPath.BottomPlane.Normal);
                         else
-                            return new Fitting1DSpace(movingPlane.TopPlane.Normal);
+                            return new Fitting1DSpace(movingPath.TopPlane.Normal);
                     }
                     else
-                        return new Fitting1DSpace(-fixedPlane.Axis);
+                        return new Fitting1DSpace(-fixedPath.Axis);
                 }
             }
         }
@@ -222,8 +220,7 @@ namespace BradeNor
             // array.
             if (_dowels != null)
             {
-                var dowels = this._dowels.ToArray();
-                return dowels;
+                return this._dowels.ToArray();
             }
 
             return new GeometryBase[0];
