@@ -1,4 +1,3 @@
-using GraphData;
 using Rhino.Geometry;
 using System;
 using System.Collections.Generic;
@@ -36,7 +35,7 @@ namespace BradeNor
             return new FingerJoint(edgeIndex, Config, Gap, Extension, JoinCoplanarParts, AngleTolerance, _fingerCount, _spacing, _keepConsitance);
         }
 
-        public override Rhino.Geometry.GeometryBase[] GetGeoms() => null;
+        public override GeometryBase[] GetGeoms() => null;
 
         internal virtual int Frequency
         {
@@ -63,9 +62,9 @@ namespace BradeNor
             return new ButtJointMap(map);
         }
 
-        internal virtual FingerBase CreateFinger(CrossSectionPath path, Vector3d move, Vector3d otherFittinDirection, bool edgeValue)
+        internal virtual FingerBase CreateFinger(CrossSectionPath path, Vector3d move, Vector3d otherFittingDirection, bool edgeValue)
         {
-            return new BoxFinger(path, move, otherFittinDirection, _actualLength, edgeValue, PlanarityTolerance, AbsoluteTolerance);
+            return new BoxFinger(path, move, otherFittingDirection, _actualLength, edgeValue, PlanarityTolerance, AbsoluteTolerance);
         }
 
         internal override void GenerateCrossSection(ref Messenger messenger)
@@ -186,35 +185,35 @@ namespace BradeNor
             {
                 var xSecMap = item.Value;
                 path = (CrossSectionPath)(xSecMap.GetPathByKey(partIndex));
-                var coming_edge = xSecMap.GetEdgesByPath(path).First().Value;
+                var edgeValue = xSecMap.GetEdgesByPath(path).First().Value;
                 // Places the finger's centre halfway through its slot: finger 2 with length 10
                 // gets an offset of 25 along the joint direction.
                 move = (2 * fingerIndex + 1) * vector / 2;
-                Vector3d ortherBoxFingerDirection = Vector3d.Zero;
+                Vector3d otherBoxFingerDirection = Vector3d.Zero;
                 var otherPath = (CrossSectionPath)(xSecMap.GetPathByKey(xSecMap.Config[0]));
                 // When this part owns the layer, or shares a plane with the part that owns it, it
                 // follows the previous finger's fitting direction, so neighbouring fingers stay in
                 // line.
                 if (xSecMap.Config[0] == path.Key && prevBoxFinger != null)
                 {
-                    ortherBoxFingerDirection = prevBoxFinger.FittingDirection;
+                    otherBoxFingerDirection = prevBoxFinger.FittingDirection;
                 }
                 else if (otherPath.IsCoplanarWith(path) && prevBoxFinger != null)
                 {
-                    ortherBoxFingerDirection = prevBoxFinger.FittingDirection;
+                    otherBoxFingerDirection = prevBoxFinger.FittingDirection;
                 }
                 else
                 {
-                    ortherBoxFingerDirection = otherPath.FittingDirection;
+                    otherBoxFingerDirection = otherPath.FittingDirection;
                 }
 
-                var boxFinger = CreateFinger(path, move, ortherBoxFingerDirection, coming_edge);
-                var op = StartPoint + move;
+                var boxFinger = CreateFinger(path, move, otherBoxFingerDirection, edgeValue);
+                var fingerCenter = StartPoint + move;
                 // Fingers are only kept when they lie between the start and end planes, so fingers
                 // cut off at the ends are dropped; a finger starting on the end plane stays as the
                 // last (of no length), so the step to the end's layer is built.
-                if (StartPlane.DistanceTo(op + vector / 2) > 0
-                    && EndPlane.DistanceTo(op - 3 * vector / 2) > -AbsoluteTolerance)
+                if (StartPlane.DistanceTo(fingerCenter + vector / 2) > 0
+                    && EndPlane.DistanceTo(fingerCenter - 3 * vector / 2) > -AbsoluteTolerance)
                 {
                     if (!fingers.Any())
                     {
@@ -283,19 +282,16 @@ namespace BradeNor
             }
             #endregion
 
-            var plane = (jointEnds[partIndex] == JointEnd.Start) ? startSolver.OutgoingPlane : endSolver.IncomingPlane;
+            var firstPlane = (jointEnds[partIndex] == JointEnd.Start) ? startSolver.OutgoingPlane : endSolver.IncomingPlane;
             // The first and last fingers are cut by the plane at their own end of the joint, and
             // the inner fingers are joined to the next finger.
-            var breps2 = fingers[0].BuildGeometry(plane, fingers[1], ref polyTop, ref polyBottom);
-            breps.AddRange(breps2);
+            breps.AddRange(fingers[0].BuildGeometry(firstPlane, fingers[1], ref polyTop, ref polyBottom));
             for (int i = 1; i < fingers.Count - 2; i++)
             {
                 breps.AddRange(fingers[i].BuildGeometry(fingers[i + 1], ref polyTop, ref polyBottom));
             }
-            var plane2 = jointEnds[partIndex] == JointEnd.End ? startSolver.OutgoingPlane : endSolver.IncomingPlane;
-            var breps3 = fingers[fingers.Count - 2].BuildGeometry(plane2, ref polyTop, ref polyBottom);
-
-            breps.AddRange(breps3);
+            var lastPlane = jointEnds[partIndex] == JointEnd.End ? startSolver.OutgoingPlane : endSolver.IncomingPlane;
+            breps.AddRange(fingers[fingers.Count - 2].BuildGeometry(lastPlane, ref polyTop, ref polyBottom));
 
             top = polyTop.ToCurve();
             bottom = polyBottom.ToCurve();
