@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
 
 using Rhino;
 using Rhino.Geometry;
@@ -26,17 +25,15 @@ namespace BradeNor
             // front-to-back limit distance so both closed curves reach well past the profiles
             // before subtracting.
             var dist = thickness +
-                       Math.Abs((CrossSection.FrontLimit).DistanceTo(CrossSection.BackLimit.Origin)) * 10;
-            var point11 = TopPlane.ClosestPoint(CrossSection.CrossSectionPlane.Origin) + dist * CrossSection.Axis;
-            var point22 = BottomPlane.ClosestPoint(point11);
+                       Math.Abs(CrossSection.FrontLimit.DistanceTo(CrossSection.BackLimit.Origin)) * 10;
+            var topCorner = TopPlane.ClosestPoint(CrossSection.CrossSectionPlane.Origin) + dist * CrossSection.Axis;
+            var bottomCorner = BottomPlane.ClosestPoint(topCorner);
 
-            Polyline p = new Polyline {CrossSection.OffsetProfile.PointAtStart, point11, point22, CrossSection.OffsetProfile.PointAtEnd};
-            var continuation1 = p;
+            Polyline continuation1 = new Polyline {CrossSection.OffsetProfile.PointAtStart, topCorner, bottomCorner, CrossSection.OffsetProfile.PointAtEnd};
 
             // The next finger's loop runs in the opposite direction so its closing polyline
             // mirrors this finger's.
-            Polyline points = new Polyline {next.CrossSection.OffsetProfile.PointAtEnd, point22, point11, next.CrossSection.OffsetProfile.PointAtStart};
-            var continuation2 = points;
+            Polyline continuation2 = new Polyline {next.CrossSection.OffsetProfile.PointAtEnd, bottomCorner, topCorner, next.CrossSection.OffsetProfile.PointAtStart};
 
             var closedCrv1 = Curve.JoinCurves(new List<Curve>
                 {CrossSection.OffsetProfile, continuation1.ToPolylineCurve()}, DistanceTolerance);
