@@ -32,8 +32,8 @@ namespace BradeNor
                 // Non-coplanar panels meet at an angle, so distances along one axis are stretched
                 // by 1/sin of the axis angle; at 90 degrees nothing changes, at 30 degrees each
                 // doubles. Parallel axes give a sine of zero.
-                var angle = Math.Sin(Vector3d.VectorAngle(otherPath.Axis, pathToExtend.Axis));
-                (w1, w2, d, d1) = (w1 / angle, w2 / angle, d / angle, d1 / angle);
+                var sine = Math.Sin(Vector3d.VectorAngle(otherPath.Axis, pathToExtend.Axis));
+                (w1, w2, d, d1) = (w1 / sine, w2 / sine, d / sine, d1 / sine);
 
             }
 
