@@ -13,18 +13,18 @@ namespace BradeNor
         /// Depth and width are passed on to the factory; extension is always 0 here.
         /// </summary>
         private readonly double _depth;
-        private readonly double _widht;
+        private readonly double _width;
 
         public HalfLapJoint(int edgeIndex, int config, double gap, bool joinCoplanarParts, double angleTolerance,
             double depth, double width) : base(edgeIndex, config, gap, 0, joinCoplanarParts, angleTolerance)
         {
             _depth = depth;
-            _widht = width;
+            _width = width;
         }
 
         public override Joint Create(int edgeIndex)
         {
-            return new HalfLapJoint(edgeIndex, Config, Gap, JoinCoplanarParts, AngleTolerance, _depth, _widht);
+            return new HalfLapJoint(edgeIndex, Config, Gap, JoinCoplanarParts, AngleTolerance, _depth, _width);
         }
 
         public override GeometryBase[] GetGeoms()
@@ -36,7 +36,7 @@ namespace BradeNor
         {
             CrossSectionMaps.Add(0, CrossSectionFactory.CreateHalfLapJointMap(ref messenger,
               Parts.Values.ToArray(), this, Config, JoinCoplanarParts, Gap, Extension,
-              AngleTolerance, _depth, _widht));
+              AngleTolerance, _depth, _width));
         }
 
         public override IFittingSpace GetFittingSpace(int movingpart, int fixedPart)
