@@ -1,5 +1,4 @@
 using System;
-using GraphData;
 using Rhino.Geometry;
 using Rhino.Geometry.Intersect;
 namespace BradeNor
@@ -23,10 +22,9 @@ namespace BradeNor
         internal override void GetMaleSection(Point3d p1, Point3d p2, CrossSectionPath male, CrossSectionPath female)
         {
             var pl = female.AxialPlane;
-            var nM = (pl.DistanceTo(p1) > 0) ? (-pl.Normal) : (pl.Normal);
 
 
-            var u = nM;
+            var u = (pl.DistanceTo(p1) > 0) ? (-pl.Normal) : (pl.Normal);
             var v = female.Axis;
 
             // For coplanar panels the plane normal is not across the joint, so u and v turn a
