@@ -1,4 +1,3 @@
-using GraphData;
 using Rhino.Geometry;
 using System.Collections.Generic;
 using System.Linq;
@@ -13,10 +12,10 @@ namespace BradeNor
     {
         JointProfileSegment[] _segments1;
         JointProfileSegment[] _segments2;
-        public Hybrid_Joint(int edgeIndex, int config, double gap, double extension, bool jointCoplanarParts,
+        public Hybrid_Joint(int edgeIndex, int config, double gap, double extension, bool joinCoplanarParts,
             double angleTolerance, IEnumerable<JointProfileSegment> segments1, IEnumerable<JointProfileSegment> segments2,
             bool fixedLength, int count)
-            : base(edgeIndex, config, gap, extension, jointCoplanarParts, angleTolerance)
+            : base(edgeIndex, config, gap, extension, joinCoplanarParts, angleTolerance)
         {
             _segments1 = segments1.ToArray();
             _segments2 = segments2.ToArray();
@@ -37,8 +36,7 @@ namespace BradeNor
             // solids.
             var breps1 = profiles[0].GetBreps(true);
             var breps2 = profiles[1].GetBreps(true);
-            var joinedBreps = Brep.JoinBreps(breps1.Concat(breps2), AbsoluteTolerance);
-            return joinedBreps;
+            return Brep.JoinBreps(breps1.Concat(breps2), AbsoluteTolerance);
         }
 
         internal override void BuildJointProfiles(out IProfile profile1, out IProfile profile2)
