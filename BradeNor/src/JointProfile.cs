@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Rhino;
-using Rhino.DocObjects;
 using Rhino.Geometry;
 
 namespace BradeNor
@@ -12,7 +10,7 @@ namespace BradeNor
     public class JointProfile : List<JointProfileSegment>, IProfile
     {
         private double Height;
-        private Line NegativeLine, ButtomLineOfMitered;
+        private Line NegativeLine, BottomLineOfMitered;
         internal Line ProfileAxis;
         internal Plane NegativeCutter;
 
@@ -25,7 +23,7 @@ namespace BradeNor
             this.Height = height;
             // Both guide lines start as the same line one unit up on Y, pointing along X; they are
             // changed separately later.
-            this.ButtomLineOfMitered = this.NegativeLine = new Line(new Point3d(0, 1, 0), new Vector3d(1, 0, 0));
+            this.BottomLineOfMitered = this.NegativeLine = new Line(new Point3d(0, 1, 0), new Vector3d(1, 0, 0));
             ProfileAxis = new Line(new Point3d(0, 0, 0), new Vector3d(1, 0, 0));
         }
         public JointProfile(JointProfile other) {
@@ -33,7 +31,7 @@ namespace BradeNor
             this.Height = other.Height;
             // Line is a value type, so the guide lines and axis are copied. Segments are cloned
             // and relinked through Add.
-            this.ButtomLineOfMitered = other.ButtomLineOfMitered;
+            this.BottomLineOfMitered = other.BottomLineOfMitered;
             this.NegativeLine = other.NegativeLine;
             this.ProfileAxis = other.ProfileAxis;
             foreach (var item in other) {
@@ -60,11 +58,11 @@ namespace BradeNor
         #endregion
 
         public Poly_Curve ToPoly_Curve() {
-            var list = new Poly_Curve(AbsoluteTolerance);
+            var polyCurve = new Poly_Curve(AbsoluteTolerance);
             foreach (var item in this) {
-                list.Add(item.BaseCurve);
+                polyCurve.Add(item.BaseCurve);
             }
-            return list;
+            return polyCurve;
         }
         public Plane GetTerminationPlane(JointEnd jointEnd) {
             switch (jointEnd) {
@@ -84,14 +82,14 @@ namespace BradeNor
         }
         public void TransformTo(Transform positiveTR, Transform negativeTR,Transform zeroTR, Plane cutter, double profileOffset, Messenger messages) {
             NegativeCutter = cutter;
-            var p = Helpers.Y_Axis(negativeTR);
+            var yAxis = Helpers.Y_Axis(negativeTR);
             // Unitize only when the vector is longer than tolerance; the same length test later
             // picks the NullSegment branch.
-            if (p.Length > AbsoluteTolerance) p.Unitize();
+            if (yAxis.Length > AbsoluteTolerance) yAxis.Unitize();
             // move extra guide line for thickness
-            NegativeLine.Transform(Transform.Translation(profileOffset * p) * negativeTR);
+            NegativeLine.Transform(Transform.Translation(profileOffset * yAxis) * negativeTR);
             // move befor miter guide line
-            ButtomLineOfMitered.Transform(zeroTR);
+            BottomLineOfMitered.Transform(zeroTR);
             //move profile Axis
             ProfileAxis.Transform(negativeTR);
             // this is the main part of the operation on profile
@@ -100,21 +98,21 @@ namespace BradeNor
             // this is the reason we need a temp global plane to transform in
             // else all tranfomation is local, this will work vice versa
 
-            var flipedCutter = Helpers.GetFliped(cutter);
+            var flippedCutter = Helpers.GetFliped(cutter);
             // Positive segments get the flipped cutter and the transforms in (positive, negative)
             // order; negative ones get the plain cutter and the order is swapped.
             for (int i = 0; i < Count; i++) {
                 var item = this[i];
-                item.BottomLineOfMitered = ButtomLineOfMitered;
+                item.BottomLineOfMitered = BottomLineOfMitered;
                 if (item.SegmentType == SegmentType.Positive) {
-                    item.Cutter = flipedCutter;
+                    item.Cutter = flippedCutter;
                     item.Transfrom(positiveTR, negativeTR);
                 }
                 else if (item.SegmentType == SegmentType.Negative) {
                     // When the negative translation has no Y component, the negative segment is
                     // swapped for a NullSegment of equal length, moved to the old start X and
                     // given the neighbours' links, so the chain stays unbroken.
-                    if (p.Length <= AbsoluteTolerance) {
+                    if (yAxis.Length <= AbsoluteTolerance) {
                         var nullSegment = new NullSegment(item.Length) { PreviousSegment = item.PreviousSegment, NextSegment = item.NextSegment };
                         nullSegment.Move(item.StartPointOnAxis.X);
                         // Assigning through the indexer reconnects the segments on either side of
