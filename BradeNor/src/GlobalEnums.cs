@@ -1,6 +1,3 @@
-using System;
-using Rhino.Geometry;
-
 /// <summary>
 /// Used for identifying possible warning messages presented to the end user
 /// </summary>

@@ -1,6 +1,3 @@
-using System.Runtime.CompilerServices;
-using Rhino.Geometry;
-
 namespace BradeNor
 {
     public interface IButtJointMap
