@@ -120,12 +120,12 @@ namespace BradeNor
             foreach (var j in Joints.Values)
             {
                 if (!j.JoinCoplanarParts) continue;
-                foreach (var csp in j.CrossSectionMaps.Values)
+                foreach (var map in j.CrossSectionMaps.Values)
                 {
-                    foreach (var k in csp.FalseEdges)
+                    foreach (var k in map.FalseEdges)
                     {
-                        var c = csp.GetPathByEdge(csp.GetEdgeByKey(k)).ToArray();
-                        g.AddEdgeIfUnique(false, g.GetNodeByKey(c[0].Key), g.GetNodeByKey(c[1].Key), out _);
+                        var paths = map.GetPathByEdge(map.GetEdgeByKey(k)).ToArray();
+                        g.AddEdgeIfUnique(false, g.GetNodeByKey(paths[0].Key), g.GetNodeByKey(paths[1].Key), out _);
                     }
                 }
             }
