@@ -148,19 +148,19 @@ namespace BradeNor
 
         internal int ComparePoints(Point3d p1, Point3d p2)
         {
-            var point3d1 = new Point3d(p1);
-            var point3d2 = new Point3d(p2);
-            point3d1.Transform(this.CoordSys);
-            point3d2.Transform(this.CoordSys);
+            var localPoint1 = new Point3d(p1);
+            var localPoint2 = new Point3d(p2);
+            localPoint1.Transform(this.CoordSys);
+            localPoint2.Transform(this.CoordSys);
             // Negated so points sort by descending local Y along the axis.
-            return -point3d1.Y.CompareTo(point3d2.Y);
+            return -localPoint1.Y.CompareTo(localPoint2.Y);
         }
 
         internal double GetYInLocalCoordSys(Point3d p)
         {
-            var point3d = new Point3d(p);
-            point3d.Transform(this.CoordSys);
-            return point3d.Y;
+            var localPoint = new Point3d(p);
+            localPoint.Transform(this.CoordSys);
+            return localPoint.Y;
         }
 
         public bool AreOnTheSameSide(Point3d p1, Point3d p2)
