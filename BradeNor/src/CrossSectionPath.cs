@@ -508,7 +508,7 @@ namespace BradeNor
             {
                 var plane = new Plane(TopPlane);
                 plane.Flip();
-                plc = Helpers.TrimAndJoin(plc, plane, this.AbsoluteTolerance);
+                plc = Helpers.TrimAnJoint(plc, plane, this.AbsoluteTolerance);
                 needsUpdate = true;
             }
 
@@ -516,7 +516,7 @@ namespace BradeNor
             {
                 var plane = new Plane(BottomPlane);
                 plane.Flip();
-                plc = Helpers.TrimAndJoin(plc, plane, this.AbsoluteTolerance);
+                plc = Helpers.TrimAnJoint(plc, plane, this.AbsoluteTolerance);
                 needsUpdate = true;
             }
 

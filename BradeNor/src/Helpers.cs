@@ -177,7 +177,7 @@ namespace BradeNor
         /// Keeps the part on the normal's side of the plane; the kept pieces are joined along the
         /// plane into one polyline curve.
         /// </summary>
-        public static PolylineCurve TrimAndJoin(PolylineCurve curve, Plane plane, double tolerance)
+        public static PolylineCurve TrimAnJoint(PolylineCurve curve, Plane plane, double tolerance)
         {
             var pieces = Cut(curve, plane, tolerance);
             if (pieces == null) return curve;

@@ -729,7 +729,7 @@ namespace BradeNor
         /// <param name="subSpace"></param>
         /// <param name="movingPart"></param>
         /// <param name="fixPart"></param>
-        public void updateButtJointBasedFittingSpace(ref IFittingSpace subSpace, int movingPart, int fixPart)
+        public void updateButtJoinetBasedFittingSpace(ref IFittingSpace subSpace, int movingPart, int fixPart)
         {
             var map = GetCrossSectionMap(JointEnd.Start);
             int i1 = Array.IndexOf(map.Config, movingPart);
