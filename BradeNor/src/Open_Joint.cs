@@ -1,5 +1,4 @@
 using GraphData;
-using Rhino;
 using Rhino.Geometry;
 using Rhino.Geometry.Intersect;
 using System.Collections.Generic;

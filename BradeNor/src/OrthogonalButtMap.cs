@@ -1,6 +1,4 @@
-using GraphData;
 using Rhino.Geometry;
-using Rhino.Geometry.Intersect;
 using System;
 using System.Linq;
 namespace BradeNor

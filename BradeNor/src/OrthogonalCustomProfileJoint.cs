@@ -1,10 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using GraphData;
 using BradeNor.Simulation;
 using Rhino;
-using Rhino.Collections;
 using Rhino.Geometry;
 using Rhino.Geometry.Intersect;
 

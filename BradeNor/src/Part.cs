@@ -1,11 +1,9 @@
 using GraphData;
-using Grasshopper.Kernel;
 using Rhino;
 using Rhino.Geometry;
 using Rhino.Geometry.Intersect;
 using System;
 using System.Collections;
-using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 
