@@ -24,8 +24,8 @@ namespace BradeNor
             buttMap = map;
             if (map != null)
             {
-                _cleanUp = ((IButtJointMap)map)._cleanUp;
-                _centralized = ((IButtJointMap)map)._centralized;
+                _cleanUp = map._cleanUp;
+                _centralized = map._centralized;
                 Extension = map.Extension;
 
             }
