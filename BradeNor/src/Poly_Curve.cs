@@ -409,7 +409,7 @@ namespace BradeNor
                     // lines.
                     if (crv is PolylineCurve && crv.SpanCount > 1)
                     {
-                        poly_Curve.AddRange(((PolylineCurve)crv).DuplicateSegments());
+                        poly_Curve.AddRange(crv.DuplicateSegments());
                     }
                     else poly_Curve.Add(crv);
                 }
