@@ -41,7 +41,7 @@ namespace BradeNor
             // extruded one full thickness downward through the panel.
             singleCurve.Translate(part.TopPlane.Normal * part.Thickness / 2);
 
-            var exCrv = singleCurve.SelectMany(c => 
+            var extrusions = singleCurve.SelectMany(c => 
             {
                 if(c is PolylineCurve)
                 {
@@ -53,7 +53,7 @@ namespace BradeNor
                 return new Brep[] { Surface.CreateExtrusion(c, part.BottomPlane.Normal * part.Thickness).ToBrep() };
             });
 
-            var breps = Brep.JoinBreps(exCrv.ToArray(), PlanarityTolerance);
+            var breps = Brep.JoinBreps(extrusions.ToArray(), PlanarityTolerance);
 
             // Anything other than exactly one joined brep means the profile did not form a single
             // connected surface.
@@ -91,19 +91,19 @@ namespace BradeNor
 
             // An odd Config swaps which part is treated as A, which swaps which part gets which
             // profile.
-            var isA = this.Config % 2 == 1;
+            var reverseParts = this.Config % 2 == 1;
             Part[] parts = this.Parts.Values.ToArray();
-            if (isA)
+            if (reverseParts)
                 Array.Reverse(parts);
             var partA = parts[0];
             var partB = parts[1];
 
-            var dict = new Dictionary<int, IProfile>();
+            var jointProfiles = new Dictionary<int, IProfile>();
 
-            dict.Add(partA.PartIndex, profileA);
-            dict.Add(partB.PartIndex, profileB);
+            jointProfiles.Add(partA.PartIndex, profileA);
+            jointProfiles.Add(partB.PartIndex, profileB);
 
-            this.JointProfiles = dict;
+            this.JointProfiles = jointProfiles;
             Plane topA_Plane = Helpers.OffsetPlane(partA.TopPlane, -0.5 * partA.Thickness);
             Plane topB_Plane = Helpers.OffsetPlane(partB.TopPlane, -0.5 * partB.Thickness);
             Point3d originPoint = Point3d.Unset;
@@ -115,10 +115,10 @@ namespace BradeNor
             else
                 originPoint = topA_Plane.ClosestPoint(StartPoint);
 
-            var cro = CrossSectionFactory.CreateMiteredManifoldMap(ref messenger, parts, this, this.JoinCoplanarParts,0,Math.PI);
+            var miteredMap = CrossSectionFactory.CreateMiteredManifoldMap(ref messenger, parts, this, this.JoinCoplanarParts,0,Math.PI);
 
-            var axisA = ((CrossSectionPath)cro.GetPathByKey(partA.PartIndex)).Axis;
-            var axisB = ((CrossSectionPath)cro.GetPathByKey(partB.PartIndex)).Axis;
+            var axisA = ((CrossSectionPath)miteredMap.GetPathByKey(partA.PartIndex)).Axis;
+            var axisB = ((CrossSectionPath)miteredMap.GetPathByKey(partB.PartIndex)).Axis;
 
             Plane a1 = new Plane(originPoint, JointDirection, axisA);
             Plane b1 = new Plane(originPoint, JointDirection, axisB);
@@ -151,7 +151,7 @@ namespace BradeNor
                 deviation = 0.5 * Math.Min(partA.Thickness, partB.Thickness) * (normal * axisA) / Vector3d.CrossProduct(axisA, normal).Length;
             }
 
-            this.CreateStartAndEndMap(profileA, parts, cro, Gap, Gap, Math.PI, messenger);
+            this.CreateStartAndEndMap(profileA, parts, miteredMap, Gap, Gap, Math.PI, messenger);
 
             double miminAa = miminB - deviation;
             double miminBb = minB - deviation;
