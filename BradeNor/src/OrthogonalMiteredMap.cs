@@ -79,14 +79,14 @@ namespace BradeNor
         {
             int n = NumPaths;
 
-            double[] identity = Enumerable.Repeat(1.0, n).ToArray();
+            double[] ones = Enumerable.Repeat(1.0, n).ToArray();
 
             Func<double[], double> minimiseTheta = (double[] x) =>
             {
                 return x.Sum();
             };
 
-            Func<double[], double[]> grad = (double[] x) => { return identity; };
+            Func<double[], double[]> grad = (double[] x) => { return ones; };
 
             var bfgs = new BoundedBroydenFletcherGoldfarbShanno(n);
             bfgs.MaxIterations = 100;
