@@ -70,13 +70,13 @@ namespace BradeNor
 
             // The loop is capped at 100 passes, so any overlap left after 100 steps of _step is
             // left unresolved.
-            var c = 100;
-            var d = 0;
-            while (notCleans.Count > 0 && d < c)
+            var maxPasses = 100;
+            var pass = 0;
+            while (notCleans.Count > 0 && pass < maxPasses)
             {//break the loop if not all can be satisified in 100 iterations.
 
                 var t = 0;
-                d++;
+                pass++;
                 // The loop walks a copy of the list while removing entries from the original. t
                 // tracks the current pair's position in the original and advances only when the
                 // pair stays unresolved.
@@ -87,8 +87,8 @@ namespace BradeNor
 
                     // Intersect finds no clash where what is left of the first form lies wholly inside the second
                     // one's sides, so both orders are asked.
-                    var test = VertexSolver.Intersect(solver1, solver2, out Curve[] pln) || VertexSolver.Intersect(solver2, solver1, out pln);
-                    if (test)
+                    var intersects = VertexSolver.Intersect(solver1, solver2, out Curve[] pln) || VertexSolver.Intersect(solver2, solver1, out pln);
+                    if (intersects)
                     {
                         if (solver1.AngleType == AngleType.NonReflex)
                         {
