@@ -180,16 +180,16 @@ namespace BradeNor
                     if (angleForce > 0)
                     {
                         // Wraps the neighbours around so that corner i matches Angles[polygon][i].
-                        int index = i == currentPoly.Length - 1 ? 0 : i + 1;
+                        int next = i == currentPoly.Length - 1 ? 0 : i + 1;
                         int prev = i == 0 ? currentPoly.Length - 1 : i - 1;
 
                         double originalAngle = Angles[polygon][i];
 
-                        var nextVec = currentPoly[index];
-                        var prevVec = currentPoly[prev];
-                        var currentVec = currentPoly[i];
+                        var nextPoint = currentPoly[next];
+                        var prevPoint = currentPoly[prev];
+                        var currentPoint = currentPoly[i];
 
-                        var currentAngle = Vector3d.VectorAngle(prevVec - currentVec, nextVec - currentVec);
+                        var currentAngle = Vector3d.VectorAngle(prevPoint - currentPoint, nextPoint - currentPoint);
 
                         var angleDistance = currentAngle - originalAngle;
 
@@ -208,10 +208,10 @@ namespace BradeNor
         /// </summary>
         public double EdgeLength(double[] v)
         {
-            int angleCount = _mesh.TopologyEdges.Count;
+            int edgeCount = _mesh.TopologyEdges.Count;
             double error = 0;
 
-            for (int i = 0; i < angleCount; ++i)
+            for (int i = 0; i < edgeCount; ++i)
             {
                 var vertices = _mesh.TopologyEdges.GetTopologyVertices(i);
                 var edgeLength = _mesh.TopologyEdges.EdgeLine(i).Length;
@@ -220,9 +220,9 @@ namespace BradeNor
                 var p1 = GetVertexLocation(v, _mesh.TopologyVertices.MeshVertexIndices(vertices.J)[0]);
 
                 double currentLength = p0.DistanceTo(p1);
-                double angleDistance = (currentLength - edgeLength) / edgeLength;
+                double relativeChange = (currentLength - edgeLength) / edgeLength;
 
-                error += angleDistance * angleDistance;
+                error += relativeChange * relativeChange;
 
             }
 
