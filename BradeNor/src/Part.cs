@@ -164,10 +164,10 @@ namespace BradeNor
             // outline of the merged part.
             foreach (var edge in part.BoundaryEdges.Edges)
             {
-                var f = BoundaryEdges.GetEdgeByKey(edge.Key);
-                if (f != null)
+                var sharedEdge = BoundaryEdges.GetEdgeByKey(edge.Key);
+                if (sharedEdge != null)
                 {
-                    var removd = BoundaryEdges.DeleteEdge(f);
+                    BoundaryEdges.DeleteEdge(sharedEdge);
                 }
                 else
                     BoundaryEdges.AddEdgeAt(edge.Key, edge.Value, edge.Node1, edge.Node2);
@@ -195,8 +195,8 @@ namespace BradeNor
                 {
                     // Vertex i sits between edge i-1 and edge i, wrapping around, so vertex 0
                     // pairs the last edge with edge 0.
-                    var vertCounterm1 = vertCounter == 0 ? VertexIndices[loopCounter].Length - 1 : vertCounter - 1;
-                    int e0 = EdgeIndices[loopCounter][vertCounterm1];
+                    var prevVertCounter = vertCounter == 0 ? VertexIndices[loopCounter].Length - 1 : vertCounter - 1;
+                    int e0 = EdgeIndices[loopCounter][prevVertCounter];
                     int e1 = EdgeIndices[loopCounter][vertCounter];
                     int vertIndex = VertexIndices[loopCounter][vertCounter];
                     var joint0 = joints[e0];
@@ -336,7 +336,7 @@ namespace BradeNor
 
             List<BoundaryEdge> boundaryEdges = new List<BoundaryEdge>();
             bool first = true;
-            var gg = 0;//the current edge thaed created
+            var currentEdgeIndex = 0;//the current edge thaed created
             for (int j = 0; j < loop.Count - 1; j++)
             {
                 var rawEdge = BoundaryEdges.GetEdgeByKey(loop.GetEdge(j));
@@ -356,15 +356,15 @@ namespace BradeNor
                     continue;
                 }
 
-                // gg indexes the boundary edge currently being built. Consecutive joints whose
+                // currentEdgeIndex indexes the boundary edge currently being built. Consecutive joints whose
                 // directions are parallel are combined into one straight raw edge. A new edge
                 // starts only when the direction changes.
-                if (boundaryEdges[gg].Direction.IsParallelTo(rawJoint.JointDirection, RhinoDoc.ActiveDoc.ModelAngleToleranceRadians) != 0)
-                    boundaryEdges[gg].Merge(boundaryEdge);
+                if (boundaryEdges[currentEdgeIndex].Direction.IsParallelTo(rawJoint.JointDirection, RhinoDoc.ActiveDoc.ModelAngleToleranceRadians) != 0)
+                    boundaryEdges[currentEdgeIndex].Merge(boundaryEdge);
                 else
                 {
                     boundaryEdges.Add(new BoundaryEdge(this, partId, rawJoint));
-                    gg++;
+                    currentEdgeIndex++;
                 }
 
                 // On the last joint, if it runs parallel to the first edge, the final edge is
@@ -374,8 +374,8 @@ namespace BradeNor
                 {
                     if (boundaryEdges[0].Direction.IsParallelTo(rawJoint.JointDirection, RhinoDoc.ActiveDoc.ModelAngleToleranceRadians) != 0)
                     {
-                        boundaryEdges[0].Merge(boundaryEdges[gg]);
-                        boundaryEdges.RemoveAt(gg);
+                        boundaryEdges[0].Merge(boundaryEdges[currentEdgeIndex]);
+                        boundaryEdges.RemoveAt(currentEdgeIndex);
                     }
                 }
             }
@@ -395,9 +395,9 @@ namespace BradeNor
                 BoundaryEdge prev = boundaryEdges[n];
                 BoundaryEdge next = boundaryEdges[j];
 
-                Intersection.PlanePlanePlane(prev.RawPlane, next.RawPlane, TopPlane, out Point3d code);
+                Intersection.PlanePlanePlane(prev.RawPlane, next.RawPlane, TopPlane, out Point3d corner);
 
-                result.Add(code);
+                result.Add(corner);
             }
 
             // The polyline is closed by repeating its first corner. Segment i runs from corner i
@@ -408,13 +408,13 @@ namespace BradeNor
                 for(int i = 0; i < result.Count - 1; i++)
                 {
                     Vector3d vector = result[i + 1] - result[i];
-                    var curC = boundaryEdges[i];
+                    var boundaryEdge = boundaryEdges[i];
                     // The raw profile is swept along the whole segment and then moved so that its
                     // start lies in the plane through corner i normal to the segment, which aligns
                     // the cut with that corner.
-                    var rawCut = Surface.CreateExtrusion(curC.RawProfile, vector).ToBrep();
+                    var rawCut = Surface.CreateExtrusion(boundaryEdge.RawProfile, vector).ToBrep();
                     var plane = new Plane(result[i], vector);
-                    rawCut.Translate(plane.ClosestPoint(curC.RawProfile.PointAtStart) - curC.RawProfile.PointAtStart);
+                    rawCut.Translate(plane.ClosestPoint(boundaryEdge.RawProfile.PointAtStart) - boundaryEdge.RawProfile.PointAtStart);
                     rawCuts.Add(rawCut);
                 }
             }
@@ -538,18 +538,18 @@ namespace BradeNor
         {
             // Edges with a single adjacent face are naked. They are sorted into top, bottom and
             // side edges by the plane they lie in.
-            var topBottomEdges = singleBrep.Edges.Where(e => e.AdjacentFaces().Length == 1).ToList();
-            var topEdges = topBottomEdges.Where(e => e.IsInPlane(TopPlane, AbsoluteTolerance))
+            var nakedEdges = singleBrep.Edges.Where(e => e.AdjacentFaces().Length == 1).ToList();
+            var topEdges = nakedEdges.Where(e => e.IsInPlane(TopPlane, AbsoluteTolerance))
                                                 .Select(e => e.EdgeIndex).ToArray();
 
-            var btEdges = topBottomEdges.Where(e => e.IsInPlane(BottomPlane, AbsoluteTolerance))
+            var btEdges = nakedEdges.Where(e => e.IsInPlane(BottomPlane, AbsoluteTolerance))
                                         .Select(e => e.EdgeIndex).ToArray();
 
-            var sidedEdges = topBottomEdges.Select(e => e.EdgeIndex).Except(topEdges.Concat(btEdges)).ToArray();
+            var sidedEdges = nakedEdges.Select(e => e.EdgeIndex).Except(topEdges.Concat(btEdges)).ToArray();
 
             List<Brep> bridgeBreps = new List<Brep>();
             var visited = new BitArray(singleBrep.Edges.Count);
-            foreach (var topEdge in topBottomEdges)
+            foreach (var topEdge in nakedEdges)
             {
                 var possibleEdges = topEdge.EndVertex.EdgeIndices().Concat(topEdge.StartVertex.EdgeIndices()).ToList();
                 foreach (var sidedEdge in possibleEdges)
@@ -768,11 +768,11 @@ namespace BradeNor
                         // If filleting leaves the brep open, each joined naked-edge loop is filled
                         // with an edge surface and joined back. The result is dropped unless this
                         // gives exactly one brep.
-                        var right = Brep.JoinBreps(Curve.JoinCurves(result.DuplicateNakedEdgeCurves(true, false), AbsoluteTolerance)
+                        var closedBreps = Brep.JoinBreps(Curve.JoinCurves(result.DuplicateNakedEdgeCurves(true, false), AbsoluteTolerance)
                             .Select(c => Brep.CreateEdgeSurface(c.DuplicateSegments())).Where(b => b != null).Append(result), AbsoluteTolerance);
 
-                        if (right != null && right.Length == 1)
-                            result = right[0];
+                        if (closedBreps != null && closedBreps.Length == 1)
+                            result = closedBreps[0];
                         else
                             return false;
                     }
@@ -793,11 +793,11 @@ namespace BradeNor
                 result = result ?? singleBrep;
                 var chamfers = chamferEdges.SelectMany(l =>
                        Brep.CreatePipe(new LineCurve(l), -convexRadius, false, PipeCapMode.Flat, false, AbsoluteTolerance, RhinoDoc.ActiveDoc.ModelAngleToleranceRadians)).ToArray();
-                var nsingleBrep = Brep.CreateBooleanDifference(new List<Brep>() { result },
+                var chamferedBreps = Brep.CreateBooleanDifference(new List<Brep>() { result },
                     chamfers, AbsoluteTolerance);
-                if (nsingleBrep != null && nsingleBrep.Length == 1)
+                if (chamferedBreps != null && chamferedBreps.Length == 1)
                 {
-                    result = nsingleBrep[0];
+                    result = chamferedBreps[0];
                     return true;
                 }
                 else
@@ -939,16 +939,16 @@ namespace BradeNor
             return new Brep[] { singleBrep };
         }
 
-        public void ExtractConvexEdges(List<Brep> rawCuts, out List<Line> convesEdges, out Brep[] faces, out Plane topPlane, out Brep solid, Messenger messages)
+        public void ExtractConvexEdges(List<Brep> rawCuts, out List<Line> convexEdges, out Brep[] faces, out Plane topPlane, out Brep solid, Messenger messages)
         {
-            convesEdges = new List<Line>();
+            convexEdges = new List<Line>();
             List<Brep> topOrBottomFaces = new List<Brep>();
 
             var breps = GetBrep(0, 0, 0, ref messages);
             topPlane = TopPlane;
             if (breps == null || breps.Count() != 1)
             {
-                convesEdges = null;
+                convexEdges = null;
                 faces = null;
                 solid = null;
                 messages.Add("\r\nUnable to extract the convex edges.", WarningLevel.Warning);
@@ -971,7 +971,7 @@ namespace BradeNor
                         // the top normal.
                         if (line.Direction * TopPlane.Normal < 0)
                             line.Flip();
-                        convesEdges.Add(line);
+                        convexEdges.Add(line);
                     }
                 }
 
@@ -998,7 +998,7 @@ namespace BradeNor
 
                     if (direction.IsParallelTo(TopPlane.Normal, RhinoDoc.ActiveDoc.ModelAngleToleranceRadians) == 0)
                     {
-                        bool notInside = false;
+                        bool insideRawCut = false;
                         foreach (var rc in rawCuts)
                         {
                             BrepFace rawFace = rc.Faces[0];
@@ -1009,12 +1009,12 @@ namespace BradeNor
                                 if (face.AdjacentEdges().All(e => rawFace.OuterLoop.To3dCurve().
                                     Contains(brep.Edges[e].PointAtStart, plane, AbsoluteTolerance) != PointContainment.Outside))
                                 {
-                                    notInside = true;
+                                    insideRawCut = true;
                                     break;
                                 }
                             }
                         }
-                        if (!notInside)
+                        if (!insideRawCut)
                             topOrBottomFaces.Add(face.DuplicateFace(false));
                     }
                 }
