@@ -327,9 +327,7 @@ namespace BradeNor
             // The first extracted loop is taken as the outer boundary of the possibly merged part.
             var loop = BoundaryEdges.ExtractLoops().First();
 
-            Plane result0 = Plane.Unset;
             rawCuts = new List<Brep>();
-            List<Plane> borderPlanes = new List<Plane>();
             List<int> parts = new List<int>(MergedParts);
 
             parts.Add(PartIndex);
@@ -486,7 +484,6 @@ namespace BradeNor
 
             var face1 = edge.Brep.Faces[adjacentFaces[1]];
 
-            ;
             if (!face0.TryGetPlane(out Plane plane0, PlanarityTolerance) || !face1.TryGetPlane(out Plane plane1, PlanarityTolerance))
                 return false;
             if (plane0.Normal.IsParallelTo(plane1.Normal, RhinoDoc.ActiveDoc.ModelAngleToleranceRadians) != 0)
@@ -703,7 +700,6 @@ namespace BradeNor
 
             foreach (var edge in singleBrep.Edges)
             {
-                ;
                 // Edges touching a solver's top or bottom corner are skipped, leaving the corners
                 // built by the vertex solvers untouched.
                 if (VertexSolvers.Values.Any(vs => vs.TopCorner.EpsilonEquals(edge.PointAtEnd, AbsoluteTolerance) ||
@@ -816,7 +812,6 @@ namespace BradeNor
             }
 
             double zTol = AbsoluteTolerance;
-            double planeTol = AbsoluteTolerance;
 
             var breps = Breps.SelectMany(bs => bs.Select(b => b));
 
@@ -835,8 +830,6 @@ namespace BradeNor
                 message.Add($"Unable to join the surfaces in shell {PartIndex}, this shell is left as open shell.", WarningLevel.Warning);
                 return breps;
             }
-
-            List<Brep> anotherBrep = new List<Brep>();
 
             if (singleBrepMade.Length != 1)
             {
