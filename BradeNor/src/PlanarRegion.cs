@@ -47,9 +47,9 @@ public class PlanarRegion
         /// <param name="userData">The userdata to map attributes.</param>
         /// <param name="prefix">The region prefix.</param>
         /// <param name="id">The region Id.</param>
-        /// <param name="absoluteTolerane">The distance propagation tolerance large than 2 times the localtolerance of grasshopper.</param>
+        /// <param name="absoluteTolerance">The distance propagation tolerance large than 2 times the localtolerance of grasshopper.</param>
         /// <param name="planarityTolerance"></param>
-    public PlanarRegion(Brep surface, Curve[] boundary, Plane plane, NameValueCollection userData, string prefix, int id, double planarityTolerance, double absoluteTolerane)
+    public PlanarRegion(Brep surface, Curve[] boundary, Plane plane, NameValueCollection userData, string prefix, int id, double planarityTolerance, double absoluteTolerance)
     {
         this.Surface = surface;
         this.Loops = boundary;
@@ -57,7 +57,7 @@ public class PlanarRegion
         this.Id = id;
         _prefix = prefix;
         UserData = userData;
-        AbsoluteTolerance = absoluteTolerane;
+        AbsoluteTolerance = absoluteTolerance;
         PlanarityTolerance = planarityTolerance;
     }
 
@@ -65,21 +65,21 @@ public class PlanarRegion
     /// Creates a transfored PlanarRegion without any boundary checking.
     /// </summary>
     /// <param name="region"></param>
-    /// <param name="transfrom"></param>
-    public PlanarRegion(PlanarRegion region, Transform transfrom)
+    /// <param name="transform"></param>
+    public PlanarRegion(PlanarRegion region, Transform transform)
     {
         this.Surface = region.Surface.DuplicateBrep();
-        this.Surface.Transform(transfrom);
+        this.Surface.Transform(transform);
         // The loops are duplicated before the transform so the source region's curves are left
         // unchanged. UserData is shared, not copied. Id is left at 0, and the prefix is left null.
         this.Loops = region.Loops.Select(c =>
         {
-            var temp = c.DuplicateCurve();
-            temp.Transform(transfrom);
-            return temp;
+            var copy = c.DuplicateCurve();
+            copy.Transform(transform);
+            return copy;
         }).ToArray();
         this.Plane = new Plane(region.Plane);
-        this.Plane.Transform(transfrom);
+        this.Plane.Transform(transform);
         this.UserData = region.UserData;
         this.AbsoluteTolerance = region.AbsoluteTolerance;
         this.PlanarityTolerance = region.PlanarityTolerance;
@@ -156,8 +156,6 @@ public class PlanarRegion
     /// <returns></returns>
     public static IEnumerable<PlanarRegion> GetRegions(Brep brep, NameValueCollection userData, double planarityTolerance, double absoluteTolerance, string prefix, int id)
     {
-        _ = Plane.Unset;
-
         // Non-planar faces are skipped. Each region gets its own duplicated face, and all regions
         // share the same id and userData.
         return brep.Faces.Where(face => face.IsPlanar(planarityTolerance)).Select(face => (face, br: face.DuplicateFace(false)))
@@ -186,7 +184,7 @@ public class PlanarRegion
     /// <param name="dir"></param>
     /// <param name="intersectionTolerance"></param>
     /// <returns></returns>
-    static List<Line> GetIntersetions(PlanarRegion region1, PlanarRegion region2, Vector3d dir, double intersectionTolerance)
+    static List<Line> GetIntersections(PlanarRegion region1, PlanarRegion region2, Vector3d dir, double intersectionTolerance)
     {
         Intersection.BrepPlane(region1.Surface, region2.Plane,
             intersectionTolerance, out var crvs, out var _);
@@ -196,41 +194,41 @@ public class PlanarRegion
 
         // Each intersection curve is flipped where needed so it points along dir. Only then do
         // From and To mean start and end along the common axis.
-        var vectors = crvs.Select(c =>
+        var segments = crvs.Select(c =>
             Vector3d.VectorAngle(dir, c.PointAtEnd - c.PointAtStart) > Math.PI / 2 ? new Line(c.PointAtEnd, c.PointAtStart) : new Line(c.PointAtStart, c.PointAtEnd)).Concat(
             crvs2.Select(c => Vector3d.VectorAngle(dir, c.PointAtEnd - c.PointAtStart) > Math.PI / 2 ?
                 new Line(c.PointAtEnd, c.PointAtStart) : new Line(c.PointAtStart, c.PointAtEnd))).ToArray();
 
-        var baseLine = vectors[0];
+        var baseLine = segments[0];
 
         // Sorts the segments in place by where their start projects onto the first segment.
-        // Array.Sort reorders vectors to follow the projected keys.
-        Array.Sort(vectors.Select(l => baseLine.ClosestParameter(l.From)).ToArray(), vectors);
+        // Array.Sort reorders segments to follow the projected keys.
+        Array.Sort(segments.Select(l => baseLine.ClosestParameter(l.From)).ToArray(), segments);
 
-        var region = new List<Line>();
-        var line = vectors[0];
+        var mergedSegments = new List<Line>();
+        var line = segments[0];
 
-        for (var i = 1; i < vectors.Length; i++)
+        for (var i = 1; i < segments.Length; i++)
         {
-            var v = vectors[i];
-            var parm1 = baseLine.ClosestParameter(line.To);
+            var v = segments[i];
+            var runEnd = baseLine.ClosestParameter(line.To);
             // This segment starts before the current merged run ends, so they overlap. The run is
             // extended only if this one reaches further.
-            if (parm1 > baseLine.ClosestParameter(v.From))
+            if (runEnd > baseLine.ClosestParameter(v.From))
             {
-                if (baseLine.ClosestParameter(v.To) > parm1)
+                if (baseLine.ClosestParameter(v.To) > runEnd)
                     line = new Line(line.From, v.To);
             }
             else
             {
-                region.Add(line);
+                mergedSegments.Add(line);
                 line = v;
             }
 
         }
-        region.Add(line);
+        mergedSegments.Add(line);
 
-        return region;
+        return mergedSegments;
     }
 
     /// <summary>
@@ -240,22 +238,22 @@ public class PlanarRegion
     /// <returns></returns>
     static bool AreRegionsFeasible(List<Line> mergedSegments)
     {
-        var flag = true;
-        var flag2 = true;
+        var gapsExceedPrevious = true;
+        var gapsExceedNext = true;
         var len = mergedSegments.Count;
 
         for (var i = 1; i < len; i++)
         {
             var gap = mergedSegments[i - 1].To.DistanceTo(mergedSegments[i].From);
-            var sleng1 = mergedSegments[i - 1].Length;
-            var sleng2 = mergedSegments[i].Length;
+            var previousLength = mergedSegments[i - 1].Length;
+            var nextLength = mergedSegments[i].Length;
             // Each flag stays true only while every gap so far exceeds half of the preceding
-            // segment (flag) or half of the following one (flag2). The method returns false once
+            // segment (gapsExceedPrevious) or half of the following one (gapsExceedNext). The method returns false once
             // both have failed.
-            flag = flag && gap > sleng1 / 2;
-            flag2 = flag2 && gap > sleng2 / 2;
+            gapsExceedPrevious = gapsExceedPrevious && gap > previousLength / 2;
+            gapsExceedNext = gapsExceedNext && gap > nextLength / 2;
 
-            if (!flag && !flag2)
+            if (!gapsExceedPrevious && !gapsExceedNext)
                 return false;
 
         }
@@ -279,7 +277,7 @@ public class PlanarRegion
                 var line = new Line(crvs[i].PointAtStart, crvs[i].PointAtEnd);
                 // Orients each segment along direction. direction is passed by ref and is
                 // overwritten with the last segment's direction, which CreateSlits then uses for
-                // GetIntersetions.
+                // GetIntersections.
                 if (Vector3d.VectorAngle(direction, line.Direction) > Math.PI / 2)
                 {
                     line = new Line(line.To, line.From);
@@ -347,12 +345,12 @@ public class PlanarRegion
     /// <param name="region"></param>
     /// <param name="subRegions"></param>
     /// <param name="planarityTolerance"></param>
-    /// <param name="proximityToleraance"></param>
+    /// <param name="proximityTolerance"></param>
     /// <param name="messages"></param>
     /// <returns></returns>
     public void Split(PlanarRegion region, out List<PlanarRegion> subRegions,
         double planarityTolerance,
-        double proximityToleraance,
+        double proximityTolerance,
         Messenger messages)
     {
         subRegions = [];
@@ -362,25 +360,25 @@ public class PlanarRegion
         if (tempPlane.Normal.IsParallelTo(region.Plane.Normal, RhinoDoc.ActiveDoc.ModelAngleToleranceRadians) != 0)
             return;
         
-        if (Intersection.BrepBrep(Surface, region.Surface, proximityToleraance, out var crv, out var _))
+        if (Intersection.BrepBrep(Surface, region.Surface, proximityTolerance, out var crv, out var _))
         {
             if (crv.Length == 0)
                 return;
 
-            var joinedCs = Curve.JoinCurves(crv, proximityToleraance);
+            var joinedCs = Curve.JoinCurves(crv, proximityTolerance);
 
             if (joinedCs.Any(c => canSplit(c)))
             {
                 // Trims with the plane and then with its flipped copy, keeping the pieces on each
                 // side. If the first trim gives nothing, the whole surface is rebuilt as a single
                 // region.
-                var trims = Surface.Trim(region.Plane, proximityToleraance);
+                var trims = Surface.Trim(region.Plane, proximityTolerance);
 
                 if (trims is null || trims.Length == 0)
                 {
                     var rg = new PlanarRegion(Surface.Loops.Select(l=> l.To3dCurve()).ToArray(),
-                        tempPlane, UserData, planarityTolerance, proximityToleraance, RhinoDoc.ActiveDoc.ModelAngleToleranceRadians);
-                    if (rg.IsValid(proximityToleraance))
+                        tempPlane, UserData, planarityTolerance, proximityTolerance, RhinoDoc.ActiveDoc.ModelAngleToleranceRadians);
+                    if (rg.IsValid(proximityTolerance))
                         subRegions.Add(rg);
                     return;
                 }
@@ -389,21 +387,21 @@ public class PlanarRegion
                 {
 
                     var rg = new PlanarRegion(trims[i].Loops.Select(l => l.To3dCurve()).ToArray(),
-                        tempPlane, UserData, planarityTolerance, proximityToleraance, RhinoDoc.ActiveDoc.ModelAngleToleranceRadians);
-                    if (rg.IsValid(proximityToleraance))
+                        tempPlane, UserData, planarityTolerance, proximityTolerance, RhinoDoc.ActiveDoc.ModelAngleToleranceRadians);
+                    if (rg.IsValid(proximityTolerance))
                         subRegions.Add(rg);
                 }
 
-                var trims2 = Surface.Trim(Helpers.GetFliped(region.Plane), proximityToleraance);
+                var trims2 = Surface.Trim(Helpers.GetFliped(region.Plane), proximityTolerance);
 
                 if (trims2 is null) return;
 
                 foreach (var t in trims2)
                 {
                     var rg2 = new PlanarRegion(t.Loops.Select(l => l.To3dCurve()).ToArray(),
-                        tempPlane, UserData, planarityTolerance, proximityToleraance, RhinoDoc.ActiveDoc.ModelAngleToleranceRadians);
+                        tempPlane, UserData, planarityTolerance, proximityTolerance, RhinoDoc.ActiveDoc.ModelAngleToleranceRadians);
 
-                    if (rg2.IsValid(proximityToleraance))
+                    if (rg2.IsValid(proximityTolerance))
                         subRegions.Add(rg2);
                 }
             }
@@ -473,12 +471,12 @@ public class PlanarRegion
         // Adds 10 × AbsoluteTolerance to the longer of the two distances so the rectangle reaches
         // past the boundary. Without the overshoot, the boolean difference could leave a sliver or
         // fail to open the loop.
-        var leng = Math.Max(midPlane.DistanceTo(p1), midPlane.DistanceTo(p2)) + 10 * this.AbsoluteTolerance;
-        var temp = new Rectangle3d(Helpers.CopyAndMove(pl, midPlane.Origin), width, leng);
+        var length = Math.Max(midPlane.DistanceTo(p1), midPlane.DistanceTo(p2)) + 10 * this.AbsoluteTolerance;
+        var rectangle = new Rectangle3d(Helpers.CopyAndMove(pl, midPlane.Origin), width, length);
         // Rectangle3d starts at the plane origin, so shifting by half the width along XAxis
         // centres the slit on the intersection line.
-        temp.Transform(Transform.Translation(-width / 2 * pl.XAxis));
-        this._slits.Add(temp.ToPolyline().ToPolylineCurve());
+        rectangle.Transform(Transform.Translation(-width / 2 * pl.XAxis));
+        this._slits.Add(rectangle.ToPolyline().ToPolylineCurve());
     }
 
     /// <summary>
@@ -498,13 +496,13 @@ public class PlanarRegion
         // between the two normals. At 90° the factor is 1, so 10 stays 10. At 60° it is (1 + 0.5)
         // / 0.866 ≈ 1.73, so 10 becomes about 17.3. Parallel normals make the cross product zero
         // and the width infinite.
-        var width_ = width * (1 + Math.Abs(region1.Plane.Normal * region2.Plane.Normal)) / Vector3d.CrossProduct(region1.Plane.Normal, region2.Plane.Normal).Length;
+        var slitWidth = width * (1 + Math.Abs(region1.Plane.Normal * region2.Plane.Normal)) / Vector3d.CrossProduct(region1.Plane.Normal, region2.Plane.Normal).Length;
 
         if (region1.Intersect(region2, ref direction, out var lines))
         {
-            // GetIntersetions indexes vectors[0], so it throws if neither plane cuts the other
+            // GetIntersections indexes segments[0], so it throws if neither plane cuts the other
             // surface.
-            if (!AreRegionsFeasible(GetIntersetions(region1, region2, direction, intersectionTolerance)))
+            if (!AreRegionsFeasible(GetIntersections(region1, region2, direction, intersectionTolerance)))
                 message += string.Format("Note : you may not be able to put together the Region {0} and {1}.\r\n", region1.Id, region2.Id);
             
             foreach (var line in lines)
@@ -515,13 +513,13 @@ public class PlanarRegion
                 // shift is a fraction of the segment length. 0 puts the slit at the midpoint of
                 // the segment, and 0.25 moves it a quarter length along the direction.
                 var midPoint = (line.From + line.To) / 2 + shift * line.Length * dir;
-                region1.FindPoints(midPoint, line, width_, out var P1, out var P2, out var pl1);
+                region1.FindPoints(midPoint, line, slitWidth, out var P1, out var P2, out var pl1);
                 // The second region gets the reversed segment and, below, the mirrored mid plane
                 // -dir. This makes its slit open from the opposite end, so the two slots
                 // interlock.
-                region2.FindPoints(midPoint, new Line(line.To, line.From), width_, out var P3, out var P4, out var pl2);
-                region1.CreateSlit(new Plane(midPoint, dir), pl1, P1, P2, width_);
-                region2.CreateSlit(new Plane(midPoint, -dir), pl2, P3, P4, width_);
+                region2.FindPoints(midPoint, new Line(line.To, line.From), slitWidth, out var P3, out var P4, out var pl2);
+                region1.CreateSlit(new Plane(midPoint, dir), pl1, P1, P2, slitWidth);
+                region2.CreateSlit(new Plane(midPoint, -dir), pl2, P3, P4, slitWidth);
             }
         }
     }
@@ -537,7 +535,7 @@ public class PlanarRegion
         
         foreach (var crv in this._slits)
         {
-            var flag = false;
+            var slitApplied = false;
             for (var i = 0; i < this.Loops.Length; i++)
             {
                 // A slit counts as applied to a loop only when the difference gives exactly one
@@ -546,13 +544,13 @@ public class PlanarRegion
                 
                 if (diff != null && diff.Length == 1)
                 {
-                    flag = true;
+                    slitApplied = true;
                     this.Loops[i] = diff[0];
                 }
             }
 
             // The warning is raised per slit when no loop accepted it.
-            if (!flag) message += string.Format("Unable to generate slits in the region {0}. \r\n", this.Id);
+            if (!slitApplied) message += string.Format("Unable to generate slits in the region {0}. \r\n", this.Id);
         }
         
         // The surface is rebuilt from all loops after every slit is applied. Surface is replaced
