@@ -541,20 +541,20 @@ namespace BradeNor
             if (curveEnd == CurveEnd.End)
             {
                 //assert if length isn't maximum the curve will be trimmed from the other direction
-                var a = _lastCurve.DuplicateCurve();
+                var stretched = _lastCurve.DuplicateCurve();
                 // A working copy is stretched far past its end so the plane is found even when the
                 // end must be extended rather than trimmed.
-                a = a.Extend(new Interval(a.Domain.Min, a.Domain.Max + 1000));
+                stretched = stretched.Extend(new Interval(stretched.Domain.Min, stretched.Domain.Max + 1000));
 
-                var intersections = Intersection.CurvePlane(a, plane, AbsoluteTolerance);
+                var intersections = Intersection.CurvePlane(stretched, plane, AbsoluteTolerance);
                 if (intersections == null || intersections.Count == 0) { return false; }
                 // The last intersection is the one nearest the end.
-                double dist = intersections[intersections.Count - 1].ParameterA;
+                double hitParameter = intersections[intersections.Count - 1].ParameterA;
 
-                var trimDomain = new Interval(a.Domain.Min, dist);
+                var trimDomain = new Interval(stretched.Domain.Min, hitParameter);
 
                 // A hit beyond the original domain means extending, one inside it means trimming.
-                if (dist > _lastCurve.Domain.Max) { _lastCurve = _lastCurve.Extend(trimDomain); }
+                if (hitParameter > _lastCurve.Domain.Max) { _lastCurve = _lastCurve.Extend(trimDomain); }
                 else _lastCurve = _lastCurve.Trim(trimDomain);
 
                 this[Count - 1] = _lastCurve;
@@ -564,20 +564,20 @@ namespace BradeNor
             }
             else
             {
-                var a = _firstCurve.DuplicateCurve();
+                var stretched = _firstCurve.DuplicateCurve();
                 // The start is stretched backwards so the plane can be found before the current
                 // start.
-                a = a.Extend(new Interval(a.Domain.Min - 1000, a.Domain.Max));
+                stretched = stretched.Extend(new Interval(stretched.Domain.Min - 1000, stretched.Domain.Max));
 
 
-                var intersections = Intersection.CurvePlane(a, plane, AbsoluteTolerance);
+                var intersections = Intersection.CurvePlane(stretched, plane, AbsoluteTolerance);
                 if (intersections == null || intersections.Count == 0) { return false; }
-                double dist = intersections[0].ParameterA;
+                double hitParameter = intersections[0].ParameterA;
 
-                Interval trimDomain = new Interval(intersections[0].ParameterA, a.Domain.Max);
+                Interval trimDomain = new Interval(intersections[0].ParameterA, stretched.Domain.Max);
 
                 // A hit before the original domain means extending, one inside it means trimming.
-                if (dist < _firstCurve.Domain.Min) { _firstCurve = _firstCurve.Extend(trimDomain); }
+                if (hitParameter < _firstCurve.Domain.Min) { _firstCurve = _firstCurve.Extend(trimDomain); }
                 else _firstCurve = _firstCurve.Trim(trimDomain);
 
                 this[0] = _firstCurve;
