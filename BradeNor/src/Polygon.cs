@@ -47,13 +47,13 @@ namespace BradeNor
             }
 
             Face = breps[0];
-            var c = AreaMassProperties.Compute(Face);
-            if (c != null)
+            var massProperties = AreaMassProperties.Compute(Face);
+            if (massProperties != null)
             {
                 // The base plane sits at the area centroid with the normal of the face at
                 // parameter (0, 0); the bounding box centre is used only when the area computation
                 // returns null.
-                BasePlane = new Plane(c.Centroid, Face.Faces[0].NormalAt(0, 0));
+                BasePlane = new Plane(massProperties.Centroid, Face.Faces[0].NormalAt(0, 0));
             }
             else
             {
@@ -115,7 +115,7 @@ namespace BradeNor
             Loops[0].SplitByEdge(edge, out GraphPath path1, out GraphPath path2, out _);
 
             var crv1 = new PolylineCurve(mesh.GetNodesByPath(path1).Select(n => n.Value));
-            var b1 = Brep.CreatePlanarBreps(crv1, planarityTolerance)[0]; ;
+            var b1 = Brep.CreatePlanarBreps(crv1, planarityTolerance)[0];
             // Each part keeps the parent's normal so both halves face the same way as the
             // original.
             var pl1 = new Plane(AreaMassProperties.Compute(b1).Centroid, this.BasePlane.Normal);
@@ -163,7 +163,7 @@ namespace BradeNor
         #endregion
         #region Helpers
 
-        public Vector3d EdgeDiretion(PolygonMesh pps, int edgeIndex)
+        public Vector3d EdgeDirection(PolygonMesh pps, int edgeIndex)
         {
             int[] nodes = null;
             foreach (var path in Loops)
@@ -179,7 +179,7 @@ namespace BradeNor
         }
         public Vector3d EdgeNormal(PolygonMesh pps, int edgeIndex)
         {
-            var edgeDir = EdgeDiretion(pps, edgeIndex);
+            var edgeDir = EdgeDirection(pps, edgeIndex);
             // Crossing the plane normal with the edge direction gives an in-plane vector
             // perpendicular to the edge; which side it points to follows from the loop
             // orientation.
