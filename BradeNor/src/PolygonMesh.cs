@@ -18,7 +18,7 @@ namespace BradeNor
     /// Polygons refer to graph edges and nodes by key, so deleting a graph edge or node leaves any
     /// polygon loop that still names it pointing at a missing key.
     /// </summary>
-    public class PolygonMesh : GraphData.Graph<Point3d, Curve>
+    public class PolygonMesh : Graph<Point3d, Curve>
     {
         //-------------------
         public readonly double PlanarityTolerance;
@@ -27,7 +27,7 @@ namespace BradeNor
         /// Returns 0 for a graph with no edges, so callers cannot tell an empty mesh from one with
         /// zero-length edges.
         /// </summary>
-        public double MinEdgeLenght => Edges.Any() ? Edges.Min(e => e.Value.GetLength()) : 0;
+        public double MinEdgeLength => Edges.Any() ? Edges.Min(e => e.Value.GetLength()) : 0;
         public double MaxEdgeLength => Edges.Any() ? Edges.Max(e => e.Value.GetLength()) : 0;
 
 
@@ -120,16 +120,15 @@ namespace BradeNor
 
                 Polyline polyline = new Polyline(outerPath.Select(i => GetNodeByKey(i).Value));
 
-                Brep[] boundrybreps = Brep.CreatePlanarBreps(polyline.ToPolylineCurve(), PlanarityTolerance);
+                Brep[] boundaryBreps = Brep.CreatePlanarBreps(polyline.ToPolylineCurve(), PlanarityTolerance);
 
                 // Zero or several breps means the loop is not planar within tolerance; the ngon is
                 // counted and dropped, so the mesh can have holes there. Its edges stay in the graph
                 // with no polygon, hidden.
-                if (boundrybreps == null || boundrybreps.Length != 1)
+                if (boundaryBreps == null || boundaryBreps.Length != 1)
                 {
                     NonPlanar++;
-                    hasInVisibleEdge = true;
-                    Curve c = polyline.ToPolylineCurve();
+                    hasInvisibleEdge = true;
                     continue;
 
                 }
@@ -140,7 +139,7 @@ namespace BradeNor
 
                 // Reverses the loop when the brep's own normal disagrees with the mesh normal, so
                 // loop direction matches the plane normal.
-                if (plane.Normal.IsParallelTo(boundrybreps[0].Faces[0].NormalAt(0, 0), RhinoDoc.ActiveDoc.ModelAngleToleranceRadians) != 1)
+                if (plane.Normal.IsParallelTo(boundaryBreps[0].Faces[0].NormalAt(0, 0), RhinoDoc.ActiveDoc.ModelAngleToleranceRadians) != 1)
                 { outerPath.Reverse(); }
 
                 // Vertices of the ngon's faces that are not on the outer boundary; these can only
@@ -150,7 +149,7 @@ namespace BradeNor
 
                 if (nodeindices.Count == 0)
                 {
-                    AddPolygon(new Polygon(boundrybreps[0], plane, new List<GraphPath>() { outerPath }, new NameValueCollection()));
+                    AddPolygon(new Polygon(boundaryBreps[0], plane, new List<GraphPath>() { outerPath }, new NameValueCollection()));
                     continue;
                 }
 
@@ -173,7 +172,7 @@ namespace BradeNor
                     }
                 }
 
-                AddPolygon(new Polygon(boundrybreps[0], plane, Helpers.Concat(outerPath, innerPaths).ToList(), new NameValueCollection()));
+                AddPolygon(new Polygon(boundaryBreps[0], plane, Helpers.Concat(outerPath, innerPaths).ToList(), new NameValueCollection()));
             }
 
             // Topology vertices used by no ngon would otherwise stay as unconnected nodes; those of
@@ -215,22 +214,22 @@ namespace BradeNor
 
             // Edges created up to here are the original borders. The cleanup loop later only tests
             // edges with higher keys, so borders from the input are never merged away.
-            int firstEdgeIndices = EdgeCount;
+            int borderEdgeCount = EdgeCount;
 
             List<PlanarRegion> regions = new List<PlanarRegion>();
             for (int i = 0; i < faces.Length; i++)
             {
-                List<PlanarRegion> newFaces2 = new List<PlanarRegion>() { faces[i] };
+                List<PlanarRegion> pieces = new List<PlanarRegion>() { faces[i] };
 
                 for (int j = 0; j < faces.Length; j++)
                 {
                     if (i == j) { continue; }
                     // Region i is cut in turn by every other face. Pieces left unchanged by a
                     // cutter pass through as they are.
-                    newFaces2 = subDivide(newFaces2, faces[j], messages);
+                    pieces = subDivide(pieces, faces[j], messages);
                 }
 
-                regions.AddRange(newFaces2);
+                regions.AddRange(pieces);
             }
 
 
@@ -258,11 +257,11 @@ namespace BradeNor
                         Point3d p1 = edge.PointAtEnd;
                         GraphNode<Point3d> node1 = AddNodeIfUnique(p1, ProximityTolerance);
 
-                        GraphEdge<Curve> e = AddEdgeIfUnique(edge, node0, node1, out bool addded);
+                        GraphEdge<Curve> e = AddEdgeIfUnique(edge, node0, node1, out bool existed);
 
                         // Only the first span is checked. If an existing edge runs the other way,
                         // the whole loop is taken as running against the stored edges.
-                        if (first && addded && e.Node2 != node1.Key) { reversed = true; }
+                        if (first && existed && e.Node2 != node1.Key) { reversed = true; }
 
                         borderPath.Add(e);
 
@@ -284,8 +283,8 @@ namespace BradeNor
                 { AddPolygon(new Polygon(region.Surface, region.Plane, brepBorders, region.UserData)); }
             }
 
-            // create a list off free nodes
-            List<int> freeNodes = new List<int>();
+            // create a list off free edges
+            List<int> edgesToDelete = new List<int>();
 
             foreach (GraphNode<Point3d> n in Nodes)
             {
@@ -308,7 +307,7 @@ namespace BradeNor
                             // add node to the polygon
                             if (poly.InsertNode(this, n, ed))
                             {
-                                hasInVisibleEdge = true;
+                                hasInvisibleEdge = true;
                             }
 
                         }
@@ -316,32 +315,32 @@ namespace BradeNor
 
                     // Only edges that no polygon uses are queued, and each only once, since a key
                     // can match several nodes.
-                    if (!containsEdge && !freeNodes.Contains(ed.Key))
-                    { freeNodes.Add(ed.Key); }
+                    if (!containsEdge && !edgesToDelete.Contains(ed.Key))
+                    { edgesToDelete.Add(ed.Key); }
                 }
             }
 
-            foreach (int edgeKey in freeNodes)
+            foreach (int edgeKey in edgesToDelete)
             { DeleteEdge(GetEdgeByKey(edgeKey)); }
 
             // delete edges which are not connected to a polygon
 
             // edges that have been removed from the polygons
-            List<GraphEdge<Curve>> edsdeleted = new List<GraphEdge<Curve>>();
-            bool flag = false;
+            List<GraphEdge<Curve>> edgesToRetry = new List<GraphEdge<Curve>>();
+            bool repeat = false;
 
             // Each pass merges coplanar polygon pairs across shared edges, deletes the edges that
             // were merged away, and removes collinear nodes of degree two. Edges whose merge
             // failed are retried in the next pass, which checks only those.
             do
             {
-                freeNodes = new List<int>();
+                edgesToDelete = new List<int>();
 
                 GraphEdge<Curve>[] edgesToCheck;
-                if (edsdeleted.Count > 0)
+                if (edgesToRetry.Count > 0)
                 {
-                    edgesToCheck = edsdeleted.ToArray();
-                    edsdeleted.Clear();
+                    edgesToCheck = edgesToRetry.ToArray();
+                    edgesToRetry.Clear();
                 }
                 else
                 { edgesToCheck = EdgeArray; }
@@ -352,7 +351,7 @@ namespace BradeNor
                     // or these are interrier edges (two polygons) and could change into perimeter edges (one polygon)
                     // therefore we have to check the number of polygons later in the loop of these edges
                     // only the newly added lines must be checked
-                    if (edge.Key < firstEdgeIndices) { continue; }
+                    if (edge.Key < borderEdgeCount) { continue; }
 
                     // An edge shared by exactly two polygons is a merge candidate. Edges with one
                     // polygon are border edges and are left alone.
@@ -378,12 +377,12 @@ namespace BradeNor
                             // corners within tolerance are still allowed.
                             if (MergePolygons(edge, polygons[0], polygons[1], Math.PI + RhinoDoc.ActiveDoc.ModelAngleToleranceRadians))
                             {
-                                freeNodes.Add(edge.Key);
+                                edgesToDelete.Add(edge.Key);
                             }
                             else
                             {
                                 // add edge to edges after next round
-                                edsdeleted.Add(edge);
+                                edgesToRetry.Add(edge);
                             }
                         }
                     }
@@ -391,13 +390,13 @@ namespace BradeNor
 
                 // Deletion happens after the scan so that polygons met later in the same pass
                 // still see their edges.
-                if (freeNodes.Count > 0)
+                if (edgesToDelete.Count > 0)
                 {
-                    hasInVisibleEdge = true;
+                    hasInvisibleEdge = true;
 
                     // we want to delete the edges later, to make sure that 
                     // polygons areconnected for the next pass 
-                    foreach (int edgeIndex in freeNodes)
+                    foreach (int edgeIndex in edgesToDelete)
                     {
                         DeleteEdge(GetEdgeByKey(edgeIndex));
                     }
@@ -422,12 +421,12 @@ namespace BradeNor
                         // every polygon.
                         if (a.IsParallelTo(b, RhinoDoc.ActiveDoc.ModelAngleToleranceRadians) != 0)
                         {
-                            bool flag1 = false;
+                            bool nodeDeleted = false;
                             foreach (Polygon poly in Polygons.Values)
                             {
-                                flag1 = poly.DeleteNode(this, node, out GraphEdge<Curve> ee) || flag1;
+                                nodeDeleted = poly.DeleteNode(this, node, out GraphEdge<Curve> ee) || nodeDeleted;
                             }
-                            if (flag1) { nodesRemove.Add(node); }
+                            if (nodeDeleted) { nodesRemove.Add(node); }
                         }
                     }
 
@@ -440,9 +439,9 @@ namespace BradeNor
 
                 // The loop repeats only when a merge failed and a node was also removed in this
                 // pass, since removing a node can change the corner angles that blocked the merge.
-                flag = edsdeleted.Count > 0 && nodesRemove.Count > 0;
+                repeat = edgesToRetry.Count > 0 && nodesRemove.Count > 0;
 
-            } while (flag);
+            } while (repeat);
         }
 
 
@@ -486,7 +485,7 @@ namespace BradeNor
             ProximityTolerance = polygonMesh.ProximityTolerance;
             // Set unconditionally because leaving polygons out can leave edges that no kept
             // polygon uses.
-            hasInVisibleEdge = true;
+            hasInvisibleEdge = true;
         }
         // shallow copy to get edge info
         public PolygonMesh(PolygonMesh polygonMesh, double angle, out List<int> edges) : base(polygonMesh)
@@ -537,7 +536,7 @@ namespace BradeNor
 
             // Diagonals that were merged back stay in the graph but belong to no polygon, so they
             // are reported as hidden, like the hidden edges copied from the source.
-            hasInVisibleEdge = polygonMesh.hasInVisibleEdge || edgeTodelete.Count > 0;
+            hasInvisibleEdge = polygonMesh.hasInvisibleEdge || edgeTodelete.Count > 0;
 
             foreach (int edgeIndex in edgeTodelete)
             {
@@ -575,26 +574,26 @@ namespace BradeNor
                     // loop.
                     IEnumerable<GraphPath> rest = poly1.Loops.Skip(1).Concat(poly2.Loops.Skip(1)).ToList();
 
-                    NameValueCollection UserData = new NameValueCollection(poly1.UserData);
+                    NameValueCollection userData = new NameValueCollection(poly1.UserData);
                     // append new userdata
                     foreach (string key in poly2.UserData.AllKeys)
                     {
-                        string test = UserData.Get(key);
+                        string existing = userData.Get(key);
                         // When poly1 has a different value for a key, NameValueCollection.Add
                         // keeps both, so Get returns them comma-joined. Equal values are not
                         // duplicated.
-                        if (test == null || test.Length == 0)
+                        if (existing == null || existing.Length == 0)
                         {
-                            UserData.Add(key, poly2.UserData[key]);
+                            userData.Add(key, poly2.UserData[key]);
                         }
                         else
                         {
-                            if (test != poly2.UserData[key])
-                            { UserData.Add(key, poly2.UserData[key]); }
+                            if (existing != poly2.UserData[key])
+                            { userData.Add(key, poly2.UserData[key]); }
                         }
                     }
 
-                    Polygon newPoly = new Polygon(this, Helpers.Concat(mergedLoop[0], rest), UserData);
+                    Polygon newPoly = new Polygon(this, Helpers.Concat(mergedLoop[0], rest), userData);
 
                     newPoly.Key = poly1.Key;
 
@@ -648,12 +647,12 @@ namespace BradeNor
         {
             // Linear search. The first node within tolerance on each coordinate (EpsilonEquals is
             // per-axis, not distance) wins, so the result depends on node order.
-            GraphNode<Point3d> node2 = Nodes.FirstOrDefault(n => n.Value.EpsilonEquals(point, weldTolerance));
+            GraphNode<Point3d> existing = Nodes.FirstOrDefault(n => n.Value.EpsilonEquals(point, weldTolerance));
 
-            if (node2 == null)
+            if (existing == null)
             { return AddNode(point); }
 
-            return node2;
+            return existing;
 
         }
 
@@ -709,13 +708,13 @@ namespace BradeNor
         /// </summary>
         public Vector3d VertexNormal(int nodeKey)
         {
-            IEnumerable<Polygon> e = Polygons.Values.Where(p => p != null && p.ContainsVert(nodeKey));
+            IEnumerable<Polygon> polygons = Polygons.Values.Where(p => p != null && p.ContainsVert(nodeKey));
 
-            if (!e.Any()) { return Vector3d.Unset; }
+            if (!polygons.Any()) { return Vector3d.Unset; }
 
             Vector3d n = Vector3d.Zero;
 
-            foreach (Polygon poly in e)
+            foreach (Polygon poly in polygons)
             {
                 n += poly.BasePlane.Normal;
             }
@@ -743,14 +742,14 @@ namespace BradeNor
 
         private bool GetVectors(GraphPath path, int vertIndex, out Vector3d previous, out Vector3d next)
         {
-            GetAdjacentVertices(path, vertIndex, out int n, out int m);
+            GetAdjacentVertices(path, vertIndex, out int previousKey, out int nextKey);
 
             Point3d p = GetNodeByKey(vertIndex).Value;
 
-            if (m > -1 && n > -1)
+            if (nextKey > -1 && previousKey > -1)
             {
-                previous = GetNodeByKey(n).Value - p;
-                next = GetNodeByKey(m).Value - p;
+                previous = GetNodeByKey(previousKey).Value - p;
+                next = GetNodeByKey(nextKey).Value - p;
                 return true;
             }
 
@@ -805,15 +804,15 @@ namespace BradeNor
                     if (c.Contains((lc.PointAtStart + lc.PointAtEnd) / 2, plane, ProximityTolerance) != (c == curves[0] ? PointContainment.Inside : PointContainment.Outside))
                     { return true; }
 
-                    CurveIntersections rrs = Intersection.CurveCurve(c, lc, ProximityTolerance, ProximityTolerance);
+                    CurveIntersections intersections = Intersection.CurveCurve(c, lc, ProximityTolerance, ProximityTolerance);
 
-                    if (rrs.Count == 0) { return false; }
+                    if (intersections.Count == 0) { return false; }
 
                     // allow coincidence at start and end
-                    return rrs.Any(r =>
+                    return intersections.Any(r =>
                     {
-                        bool flag1 = r.PointB.EpsilonEquals(lc.PointAtStart, ProximityTolerance);
-                        return !r.PointB.EpsilonEquals(lc.PointAtEnd, ProximityTolerance) && !flag1;
+                        bool atStart = r.PointB.EpsilonEquals(lc.PointAtStart, ProximityTolerance);
+                        return !r.PointB.EpsilonEquals(lc.PointAtEnd, ProximityTolerance) && !atStart;
                     });
 
                 }
@@ -840,21 +839,21 @@ namespace BradeNor
             {
                 GetVectors(path, n.Key, out Vector3d a, out Vector3d b);
 
-                Vector3d node1 = node.Value - n.Value;
+                Vector3d toNode = node.Value - n.Value;
 
-                double aRadiants = Vector3d.VectorAngle(node1, a, normal);
-                double bRadiants = Vector3d.VectorAngle(b, node1, normal);
+                double aRadians = Vector3d.VectorAngle(toNode, a, normal);
+                double bRadians = Vector3d.VectorAngle(b, toNode, normal);
 
-                double angle1 = Math.Abs(aRadiants - bRadiants) / (aRadiants + bRadiants);
+                double angle1 = Math.Abs(aRadians - bRadians) / (aRadians + bRadians);
 
                 GetVectors(path, node.Key, out Vector3d c, out Vector3d d);
 
-                node1.Reverse();
+                toNode.Reverse();
 
-                double cRadiants = Vector3d.VectorAngle(node1, c, normal);
-                double dRadiants = Vector3d.VectorAngle(d, node1, normal);
+                double cRadians = Vector3d.VectorAngle(toNode, c, normal);
+                double dRadians = Vector3d.VectorAngle(d, toNode, normal);
 
-                double angle2 = Math.Abs(cRadiants - dRadiants) / (cRadiants + dRadiants);
+                double angle2 = Math.Abs(cRadians - dRadians) / (cRadians + dRadians);
 
                 return angle1 + angle2;
             }
@@ -908,11 +907,11 @@ namespace BradeNor
         /// While false, every edge belongs to some polygon and visibility checks skip the polygon
         /// scan.
         /// </summary>
-        private bool hasInVisibleEdge;
+        private bool hasInvisibleEdge;
 
         public bool IsEdgeVisible(int edgeIndex)
         {
-            if (!hasInVisibleEdge) { return true; }
+            if (!hasInvisibleEdge) { return true; }
 
             return Polygons.Any(p => p.Value != null && p.Value.ContainsEdge(edgeIndex));
         }
@@ -921,14 +920,14 @@ namespace BradeNor
         {
             // Sized by the largest edge key because keys can have gaps. Max throws on a graph with
             // no edges.
-            BitArray visibilty = new BitArray(1 + Edges.Max(e => e.Key));
-            if (!hasInVisibleEdge) { return visibilty; }
+            BitArray hiddenEdges = new BitArray(1 + Edges.Max(e => e.Key));
+            if (!hasInvisibleEdge) { return hiddenEdges; }
 
             foreach (GraphEdge<Curve> e in Edges)
             {
-                visibilty[e.Key] = !IsEdgeVisible(e.Key);
+                hiddenEdges[e.Key] = !IsEdgeVisible(e.Key);
             }
-            return visibilty;
+            return hiddenEdges;
         }
 
         /// <summary>
