@@ -1,6 +1,4 @@
-using GraphData;
 using Rhino.Geometry;
-using Rhino.Geometry.Intersect;
 using System;
 using System.Linq;
 namespace BradeNor
@@ -26,8 +24,8 @@ namespace BradeNor
             buttMap = map;
             if (map != null)
             {
-                _cleanUp = ((IButtJointMap)map)._cleanUp;
-                _centralized = ((IButtJointMap)map)._centralized;
+                _cleanUp = map._cleanUp;
+                _centralized = map._centralized;
                 Extension = map.Extension;
 
             }
