@@ -8,7 +8,7 @@ namespace BradeNor
         /// <summary>
         /// Initials are not unique across the catalogue: "M" is used by Mesh and Material, "S" by
         /// Shell, Spacing, SolidPart and PartSequence, "R" by Record and ReverseJoint, and "C" by
-        /// NodeConfig, FingerCount and FingerSpacing. Code that looks parameters up by initials must
+        /// NodeCofig, FingerCount and FingerSpacing. Code that looks parameters up by initials must
         /// not assume one match.
         /// </summary>
         public string Initials;
@@ -98,7 +98,7 @@ namespace BradeNor
         public static ParameterName ReverseJoint = new ParameterName("Reverse","R","Reverse the joint treatment along the edge.",ParameterType.Bool);
         public static ParameterName PolygonSurface= new ParameterName("Planar Polysurface","PPS","A topological object consists of vertices , edges and planar shapes which is used for creating assemblies.",ParameterType.Object);
         public static ParameterName FilletRadius = new ParameterName("Fillet radius","FR","The radius to fillet the edges of the shell element",ParameterType.Double);
-        public static ParameterName NodeConfig = new ParameterName("Configuration","C","Change this value to explore different configurations of the shells around the node",ParameterType.Int);
+        public static ParameterName NodeCofig = new ParameterName("Configuration","C","Change this value to explore different configurations of the shells around the node",ParameterType.Int);
         public static ParameterName BoundingRectangle = new ParameterName("Bounding rectangle", "BR", "The smallest rectangle contains the planar polygon",ParameterType.Rectangle);
         public static ParameterName MaterialSheet= new ParameterName("Material sheet","MS","A rectangle object representing the material sheet",ParameterType.Rectangle);
 

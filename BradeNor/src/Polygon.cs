@@ -163,7 +163,7 @@ namespace BradeNor
         #endregion
         #region Helpers
 
-        public Vector3d EdgeDirection(PolygonMesh pps, int edgeIndex)
+        public Vector3d EdgeDiretion(PolygonMesh pps, int edgeIndex)
         {
             int[] nodes = null;
             foreach (var path in Loops)
@@ -179,7 +179,7 @@ namespace BradeNor
         }
         public Vector3d EdgeNormal(PolygonMesh pps, int edgeIndex)
         {
-            var edgeDir = EdgeDirection(pps, edgeIndex);
+            var edgeDir = EdgeDiretion(pps, edgeIndex);
             // Crossing the plane normal with the edge direction gives an in-plane vector
             // perpendicular to the edge; which side it points to follows from the loop
             // orientation.

@@ -27,7 +27,7 @@ namespace BradeNor
         /// Returns 0 for a graph with no edges, so callers cannot tell an empty mesh from one with
         /// zero-length edges.
         /// </summary>
-        public double MinEdgeLength => Edges.Any() ? Edges.Min(e => e.Value.GetLength()) : 0;
+        public double MinEdgeLenght => Edges.Any() ? Edges.Min(e => e.Value.GetLength()) : 0;
         public double MaxEdgeLength => Edges.Any() ? Edges.Max(e => e.Value.GetLength()) : 0;
 
 
