@@ -26,9 +26,9 @@ namespace BradeNor
         /// <param name="config">The configuration of the joint</param>
         /// <param name="gap">The gap between the two segments.</param>
         /// <param name="extension">Segment extension at ends of the joint path.</param>
-        /// <param name="jointCoplanarParts">Should neighbouring parts with parallel normals joint coplanar or maintain a relative angel with each other?</param>
+        /// <param name="joinCoplanarParts">Should neighbouring parts with parallel normals joint coplanar or maintain a relative angel with each other?</param>
         /// <param name="angleTolerance">Angle Tolerance.</param>
-        public AbstractCustomProfile_Joint(int edgeIndex, int config, double gap, double extension, bool jointCoplanarParts, double angleTolerance) : base(edgeIndex, config, gap, extension, jointCoplanarParts, angleTolerance)        {        }
+        public AbstractCustomProfile_Joint(int edgeIndex, int config, double gap, double extension, bool joinCoplanarParts, double angleTolerance) : base(edgeIndex, config, gap, extension, joinCoplanarParts, angleTolerance)        {        }
 
 
         internal static IProfile GenerateJointProfile(JointProfile baseProfile, double length, double startOffset, double endOffset, bool fixedLength, int profileCount, double absoluteTolerance, JointProfileSegment last = null)
@@ -520,8 +520,8 @@ namespace BradeNor
 
             miteredMap.Update(leftGap, rightGap, ref messenger);
 
-            ButtJointManifoldMap startMap = CrossSectionFactory.CreateButJointManifoldMap(ref messenger, leftAndRight, this, 0, JoinCoplanarParts, Gap / 2, Extension, angleTolerance);
-            ButtJointManifoldMap endMap = CrossSectionFactory.CreateButJointManifoldMap(ref messenger, leftAndRight, this, 1, JoinCoplanarParts, Gap / 2, Extension, angleTolerance);
+            ButtJointManifoldMap startMap = CrossSectionFactory.CreateButtJointManifoldMap(ref messenger, leftAndRight, this, 0, JoinCoplanarParts, Gap / 2, Extension, angleTolerance);
+            ButtJointManifoldMap endMap = CrossSectionFactory.CreateButtJointManifoldMap(ref messenger, leftAndRight, this, 1, JoinCoplanarParts, Gap / 2, Extension, angleTolerance);
 
             if (jointProfile.FirstSegment.IsFullHeight)
             {
@@ -610,7 +610,7 @@ namespace BradeNor
 
             var vec = miteredMap.InnerPoint - miteredMap.OuterPoint;
             double h = miteredMap.EdgeLength;
-            ButtJointManifoldMap buttMap = CrossSectionFactory.CreateButJointManifoldMap(ref messenger, _parts, this, 0, JoinCoplanarParts, 0, Extension, AngleTolerance);
+            ButtJointManifoldMap buttMap = CrossSectionFactory.CreateButtJointManifoldMap(ref messenger, _parts, this, 0, JoinCoplanarParts, 0, Extension, AngleTolerance);
 
             double leftProfileLength = 1, rightProfileLength = 1;
 

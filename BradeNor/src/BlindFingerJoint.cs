@@ -26,9 +26,9 @@ namespace BradeNor
         }
 
         internal override FingerBase CreateFinger(CrossSectionPath path, Vector3d move, 
-                                            Vector3d otherFittinDirection, bool edgeValue)
+                                            Vector3d otherFittingDirection, bool edgeValue)
         {
-            var output = new GenericFinger(path, move, otherFittinDirection,_actualLength, edgeValue, 
+            var output = new GenericFinger(path, move, otherFittingDirection,_actualLength, edgeValue, 
                                     PlanarityTolerance, AbsoluteTolerance);
 
             // The configuration's first part, and coplanar non-edge paths on its side, get a
@@ -60,7 +60,7 @@ namespace BradeNor
             {
                 if(Parts.Count == 2)
                 {
-                    CrossSectionMaps.Add(0f, CreateManifoldBaeMap(ref messenger));
+                    CrossSectionMaps.Add(0f, CreateManifoldBaseMap(ref messenger));
                 }
                 else
                 {
@@ -78,7 +78,7 @@ namespace BradeNor
 
                 var parts = Parts.Values.ToArray();
 
-                var buttMap = CrossSectionFactory.CreateButJointMap(ref messenger, parts, this, Config, JoinCoplanarParts, 0,
+                var buttMap = CrossSectionFactory.CreateButtJointMap(ref messenger, parts, this, Config, JoinCoplanarParts, 0,
                                           Extension, AngleTolerance);
 
                 // The butt map's config is cached for CreateFinger to decide gap signs.

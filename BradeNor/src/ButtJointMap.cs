@@ -467,7 +467,7 @@ namespace BradeNor
             map.AfterBuild(ref messenger);
             return map;
         }
-        internal static SimplifiedMiteredMap CreateSimplifiedMateredMap(ref Messenger messenger, Part[] parts, Joint joint, bool jointCoplanars, double gap)
+        internal static SimplifiedMiteredMap CreateSimplifiedMiteredMap(ref Messenger messenger, Part[] parts, Joint joint, bool jointCoplanars, double gap)
         {
             SimplifiedMiteredMap map = new SimplifiedMiteredMap(parts, joint,jointCoplanars,gap);
             map.Build(ref messenger);
@@ -490,7 +490,7 @@ namespace BradeNor
             map.AfterBuild(ref messenger);
             return map;
         }
-        internal static ButtJointMap CreateButJointMap(ref Messenger messenger, Part[] parts,
+        internal static ButtJointMap CreateButtJointMap(ref Messenger messenger, Part[] parts,
             Joint joint,int config, bool jointCoplanars, double gap,double extension,
             double angleTolerance)
         {
@@ -501,7 +501,7 @@ namespace BradeNor
             map.AfterBuild(ref messenger);
             return map;
         }
-        internal static ButtJointManifoldMap CreateButJointManifoldMap(ref Messenger messenger, Part[] parts,
+        internal static ButtJointManifoldMap CreateButtJointManifoldMap(ref Messenger messenger, Part[] parts,
             Joint joint, int config, bool jointCoplanars, double gap, double extension,
             double angleTolerance)
         {
@@ -513,7 +513,7 @@ namespace BradeNor
             map.AfterBuild(ref messenger);
             return map;
         }
-        internal static OrthogonalButtMap CreateOrthoButJointManifoldMap(ref Messenger messenger, Part[] parts,
+        internal static OrthogonalButtMap CreateOrthoButtJointManifoldMap(ref Messenger messenger, Part[] parts,
             Joint joint, int config, bool jointCoplanars, double gap, double extension,
             double angleTolerance)
         {
@@ -569,7 +569,7 @@ namespace BradeNor
             map.AfterBuild(ref messenger);
             return map;
         }
-        internal static LockMiteredMap CreateLockMiteredJoint(ref Messenger messenger,Part[] parts,Joint joint,
+        internal static LockMiteredMap CreateLockMiteredMap(ref Messenger messenger,Part[] parts,Joint joint,
             int config,bool jointCoplanars, double gap,double depth,double width)
         {
             MiteredMap baseMap = new MiteredMap(parts, joint,jointCoplanars,gap,0.5);
@@ -592,7 +592,7 @@ namespace BradeNor
             map.AfterBuild(ref messenger);
             return map;
         }
-        internal static SplinedMiterMap CreateSplinedMaterMap(ref Messenger messenger,Part[] parts,Joint joint,int config,bool jointCoplanars,
+        internal static SplinedMiterMap CreateSplinedMiterMap(ref Messenger messenger,Part[] parts,Joint joint,int config,bool jointCoplanars,
             double gap,double depth,double width)
         {
             SplinedMiterMap map = new SplinedMiterMap(parts,joint,jointCoplanars,gap,depth,width);

@@ -30,10 +30,10 @@ namespace BradeNor
             // Exactly two parts take the manifold map; any other count, including non-manifold
             // edges, takes the general butt map.
             if (Parts.Count == 2)
-                CrossSectionMaps.Add(0, CrossSectionFactory.CreateButJointManifoldMap(ref messenger,
+                CrossSectionMaps.Add(0, CrossSectionFactory.CreateButtJointManifoldMap(ref messenger,
                               Parts.Values.ToArray(), this, Config, JoinCoplanarParts, Gap, Extension, AngleTolerance));
             else
-                CrossSectionMaps.Add(0, CrossSectionFactory.CreateButJointMap(ref messenger,
+                CrossSectionMaps.Add(0, CrossSectionFactory.CreateButtJointMap(ref messenger,
                                 Parts.Values.ToArray(), this, Config, JoinCoplanarParts, Gap, Extension, AngleTolerance));
         }
 

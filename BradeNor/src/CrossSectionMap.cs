@@ -93,7 +93,7 @@ namespace BradeNor
                 var p = (CrossSectionPath)path;
 
                 p.OriginalProfile = new PolylineCurve(this.GetNodesByPath(p).Select(n => n.Value));
-                p.ValidProfile = p.ValidateProfile(p.OriginalProfile, this.AbsoluteAngleTolernace, out var profileFixed);
+                p.ValidProfile = p.ValidateProfile(p.OriginalProfile, this.AbsoluteAngleTolerance, out var profileFixed);
 
                 // When validation changed the profile, the path is rebuilt from the fixed polyline
                 // so graph edges match ValidProfile; n points give n-1 edges.
@@ -691,7 +691,7 @@ namespace BradeNor
             return this.GetPathByNode(node).Where(p => p.Key != path.Key);
         }
 
-        internal double AbsoluteAngleTolernace => RhinoDoc.ActiveDoc.ModelAngleToleranceRadians;
+        internal double AbsoluteAngleTolerance => RhinoDoc.ActiveDoc.ModelAngleToleranceRadians;
 
         #region Line Processing
 
@@ -704,8 +704,8 @@ namespace BradeNor
             var pl = new Polyline(points);
             pl = pl.Weld(this.AbsoluteModelTolerance);
 
-            var startIndex = (pl[1] - pl[0]).IsParallelTo(path.Axis, this.AbsoluteAngleTolernace) == 0 ? 0 : 1;
-            var lastRelevant = (pl.Last - pl[pl.Count - 2]).IsParallelTo(path.Axis, this.AbsoluteAngleTolernace) == 0 ? pl.Count - 1 : pl.Count - 2;
+            var startIndex = (pl[1] - pl[0]).IsParallelTo(path.Axis, this.AbsoluteAngleTolerance) == 0 ? 0 : 1;
+            var lastRelevant = (pl.Last - pl[pl.Count - 2]).IsParallelTo(path.Axis, this.AbsoluteAngleTolerance) == 0 ? pl.Count - 1 : pl.Count - 2;
 
             var node1 = this.AddNodeIfUnique(pl[startIndex]);
 
@@ -801,7 +801,7 @@ namespace BradeNor
         {
             // Near zero for small tolerances; for example a tolerance of 0.0175 rad gives a cutoff
             // of about 0.00015.
-            var cutoff = 1 - Cos(this.AbsoluteAngleTolernace);
+            var cutoff = 1 - Cos(this.AbsoluteAngleTolerance);
             var paths = this.PathArray;
 
             var dotProduct = this.CrossSectionPlane.Normal * Vector3d.ZAxis;

@@ -103,9 +103,9 @@ namespace BradeNor
 
             var trims = joinedGeometry[0].Trim(Cutter, AbsoluteTolerance);
 
-            Geomerty = trims[0];
+            Geometry = trims[0];
 
-            return Geomerty;
+            return Geometry;
         }
         
     }

@@ -15,16 +15,16 @@ namespace BradeNor
         internal readonly int _fingerCount;
         // Length of each finger
         internal double _actualLength;
-        internal bool _keepConsitance;
+        internal bool _keepConsistency;
         private List<Line> CornerLines;
         // Constructor
 
-        public FingerJoint(int edgeIndex, int config, double gap, double extension, bool joinCoplanarParts, double angleTolerance, int fingerCount, double spacing, bool keepConsistance)
+        public FingerJoint(int edgeIndex, int config, double gap, double extension, bool joinCoplanarParts, double angleTolerance, int fingerCount, double spacing, bool keepConsistency)
         : base(edgeIndex, config, gap, extension, joinCoplanarParts, angleTolerance)
         {
             _spacing = spacing;
             _fingerCount = fingerCount;
-            _keepConsitance = keepConsistance;
+            _keepConsistency = keepConsistency;
 
         }
 
@@ -32,7 +32,7 @@ namespace BradeNor
         #region Methods
         public override Joint Create(int edgeIndex)
         {
-            return new FingerJoint(edgeIndex, Config, Gap, Extension, JoinCoplanarParts, AngleTolerance, _fingerCount, _spacing, _keepConsitance);
+            return new FingerJoint(edgeIndex, Config, Gap, Extension, JoinCoplanarParts, AngleTolerance, _fingerCount, _spacing, _keepConsistency);
         }
 
         public override GeometryBase[] GetGeoms() => null;
@@ -42,14 +42,14 @@ namespace BradeNor
             get { return Parts.Count; }
         }
 
-        internal virtual CrossSectionMap CreateManifoldBaeMap(ref Messenger messenger)
+        internal virtual CrossSectionMap CreateManifoldBaseMap(ref Messenger messenger)
         {
-            return CrossSectionFactory.CreateButJointManifoldMap(ref messenger, Parts.Values.ToArray(), this, Config, JoinCoplanarParts, Gap, Extension, AngleTolerance);
+            return CrossSectionFactory.CreateButtJointManifoldMap(ref messenger, Parts.Values.ToArray(), this, Config, JoinCoplanarParts, Gap, Extension, AngleTolerance);
         }
 
         internal virtual CrossSectionMap CreateNonManifoldBaseMap(ref Messenger messenger)
         {
-            return CrossSectionFactory.CreateButJointMap(ref messenger, Parts.Values.ToArray(), this, Config, JoinCoplanarParts, Gap, Extension, AngleTolerance);
+            return CrossSectionFactory.CreateButtJointMap(ref messenger, Parts.Values.ToArray(), this, Config, JoinCoplanarParts, Gap, Extension, AngleTolerance);
         }
 
         internal virtual CrossSectionMap CreateBaseMap(Part[] parts)
@@ -79,7 +79,7 @@ namespace BradeNor
             {
                 if (Parts.Count == 2)
                 {
-                    CrossSectionMaps.Add(0f, CreateManifoldBaeMap(ref messenger));
+                    CrossSectionMaps.Add(0f, CreateManifoldBaseMap(ref messenger));
                 }
                 else
                 {
@@ -108,7 +108,7 @@ namespace BradeNor
                 // With consistency kept, a layer whose leading path is coplanar with the previous
                 // leading path is skipped, so two coplanar parts do not take turns as if they were
                 // separate.
-                if (_keepConsitance && path.IsCoplanar > -1)
+                if (_keepConsistency && path.IsCoplanar > -1)
                 {
                     if (JoinCoplanarParts && path.IsCoplanar == coplanarIndex)
                         continue;

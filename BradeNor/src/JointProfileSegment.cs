@@ -45,7 +45,7 @@ namespace BradeNor
 
         internal double Length { get => BaseCurve.PointAtEnd.DistanceTo(BaseCurve.PointAtStart); }
         internal JointProfileSegment Projected;
-        internal Brep Geomerty;
+        internal Brep Geometry;
         internal JointProfileSegment PreviousSegment;
         internal JointProfileSegment NextSegment;
         protected JointProfileSegment(SegmentType segmentType, Curve curve)
@@ -616,8 +616,8 @@ namespace BradeNor
 
             // Only the first piece left by the Cutter trim is kept.
             Brep[] trimmedBrep = joinedBrep[0].Trim(this.Cutter, AbsoluteTolerance);
-            Geomerty = trimmedBrep[0];
-            return Geomerty;
+            Geometry = trimmedBrep[0];
+            return Geometry;
         }
         /// <summary>
         /// Adds this segment's share of the joint outline to top and bottom, then builds the solid

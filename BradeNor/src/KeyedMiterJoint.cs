@@ -19,14 +19,14 @@ namespace BradeNor
             int edgeIndex,
             int config,
             double gap,
-            bool joinCopplanarParts,
+            bool joinCoplanarParts,
             double depth,
             double width,
             double thickness,
             double size,
             double spacing,
             bool onTop)
-            : base(edgeIndex, config, gap, joinCopplanarParts, 0)
+            : base(edgeIndex, config, gap, joinCoplanarParts, 0)
         {
             _depth = depth;
             _width = width;

@@ -10,8 +10,8 @@ namespace BradeNor
         private readonly double _depth;
         private readonly double _width;
 
-        public LockMiteredJoint(int edgeIndex, int config, double gap, bool joinCopplanarParts, double depth, double width)
-            :base(edgeIndex, config, gap, 0, joinCopplanarParts, 0)
+        public LockMiteredJoint(int edgeIndex, int config, double gap, bool joinCoplanarParts, double depth, double width)
+            :base(edgeIndex, config, gap, 0, joinCoplanarParts, 0)
         {
             _depth = depth;
             _width = width;
@@ -24,7 +24,7 @@ namespace BradeNor
 
         internal override void GenerateCrossSection(ref Messenger messenger)
         {
-            CrossSectionMaps.Add(0, CrossSectionFactory.CreateLockMiteredJoint(ref messenger,
+            CrossSectionMaps.Add(0, CrossSectionFactory.CreateLockMiteredMap(ref messenger,
                 Parts.Values.ToArray(), this, Config, JoinCoplanarParts, Gap, _depth, _width));
         }
 

@@ -9,8 +9,8 @@ namespace BradeNor
     public class MiteredLapJoint : SimpleJoint
     {
         private readonly double _depth;
-        public MiteredLapJoint(int edgeIndex, int config, double gap, bool joinCopplanarParts, double depth) 
-            : base(edgeIndex, config, gap, 0, joinCopplanarParts, 0)
+        public MiteredLapJoint(int edgeIndex, int config, double gap, bool joinCoplanarParts, double depth) 
+            : base(edgeIndex, config, gap, 0, joinCoplanarParts, 0)
         {
             _depth = depth;
         }

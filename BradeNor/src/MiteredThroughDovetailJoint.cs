@@ -12,9 +12,9 @@ namespace BradeNor
     {
         private readonly int _divisions;
 
-        public MiteredThroughDovetailJoint(int egdeIndex, int config, double gap, double extension, bool jointCoplanarParts,
-            double angleTolerance, DoveTailJointSetting setting) : base(egdeIndex, config, gap, extension,
-                jointCoplanarParts, angleTolerance, setting)
+        public MiteredThroughDovetailJoint(int edgeIndex, int config, double gap, double extension, bool joinCoplanarParts,
+            double angleTolerance, DoveTailJointSetting setting) : base(edgeIndex, config, gap, extension,
+                joinCoplanarParts, angleTolerance, setting)
         {
         }
 

@@ -11,8 +11,8 @@ namespace BradeNor
 		/// Scale passed to the mitered cross-section builder for joints that are not dual.
 		/// </summary>
 		readonly double _factor;
-		public Mitered_Joint(int edgeIndex, int config, double gap, bool joinCopplanarParts, double factor)
-			: base(edgeIndex, config, gap, 0, joinCopplanarParts, 0)
+		public Mitered_Joint(int edgeIndex, int config, double gap, bool joinCoplanarParts, double factor)
+			: base(edgeIndex, config, gap, 0, joinCoplanarParts, 0)
 		{
 			_factor = factor;
 		}

@@ -46,7 +46,7 @@ namespace BradeNor
             var path1 = (CrossSectionPath)buttMap.GetPathByKey(Config[0]);
             var path2 = buttMap.GetIntersectingPath(path1);
 
-            path1.Axis.IsParallelTo(path2.Axis, AbsoluteAngleTolernace);
+            path1.Axis.IsParallelTo(path2.Axis, AbsoluteAngleTolerance);
 
 
 
@@ -75,7 +75,7 @@ namespace BradeNor
                 // The end is flipped for the first panel when the axes meet beyond a right angle,
                 // and for other panels parallel to the first when more than two meet.
                 var condition1 = ((Vector3d.VectorAngle(path1.Axis, path2.Axis)) > 0.5 * Math.PI) && ((path1.Key == path.Key));
-                var condition2 = (NumPaths > 2) && (path1.Key != path.Key) && (path2.Key != path.Key) && (path.Axis.IsParallelTo(path1.Axis, AbsoluteAngleTolernace) != 0);
+                var condition2 = (NumPaths > 2) && (path1.Key != path.Key) && (path2.Key != path.Key) && (path.Axis.IsParallelTo(path1.Axis, AbsoluteAngleTolerance) != 0);
                 var condition = condition1 || condition2 ? x1 <= x2 : x1 > x2;
 
 

@@ -19,7 +19,7 @@ namespace BradeNor
         {
             // Uses key 0; Dictionary.Add throws if a map is already stored under it, so this runs
             // once per joint.
-            CrossSectionMaps.Add(0, CrossSectionFactory.CreateOrthoButJointManifoldMap(ref messenger,
+            CrossSectionMaps.Add(0, CrossSectionFactory.CreateOrthoButtJointManifoldMap(ref messenger,
                 Parts.Values.ToArray(), this, Config, JoinCoplanarParts, Gap, Extension,
                 AngleTolerance));
         }

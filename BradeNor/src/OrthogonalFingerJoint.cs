@@ -7,8 +7,8 @@ namespace BradeNor
 {
     public class OrthogonalFingerJoint : FingerJoint
     {
-        public OrthogonalFingerJoint(int edgeIndex, int config, double gap, double extension, bool joinCoplanarParts, double angleTolerance, int count, double spacing, bool keepConsistance)
-            :base(edgeIndex, config, gap, extension, joinCoplanarParts, angleTolerance, count, spacing, keepConsistance)
+        public OrthogonalFingerJoint(int edgeIndex, int config, double gap, double extension, bool joinCoplanarParts, double angleTolerance, int count, double spacing, bool keepConsistency)
+            :base(edgeIndex, config, gap, extension, joinCoplanarParts, angleTolerance, count, spacing, keepConsistency)
         {}
 
         internal override CrossSectionMap CreateBaseMap(CrossSectionMap map)
@@ -24,21 +24,21 @@ namespace BradeNor
 
         internal override CrossSectionMap CreateNonManifoldBaseMap(ref Messenger messenger)
         {
-            return CrossSectionFactory.CreateOrthoButJointManifoldMap(ref messenger,
+            return CrossSectionFactory.CreateOrthoButtJointManifoldMap(ref messenger,
                 Parts.Values.ToArray(), this, Config, JoinCoplanarParts, Gap, Extension,
                 AngleTolerance);
         }
 
-        internal override CrossSectionMap CreateManifoldBaeMap(ref Messenger messenger)
+        internal override CrossSectionMap CreateManifoldBaseMap(ref Messenger messenger)
         {
-            return CrossSectionFactory.CreateOrthoButJointManifoldMap(ref messenger,
+            return CrossSectionFactory.CreateOrthoButtJointManifoldMap(ref messenger,
                 Parts.Values.ToArray(), this, Config, JoinCoplanarParts, Gap, Extension,
                 AngleTolerance);
         }
 
         public override Joint Create(int edgeIndex)
         {
-            return new OrthogonalFingerJoint(edgeIndex, Config, Gap, Extension, JoinCoplanarParts, AngleTolerance, _fingerCount, _spacing, _keepConsitance);
+            return new OrthogonalFingerJoint(edgeIndex, Config, Gap, Extension, JoinCoplanarParts, AngleTolerance, _fingerCount, _spacing, _keepConsistency);
         }
 
         /// <summary>

@@ -55,7 +55,7 @@ namespace BradeNor
                 CrossSectionMaps.Add(0, CrossSectionFactory.CreateMiteredManifoldMap(ref messenger,
                         Parts.Values.ToArray(), this, JoinCoplanarParts, Gap, Rhino.RhinoDoc.ActiveDoc.ModelAngleToleranceRadians));
             else
-                CrossSectionMaps.Add(0, CrossSectionFactory.CreateSimplifiedMateredMap(ref messenger,
+                CrossSectionMaps.Add(0, CrossSectionFactory.CreateSimplifiedMiteredMap(ref messenger,
                     Parts.Values.ToArray(), this, JoinCoplanarParts, Gap));
         }
     }

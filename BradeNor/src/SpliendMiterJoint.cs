@@ -39,7 +39,7 @@ namespace BradeNor
         internal override void GenerateCrossSection(ref Messenger messenger)
         {
             CrossSectionMaps.Add(0, 
-                CrossSectionFactory.CreateSplinedMaterMap(
+                CrossSectionFactory.CreateSplinedMiterMap(
                     ref messenger, Parts.Values.ToArray(), this, Config, JoinCoplanarParts, Gap, _depth, _width));    
         }
 

@@ -49,7 +49,7 @@ namespace BradeNor
                     $"You need more than 3 faces at one edge to create a waffle joint.", WarningLevel.Warning);
                 if (Parts.Count == 2)
                 {
-                    CrossSectionMaps.Add(0, CreateManifoldBaeMap(ref messenger));
+                    CrossSectionMaps.Add(0, CreateManifoldBaseMap(ref messenger));
                     return;
                 }
                 CrossSectionMaps.Add(0, CreateNonManifoldBaseMap(ref messenger));
